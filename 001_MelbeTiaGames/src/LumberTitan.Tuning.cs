@@ -1,0 +1,12 @@
+public partial class LumberTitan
+{
+	private enum FistAnimID
+	{
+		/// <summary>
+		/// Animation IDs for the fists.
+		/// </summary>
+		Idle,
+		AttackPoundLoop,
+		AttackSwipeLoop
+	}
+}
