@@ -8,7 +8,7 @@ namespace UnityEngine
     /// A box of cells given by its minimum corner (position) and size; the maximum is exclusive.
     /// </summary>
     [Serializable]
-    public struct BoundsInt
+    public struct BoundsInt : IEquatable<BoundsInt>
     {
         /// <summary>Creates a box from its minimum corner and size.</summary>
         public BoundsInt(int xMin, int yMin, int zMin, int sizeX, int sizeY, int sizeZ)
@@ -96,6 +96,19 @@ namespace UnityEngine
                 Mathf.Clamp(v.y, bounds.yMin, bounds.yMax),
                 Mathf.Clamp(v.z, bounds.zMin, bounds.zMax));
         }
+
+        public static bool operator ==(BoundsInt lhs, BoundsInt rhs) => lhs.position == rhs.position && lhs.size == rhs.size;
+
+        public static bool operator !=(BoundsInt lhs, BoundsInt rhs) => !(lhs == rhs);
+
+        /// <inheritdoc/>
+        public bool Equals(BoundsInt other) => this == other;
+
+        /// <inheritdoc/>
+        public override bool Equals(object other) => other is BoundsInt b && this == b;
+
+        /// <inheritdoc/>
+        public override int GetHashCode() => this.position.GetHashCode() ^ (this.size.GetHashCode() << 2);
 
         /// <summary>"Position: (x, y, z), Size: (x, y, z)".</summary>
         public override string ToString() => $"Position: {this.position}, Size: {this.size}";

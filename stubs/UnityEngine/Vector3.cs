@@ -62,6 +62,14 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>Sets the three components.</summary>
+        public void Set(float newX, float newY, float newZ)
+        {
+            this.x = newX;
+            this.y = newY;
+            this.z = newZ;
+        }
+
         /// <summary>Multiplies this vector by another component-wise.</summary>
         public void Scale(Vector3 scale)
         {
