@@ -1,0 +1,17 @@
+// Stand-in for the Unity engine's ScriptableObject: a data asset created from code.
+using System;
+
+namespace UnityEngine
+{
+    /// <summary>
+    /// Base class of data assets.
+    /// </summary>
+    public class ScriptableObject : Object
+    {
+        /// <summary>Creates an instance of the asset type T.</summary>
+        public static T CreateInstance<T>() where T : ScriptableObject
+        {
+            return (T)Activator.CreateInstance(typeof(T), true);
+        }
+    }
+}
