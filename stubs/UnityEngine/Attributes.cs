@@ -5,13 +5,11 @@ using System;
 namespace UnityEngine
 {
     /// <summary>Serializes a non-public field.</summary>
-    [AttributeUsage(AttributeTargets.Field)]
     public sealed class SerializeField : Attribute
     {
     }
 
     /// <summary>Hides a field in the inspector.</summary>
-    [AttributeUsage(AttributeTargets.Field)]
     public sealed class HideInInspector : Attribute
     {
     }

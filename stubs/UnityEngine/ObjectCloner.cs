@@ -264,7 +264,7 @@ namespace UnityEngine
                 bool engineSide = ObjectCloner.IsEngineSide(current);
                 foreach (FieldInfo field in current.GetFields(ObjectCloner.FieldFlags))
                 {
-                    if ((field.Attributes & FieldAttributes.NotSerialized) != 0)
+                    if (field.IsDefined(typeof(NonSerializedAttribute), false))
                     {
                         continue;
                     }
@@ -321,7 +321,7 @@ namespace UnityEngine
 
         private static bool IsMarkedSerializable(Type type)
         {
-            return (type.Attributes & TypeAttributes.Serializable) != 0;
+            return type.IsDefined(typeof(SerializableAttribute), false);
         }
 
         private static bool IsPlain(Type type)
