@@ -179,7 +179,6 @@ namespace UnityEngine
                 }
 
                 EngineLoop.createdWhileBuilding = outerCreated;
-                outerCreated?.AddRange(created);
             }
 
             foreach (GameObject gameObject in created)
@@ -205,10 +204,14 @@ namespace UnityEngine
             }
         }
 
-        internal static void Register(GameObject gameObject)
+        /// <summary>Tracks a new GameObject; one <paramref name="deserialized"/> gets OnAfterDeserialize when a build ends (clones get it from Instantiate).</summary>
+        internal static void Register(GameObject gameObject, bool deserialized)
         {
             EngineLoop.GameObjects.Add(gameObject);
-            EngineLoop.createdWhileBuilding?.Add(gameObject);
+            if (deserialized)
+            {
+                EngineLoop.createdWhileBuilding?.Add(gameObject);
+            }
         }
 
         internal static void Register(MonoBehaviour behaviour)

@@ -30,23 +30,22 @@ namespace UnityEngine
 
         /// <summary>Creates a GameObject in the active scene with the given components.</summary>
         public GameObject(string name, params Type[] components)
-            : this(name, typeof(Transform), false)
+            : this(name, typeof(Transform), true)
         {
             foreach (Type componentType in components)
             {
                 this.AddComponent(componentType);
             }
-
-            this.OnEnteredWorld();
         }
 
+        /// <summary>Creates a GameObject; a clone (<paramref name="enterWorld"/> false) is woken by Instantiate once its fields are copied.</summary>
         internal GameObject(string name, Type transformType, bool enterWorld)
         {
             this.name = name;
             this.IsAsset = EngineLoop.BuildingAssets;
             this.sceneData = this.IsAsset ? null : SceneManager.SceneForNewObjects();
             this.AttachComponent((Component)Activator.CreateInstance(transformType, true));
-            EngineLoop.Register(this);
+            EngineLoop.Register(this, enterWorld);
             if (enterWorld)
             {
                 this.OnEnteredWorld();

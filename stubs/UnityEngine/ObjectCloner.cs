@@ -9,9 +9,10 @@ namespace UnityEngine
 {
     /// <summary>
     /// Clones objects as the engine's Instantiate does. Components are created fresh (constructors run); scripts
-    /// get their serialized fields copied (public or [SerializeField], not [NonSerialized]), engine-side
-    /// components (this assembly and the Plugins assembly) all their fields. References to objects inside the
-    /// cloned hierarchy are pointed at the clones; arrays, lists and [Serializable] classes are copied deeply.
+    /// (any assembly but this one) get their serialized fields copied (public or [SerializeField], not
+    /// [NonSerialized] nor readonly, of a type the serializer takes), the engine's own components all their
+    /// fields but [NonSerialized] ones. References to objects inside the cloned hierarchy are pointed at the
+    /// clones; arrays, lists, dictionaries, hash sets, structs and [Serializable] classes are copied deeply.
     /// </summary>
     internal static class ObjectCloner
     {
@@ -290,7 +291,7 @@ namespace UnityEngine
 
         private static bool IsEngineSide(Type type)
         {
-            return type.Assembly == typeof(Object).Assembly || type.Assembly.GetName().Name == "Plugins";
+            return type.Assembly == typeof(Object).Assembly;
         }
 
         /// <summary>The engine's serializer rules, simplified: what a script field may hold to be serialized.</summary>
