@@ -67,7 +67,7 @@ namespace UnityEngine
         public static void RunFrame()
         {
             Time.BeginFrame(EngineLoop.FrameDeltaTime);
-            SceneManager.ProcessOperations(true);
+            SceneManager.ProcessOperations();
             EngineLoop.RunStarts();
             while (Time.BeginFixedStep())
             {
@@ -487,7 +487,6 @@ namespace UnityEngine
 
         private static void RunStarts()
         {
-            SceneManager.ProcessOperations(false);
             foreach (MonoBehaviour behaviour in EngineLoop.Behaviours.ToArray())
             {
                 if (!behaviour.IsStarted && behaviour.IsEnabledSent && !behaviour.IsDestroyed)

@@ -94,7 +94,7 @@ namespace UnityEngine
         /// <summary>The scene holding this GameObject (that of its root).</summary>
         public Scene scene
         {
-            get { return new Scene(this.transform.root.gameObject.sceneData); }
+            get { return new Scene(this.SceneData); }
         }
 
         internal List<Component> ComponentList

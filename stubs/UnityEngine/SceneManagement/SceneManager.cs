@@ -26,6 +26,8 @@ namespace UnityEngine.SceneManagement
 
         private static SceneData dontDestroyOnLoadScene;
 
+        private static int loading;
+
         /// <summary>Sent after a scene has loaded (after Awake/OnEnable of its objects).</summary>
         public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
 
@@ -96,13 +98,13 @@ namespace UnityEngine.SceneManagement
             return default(Scene);
         }
 
-        /// <summary>Loads a scene in single mode, before the next Start/Update.</summary>
+        /// <summary>Loads a scene in single mode at the start of the next frame.</summary>
         public static void LoadScene(string sceneName)
         {
             SceneManager.LoadScene(sceneName, LoadSceneMode.Single);
         }
 
-        /// <summary>Loads a scene before the next Start/Update (at once if requested from Awake during a load).</summary>
+        /// <summary>Loads a scene at the start of the next frame (right after the current load when requested by Awake/OnEnable during one).</summary>
         public static void LoadScene(string sceneName, LoadSceneMode mode)
         {
             SceneManager.Request(true, SceneManager.AddScene(sceneName), mode, null);
@@ -176,19 +178,20 @@ namespace UnityEngine.SceneManagement
             return SceneManager.buildingScene ?? SceneManager.ActiveScene();
         }
 
-        /// <summary>Runs the scene operations due: loads requested with LoadScene always, asynchronous ones at a frame's start from the next frame on.</summary>
-        internal static void ProcessOperations(bool frameStart)
+        /// <summary>Runs, at a frame's start, the scene operations requested on earlier frames and those requested by the loads it runs.</summary>
+        internal static void ProcessOperations()
         {
             for (int index = 0; index < SceneManager.Operations.Count;)
             {
                 SceneOperation operation = SceneManager.Operations[index];
-                if (operation.Async != null && (!frameStart || operation.RequestFrame >= Time.frameCount))
+                if (operation.RequestFrame >= Time.frameCount && (operation.Async != null || !operation.DuringLoad))
                 {
                     index++;
                     continue;
                 }
 
                 SceneManager.Operations.RemoveAt(index);
+                SceneManager.loading++;
                 if (operation.IsLoad)
                 {
                     SceneManager.Load(operation.Scene, operation.Mode);
@@ -198,6 +201,7 @@ namespace UnityEngine.SceneManagement
                     SceneManager.Unload(operation.Scene);
                 }
 
+                SceneManager.loading--;
                 if (operation.Async != null)
                 {
                     operation.Async.isDone = true;
@@ -213,6 +217,7 @@ namespace UnityEngine.SceneManagement
             SceneManager.activeScene = null;
             SceneManager.buildingScene = null;
             SceneManager.dontDestroyOnLoadScene = null;
+            SceneManager.loading = 0;
         }
 
         private static SceneData ActiveScene()
@@ -236,7 +241,8 @@ namespace UnityEngine.SceneManagement
 
         private static void Request(bool isLoad, SceneData scene, LoadSceneMode mode, AsyncOperation async)
         {
-            SceneManager.Operations.Add(new SceneOperation { IsLoad = isLoad, Scene = scene, Mode = mode, Async = async, RequestFrame = Time.frameCount });
+            SceneManager.Operations.Add(
+                new SceneOperation { IsLoad = isLoad, Scene = scene, Mode = mode, Async = async, RequestFrame = Time.frameCount, DuringLoad = SceneManager.loading > 0 });
         }
 
         private static void Load(SceneData scene, LoadSceneMode mode)
@@ -327,6 +333,8 @@ namespace UnityEngine.SceneManagement
             public AsyncOperation Async;
 
             public int RequestFrame;
+
+            public bool DuringLoad;
         }
     }
 }
