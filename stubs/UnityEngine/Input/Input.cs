@@ -43,6 +43,14 @@ namespace UnityEngine
         }
 
         /// <summary>
+        /// Releases every key and mouse button at once.
+        /// </summary>
+        public static void ResetInputAxes()
+        {
+            Input.Keys.Clear();
+        }
+
+        /// <summary>
         /// Whether the key is held.
         /// </summary>
         public static bool GetKey(KeyCode key)
