@@ -7,6 +7,8 @@ namespace UnityEngine
     public class Renderer : Component
     {
         private Material sharedMaterialValue;
+
+        [System.NonSerialized]
         private bool ownsMaterial;
 
         /// <summary>

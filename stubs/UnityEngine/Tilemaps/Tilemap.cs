@@ -258,6 +258,7 @@ namespace UnityEngine.Tilemaps
             TileData data = NewTileData();
             cell.Tile.GetTileData(position, this.AsITilemap, ref data);
             cell.Data = data;
+            this.cells[position] = cell;
         }
 
         private void GrowBounds(Vector3Int position)
@@ -291,7 +292,7 @@ namespace UnityEngine.Tilemaps
             return new TileData { color = Color.white, transform = Matrix4x4.identity };
         }
 
-        private sealed class Cell
+        private struct Cell
         {
             public TileBase Tile;
             public TileData Data;
