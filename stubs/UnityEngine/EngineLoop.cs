@@ -98,7 +98,7 @@ namespace UnityEngine
 
         /// <summary>
         /// Starts clean: sends OnApplicationQuit, destroys every object (prefab assets too), unloads all scenes,
-        /// clears Invokes, coroutines, logged exceptions, Time (back to zero, scale 1) and PlayerPrefs' memory.
+        /// clears Invokes, coroutines, logged exceptions, Time (back to zero, scale 1), PlayerPrefs' memory and the input state.
         /// Scene builders and the persistent data path stay.
         /// </summary>
         public static void Reset()
@@ -134,6 +134,7 @@ namespace UnityEngine
             SceneManager.ResetScenes();
             Time.ResetTime();
             PlayerPrefs.ClearMemory();
+            Input.ResetInputAxes();
         }
 
         /// <summary>
