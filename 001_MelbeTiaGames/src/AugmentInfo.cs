@@ -1,4 +1,3 @@
-using HQFPSTools;
 using MelbeTiaGames.Tools.SaveGame;
 using UnityEngine;
 

@@ -1,6 +1,6 @@
 using PathCreation;
 using MelbeTiaGames.Tools;
-using States;
+using MelbeTiaGames.StateMachine;
 using UnityEngine;
 
 /// <summary>

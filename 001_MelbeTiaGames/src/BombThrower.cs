@@ -1,5 +1,5 @@
 using PathCreation;
-using States;
+using MelbeTiaGames.StateMachine;
 using UnityEngine;
 
 public partial class BombThrower : Fighter

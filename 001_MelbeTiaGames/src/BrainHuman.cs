@@ -2,7 +2,6 @@ using Com.LuisPedroFonseca.ProCamera2D;
 using MelbeTiaGames.Sparklite.UI;
 using MelbeTiaGames.StateMachine;
 using MelbeTiaGames.Tools;
-using Rewired.Utils;
 using System.Collections.Generic;
 using UnityEngine;
 

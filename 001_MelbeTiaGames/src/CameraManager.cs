@@ -4,7 +4,6 @@ using System.Linq;
 using UnityEngine;
 using Com.LuisPedroFonseca.ProCamera2D;
 using DG.Tweening;
-using MyBox;
 using UnityEngine.PostProcessing;
 using MelbeTiaGames.Tools;
 

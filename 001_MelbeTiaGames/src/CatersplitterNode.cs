@@ -1,4 +1,4 @@
-using States;
+using MelbeTiaGames.StateMachine;
 using PathCreation;
 using System;
 using System.Collections.Generic;

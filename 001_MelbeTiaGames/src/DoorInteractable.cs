@@ -1,13 +1,11 @@
 using UnityEngine;
 using UnityEngine.Serialization;
 using Prime31;
-using Prime31.StateKit;
 using MelbeTiaGames.StateMachine;
 using System.Collections.Generic;
 using DG.Tweening;
 using MelbeTiaGames.Tools;
 using System.Linq;
-using Framework.AspectOrientedProgramming;
 using MelbeTiaGames;
 
 /// <summary>

@@ -1,4 +1,3 @@
-using Rewired.Utils;
 using MelbeTiaGames.Sparklite.UI;
 using MelbeTiaGames.Tools;
 using System.Collections;

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using Prime31.UtilityKit;
-using HexGridGeneration;
 using MelbeTiaGames.Tools;
 
 /// <summary>

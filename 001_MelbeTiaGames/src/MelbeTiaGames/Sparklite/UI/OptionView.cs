@@ -2,8 +2,6 @@ namespace MelbeTiaGames.Sparklite.UI
 {
 	using DG.Tweening;
 	using DG.Tweening.Core;
-	using DG.Tweening.Plugins.Core.PathCore;
-	using DG.Tweening.Plugins.Options;
 	using MelbeTiaGames.Sparklite;
 	using MelbeTiaGames.Tools;
 	using UnityEngine;

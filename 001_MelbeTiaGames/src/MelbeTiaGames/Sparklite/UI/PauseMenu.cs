@@ -1,6 +1,5 @@
 using System;
 using DG.Tweening;
-using DG.Tweening.Plugins.Options;
 using MelbeTiaGames.Tools;
 using UnityEngine;
 using UnityEngine.EventSystems;
