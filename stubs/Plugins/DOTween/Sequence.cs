@@ -104,11 +104,7 @@ namespace DG.Tweening
             if (loop != this.currentLoop && this.loopType != LoopType.Yoyo)
             {
                 this.RenderEntries(this.duration);
-                foreach (Entry entry in this.entries)
-                {
-                    entry.Fired = false;
-                    entry.Tween?.ResetForLoop();
-                }
+                this.ResetEntries();
             }
 
             this.currentLoop = loop;
@@ -119,11 +115,7 @@ namespace DG.Tweening
         {
             base.ResetForLoop();
             this.currentLoop = 0;
-            foreach (Entry entry in this.entries)
-            {
-                entry.Fired = false;
-                entry.Tween?.ResetForLoop();
-            }
+            this.ResetEntries();
         }
 
         internal override void OnKilled()
@@ -131,6 +123,18 @@ namespace DG.Tweening
             foreach (Entry entry in this.entries)
             {
                 entry.Tween?.Kill();
+            }
+        }
+
+        /// <summary>
+        /// Rewinds the entries for a new loop, the last first so earlier tweens of a shared property win.
+        /// </summary>
+        private void ResetEntries()
+        {
+            for (int i = this.entries.Count - 1; i >= 0; i--)
+            {
+                this.entries[i].Fired = false;
+                this.entries[i].Tween?.ResetForLoop();
             }
         }
 

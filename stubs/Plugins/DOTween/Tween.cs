@@ -68,9 +68,10 @@ namespace DG.Tweening
         }
 
         /// <summary>
-        /// Sends the tween to its end, calling OnComplete (and killing it). No effect on infinite loops.
+        /// Sends the tween to its end, calling OnComplete (and killing it). No effect on infinite loops. A sequence's
+        /// callbacks on the way are always run, whatever <paramref name="withCallbacks"/> says.
         /// </summary>
-        public void Complete()
+        public void Complete(bool withCallbacks = false)
         {
             if (!this.active || this.loops < 0 || this.sequenceParent != null)
             {

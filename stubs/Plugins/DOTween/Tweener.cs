@@ -15,6 +15,15 @@ namespace DG.Tweening
             this.easeType = DOTween.defaultEaseType;
         }
 
+        internal override void ResetForLoop()
+        {
+            base.ResetForLoop();
+            if (this.started && this.active)
+            {
+                this.Apply(this.EasedFraction(0, 0f));
+            }
+        }
+
         internal override void Render(int loop, float loopPosition)
         {
             float fraction = this.EasedFraction(loop, loopPosition);
