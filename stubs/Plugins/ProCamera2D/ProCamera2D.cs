@@ -56,7 +56,7 @@ namespace Com.LuisPedroFonseca.ProCamera2D
         public Camera GameCamera => this.GetComponent<Camera>();
 
         /// <summary>
-        /// Width and height of the orthographic view in world units.
+        /// Width and height of the orthographic view in world units (the camera fills the screen).
         /// </summary>
         public Vector2 ScreenSizeInWorldCoordinates
         {
@@ -69,7 +69,7 @@ namespace Com.LuisPedroFonseca.ProCamera2D
                 }
 
                 float height = camera.orthographicSize * 2f;
-                return new Vector2(height * camera.aspect, height);
+                return new Vector2(height * Screen.width / Screen.height, height);
             }
         }
 
