@@ -1,5 +1,4 @@
 // Replaces DOTween's Tween (DG.Tweening): the timing, loops, callbacks and life cycle shared by tweeners and sequences.
-using System;
 using System.Collections;
 
 namespace DG.Tweening
