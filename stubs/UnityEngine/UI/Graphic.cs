@@ -15,6 +15,11 @@ namespace UnityEngine.UI
         public virtual Color color { get; set; } = Color.white;
 
         /// <summary>
+        /// Whether the element receives pointer raycasts.
+        /// </summary>
+        public bool raycastTarget { get; set; } = true;
+
+        /// <summary>
         /// The element's RectTransform, or null when its object has a plain Transform.
         /// </summary>
         public RectTransform rectTransform
