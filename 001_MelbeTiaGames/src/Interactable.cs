@@ -14,7 +14,7 @@ using MelbeTiaGames.Tools.Teleprompting;
 /// This class has an internal StateMachine controlling usage of the interactable.
 /// This class has a companion component: InteractableUser, which will have an Interactable as its CurrentUser.
 /// </summary>
-public abstract class Interactable : RBMonoBehaviour, IStateMachineUser
+public abstract class Interactable : RBMonoBehaviour, IStateMachineUser, IMessageReceiver
 {
     #region
     protected static class TimerIDs

@@ -5,7 +5,7 @@ using MelbeTiaGames.Tools;
 using UnityEngine;
 
 [SelectionBase, DisallowMultipleComponent, RequireComponent(typeof(Node))]
-public class WorldObject : RBMonoBehaviour, IStateMachineUser, INotificationSender
+public class WorldObject : RBMonoBehaviour, IStateMachineUser, INotificationSender, IMessageReceiver
 {
     /// <summary>
     /// Sentinel meaning no start offset was requested. InternalPlayAnimatorState compares against

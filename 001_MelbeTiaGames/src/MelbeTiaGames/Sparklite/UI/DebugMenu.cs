@@ -1,6 +1,6 @@
 namespace MelbeTiaGames.Sparklite.UI
 {
-    using NotNull = Sparklite.NotNullAttribute;
+    using NotNull = global::NotNullAttribute;
     using System;
     using System.Collections.Generic;
     using UnityEngine;
