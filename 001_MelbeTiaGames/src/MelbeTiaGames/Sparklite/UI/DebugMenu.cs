@@ -1,6 +1,5 @@
 namespace MelbeTiaGames.Sparklite.UI
 {
-    using NotNull = global::NotNullAttribute;
     using System;
     using System.Collections.Generic;
     using UnityEngine;
