@@ -1,5 +1,6 @@
 using PathCreation;
 using MelbeTiaGames.StateMachine;
+using MelbeTiaGames.Tools;
 using UnityEngine;
 
 public partial class BombThrower : Fighter

@@ -4,6 +4,7 @@ using DG.Tweening;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;
+using MelbeTiaGames.Tools;
 
 namespace MelbeTiaGames.Sparklite.UI
 {
