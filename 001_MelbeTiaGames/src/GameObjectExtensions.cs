@@ -80,7 +80,7 @@ public static class GameObjectExtensions
     /// Destroys the object, at once when the game is not playing (in the editor's edit mode).
     /// <paramref name="allowDestroyingAssets"/> only matters there.
     /// </summary>
-    public static void DestroyEditorSafe(this GameObject gameObject, bool allowDestroyingAssets)
+    public static void DestroyEditorSafe(this GameObject gameObject, bool allowDestroyingAssets = false)
     {
         if (Application.isPlaying)
         {

@@ -139,6 +139,22 @@ public struct TopDown2DVector : IEquatable<TopDown2DVector>
         return TopDown2DVector.FromGameSpace(Vector3.Lerp(a.gameSpace, b.gameSpace, t));
     }
 
+    /// <summary>
+    /// A Vector3 converts as a game-space vector (x, y, height).
+    /// </summary>
+    public static implicit operator TopDown2DVector(Vector3 gameSpaceVector)
+    {
+        return TopDown2DVector.FromGameSpace(gameSpaceVector);
+    }
+
+    /// <summary>
+    /// Converts to the position (or direction) on the ground plane.
+    /// </summary>
+    public static explicit operator Vector2(TopDown2DVector vector)
+    {
+        return vector.GameSpaceXY;
+    }
+
     public static TopDown2DVector operator +(TopDown2DVector a, TopDown2DVector b)
     {
         return TopDown2DVector.FromGameSpace(a.gameSpace + b.gameSpace);

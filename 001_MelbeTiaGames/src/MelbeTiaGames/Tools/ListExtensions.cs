@@ -80,6 +80,23 @@ namespace MelbeTiaGames.Tools
             }
         }
 
+        /// <summary>
+        /// Gets how many entries equal <paramref name="element"/>.
+        /// </summary>
+        public static int CountOf<T>(this List<T> list, T element)
+        {
+            int count = 0;
+            foreach (T item in list)
+            {
+                if (EqualityComparer<T>.Default.Equals(item, element))
+                {
+                    count++;
+                }
+            }
+
+            return count;
+        }
+
         public static T First<T>(this List<T> list)
         {
             return list[0];

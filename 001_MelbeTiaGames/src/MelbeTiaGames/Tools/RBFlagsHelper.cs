@@ -18,7 +18,7 @@ namespace MelbeTiaGames.Tools
             return (flags & flag) != 0;
         }
 
-        public static void Set<T>(ref T flags, T flag) where T : struct, Enum
+        public static void Set<T>(ref this T flags, T flag) where T : struct, Enum
         {
             flags = (T)Enum.ToObject(typeof(T), Convert.ToInt64(flags) | Convert.ToInt64(flag));
         }

@@ -33,6 +33,32 @@ namespace MelbeTiaGames.Tools
         }
 
         /// <summary>
+        /// Gets the transform and all its descendants, each parent before its children.
+        /// </summary>
+        public static List<Transform> GetAllChildrenDepthFirst(this Transform transform)
+        {
+            List<Transform> results = new List<Transform>();
+            transform.GetAllChildrenDepthFirstNoAlloc(results);
+            return results;
+        }
+
+        /// <summary>
+        /// Gets the direct child named <paramref name="childName"/>, making an empty one if there
+        /// is none.
+        /// </summary>
+        public static Transform FindOrCreateChild(this Transform transform, string childName)
+        {
+            Transform child = transform.Find(childName);
+            if (child == null)
+            {
+                child = new GameObject(childName).transform;
+                child.SetParent(transform, false);
+            }
+
+            return child;
+        }
+
+        /// <summary>
         /// Destroys every child at once.
         /// </summary>
         public static void DestroyChildrenImmediate(this Transform transform)
