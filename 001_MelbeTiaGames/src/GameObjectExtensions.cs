@@ -77,6 +77,15 @@ public static class GameObjectExtensions
     }
 
     /// <summary>
+    /// Gets the WorldObject that this object is part of: the nearest one on it or its parents,
+    /// or null.
+    /// </summary>
+    public static WorldObject GetRootWorldObject(this GameObject gameObject)
+    {
+        return gameObject.GetComponentInParent<WorldObject>();
+    }
+
+    /// <summary>
     /// Destroys the object, at once when the game is not playing (in the editor's edit mode).
     /// <paramref name="allowDestroyingAssets"/> only matters there.
     /// </summary>
