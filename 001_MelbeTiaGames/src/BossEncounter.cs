@@ -1,4 +1,3 @@
-using MelbeTiaGames.BasicStateMachine;
 using MelbeTiaGames.Sparklite;
 using MelbeTiaGames.Tools;
 using MelbeTiaGames.Tools.SaveGame;

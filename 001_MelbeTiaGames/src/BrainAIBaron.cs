@@ -1,4 +1,3 @@
-using EnumerableEnhancements;
 using MelbeTiaGames.StateMachine;
 using MelbeTiaGames.Tools;
 using UnityEngine;

@@ -1,4 +1,3 @@
-using GameplayEntities;
 using MelbeTiaGames.Tools;
 using UnityEngine;
 using UnityEngine.UI;

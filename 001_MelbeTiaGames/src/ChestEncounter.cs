@@ -1,4 +1,3 @@
-using MelbeTiaGames.BasicStateMachine;
 using MelbeTiaGames.Tools;
 using System.Collections.Generic;
 using UnityEngine;

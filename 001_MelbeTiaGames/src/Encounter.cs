@@ -1,10 +1,8 @@
 using System;
-using MelbeTiaGames.BasicStateMachine;
 using MelbeTiaGames.Sparklite;
 using MelbeTiaGames.Sparklite.UI;
 using MelbeTiaGames.StateMachine;
 using MelbeTiaGames.Tools;
-using MelbeTiaGames.Tools.Messaging;
 using UnityEngine;
 using StateMachine = MelbeTiaGames.StateMachine.StateMachine;
 using UnityEngine.Events;

@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.Events;
 using MelbeTiaGames.Tools;
 using MelbeTiaGames.StateMachine;
-using MelbeTiaGames.Tools.Teleprompting;
 
 /// <summary>
 /// Base Interactable that handles communication and behavior with InteractableUsers.

@@ -1,6 +1,5 @@
 using UnityEngine;
 using MelbeTiaGames.Tools;
-using MelbeTiaGames.Tools.Attributes;
 
 /// <summary>
 /// Renders the camera with a LightMap, blending the LightMap into the rendered scene.

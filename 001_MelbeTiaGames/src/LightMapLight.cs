@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using MelbeTiaGames.Tools;
-using MelbeTiaGames.Tools.Attributes;
 
 /// <summary>
 /// A light on the LightMap. This will render a Material that adds color to the LightMap render

@@ -1,5 +1,4 @@
 using MelbeTiaGames.Tools;
-using MelbeTiaGames.Tools.Attributes;
 using System;
 using System.Collections;
 using System.Collections.Generic;

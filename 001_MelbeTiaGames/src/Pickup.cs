@@ -1,5 +1,4 @@
 using MelbeTiaGames.Tools;
-using MelbeTiaGames.Tools.TopDown2D;
 using MelbeTiaGames.StateMachine;
 using UnityEngine;
 

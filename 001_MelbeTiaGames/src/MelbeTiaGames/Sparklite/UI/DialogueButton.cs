@@ -1,7 +1,6 @@
 namespace MelbeTiaGames.Sparklite.UI
 {
     using DG.Tweening;
-    using MelbeTiaGames.PatternMatcher;
     using MelbeTiaGames.Tools;
     using MelbeTiaGames.Tools.TextTyper;
     using Rewired;

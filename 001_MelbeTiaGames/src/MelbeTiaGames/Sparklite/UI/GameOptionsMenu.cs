@@ -2,7 +2,6 @@ namespace MelbeTiaGames.Sparklite.UI
 {
     using System;
     using DG.Tweening;
-    using PatternMatcher;
     using MelbeTiaGames.Tools;
     using Rewired;
     using UnityEngine;

@@ -4,7 +4,6 @@ namespace MelbeTiaGames.Sparklite.UI
     using System.Collections.Generic;
     using DG.Tweening;
     using MelbeTiaGames.Tools;
-    using MelbeTiaGames.Tools.SceneManagement;
     using UnityEngine;
     using UnityEngine.UI;
 
