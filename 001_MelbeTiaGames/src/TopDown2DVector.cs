@@ -175,11 +175,6 @@ public struct TopDown2DVector : IEquatable<TopDown2DVector>
         return TopDown2DVector.FromGameSpace(a.gameSpace * scale);
     }
 
-    public static TopDown2DVector operator *(float scale, TopDown2DVector a)
-    {
-        return TopDown2DVector.FromGameSpace(a.gameSpace * scale);
-    }
-
     public static TopDown2DVector operator /(TopDown2DVector a, float divisor)
     {
         return TopDown2DVector.FromGameSpace(a.gameSpace / divisor);

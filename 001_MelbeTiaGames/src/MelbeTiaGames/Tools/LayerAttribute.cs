@@ -3,7 +3,7 @@ namespace MelbeTiaGames.Tools
     using UnityEngine;
 
     /// <summary>
-    /// Edits an int field as the choice of one physics layer in the inspector. Inspector only.
+    /// Draws a layer field with the project's layer names in the inspector. Inspector only.
     /// </summary>
     public class LayerAttribute : PropertyAttribute
     {
