@@ -1,10 +1,8 @@
-using FX;
-using FX.Messages;
-using Health.Notify;
+using static FX.Messages;
+using static Health.Notify;
 using MelbeTiaGames.StateMachine;
 using MelbeTiaGames.Tools;
 using System.Collections.Generic;
-using TopDown2D;
 using UnityEngine;
 
 /// <summary>

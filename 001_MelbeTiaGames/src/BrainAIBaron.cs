@@ -3,6 +3,7 @@ using MelbeTiaGames.StateMachine;
 using MelbeTiaGames.Tools;
 using UnityEngine;
 using System.Collections.Generic;
+using AttackType = Fighter.AttackType;
 
 /// <summary>
 /// Baron boss AI. Stage 1 runs ranged plans. At half health stage 2 runs one melee plan, and once

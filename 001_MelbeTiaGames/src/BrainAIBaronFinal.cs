@@ -3,6 +3,7 @@ using MelbeTiaGames.StateMachine;
 using MelbeTiaGames.Tools;
 using UnityEngine;
 using System.Collections.Generic;
+using AttackType = Fighter.AttackType;
 
 /// <summary>
 /// BaronFinal AI. It uses the same staging as BrainAIBaron, but its ranged plans have no teleports

@@ -337,7 +337,7 @@ public class Character : WorldObject, IStateMachineUser
             private static void Handle(StateMachine.Instance instance, CommonMessages.InitializationCompleted msg)
             {
                 // Other handlers get InitializationCompleted before the move to Spawning.
-                StateMachine.HandleMessageWithStateNextHandler(instance, ref msg);
+                StateMachine.StateNextHandler(instance, ref msg);
                 ChangeState<Spawning>(instance);
             }
         }
@@ -429,7 +429,7 @@ public class Character : WorldObject, IStateMachineUser
 
                     // The timer message is passed on after the flag is set, so other timers still
                     // reach their handlers.
-                    StateMachine.HandleMessageWithStateNextHandler(instance, ref msg);
+                    StateMachine.StateNextHandler(instance, ref msg);
                 }
 
                 /// <summary>
@@ -444,7 +444,7 @@ public class Character : WorldObject, IStateMachineUser
                     }
                     else
                     {
-                        StateMachine.HandleMessageWithStateNextHandler(instance, ref msg);
+                        StateMachine.StateNextHandler(instance, ref msg);
                     }
                 }
             }

@@ -1,5 +1,3 @@
-using FX;
-using TopDown2D;
 using UnityEngine;
 
 /// <summary>
@@ -63,22 +61,22 @@ public class GooProjectile : Projectile
 
     #region Protected / Private methods
 
-    protected override FX.FX SpawnChainedFX(FX.FX chainedFX, Node spawnNode = null, FX.ChainedFX.AttachMode attachMode = ChainedFX.AttachMode.Detached, float faceHeading = -90)
+    protected override FX SpawnChainedFX(FX chainedFX, Node spawnNode = null, FX.ChainedFX.AttachMode attachMode = ChainedFX.AttachMode.Detached, float faceHeading = -90)
     {
-        FX.FX fxInstance = base.SpawnChainedFX(chainedFX, spawnNode, attachMode, faceHeading: -90);
+        FX fxInstance = base.SpawnChainedFX(chainedFX, spawnNode, attachMode, faceHeading: -90);
 
         // Scale size of FX
-        if (fxInstance.GetType() == typeof(FX.AOE))
+        if (fxInstance.GetType() == typeof(AOE))
         {
-            ((FX.AOE)fxInstance).Scale = this.Strength;
+            ((AOE)fxInstance).Scale = this.Strength;
         }
 
         return fxInstance;
     }
 
-    protected override TopDown2D.Decal SpawnChainedDecal(TopDown2D.Decal decal, TopDown2DVector spawnPosition)
+    protected override Decal SpawnChainedDecal(Decal decal, TopDown2DVector spawnPosition)
     {
-        TopDown2D.Decal decalInstance = base.SpawnChainedDecal(decal, spawnPosition);
+        Decal decalInstance = base.SpawnChainedDecal(decal, spawnPosition);
         // Multiplies the prefab's own scale, so strength 0.5 halves whatever size the decal
         // already had.
         decalInstance.transform.localScale *= this.Strength;

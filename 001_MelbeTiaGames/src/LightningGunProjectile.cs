@@ -1,4 +1,3 @@
-using FX;
 using UnityEngine;
 
 public class LightningGunProjectile : Projectile
@@ -29,7 +28,7 @@ public class LightningGunProjectile : Projectile
     [Header("Lightning Gun Projectile")]
     [SerializeField]
     [Tooltip("My tooltip")]
-    private FX.FX perfectHitFX;
+    private FX perfectHitFX;
 
     private float strength; // Also acts as a scale value
 

@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using FX.Messages;
 using MelbeTiaGames.StateMachine;
 using MelbeTiaGames.Tools;
 using UnityEngine;

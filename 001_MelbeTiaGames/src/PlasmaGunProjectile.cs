@@ -1,4 +1,3 @@
-using FX;
 using MelbeTiaGames.StateMachine;
 using UnityEngine;
 
@@ -97,10 +96,10 @@ public class PlasmaGunProjectile : Projectile
         this.ProjectileController2D.FlagForPassThrough = isHealthUser;
     }
 
-    protected override FX.FX SpawnChainedFX(FX.FX chainedFX, Node spawnNode = null, FX.ChainedFX.AttachMode attachMode = ChainedFX.AttachMode.Detached, float faceHeading = -90)
+    protected override FX SpawnChainedFX(FX chainedFX, Node spawnNode = null, FX.ChainedFX.AttachMode attachMode = ChainedFX.AttachMode.Detached, float faceHeading = -90)
     {
         // The faceHeading argument is ignored and -90 is always passed on.
-        FX.FX fxInstance = base.SpawnChainedFX(chainedFX, spawnNode, attachMode, faceHeading: -90);
+        FX fxInstance = base.SpawnChainedFX(chainedFX, spawnNode, attachMode, faceHeading: -90);
 
         return fxInstance;
     }

@@ -1,5 +1,4 @@
 using UnityEngine;
-using FX;
 using MelbeTiaGames.Tools;
 using MelbeTiaGames.Sparklite.WorldGen;
 

@@ -1,5 +1,5 @@
 using System;
-using FX.Messages;
+using static FX.Messages;
 using MelbeTiaGames.Sparklite.UI;
 using MelbeTiaGames.StateMachine;
 using MelbeTiaGames.Tools;

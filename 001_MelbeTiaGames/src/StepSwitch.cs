@@ -1,6 +1,5 @@
 using MelbeTiaGames.Tools;
 using UnityEngine;
-using FX;
 using System.Linq;
 using Prime31.UtilityKit;
 using UnityEngine.Events;

@@ -1,4 +1,3 @@
-using FX;
 using MelbeTiaGames.Tools;
 using UnityEngine;
 

@@ -188,7 +188,7 @@ public class WorldObject : RBMonoBehaviour, IStateMachineUser, INotificationSend
     }
 
     /// Sends the msg to the object's state machine
-    public virtual void SendMsg<T>(T msg) where T : struct
+    public virtual void SendMsg<T>(T msg = default) where T : struct
     {
         this.StateMachineInstance?.SendMsg(msg);
     }
