@@ -3353,7 +3353,7 @@ public partial class Hero : Fighter
 
         public bool CancelCurrentEmote { get; set; }
 
-        public void EnqueueCheerEmote(Reward itemToCheerAbout)
+        public void EnqueueCheerEmote(Reward itemToCheerAbout = null)
         {
             var emote = new Emote();
             emote.RewardToCheerAbout = itemToCheerAbout;

@@ -29,9 +29,9 @@ public class RocketLauncher : Fighter
     /// The spawn node and the launch direction both come from the same facing value, so a rocket
     /// always leaves on the side the launcher faces.
     /// </summary>
-    private Node RocketSpawnNode => this.CurrentFacingBlend == Fighter.BlendDirection.Right ? this.spawnNodeR : this.spawnNodeL;
+    private Node RocketSpawnNode => this.CurrentFacingBlend == BlendDirection.Right ? this.spawnNodeR : this.spawnNodeL;
 
-    private Vector2 RocketSpawnDirection => this.CurrentFacingBlend == Fighter.BlendDirection.Right ? Vector2.right : Vector2.left;
+    private Vector2 RocketSpawnDirection => this.CurrentFacingBlend == BlendDirection.Right ? Vector2.right : Vector2.left;
 
     /// <summary>
     /// Only an AI-driven launcher has a target. Otherwise the target is null and the rocket gets no

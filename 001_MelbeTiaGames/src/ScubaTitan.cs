@@ -347,7 +347,7 @@ public partial class ScubaTitan : Boss
 
         this.laserHelper.WarmUpAllLasers();
         // The pinch lasers aim at player 0's root, read when the attack starts.
-        this.laserHelper.MovePinchLasersIntoPosition(CurrentTarget.Root);
+        this.laserHelper.MovePinchLasersIntoPosition(CurrentTarget.Root, 0.75f);
         
         yield return new WaitForSeconds(0.75f);
 

@@ -280,7 +280,7 @@ public class WorldObject : RBMonoBehaviour, IStateMachineUser, INotificationSend
         }
     }
 
-    public void SetCollisionIgnoredAgainstWorldObject(WorldObject otherWorldObject, bool shouldIgnore, bool affectTriggers = false)
+    public void SetCollisionIgnoredAgainstWorldObject(WorldObject otherWorldObject, bool shouldIgnore = true, bool affectTriggers = false)
     {
         foreach (Collider2D collider in this.GetBodyColliders())
         {
