@@ -151,6 +151,13 @@ public class WorldObject : RBMonoBehaviour, IStateMachineUser, INotificationSend
         return spawnedObject.GetExpectedComponent<T>();
     }
 
+    /// Spawns a copy of the prefab, its type inferred from the prefab
+    static public T Spawn2D<T>(T sourceWorldObject, TopDown2DVector spawnPosition, float faceHeading = -90)
+        where T : WorldObject
+    {
+        return Spawn2D<T>((WorldObject)sourceWorldObject, spawnPosition, faceHeading);
+    }
+
     /// Snaps the world object to a specified topdown 2D position
     public void SnapTo2D(TopDown2DVector position)
     {
