@@ -24,7 +24,7 @@ public class AOE : FX, IDamageOwnerCarrier
 
     private float scale = 1f;
 
-    public DamageOwner DamageOwner { get; private set; } = DamageOwner.None;
+    public DamageOwner DamageOwner { get; set; } = DamageOwner.None;
 
     /// <summary>
     /// Gets or sets the scale of the area's radius and of the object itself. Set it right after

@@ -3,5 +3,5 @@
 /// </summary>
 public interface IDamageOwnerCarrier
 {
-    DamageOwner DamageOwner { get; }
+    DamageOwner DamageOwner { get; set; }
 }

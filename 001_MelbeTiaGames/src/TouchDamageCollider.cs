@@ -12,12 +12,28 @@ public class TouchDamageCollider : MonoBehaviour, IDamageOwnerCarrier
     [Tooltip("The damage dealt to what touches this collider.")]
     private DamageInfo damageInfo;
 
+    private DamageOwner damageOwner;
+
     /// <summary>
-    /// Gets the collider's master WorldObject as the owner of the damage.
+    /// Gets or sets the owner of the damage. Until one is set, it is the collider's master
+    /// WorldObject.
     /// </summary>
     public DamageOwner DamageOwner
     {
-        get { return new DamageOwner(this.GetComponent<Collider2D>().GetMasterWorldObject()); }
+        get
+        {
+            if (this.damageOwner == null)
+            {
+                this.damageOwner = new DamageOwner(this.GetComponent<Collider2D>().GetMasterWorldObject());
+            }
+
+            return this.damageOwner;
+        }
+
+        set
+        {
+            this.damageOwner = value;
+        }
     }
 
     private void OnCollisionStay2D(Collision2D collision)
