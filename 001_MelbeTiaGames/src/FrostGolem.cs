@@ -28,13 +28,13 @@ public partial class FrostGolem : Fighter
 			/// </summary>
 			private static void Enter(Instance instance)
 			{
-				FrostGolem golem = instance.User;
+				FrostGolem golem = (FrostGolem)instance.User;
 				golem.StartBobbingTween();
 			}
 
 			private static void Exit(Instance instance)
 			{
-				FrostGolem golem = instance.User;
+				FrostGolem golem = (FrostGolem)instance.User;
 				golem.StopBobbingTween();
 			}
 		}
@@ -47,13 +47,13 @@ public partial class FrostGolem : Fighter
 		{
 			private static void Enter(Instance instance)
 			{
-				FrostGolem golem = instance.User;
+				FrostGolem golem = (FrostGolem)instance.User;
 				golem.StartBobbingTween();
 			}
 
 			private static void Exit(Instance instance)
 			{
-				FrostGolem golem = instance.User;
+				FrostGolem golem = (FrostGolem)instance.User;
 				golem.StopBobbingTween();
 			}
 		}
@@ -66,7 +66,7 @@ public partial class FrostGolem : Fighter
 		{
 			private static void Enter(Instance instance)
 			{
-				FrostGolem frostGolem = instance.User;
+				FrostGolem frostGolem = (FrostGolem)instance.User;
 				// Reset on each attack so the first slam of this attack spawns the base ring.
 				frostGolem.numAttackRingsSpawned = 0;
 			}
@@ -77,7 +77,7 @@ public partial class FrostGolem : Fighter
 			/// </summary>
 			private static void Handle(Instance instance, Messages.LockTargetPosition msg)
 			{
-				FrostGolem frostGolem = instance.User;
+				FrostGolem frostGolem = (FrostGolem)instance.User;
 				BrainAIFighter brainAIFighter = (BrainAIFighter) frostGolem.Brain;
                 frostGolem.attackDestination = brainAIFighter.LastKnownTargetPosition;
                 
@@ -89,7 +89,7 @@ public partial class FrostGolem : Fighter
 
 			private static void Handle(Instance instance, Messages.HandleFistSlamImpact msg)
 			{
-				FrostGolem frostGolem = instance.User;
+				FrostGolem frostGolem = (FrostGolem)instance.User;
 
                 // Only the first slam of an attack spawns rings; every later slam in the same
                 // attack returns here.

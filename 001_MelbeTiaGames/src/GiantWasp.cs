@@ -27,7 +27,7 @@ public class GiantWasp : HoveringFighter
 				{
 					private static void Enter(Instance instance)
 					{
-						GiantWasp wasp = instance.User;
+						GiantWasp wasp = (GiantWasp)instance.User;
 						wasp.SetActiveHoverState(HoveringFighter.HoverStates.Attacking);
 
 						// Unpushable with maximum mass during the dash, so other bodies cannot
@@ -39,7 +39,7 @@ public class GiantWasp : HoveringFighter
 
 					private static void Exit(Instance instance)
 					{
-						GiantWasp wasp = instance.User;
+						GiantWasp wasp = (GiantWasp)instance.User;
 						wasp.BipedController.IsPushable = true;
 						wasp.BipedController.DesiredBase2d.Mass = wasp.massBeforeAttacking;
 					}
@@ -53,7 +53,7 @@ public class GiantWasp : HoveringFighter
 				{
 					private static void Enter(Instance instance)
 					{
-						GiantWasp wasp = instance.User;
+						GiantWasp wasp = (GiantWasp)instance.User;
 						// The lower acceleration of 15 applies only while recovering; Exit puts
 						// back the stored value.
 						wasp.moveAccelBeforeEndOfAttack = wasp.BipedController.ConfigBiped2d.MoveAcceleration;
@@ -63,13 +63,13 @@ public class GiantWasp : HoveringFighter
 
 					private static void Exit(Instance instance)
 					{
-						GiantWasp wasp = instance.User;
+						GiantWasp wasp = (GiantWasp)instance.User;
 						wasp.BipedController.ConfigBiped2d.MoveAcceleration = wasp.moveAccelBeforeEndOfAttack;
 					}
 
 					private static void Handle(Instance instance, CommonMessages.AnimationCompleted msg)
 					{
-						GiantWasp wasp = instance.User;
+						GiantWasp wasp = (GiantWasp)instance.User;
 						wasp.PlayAnim(Character.AnimID.Idle);
 					}
 
@@ -99,7 +99,7 @@ public class GiantWasp : HoveringFighter
 		{
 			private static void Enter(Instance instance)
 			{
-				GiantWasp wasp = instance.User;
+				GiantWasp wasp = (GiantWasp)instance.User;
 				// Each state keeps its own saved field, so a hit during Stop does not overwrite
 				// the value Stop puts back.
 				wasp.moveAccelBeforeHit = wasp.BipedController.ConfigBiped2d.MoveAcceleration;
@@ -108,7 +108,7 @@ public class GiantWasp : HoveringFighter
 
 			private static void Exit(Instance instance)
 			{
-				GiantWasp wasp = instance.User;
+				GiantWasp wasp = (GiantWasp)instance.User;
 				wasp.BipedController.ConfigBiped2d.MoveAcceleration = wasp.moveAccelBeforeHit;
 			}
 		}

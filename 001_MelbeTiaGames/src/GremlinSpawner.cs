@@ -20,7 +20,7 @@ public partial class GremlinSpawner : Fighter
 		{
 			private static void Enter(Instance instance)
 			{
-				GremlinSpawner spawner = instance.User;
+				GremlinSpawner spawner = (GremlinSpawner)instance.User;
 				if (spawner.HasAnim(AnimID.SpawnGremlin))
 				{
 					spawner.PlayAnim(AnimID.SpawnGremlin);
@@ -29,14 +29,14 @@ public partial class GremlinSpawner : Fighter
 
 			private static void Handle(Instance instance, CommonMessages.AnimationCompleted animCompleteMsg)
 			{
-				GremlinSpawner spawner = instance.User;
+				GremlinSpawner spawner = (GremlinSpawner)instance.User;
 				instance.ChangeState<Fighter.FighterStateMachine.Idle>();
 				instance.StateNextHandler(ref animCompleteMsg);
 			}
 
 			private static void Handle(Instance instance, Messages.SpawnGremlin msg)
 			{
-				GremlinSpawner spawner = instance.User;
+				GremlinSpawner spawner = (GremlinSpawner)instance.User;
 				spawner.SpawnGremlin();
 				instance.StateNextHandler(ref msg);
 			}
@@ -52,7 +52,7 @@ public partial class GremlinSpawner : Fighter
 		{
 			if (spawnMsg.TimerId == TimerIDs.SpawnDelayComplete)
 			{
-				GremlinSpawner spawner = instance.User;
+				GremlinSpawner spawner = (GremlinSpawner)instance.User;
 				spawner.Timers.StartTimer(TimerIDs.SpawnDelayComplete, spawner.spawnDelay);
 
 				if (!spawner.IsMaxedOut)
@@ -65,7 +65,7 @@ public partial class GremlinSpawner : Fighter
 
 		private static void Handle(Instance instance, Character.Notify.Dying msg)
 		{
-			GremlinSpawner spawner = instance.User;
+			GremlinSpawner spawner = (GremlinSpawner)instance.User;
 
 			spawner.HandleCharacterDied(msg.Character);
 			instance.StateNextHandler(ref msg);

@@ -19,7 +19,7 @@ public class Grunt : Fighter
 		{
 			private static void Enter(Instance instance)
 			{
-				Grunt grunt = instance.User;
+				Grunt grunt = (Grunt)instance.User;
 
 				// Plays once on entering Moving, on the root node.
 				Singleton<SoundManager>.Instance.PlaySoundOn(grunt.walkIdleVO, grunt, NodeID.Root);
