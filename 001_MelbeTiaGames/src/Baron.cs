@@ -858,7 +858,7 @@ public partial class Baron : Boss
     IEnumerator PerformInstaBolt(float warnDuration)
     {
         // WARN with object
-        WorldObject.Spawn2D<BaronInstaBoltWarning>(instaBoltWarningPrefab, CurrentTarget.Root.TopDownPosition, heading: -90f).TrackTarget(CurrentTarget, warnDuration);
+        WorldObject.Spawn2D<BaronInstaBoltWarning>(instaBoltWarningPrefab, CurrentTarget.Root.TopDownPosition, faceHeading: -90f).TrackTarget(CurrentTarget, warnDuration);
 
         // bolt is spawned by the warning object
 
