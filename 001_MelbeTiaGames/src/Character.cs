@@ -7,7 +7,7 @@ using UnityEngine;
 /// WorldObject that can be controlled by either the user or AI.
 /// </summary>
 [RequireComponent(typeof(TeamUser))]
-public class Character : WorldObject, IStateMachineUser
+public partial class Character : WorldObject, IStateMachineUser
 {
     public const float CharacterRadius = 8;
 
@@ -656,7 +656,7 @@ public class Character : WorldObject, IStateMachineUser
         }
     }
 
-    public static class Messages
+    public static partial class Messages
     {
         public struct Die
         {
@@ -664,7 +664,7 @@ public class Character : WorldObject, IStateMachineUser
         }
     }
 
-    public static class Notify
+    public static partial class Notify
     {
         public struct BrainCreated
         {

@@ -3,7 +3,6 @@ using MelbeTiaGames.StateMachine;
 using MelbeTiaGames.Tools;
 using UnityEngine;
 using StateMachineState = MelbeTiaGames.StateMachine.StateMachine.State;
-using StateMachineDef = MelbeTiaGames.StateMachine.StateMachine.StateDef;
 
 public partial class Elevator : WorldObject
 {

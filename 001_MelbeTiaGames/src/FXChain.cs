@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 // Chains allow a list of FX to represent a link that can be extended or shortened upon request
-public class FXChain : WorldObject
+public partial class FXChain : WorldObject
 {
     public event Action<FX> OnNodeAdded;
 

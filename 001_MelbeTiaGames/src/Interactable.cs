@@ -14,7 +14,7 @@ using MelbeTiaGames.Tools.Teleprompting;
 /// This class has an internal StateMachine controlling usage of the interactable.
 /// This class has a companion component: InteractableUser, which will have an Interactable as its CurrentUser.
 /// </summary>
-public abstract class Interactable : RBMonoBehaviour, IStateMachineUser
+public abstract partial class Interactable : RBMonoBehaviour, IStateMachineUser
 {
     #region
     protected static class TimerIDs
@@ -831,7 +831,7 @@ public abstract class Interactable : RBMonoBehaviour, IStateMachineUser
             }
         }
     }
-    public static class Messages
+    public static partial class Messages
     {
         public struct StartUsing
         {

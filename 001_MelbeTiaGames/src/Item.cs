@@ -901,7 +901,7 @@ public abstract partial class Item : WorldObject
         }
     }
 
-    public static class Notify
+    public static partial class Notify
     {
         /// <summary>
         /// ExecutionComplete called when the Item's execution is complete but does not directly correspond to the User's or Item's

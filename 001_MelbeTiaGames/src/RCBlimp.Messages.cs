@@ -1,0 +1,12 @@
+public partial class RCBlimp
+{
+	public static partial class Messages
+	{
+		/// <summary>
+		/// Makes the blimp boost.
+		/// </summary>
+		public struct PerformNitro
+		{
+		}
+	}
+}
