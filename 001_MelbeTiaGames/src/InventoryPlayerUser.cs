@@ -1,4 +1,3 @@
-using Inventory.Notify;
 using MelbeTiaGames.StateMachine;
 using MelbeTiaGames.Tools;
 using UnityEngine;
