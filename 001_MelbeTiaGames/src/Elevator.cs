@@ -2,7 +2,6 @@ using System;
 using MelbeTiaGames.StateMachine;
 using MelbeTiaGames.Tools;
 using UnityEngine;
-using StateMachineState = MelbeTiaGames.StateMachine.StateMachine.State;
 
 public partial class Elevator : WorldObject
 {
