@@ -13,7 +13,7 @@ using MelbeTiaGames.StateMachine;
 /// This class has an internal StateMachine controlling usage of the interactable.
 /// This class has a companion component: InteractableUser, which will have an Interactable as its CurrentUser.
 /// </summary>
-public abstract class Interactable : RBMonoBehaviour, IStateMachineUser, IMessageReceiver
+public abstract partial class Interactable : RBMonoBehaviour, IStateMachineUser, IMessageReceiver
 {
     #region
     protected static class TimerIDs
@@ -830,7 +830,7 @@ public abstract class Interactable : RBMonoBehaviour, IStateMachineUser, IMessag
             }
         }
     }
-    public static class Messages
+    public static partial class Messages
     {
         public struct StartUsing
         {
