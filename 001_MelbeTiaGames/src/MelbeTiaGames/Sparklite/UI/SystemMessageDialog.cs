@@ -504,7 +504,7 @@ namespace MelbeTiaGames.Sparklite.UI
             // The cursor settles 2 units below the selected button and overshoots slightly with
             // OutBack.
             this.cursorAnchor
-                .DOMoveY(button.transform.position.y - 2.0f, UIDialog.TransitionTime)
+                .DOMoveY(button.transform.position.y - 2.0f, this.TransitionTime)
                 .SetUpdate(true)
                 .SetEase(Ease.OutBack);
         }
