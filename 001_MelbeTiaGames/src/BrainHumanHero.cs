@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Rewired;
+using Action = RewiredConsts.Action;
 using UnityEngine;
 
 /// <summary>

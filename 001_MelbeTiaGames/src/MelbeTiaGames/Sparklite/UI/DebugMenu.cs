@@ -143,11 +143,11 @@ namespace MelbeTiaGames.Sparklite.UI
 
             // The toggle labels are rewritten every frame, so they follow the SparkliteDebug flags
             // even when a flag changes outside this menu.
-            this.heroMenuResources.Buttons.ToggleInvincibility.GetComponentInChildren<Text>(true).text = Sparklite.SparkliteDebug.IsInvulnerable ? "Turn Invulnerability OFF" : "Turn Invulnerability ON";
-            this.heroMenuResources.Buttons.ToggleInfiniteEnergy.GetComponentInChildren<Text>(true).text = Sparklite.SparkliteDebug.HasInfiniteEnergy ? "Turn Infinite Energy OFF" : "Turn Infinite Energy ON";
-            this.heroMenuResources.Buttons.ToggleEasyKill.GetComponentInChildren<Text>(true).text = Sparklite.SparkliteDebug.IsEasyKillEnabled ? "Turn Easy Kill OFF" : "Turn Easy Kill ON";
-            this.heroMenuResources.Buttons.ToggleFastSpeed.GetComponentInChildren<Text>(true).text = Sparklite.SparkliteDebug.IsFastSpeedEnabled ? "Turn Fast Speed OFF" : "Turn Fast Speed ON";
-            this.miscMenuResources.Buttons.ToggleWorldMapVisibility.GetComponentInChildren<Text>(true).text = Sparklite.SparkliteDebug.IsWorldMapVisible ? "Turn WorldMap Visibility OFF" : "Turn WorldMap Visibility ON";
+            this.heroMenuResources.Buttons.ToggleInvincibility.GetComponentInChildren<Text>(true).text = SparkliteDebug.IsInvulnerable ? "Turn Invulnerability OFF" : "Turn Invulnerability ON";
+            this.heroMenuResources.Buttons.ToggleInfiniteEnergy.GetComponentInChildren<Text>(true).text = SparkliteDebug.HasInfiniteEnergy ? "Turn Infinite Energy OFF" : "Turn Infinite Energy ON";
+            this.heroMenuResources.Buttons.ToggleEasyKill.GetComponentInChildren<Text>(true).text = SparkliteDebug.IsEasyKillEnabled ? "Turn Easy Kill OFF" : "Turn Easy Kill ON";
+            this.heroMenuResources.Buttons.ToggleFastSpeed.GetComponentInChildren<Text>(true).text = SparkliteDebug.IsFastSpeedEnabled ? "Turn Fast Speed OFF" : "Turn Fast Speed ON";
+            this.miscMenuResources.Buttons.ToggleWorldMapVisibility.GetComponentInChildren<Text>(true).text = SparkliteDebug.IsWorldMapVisible ? "Turn WorldMap Visibility OFF" : "Turn WorldMap Visibility ON";
         }
 
         /// <summary>

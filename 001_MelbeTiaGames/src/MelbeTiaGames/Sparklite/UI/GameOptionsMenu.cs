@@ -4,7 +4,6 @@ namespace MelbeTiaGames.Sparklite.UI
     using DG.Tweening;
     using PatternMatcher;
     using MelbeTiaGames.Tools;
-    using Rewired;
     using UnityEngine;
     using UnityEngine.EventSystems;
     using UnityEngine.UI;

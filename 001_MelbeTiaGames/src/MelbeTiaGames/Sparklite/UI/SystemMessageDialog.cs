@@ -2,7 +2,6 @@ namespace MelbeTiaGames.Sparklite.UI
 {
     using DG.Tweening;
     using MelbeTiaGames.Tools;
-    using Rewired;
     using Rewired.Integration.UnityUI;
     using System;
     using System.Collections.Generic;
@@ -320,7 +319,7 @@ namespace MelbeTiaGames.Sparklite.UI
         {
             // Falls back to the primary player, then to Rewired's system player, when no
             // controlling player is set.
-            Rewired.Player inputPlayer = this.ControllingPlayer?.Input ?? MelbeTiaGames.Sparklite.UI.Player.Primary?.Input ?? ReInput.players.SystemPlayer;
+            Rewired.Player inputPlayer = this.ControllingPlayer?.Input ?? Player.Primary?.Input ?? Rewired.ReInput.players.SystemPlayer;
 
             // Disables every map and then re-enables only UI menu maps, so gameplay input is
             // blocked while the prompt is up.
@@ -352,7 +351,7 @@ namespace MelbeTiaGames.Sparklite.UI
 
         private void DisableModalBehavior()
         {
-            Rewired.Player inputPlayer = this.ControllingPlayer?.Input ?? MelbeTiaGames.Sparklite.UI.Player.Primary?.Input ?? ReInput.players.SystemPlayer;
+            Rewired.Player inputPlayer = this.ControllingPlayer?.Input ?? Player.Primary?.Input ?? Rewired.ReInput.players.SystemPlayer;
             // Re-enables all maps and then turns the UI menu category off, rather than restoring
             // the state from before Show.
             inputPlayer.controllers.maps.SetAllMapsEnabled(true);
