@@ -1,6 +1,5 @@
 namespace MelbeTiaGames.Sparklite.UI
 {
-    using NotNull = Sparklite.NotNullAttribute;
     using System;
     using System.Collections.Generic;
     using UnityEngine;
