@@ -1,7 +1,6 @@
 using MelbeTiaGames.Tools;
 using UnityEngine;
 using UnityEngine.Events;
-using MelbeTiaGames.World;
 
 /// <summary>
 /// Short scene for a caged NPC: the hero faces the cage, the NPC starts talking and the cage opens

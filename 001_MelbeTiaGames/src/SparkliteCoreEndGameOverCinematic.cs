@@ -2,7 +2,6 @@ using Com.LuisPedroFonseca.ProCamera2D;
 using DG.Tweening;
 using MelbeTiaGames.Sparklite;
 using MelbeTiaGames.Sparklite.RoomEditor;
-using MelbeTiaGames.Sparklite.RoomEditor.ConveyedModel;
 using MelbeTiaGames.Sparklite.UI;
 using MelbeTiaGames.Tools;
 using System;

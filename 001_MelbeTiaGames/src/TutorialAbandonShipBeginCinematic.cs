@@ -1,6 +1,5 @@
 using MelbeTiaGames.Sparklite;
 
-using MelbeTiaGames.Sparklite.RoomEditor.ConveyedModel;
 using MelbeTiaGames.Tools;
 using System.Collections;
 using UnityEngine;

@@ -1,6 +1,5 @@
 namespace MelbeTiaGames.Sparklite.RoomEditor
 {
-	using MelbeTiaGames.Sparklite.RoomGen;
 	using MelbeTiaGames.Tools;
 	using System;
 	using System.Collections.Generic;
@@ -515,7 +514,7 @@ namespace MelbeTiaGames.Sparklite.RoomEditor
 
 			foreach (RoomWalls wall in System.Enum.GetValues(typeof(RoomWalls)))
 			{
-				if (wall == RoomWalls.None)
+				if (wall == RoomWalls.None || wall == RoomWalls.NotInGrid)
 				{
 					continue;
 				}
@@ -552,7 +551,7 @@ namespace MelbeTiaGames.Sparklite.RoomEditor
 		{
 			foreach (RoomWalls wall in System.Enum.GetValues(typeof(RoomWalls)))
 			{
-				if (wall == RoomWalls.None)
+				if (wall == RoomWalls.None || wall == RoomWalls.NotInGrid)
 				{
 					continue;
 				}

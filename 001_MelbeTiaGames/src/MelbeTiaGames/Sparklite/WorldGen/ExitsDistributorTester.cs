@@ -1,5 +1,4 @@
 using BitStrap;
-using MelbeTiaGames.Sparklite.Worldmap;
 using MelbeTiaGames.Tools;
 using UnityEngine;
 

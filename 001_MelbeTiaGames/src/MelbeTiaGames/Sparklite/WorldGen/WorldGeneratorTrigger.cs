@@ -1,7 +1,6 @@
 namespace MelbeTiaGames.Sparklite.WorldGen
 {
     using System;
-    using MelbeTiaGames.Sparklite.Data;
     using MelbeTiaGames.Tools;
     using UnityEngine;
     using Random = UnityEngine.Random;
