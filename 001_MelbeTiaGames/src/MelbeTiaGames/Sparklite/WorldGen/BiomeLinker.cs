@@ -57,9 +57,9 @@ namespace MelbeTiaGames.Sparklite.WorldGen
 
             // Each link is a priority list. Only one entry is given per zone here, but extra
             // entries would be tried in order as fallbacks.
-            biomeTransitionLinks.Add(new List<RoomGridBlueprintSearcher.BiomeConnection> { new RoomGridBlueprintSearcher.BiomeConnection(BiomeID.Foothills, BiomeID.Forest, RoomWalls.East) });
+            biomeTransitionLinks.Add(new List<RoomGridBlueprintSearcher.BiomeConnection> { new RoomGridBlueprintSearcher.BiomeConnection(BiomeID.Foothills, BiomeID.Forest, RoomWalls.West) });
             biomeTransitionLinks.Add(new List<RoomGridBlueprintSearcher.BiomeConnection> { new RoomGridBlueprintSearcher.BiomeConnection(BiomeID.Foothills, BiomeID.Swamp, RoomWalls.South) });
-            biomeTransitionLinks.Add(new List<RoomGridBlueprintSearcher.BiomeConnection> { new RoomGridBlueprintSearcher.BiomeConnection(BiomeID.Foothills, BiomeID.Desert, RoomWalls.West) });
+            biomeTransitionLinks.Add(new List<RoomGridBlueprintSearcher.BiomeConnection> { new RoomGridBlueprintSearcher.BiomeConnection(BiomeID.Foothills, BiomeID.Desert, RoomWalls.East) });
 
             // Order matters: east is picked before south and west, so it chooses from the most
             // candidates left.
