@@ -1,5 +1,4 @@
 using MelbeTiaGames.Tools;
-using MelbeTiaGames.Tools.TextTables;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Tilemaps;

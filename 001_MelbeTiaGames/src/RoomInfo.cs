@@ -187,6 +187,14 @@ public class RoomInfo : MelbeTiaGames.Tools.SOTables.ScriptableObjectTableRow
     }
 
     /// <summary>
+    /// Room infos export no table columns.
+    /// </summary>
+    public override string[] GetHeaders()
+    {
+        return new string[0];
+    }
+
+    /// <summary>
     /// True when every side of <see cref="Openings"/> accepts the given exits.
     /// </summary>
     public bool DoesRoomFitWalls(RoomWalls desiredOpenings)

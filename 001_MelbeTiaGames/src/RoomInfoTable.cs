@@ -1,5 +1,4 @@
 using MelbeTiaGames.Tools.SOTables;
-using MelbeTiaGames.Tools.TextTables;
 using UnityEngine;
 
 ///

@@ -3,7 +3,6 @@ namespace MelbeTiaGames.Sparklite.UI
 	using System.Collections.Generic;
 	using System.Linq;
 	using MelbeTiaGames.Tools;
-	using TownShop;
 	using UnityEngine;
 	using UnityEngine.Events;
 	using UnityEngine.EventSystems;
