@@ -9,11 +9,18 @@ namespace MelbeTiaGames.Sparklite.UI
     /// <summary>
     /// A top-level interface spawned from a prefab with <see cref="ShowOnCamera"/> or
     /// <see cref="ShowAsOverlay"/>. The copy is shown at once; hiding it closes it: when the hide
-    /// fade ends, listeners get <see cref="Notify.Closed"/> and the copy is destroyed.
+    /// fade ends, listeners get <see cref="Notify.Closed"/> and the copy is destroyed. A dialog set
+    /// to pause the game requests a pause while it is shown.
     /// </summary>
     public class UIDialog : UIWidget, INotificationSender
     {
+        [SerializeField]
+        [Tooltip("Pauses the game from the first Show until the dialog closes.")]
+        private bool pausesGame;
+
         private Camera cameraToShowOn;
+
+        private bool isPauseRequested;
 
         private NotificationListeners notificationListeners;
 
@@ -67,13 +74,19 @@ namespace MelbeTiaGames.Sparklite.UI
         }
 
         /// <summary>
-        /// Shows the dialog and selects its first selectable
+        /// Shows the dialog, pausing the game if it is set to, and selects its first selectable
         /// unless something in it is selected already.
         /// </summary>
         /// <returns>The playing fade sequence.</returns>
         public override Sequence Show()
         {
             Sequence sequence = base.Show();
+            if (this.pausesGame && !this.isPauseRequested && TimeManager.Instance != null)
+            {
+                TimeManager.Instance.RequestPause();
+                this.isPauseRequested = true;
+            }
+
             this.SelectFirstSelectable();
             return sequence;
         }
@@ -105,6 +118,16 @@ namespace MelbeTiaGames.Sparklite.UI
         /// </summary>
         protected void RequestUnpauseForDialog()
         {
+            if (!this.isPauseRequested)
+            {
+                return;
+            }
+
+            this.isPauseRequested = false;
+            if (TimeManager.Instance != null)
+            {
+                TimeManager.Instance.RequestUnpause();
+            }
         }
 
         protected override void OnDestroy()

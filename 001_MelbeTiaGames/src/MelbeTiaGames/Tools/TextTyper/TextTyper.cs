@@ -2,6 +2,7 @@ namespace MelbeTiaGames.Tools.TextTyper
 {
     using System;
     using System.Collections.Generic;
+    using System.Linq;
     using System.Text;
     using TMPro;
     using UnityEngine;
@@ -143,8 +144,8 @@ namespace MelbeTiaGames.Tools.TextTyper
         }
 
         /// <summary>
-        /// Adds the tags up to the next character and that character, or completes the print when
-        /// no character is left.
+        /// Adds the tags up to the next character and that character; the print completes with
+        /// the last character.
         /// </summary>
         private void PrintNextCharacter()
         {
@@ -165,6 +166,11 @@ namespace MelbeTiaGames.Tools.TextTyper
                     this.TextComponent.text = this.printedText.ToString();
                     this.timeUntilNextCharacter += this.currentDelay;
                     this.characterPrinted.Invoke(piece.Text);
+                    if (this.IsTyping && !this.pieces.Skip(this.nextPiece).Any(p => !p.IsTag))
+                    {
+                        this.Skip();
+                    }
+
                     return;
                 }
             }
