@@ -851,7 +851,7 @@ namespace MelbeTiaGames.Sparklite.UI
             // fetched after the reset for the same reason.
             SaveGameManager.Instance.ResetCurrentGame();
             SaveGameData current = SaveGameManager.Instance.GetCurrentSaveGame();
-            Sparklite.ApplicationManager.Instance.CurrentSaveGameData.SetBossDefeatedForBiome(BiomeID.Foothills);
+            ApplicationManager.Instance.CurrentSaveGameData.SetBossDefeatedForBiome(BiomeID.Foothills);
             SaveGameManager.Instance.GetCurrentSaveGame().HasUnlockedCompanion = true;
             // Max health is set to 12 in the save data, not on the live Health component.
             current.SavedHealthPoints.Max = 12;
