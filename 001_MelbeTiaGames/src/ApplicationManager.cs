@@ -358,8 +358,7 @@ public class ApplicationManager : Singleton<ApplicationManager>
             return -1;
         }
 
-        var biomeGrid = world.GetRoomGridForBiome(biome);
-        RoomDoorBindings doorBindings = biomeGrid.GetBlueprintByLocalCoordinate(biomeGrid.GetCellForCategoryInBiome(biome, category)).DoorBindings;
+        RoomDoorBindings doorBindings = world.GetRoomBlueprintAtCell(world.GetCellForCategoryInBiome(biome, category)).DoorBindings;
         return doorBindings != null && doorBindings.HasMappingForRelativeKey(RoomDoorBindings.RelativeKey.InteriorDoor)
             ? doorBindings.InteriorDoor.PortalID
             : -1;
