@@ -1,4 +1,3 @@
-using MelbeTiaGames.Tools;
 using UnityEngine;
 
 /// <summary>
