@@ -114,7 +114,8 @@ namespace MelbeTiaGames.Sparklite.UI
 
         /// <summary>
         /// Releases the pause this dialog requested, if any, at once (for a dialog about to leave
-        /// the scene some other way than closing).
+        /// the scene some other way than closing), and records that a pausing dialog closed this
+        /// frame so the press that closed it does not also act in the game.
         /// </summary>
         protected void RequestUnpauseForDialog()
         {
@@ -127,6 +128,11 @@ namespace MelbeTiaGames.Sparklite.UI
             if (TimeManager.Instance != null)
             {
                 TimeManager.Instance.RequestUnpause();
+            }
+
+            if (ApplicationManager.Instance != null)
+            {
+                ApplicationManager.Instance.SetPausingDialogClosedTime();
             }
         }
 
