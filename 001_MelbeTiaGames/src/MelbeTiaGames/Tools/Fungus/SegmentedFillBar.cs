@@ -1,4 +1,4 @@
-namespace MelbeTiaGames.Sparklite.UI
+namespace MelbeTiaGames.Tools.Fungus
 {
     using UnityEngine;
     using UnityEngine.UI;
