@@ -3,7 +3,6 @@ namespace MelbeTiaGames.Sparklite.UI
     using System;
     using DG.Tweening;
     using MelbeTiaGames.Tools;
-    using Rewired;
     using UnityEngine;
     using UnityEngine.EventSystems;
     using UnityEngine.UI;
