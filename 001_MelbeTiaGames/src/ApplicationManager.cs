@@ -87,12 +87,10 @@ public class ApplicationManager : Singleton<ApplicationManager>
     private int previouslyUsedPortalID = -1;
 
     /// <summary>
-    /// Whether this build is the demo; off: this is the full game.
+    /// Whether the game runs as the demo (demo-only objects shown, demo exits leave the game);
+    /// off by default: the full game.
     /// </summary>
-    public static bool IsInDemoMode
-    {
-        get { return false; }
-    }
+    public static bool IsInDemoMode { get; set; }
 
     /// <summary>
     /// The save being played. An empty current slot gets a new game.
