@@ -6,7 +6,6 @@ using MelbeTiaGames.StateMachine;
 using MelbeTiaGames.Sparklite.UI;
 using MelbeTiaGames.Tools;
 using MelbeTiaGames.Tools.SaveGame;
-using MelbeTiaGames.Tools.TextTyping;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
