@@ -65,6 +65,9 @@ public class TitleScreenDialog : UIDialog
         this.pressButtonPrompt.SetActive(true);
     }
 
+    /// <summary>
+    /// Notifications the title screen sends to its listeners.
+    /// </summary>
     public static class Notify
     {
         /// <summary>
@@ -72,6 +75,9 @@ public class TitleScreenDialog : UIDialog
         /// </summary>
         public struct NewGamePressed
         {
+            /// <summary>
+            /// The picked slot.
+            /// </summary>
             public int SelectedIndex
             {
                 get;
