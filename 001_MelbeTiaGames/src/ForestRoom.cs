@@ -40,7 +40,7 @@ public class ForestRoom : Room
 
         // With a top-left anchor the room spans downward from its origin, so y offsets start at
         // Size.y.
-        if (Anchor == AnchorPoint.TopLeft)
+        if (Anchor == RoomAnchor.TopLeft)
         {
             gvyo = Size.y;
         }
