@@ -2,6 +2,7 @@ using System;
 using MelbeTiaGames.StateMachine;
 using MelbeTiaGames.Tools;
 using UnityEngine;
+using StateMachineState = MelbeTiaGames.StateMachine.StateMachine.State;
 
 public partial class Elevator : WorldObject
 {

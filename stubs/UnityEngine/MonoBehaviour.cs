@@ -17,6 +17,12 @@ namespace UnityEngine
         /// <summary>True between OnEnable and OnDisable.</summary>
         internal bool IsEnabledSent { get; set; }
 
+        /// <summary>Logs <paramref name="message"/> to the console.</summary>
+        public static void print(object message)
+        {
+            Debug.Log(message);
+        }
+
         /// <summary>Calls the method <paramref name="methodName"/> in <paramref name="time"/> seconds (scaled).</summary>
         public void Invoke(string methodName, float time)
         {
