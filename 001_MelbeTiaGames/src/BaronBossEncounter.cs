@@ -178,6 +178,6 @@ public class BaronBossEncounter : BossEncounter
         // Boundaries are rebuilt from every room in the zone so the camera can cover both of the
         // joined rooms before it is placed in the current one.
         CameraManager.Instance.RefreshRoomBoundaries(levelManager.Zone.AllRooms);
-        CameraManager.Instance.SetCameraToRoom(levelManager.CurrentRoom);
+        CameraManager.Instance.SetCameraToRoom(levelManager.CurrentRoom, false);
     }
 }

@@ -28,7 +28,7 @@ public class BaronBossPlatformSealCinematic : CinematicManager {
   protected override void SetupCinematicTimeline() {
 
     Boss boss = this.BaronFinalBossEncounter.Boss;
-    SetActor(boss.gameObject);
+    SetActor(boss.gameObject, 0);
     SetDuration(13f);
     AddCinematicEvent(0f, WalkHeroToSealEvent);
     AddCinematicEvent(0f, MoveCameraToCore);
@@ -124,7 +124,7 @@ public class BaronBossPlatformSealCinematic : CinematicManager {
   }
 
   private void StartVaultFade() {
-    CameraManager.Instance.PerformGenericWhiteBloomFlash(3f, 0.25f, 1f);
+    CameraManager.Instance.PerformGenericWhiteBloomFlash(3f, 0.25f, 1f, null);
   }
 
   private void SwitchToNewPlatform() {

@@ -101,7 +101,7 @@ public class BossFinishCinematicBaronFinal : BossCinematic
         VaultSeal[] vaultSeals = currentRoom.GetComponentsInChildren<VaultSeal>();
         foreach (VaultSeal seal in vaultSeals)
         {
-            seal.KillLaser(animate: false);
+            seal.KillLaser(destroyImmediately: true);
         }
     }
 
@@ -130,7 +130,7 @@ public class BossFinishCinematicBaronFinal : BossCinematic
                 -90f);
 
             // Attach to the seal - we want the laser to move with the seal if the camera moves
-            laser.AttachTo(object2d.Root, constantOffset: false, inheritRelativeOrientation: false);
+            laser.AttachTo(object2d.Root, keepCurrentPosition: false, keepCurrentFaceHeading: false);
 
             // Activated only after it has been attached, so the first frame it renders is already
             // at the seal.

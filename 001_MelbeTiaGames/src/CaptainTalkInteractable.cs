@@ -28,8 +28,8 @@ public class CaptainTalkInteractable : TalkInteractable
     protected override void OnEnterUseInteractable()
     {
         var saveData = Singleton<ApplicationManager>.Instance.CurrentSaveGameData;
-        // Only the NotMet state gets the intro; any other state hears the ship return line.
-        if (saveData.GenericProgression.CaptainProgression == SaveGameData.NPCProgression.Captain.NotMet)
+        // Only the Introduction state gets the intro; any other state hears the ship return line.
+        if (saveData.GenericProgression.CaptainProgression == SaveGameData.NPCProgression.Captain.Introduction)
         {
             this.RootDialogueNode = this.introNode;
         }

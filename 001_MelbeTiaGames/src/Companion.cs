@@ -941,7 +941,7 @@ public class Companion : HoveringFighter
 	
 	public void Talk( DialogueNode dialogueNode, float duration, UnityEngine.Events.UnityAction<DialogueNode, DialogueNode> callbackOnClose = null )
 	{
-		talker.Speak( dialogueNode, callbackOnClose: callbackOnClose, durationOverride: duration);
+		talker.Speak( dialogueNode, callbackOnClose: callbackOnClose, autoAdvanceTime: duration);
 	}
 
 	/// <summary>

@@ -168,7 +168,7 @@ public partial class DoorInteractable : Interactable
     public override bool IsUsable()
     {
         // Doors are not usable if they're not connected
-        if (this.Portal.Connectedness == Portal.PortalConnectedness.NotConnected)
+        if (this.Portal.Connectedness == Portal.ConnectionDirection.None)
         {
             return false;
         }
@@ -660,7 +660,7 @@ public partial class DoorInteractable : Interactable
                     // node.
                     companionPosition.GameHeight = hero.Companion.DesiredHeight;
 
-                    hero.Companion.SnapToPosition(companionPosition);
+                    hero.Companion.SnapToPosition(companionPosition, false);
                 }
 
                 // The door is snapped to a known state, then told to open, so the opening

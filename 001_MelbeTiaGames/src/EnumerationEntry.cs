@@ -8,7 +8,7 @@ public struct EnumerationEntry
     /// Converts the EnumerationEntry to its associated enum instance.
     /// </summary>
     /// <param name="enumerationEntry">Enumeration entry.</param>
-    public static explicit operator Enum(EnumerationEntry enumerationEntry)
+    public static implicit operator Enum(EnumerationEntry enumerationEntry)
     {
         // The '+' separates the type name from the entry name. The last one is used because nested
         // type names also contain '+'.
@@ -38,7 +38,7 @@ public struct EnumerationEntry
     /// Converts the given enum to its EnumerationEntry struct
     /// </summary>
     /// <param name="systemEnum">System enum.</param>
-    public static explicit operator EnumerationEntry(Enum systemEnum)
+    public static implicit operator EnumerationEntry(Enum systemEnum)
     {
         // Uses FullName without the assembly, so the reverse cast's Type.GetType resolves only
         // types visible from the calling assembly or mscorlib.

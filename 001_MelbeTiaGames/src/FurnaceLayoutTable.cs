@@ -92,11 +92,11 @@ public class FurnaceLayoutTable
         {
             // Difficulties a biome doesn't use get -1 and don't advance their counter.
             MineLevelManager.FurnaceRoomSequence layout = new MineLevelManager.FurnaceRoomSequence(
-                veryEasyRoom: FurnaceLayoutTable.NextVeryEasyIndex,
-                easyRoom: FurnaceLayoutTable.NextEasyIndex,
-                mediumRoom: FurnaceLayoutTable.NextMediumIndex,
-                hardRoom: -1,
-                veryHardRoom: -1);
+                veryEasyIndex: FurnaceLayoutTable.NextVeryEasyIndex,
+                easyIndex: FurnaceLayoutTable.NextEasyIndex,
+                mediumIndex: FurnaceLayoutTable.NextMediumIndex,
+                hardIndex: -1,
+                veryHardIndex: -1);
             
             FurnaceLayout fl = new FurnaceLayout()
             {
@@ -111,11 +111,11 @@ public class FurnaceLayoutTable
         for (int i = 0; i < numLayoutsPerBiome; ++i)
         {
             MineLevelManager.FurnaceRoomSequence layout = new MineLevelManager.FurnaceRoomSequence(
-                veryEasyRoom: -1,
-                easyRoom: FurnaceLayoutTable.NextEasyIndex,
-                mediumRoom: FurnaceLayoutTable.NextMediumIndex,
-                hardRoom: FurnaceLayoutTable.NextHardIndex,
-                veryHardRoom: -1);
+                veryEasyIndex: -1,
+                easyIndex: FurnaceLayoutTable.NextEasyIndex,
+                mediumIndex: FurnaceLayoutTable.NextMediumIndex,
+                hardIndex: FurnaceLayoutTable.NextHardIndex,
+                veryHardIndex: -1);
 
             FurnaceLayout fl = new FurnaceLayout()
             {
@@ -130,11 +130,11 @@ public class FurnaceLayoutTable
         for (int i = 0; i < numLayoutsPerBiome; ++i)
         {
             MineLevelManager.FurnaceRoomSequence layout = new MineLevelManager.FurnaceRoomSequence(
-                veryEasyRoom: -1,
-                easyRoom: FurnaceLayoutTable.NextEasyIndex,
-                mediumRoom: FurnaceLayoutTable.NextMediumIndex,
-                hardRoom: FurnaceLayoutTable.NextHardIndex,
-                veryHardRoom: -1);
+                veryEasyIndex: -1,
+                easyIndex: FurnaceLayoutTable.NextEasyIndex,
+                mediumIndex: FurnaceLayoutTable.NextMediumIndex,
+                hardIndex: FurnaceLayoutTable.NextHardIndex,
+                veryHardIndex: -1);
 
             FurnaceLayout fl = new FurnaceLayout()
             {
@@ -149,11 +149,11 @@ public class FurnaceLayoutTable
         for (int i = 0; i < numLayoutsPerBiome; ++i)
         {
             MineLevelManager.FurnaceRoomSequence layout = new MineLevelManager.FurnaceRoomSequence(
-                veryEasyRoom: -1,
-                easyRoom: -1,
-                mediumRoom: FurnaceLayoutTable.NextMediumIndex,
-                hardRoom: FurnaceLayoutTable.NextHardIndex,
-                veryHardRoom: FurnaceLayoutTable.NextVeryHardIndex);
+                veryEasyIndex: -1,
+                easyIndex: -1,
+                mediumIndex: FurnaceLayoutTable.NextMediumIndex,
+                hardIndex: FurnaceLayoutTable.NextHardIndex,
+                veryHardIndex: FurnaceLayoutTable.NextVeryHardIndex);
 
             FurnaceLayout fl = new FurnaceLayout()
             {
@@ -168,11 +168,11 @@ public class FurnaceLayoutTable
         for (int i = 0; i < numLayoutsPerBiome; ++i)
         {
             MineLevelManager.FurnaceRoomSequence layout = new MineLevelManager.FurnaceRoomSequence(
-                veryEasyRoom: FurnaceLayoutTable.NextVeryEasyIndex,
-                easyRoom: FurnaceLayoutTable.NextEasyIndex,
-                mediumRoom: FurnaceLayoutTable.NextMediumIndex,
-                hardRoom: FurnaceLayoutTable.NextHardIndex,
-                veryHardRoom: FurnaceLayoutTable.NextVeryHardIndex);
+                veryEasyIndex: FurnaceLayoutTable.NextVeryEasyIndex,
+                easyIndex: FurnaceLayoutTable.NextEasyIndex,
+                mediumIndex: FurnaceLayoutTable.NextMediumIndex,
+                hardIndex: FurnaceLayoutTable.NextHardIndex,
+                veryHardIndex: FurnaceLayoutTable.NextVeryHardIndex);
 
             FurnaceLayout fl = new FurnaceLayout()
             {

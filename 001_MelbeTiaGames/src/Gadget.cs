@@ -52,7 +52,7 @@ public abstract class Gadget : Item
         if (this.doodadPrefab != null)
         {
             // The cast requires the spawned FX to be a Doodad.
-            return (Doodad)this.SpawnFX(this.doodadPrefab, this.Owner.transform);
+            return (Doodad)this.SpawnFX(this.doodadPrefab, this.Owner.transform, false);
         }
 
         return null;

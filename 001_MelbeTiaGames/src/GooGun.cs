@@ -76,7 +76,7 @@ public class GooGun : Gun
                         if (gun.fullChargeFXPrefab != null)
                         {
                             var stageFXNode = gun.Root.FindNodeByID(useConfig.WarmUpStageConfig.ItemConfig.StageFXNode);
-                            gun.SpawnFX(gun.fullChargeFXPrefab, stageFXNode.transform, shouldParent: true);
+                            gun.SpawnFX(gun.fullChargeFXPrefab, stageFXNode.transform, attachToParent: true);
                         }
                     }
                     else

@@ -53,7 +53,7 @@ public class GooProjectile : Projectile
             // Flash before AOE to give better visible feedback
             HitFlash hitFlash = GetComponentInChildren<HitFlash>();
             // Assumes a HitFlash on a child object; without one this throws.
-            hitFlash.Flash(flashLength: 0.06f);
+            hitFlash.Flash(duration: 0.06f);
 
             ProjectileFX.GroundBounce = null;
         }

@@ -177,7 +177,7 @@ public partial class LightningGun : Gun
                 var useConfig = gun.CurrentUseConfig;
                 var stageConfig = useConfig.ExecuteStageConfig;
                 // The stage config is a copy, so it has to be assigned back to take effect.
-                stageConfig.UserConfig.UserAnim = gun.IsCurrentShotPerfect() ? Hero.LightningGunUserAnimID.LightningGunStrongShoot : Hero.LightningGunUserAnimID.LightningGunShoot;
+                stageConfig.UserConfig.UserAnim = gun.IsCurrentShotPerfect() ? Hero.LightningGunUserAnimID.LtgShootStrong : Hero.LightningGunUserAnimID.LtgShoot;
                 useConfig.ExecuteStageConfig = stageConfig;
                 StateMachine.StateNextHandler(instance, ref msg);
             }
@@ -238,7 +238,7 @@ public partial class LightningGun : Gun
                         if (gun.minimumChargeUpFXPrefab != null)
                         {
                             Node stageFXNode = gun.Root.FindNodeByID(useConfig.WarmUpStageConfig.ItemConfig.StageFXNode);
-                            gun.minimumChargeUpFX = gun.SpawnFX(gun.minimumChargeUpFXPrefab, stageFXNode.transform, shouldParent: true);
+                            gun.minimumChargeUpFX = gun.SpawnFX(gun.minimumChargeUpFXPrefab, stageFXNode.transform, attachToParent: true);
                         }
                     }
                     else if (msg.TimerId == TimerIDs.PerfectShotWindowStarted)
@@ -250,7 +250,7 @@ public partial class LightningGun : Gun
                         if (gun.perfectShotChargeFXPrefab != null)
                         {
                             Node stageFXNode = gun.Root.FindNodeByID(useConfig.WarmUpStageConfig.ItemConfig.StageFXNode);
-                            gun.perfectShotWindowFX = gun.SpawnFX(gun.perfectShotChargeFXPrefab, stageFXNode.transform, shouldParent: true);
+                            gun.perfectShotWindowFX = gun.SpawnFX(gun.perfectShotChargeFXPrefab, stageFXNode.transform, attachToParent: true);
                         }
 
                         // Kick-off the timer for the perfect shot window to close.

@@ -9,7 +9,7 @@ public class LoadingIcon : RBMonoBehaviour
 
 	[Tooltip("The anim enum in the AnimTemplate to play.")]
 	[SerializeField]
-	EnumerationEntry animToPlay = null;
+	EnumerationEntry animToPlay = default;
 
 	[Tooltip("")]
 	[SerializeField]

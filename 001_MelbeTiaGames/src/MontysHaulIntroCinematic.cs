@@ -53,7 +53,7 @@ public class MontysHaulIntroCinematic : CinematicManager
 	{
         // The end callback closes the cinematic, so the length follows Monty's dialogue, not the
         // timeline.
-        this.monty.Speak(this.montyShoutNode, this.HandleNodeAdvanced, this.HandleShoutCompleted, durationOverride: -1);
+        this.monty.Speak(this.montyShoutNode, this.HandleNodeAdvanced, this.HandleShoutCompleted, autoAdvanceTime: -1);
 	}
 
     private void HandleNodeAdvanced(DialogueNode nodeClosed, DialogueNode nodeSpoken, DialogueNode nextNode)

@@ -75,7 +75,7 @@ public class OptoIntroCinematic : CinematicManager
 
 	private void SpeakFinalLine()
 	{
-		this.opto.Speak(this.optoFinalNode, null, this.HandleFinalNodeCompleted, durationOverride: -1);
+		this.opto.Speak(this.optoFinalNode, null, this.HandleFinalNodeCompleted, autoAdvanceTime: -1);
 	}
 
 	private void HandleFinalNodeCompleted(DialogueNode nodeSpoken, DialogueNode nextNode)

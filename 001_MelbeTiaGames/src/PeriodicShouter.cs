@@ -93,6 +93,6 @@ public sealed class PeriodicShouter : RBMonoBehaviour
 
 		// Get the next dialogue to speak by cycling through the list
 		this.lastSpokenIndex = (this.lastSpokenIndex + 1) % this.dialogueNodes.Length;
-		this.Talker.Speak(this.dialogueNodes[this.lastSpokenIndex], timeToAutoAdvance: timeToAutoAdvance);
+		this.Talker.Speak(this.dialogueNodes[this.lastSpokenIndex], autoAdvanceTime: timeToAutoAdvance);
 	}
 }

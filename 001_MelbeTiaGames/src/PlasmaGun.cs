@@ -186,5 +186,7 @@ public partial class PlasmaGun : Gun
         PlasmaChargeHighLoop,
         PlasmaLevelUp,
         PlasmaShoot,
+        PlasmaHoldLoopCharged,
+        PlasmaMoveLoopCharged,
     }
 }

@@ -49,7 +49,7 @@ public class PointOfInterestSpawner : RBMonoBehaviour
 			{
 				// If no node is assigned, a Node on this object is used.
 				Node node = condition.Node != null ? condition.Node : this.gameObject.GetComponent<Node>();
-				WorldObject instance = WorldObject.Spawn2D(condition.Prefab, node.TopDownPosition, _rotation: -90.0f);
+				WorldObject instance = WorldObject.Spawn2D(condition.Prefab, node.TopDownPosition, faceHeading: -90.0f);
 				instance.transform.SetParent(parent);
 			}
 		}

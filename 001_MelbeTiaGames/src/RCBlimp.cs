@@ -55,7 +55,7 @@ public partial class RCBlimp : Mine
 		Node rootNode = this.Root.FindNodeByID(NodeID.Attach0);
 		// The balloon spawns at the Attach0 node facing -90 and is attached to that node so it
 		// follows the blimp.
-		Spawn2D(this.balloonPrefab, rootNode.TopDownPosition, -90).AttachTo(rootNode, calculateTopDownOffset: false);
+		Spawn2D(this.balloonPrefab, rootNode.TopDownPosition, -90).AttachTo(rootNode, keepCurrentPosition: false);
 
 		this.AddCameraTarget();
 	}

@@ -753,7 +753,7 @@ public class Room : RBMonoBehaviour, IMessageReceiver, INotificationSender
 
         if (isCameraTarget && this.cameraTargetOverride != null)
         {
-            CameraManager.Instance.AddFollowTarget(this.cameraTargetOverride);
+            CameraManager.Instance.AddFollowTarget(this.cameraTargetOverride, 0f);
         }
 
         CameraManager.Instance.Lightness = this.lightness;
@@ -833,7 +833,7 @@ public class Room : RBMonoBehaviour, IMessageReceiver, INotificationSender
 
         if (isCameraTarget && this.cameraTargetOverride != null)
         {
-            CameraManager.Instance.RemoveFollowTarget(this.cameraTargetOverride);
+            CameraManager.Instance.RemoveFollowTarget(this.cameraTargetOverride, 0f);
         }
 
         CameraManager.Instance.Lightness = 1.0f;
@@ -1536,7 +1536,7 @@ public class Room : RBMonoBehaviour, IMessageReceiver, INotificationSender
         // skipped only when no level or current room exists.
         if (level != null && level.CurrentRoom != null)
         {
-            data.SetChestOpenedForRoom(this, chest.RoomRelativeChestSaveGameKey);
+            data.SetChestOpenedForRoom(this, chest.RoomRelativeChestSaveGameKey, true);
         }
     }
 

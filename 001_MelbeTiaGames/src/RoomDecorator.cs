@@ -299,7 +299,7 @@ public class RoomDecorator : RBMonoBehaviour
         Vector3 cellWorldPos = this.GetTileWorldPositionWorkaround(tilemap, cellPos);
         // The fractional part within the cell, scaled by cell size; for example 0.75 with 16-unit
         // cells is 12 units.
-        Vector3 posToCell = Vector3.Scale(tilemapPosition - cellPos, tilemap.cellSize);
+        Vector3 posToCell = Vector3.Scale((Vector3)tilemapPosition - cellPos, tilemap.cellSize);
         return cellWorldPos + posToCell;
     }
 

@@ -443,7 +443,7 @@ public class ScorpioTitan : Boss
 		Projectile spawnedProjectile = Projectile.Spawn(this.homingProjectilePrefab, rocketSpawnNode.TopDownPosition, rocketInfo);
 		// Left and right rockets differ only in spawn node and start direction, and both home on
 		// the same target.
-		spawnedProjectile.SetHomingTarget(this.CurrentTarget, angleAtHoming: 90.0f, quickTurnErrorMargin: 8.0f, delayBeforeHoming: RocketHomingDelay, blendTime: RocketHomingBlendTime);
+		spawnedProjectile.SetHomingTarget(this.CurrentTarget, turningDegreesPerSec: 90.0f, heightChangePerSec: 8.0f, homingDelay: RocketHomingDelay, steerBlendTime: RocketHomingBlendTime);
 	}
 
 	private void SpawnRightRocket()
@@ -460,7 +460,7 @@ public class ScorpioTitan : Boss
 		rocketInfo.MoveDirection = rocketInfo.ControllerConfig.MoveDirection;
 
 		Projectile spawnedProjectile = Projectile.Spawn(this.homingProjectilePrefab, rocketSpawnNode.TopDownPosition, rocketInfo);
-		spawnedProjectile.SetHomingTarget(this.CurrentTarget, angleAtHoming: 90.0f, quickTurnErrorMargin: 8.0f, delayBeforeHoming: RocketHomingDelay, blendTime: RocketHomingBlendTime);
+		spawnedProjectile.SetHomingTarget(this.CurrentTarget, turningDegreesPerSec: 90.0f, heightChangePerSec: 8.0f, homingDelay: RocketHomingDelay, steerBlendTime: RocketHomingBlendTime);
 	}
 
 	private TopDown2DVector GetTailSlamDestination()

@@ -298,7 +298,7 @@ public class ShellGameEncounter : Encounter
 
     private void Shout(SpeechDialogueNode dialogue, float timeout = 5.0f)
     {
-        this.gameHost.Speak(dialogue, timeout: timeout);
+        this.gameHost.Speak(dialogue, autoAdvanceTime: timeout);
     }
 
     private void Shout(SpeechDialogueNode[] dialogues, float timeout = 5.0f)

@@ -224,11 +224,11 @@ public class SparkliteCoreEndCinematic : CinematicManager
             Singleton<ApplicationManager>.Instance.CurrentSaveGameData.SavedHealthPoints.Max;
         if (this.goToBaronFightOnComplete)
         {
-            SceneLoader.LoadScene("DigsiteBaron", onSceneFinishedCallback: null, transition: false);
+            SceneLoader.LoadScene("DigsiteBaron", requiredScenes: null, skipFadeOut: true);
         }
         else
         {
-            SceneLoader.LoadScene("Town", onSceneFinishedCallback: null, transition: false);
+            SceneLoader.LoadScene("Town", requiredScenes: null, skipFadeOut: true);
         }
     }
 }

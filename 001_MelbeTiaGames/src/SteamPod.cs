@@ -69,7 +69,7 @@ public partial class SteamPod : HoveringFighter
             var me = (SteamPod)instance.User;
 
             var groundPosition = me.Root.GetGroundPointBelowNode();
-            Instantiate(me.hackWaterTilePrefab.gameObject, groundPosition.WorldSpaceVector, Quaternion.identity);
+            GameObject.Instantiate(me.hackWaterTilePrefab.gameObject, groundPosition.WorldSpaceVector, Quaternion.identity);
         }
 
         protected class Spawning : CharacterStateMachine.Spawning

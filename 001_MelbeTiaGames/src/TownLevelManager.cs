@@ -234,7 +234,7 @@ public class TownLevelManager : GameLevelManager
 
         ApplicationManager.Instance.CurrentSaveGameData.TownUpgradeLevels[townUpgradeID] = townUpgrade.UpgradeLevel;
 
-        if (townUpgradeID == TownUpgrade.ID.BackpackUpgrade)
+        if (townUpgradeID == TownUpgrade.ID.MedicalBay)
         {
             // Modify the patch board for this first Town upgrade
             bool hasIncreasedBackpackSize = townUpgrade.UpgradeLevel >= 3;
@@ -629,15 +629,15 @@ public class TownLevelManager : GameLevelManager
             {
                 SaveGameData saveGameData = ApplicationManager.Instance.CurrentSaveGameData;
                 // Buying moves this slot forward one tier. For example, with 3 patches in a slot,
-                // buying tier 2 makes next = 3 > max 2, which gives OnDisplayButStopped. A lower
-                // tier gives SoldOut until the next visit restocks it.
+                // buying tier 2 makes next = 3 > max 2, which gives SoldOut. A lower
+                // tier gives TemporarilyOutOfStock until the next visit restocks it.
                 int nextPatchTierInSlot = saveGameData.GetNextPatchToPutInShop(indexInSlot) + 1;
                 saveGameData.SetNextPatchToPutInShopIndex(indexInSlot, nextPatchTierInSlot);
 
                 int numPatchesInSlot = this.medBayConfiguration.MedBayLootTable.GetShopItemsInSlot(indexInSlot).Length;
                 int maxPatchIndex = numPatchesInSlot - 1;
                 bool hasReachedEndOfPatchesInSlot = nextPatchTierInSlot > maxPatchIndex;
-                var newStatus = hasReachedEndOfPatchesInSlot ? ShopItemInteractable.StockStatus.OnDisplayButStopped : ShopItemInteractable.StockStatus.SoldOut;
+                var newStatus = hasReachedEndOfPatchesInSlot ? ShopItemInteractable.StockStatus.SoldOut : ShopItemInteractable.StockStatus.TemporarilyOutOfStock;
                 itemInteractable.SetSoldOut(newStatus);
             }
         }
@@ -670,7 +670,7 @@ public class TownLevelManager : GameLevelManager
                 int numPatchesInSlot = shopItemsInSlot.Length;
                 int maxPatchIndex = numPatchesInSlot - 1;
                 bool hasReachedEndOfPatchesInSlot = nextPatchTierInSlot > maxPatchIndex;
-                ShopItemInteractable.StockStatus soldOutReason = hasReachedEndOfPatchesInSlot ? ShopItemInteractable.StockStatus.OnDisplayButStopped : ShopItemInteractable.StockStatus.SoldOut;
+                ShopItemInteractable.StockStatus soldOutReason = hasReachedEndOfPatchesInSlot ? ShopItemInteractable.StockStatus.SoldOut : ShopItemInteractable.StockStatus.TemporarilyOutOfStock;
                 itemInteractable.SetSoldOut(soldOutReason);
                 continue;
             }

@@ -396,7 +396,7 @@ namespace MelbeTiaGames.Sparklite.UI
                 if (reward is InventionData)
                 {
                     var invention = this.playerInventory.GetInventionProgress((InventionData)reward);
-                    if (invention == Invention.Progress.None)
+                    if (invention == Invention.Progress.Schematic)
                     {
                         rewardName += " (Schematic)";
                     }
