@@ -171,6 +171,7 @@ namespace UnityEngine
                 return newTransform;
             }
 
+            ObjectCloner.FillSerializedDefaults(component);
             this.AttachComponent(component);
             if (component is MonoBehaviour behaviour && this.activeInHierarchy)
             {

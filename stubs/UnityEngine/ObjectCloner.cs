@@ -84,6 +84,70 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>
+        /// Gives a new script object (component or asset) the values the engine's serializer gives its serialized
+        /// fields: strings, arrays, lists and [Serializable] class instances are never null.
+        /// </summary>
+        internal static void FillSerializedDefaults(object target)
+        {
+            if (!ObjectCloner.IsEngineSide(target.GetType()))
+            {
+                ObjectCloner.FillFields(target, new HashSet<Type>());
+            }
+        }
+
+        private static void FillFields(object target, HashSet<Type> open)
+        {
+            foreach (FieldInfo field in ObjectCloner.FieldsToCopy(target.GetType()))
+            {
+                Type type = field.FieldType;
+                object value = field.GetValue(target);
+                if (value == null)
+                {
+                    value = ObjectCloner.SerializedDefault(type, open);
+                }
+                else if (type.IsValueType && !ObjectCloner.IsPlain(type) && !ObjectCloner.IsEngineSide(type) && open.Add(type))
+                {
+                    ObjectCloner.FillFields(value, open);
+                    open.Remove(type);
+                }
+                else
+                {
+                    continue;
+                }
+
+                field.SetValue(target, value);
+            }
+        }
+
+        private static object SerializedDefault(Type type, HashSet<Type> open)
+        {
+            if (type == typeof(string))
+            {
+                return string.Empty;
+            }
+
+            if (type.IsArray)
+            {
+                return Array.CreateInstance(type.GetElementType(), 0);
+            }
+
+            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+            {
+                return Activator.CreateInstance(type);
+            }
+
+            if (typeof(Object).IsAssignableFrom(type) || type.IsAbstract || !ObjectCloner.IsMarkedSerializable(type) || !open.Add(type))
+            {
+                return null;
+            }
+
+            object instance = ObjectCloner.NewInstance(type);
+            ObjectCloner.FillFields(instance, open);
+            open.Remove(type);
+            return instance;
+        }
+
         private static GameObject CloneHierarchy(GameObject source, Transform parent, Dictionary<object, object> map)
         {
             GameObject clone = new GameObject(source.name, source.transform.GetType(), false);

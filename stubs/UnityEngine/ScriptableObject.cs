@@ -11,7 +11,9 @@ namespace UnityEngine
         /// <summary>Creates an instance of the asset type T.</summary>
         public static T CreateInstance<T>() where T : ScriptableObject
         {
-            return (T)Activator.CreateInstance(typeof(T), true);
+            T asset = (T)Activator.CreateInstance(typeof(T), true);
+            ObjectCloner.FillSerializedDefaults(asset);
+            return asset;
         }
     }
 }
