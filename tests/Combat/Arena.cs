@@ -3,9 +3,16 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using MelbeTiaGames.StateMachine;
-using MelbeTiaGames.Tools;
+using Com.LuisPedroFonseca.ProCamera2D;
 using MelbeTiaGames.Host;
+using MelbeTiaGames.Sparklite.WorldGen;
+using MelbeTiaGames.Tools;
+using MelbeTiaGames.Tools.SaveGame;
 using UnityEngine;
+using UnityEngine.Audio;
+using UnityEngine.PostProcessing;
+using UnityEngine.SceneManagement;
+using Xunit;
 
 namespace MelbeTiaGames.Tests.Combat
 {
@@ -30,7 +37,7 @@ namespace MelbeTiaGames.Tests.Combat
             new GameObject("TimeManager").AddComponent<TimeManager>();
             GameObject sound = new GameObject("SoundManager");
             new GameObject("AudioListener", typeof(AudioListener)).transform.SetParent(sound.transform);
-            sound.AddComponent<SoundManager>();
+            sound.AddComponent<SoundManager>().Set("audioMixer", new AudioMixer());
         }
 
         /// <summary>
@@ -156,6 +163,93 @@ namespace MelbeTiaGames.Tests.Combat
         }
     
         /// <summary>
+        /// The arena: a game level whose zone holds one room (480 x 270 at the origin) and whose spawn point is
+        /// its centre, built as its scene file would hold it; the "Singletons" scene joins it. Frames run until the
+        /// level is running: the hero (and the companion when given) spawned for the primary player.
+        /// </summary>
+        public static GameLevelManager Level(Hero hero, Companion companion = null, Action<Room> furnish = null)
+        {
+            for (int i = 0; i < 2; i++)
+            {
+                Player.FromIndex(i)?.Destroy();
+            }
+
+            LevelManager.IsSingletonSceneLoaded = false;
+            SceneManager.RegisterSceneBuilder("Singletons", Arena.BuildSingletons);
+            GameLevelManager manager = null;
+            SceneManager.RegisterSceneBuilder(
+                "Arena",
+                () =>
+                {
+                    GameObject levelObject = new GameObject("LevelManager");
+                    Zone zone = levelObject.AddComponent<Zone>();
+                    Room room = new GameObject("Room").AddComponent<Room>();
+                    zone.SetUpInEditor(new[] { room }, new List<CompiledHeightMarkupMap> { new CompiledHeightMarkupMap(Room.StandardSize) }, WeatherID.None, null);
+                    furnish?.Invoke(room);
+                    GameObject spawn = new GameObject("Spawn", typeof(Node));
+                    spawn.transform.position = new Vector3(240f, 135f, 0f);
+                    manager = levelObject.AddComponent<EnemyArenaLevelManager>()
+                        .Set("heroPrefab", hero)
+                        .Set("companionPrefab", companion)
+                        .Set("alwaysSpawnCompanion", companion != null)
+                        .Set("zone", zone)
+                        .Set("spawnPoint", spawn.GetComponent<Node>());
+                });
+            SceneManager.LoadScene("Arena");
+            for (int frame = 0; frame < 60 && (manager == null || !manager.HasStartedRunning); frame++)
+            {
+                EngineLoop.RunFrame();
+            }
+
+            Assert.Empty(EngineLoop.Exceptions);
+            Assert.True(manager.HasStartedRunning);
+            return manager;
+        }
+
+        /// <summary>
+        /// The hero prefab, driven by BrainHumanHero: 10 health, 10 energy, an inventory, no art.
+        /// </summary>
+        public static Hero Hero(Action<Hero> setUp = null)
+        {
+            BrainHumanHero brain = Arena.Brain<BrainHumanHero>("HeroBrain");
+            return Arena.Prefab<Hero>("Hero", Team.Player, hero =>
+            {
+                GameObject go = hero.gameObject;
+                go.AddComponent<EnergyUser>().Set("energy", new Energy(10));
+                go.AddComponent<InventoryUser>();
+                go.AddComponent<InteractableUser>();
+                LightMapLight light = EngineLoop.CreatePrefab("Light", go => go.AddComponent<SpriteRenderer>()).AddComponent<LightMapLight>();
+                hero.Set("healthConfig", Arena.Health(10, "Hero"))
+                    .Set("humanBrain", brain)
+                    .Set("lightPrefabDefault", light)
+                    .Set("lightPrefabSparkLight", light)
+                    .Set("peaShooterReticleFX", go.AddComponent<Reticle>())
+                    .Set("plasmaGunReticleFX", go.AddComponent<Reticle>())
+                    .Set("lightningGunReticleFX", go.AddComponent<Reticle>());
+                setUp?.Invoke(hero);
+            });
+        }
+
+        private static void BuildSingletons()
+        {
+            Arena.Singletons();
+            GameObject camera = new GameObject("Camera", typeof(Camera), typeof(ProCamera2D), typeof(ProCamera2DTransitionsFX), typeof(ProCamera2DRooms), typeof(ProCamera2DPixelPerfect));
+            camera.tag = "MainCamera";
+            camera.AddComponent<PostProcessingBehaviour>().profile = ScriptableObject.CreateInstance<PostProcessingProfile>();
+            GameObject managers = new GameObject("Managers");
+            SaveGameData save = Arena.Asset<SaveGameData>("InitialSaveGame").Set("equippedItems", new SaveableGUID[2])
+                .Set("savedHealthPoints", new ClampedValue(10, 10)).Set("savedEnergyPoints", new ClampedValue(10, 10));
+            save.Get<EnumKeyedListInt>("townUpgradeLevels")[TownUpgrade.ID.BioLab] = 0;
+            managers.AddComponent<SaveGameManager>().Set("initialSaveGame", save);
+            managers.AddComponent<CameraManager>().Set("lightmapCamera", new GameObject("LightmapCamera").AddComponent<Camera>());
+            managers.AddComponent<MusicManager>();
+            managers.AddComponent<RoomInfoLibrary>();
+            managers.AddComponent<ItemLibrary>().Set("emptyPatch", Arena.Asset<Patch>("EmptyPatch"));
+            GameObject fade = new GameObject("GearFade");
+            fade.AddComponent<GearFade>().Set("canvasGroup", fade.AddComponent<CanvasGroup>());
+        }
+
+        /// <summary>
         /// A value of the non-public enum <paramref name="enumName"/> nested in <paramref name="owner"/>.
         /// </summary>
         public static Enum Id(Type owner, string enumName, string value)
@@ -169,6 +263,28 @@ namespace MelbeTiaGames.Tests.Combat
         public static string State(IStateMachineUser user)
         {
             return user.StateMachineInstance.CurrentStateName;
+        }
+    }
+
+    /// <summary>
+    /// A gun reticle without art.
+    /// </summary>
+    internal sealed class Reticle : ReticleFX
+    {
+        public override void Show()
+        {
+        }
+
+        public override void SetChargePercentage(float chargePercent)
+        {
+        }
+
+        public override void Hide()
+        {
+        }
+
+        public override void HideInstantly()
+        {
         }
     }
 

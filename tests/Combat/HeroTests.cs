@@ -1,0 +1,56 @@
+using System;
+using MelbeTiaGames.Host;
+using Rewired;
+using UnityEngine;
+using Xunit;
+
+namespace MelbeTiaGames.Tests.Combat
+{
+    /// <summary>
+    /// Job 18: input and hero control.
+    /// </summary>
+    public class HeroTests : EngineTest
+    {
+        /// <summary>
+        /// The arena spawns the hero for the primary player; its BrainHumanHero reads the player's gamepad: the
+        /// stick moves the hero that way, a stick inside the dead zone does not, a tap of Attack swings.
+        /// </summary>
+        [Fact]
+        public void GamepadMovesAndSwingsTheHero()
+        {
+            Enum swing = Arena.Id(typeof(Hero), "AttackAnimID", "SwingB");
+            Enum move = Arena.Id(typeof(Fighter), "AnimID", "Move");
+            AnimTemplate anims = Arena.Anims((swing, 0.3f, false), (move, 1f, true));
+            anims.GetAnimFromEnum(move).Set("motionCurve", Curve.CreateCurve(new Keyframe(0f, 1f), new Keyframe(1f, 1f)));
+            Hero heroPrefab = Arena.Hero(hero => hero.Set("currentAnimTemplate", anims).Get<Attack.EnumKeyedListAttack>("attacks")[Fighter.AttackType.Melee2] =
+                Arena.Asset<Attack>("SwingB").Set("animationEnum", (EnumerationEntry)swing));
+            Joystick pad = ReInput.controllers.AddJoystick("Pad");
+            Hero hero = Arena.Level(heroPrefab).LastSpawnedHero;
+            Rewired.Player input = ReInput.players.GetPlayer(0);
+            input.SetButton(RewiredConsts.Action.UseWidget, true, pad);
+            input.SetButton(RewiredConsts.Action.UseWidget, false);
+            Rigidbody2D body = hero.GetComponent<Rigidbody2D>();
+
+            input.SetAxis(RewiredConsts.Action.FighterMoveX, 0.1f);
+            EngineLoop.RunFrames(10);
+            Assert.Equal(Vector2.zero, body.velocity);
+
+            input.SetAxis(RewiredConsts.Action.FighterMoveX, 1f);
+            EngineLoop.RunFrames(20);
+            Assert.Contains("Moving", Arena.State(hero));
+            Assert.Equal(60f, body.velocity.x, 1);
+            Assert.Equal(0f, body.velocity.y, 1);
+            Assert.Equal(0f, hero.Root.FaceHeading, 0);
+
+            input.SetAxis(RewiredConsts.Action.FighterMoveX, 0f);
+            input.SetButton(RewiredConsts.Action.Attack, true, pad);
+            EngineLoop.RunFrame();
+            input.SetButton(RewiredConsts.Action.Attack, false);
+            EngineLoop.RunFrame();
+            Assert.Contains("Attack", Arena.State(hero));
+            Assert.Equal(Fighter.AttackType.Melee2, hero.CurrentAttackType);
+            RunUntil(() => Arena.State(hero).Contains("Idle"), 60);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+    }
+}
