@@ -118,6 +118,7 @@ namespace MelbeTiaGames.Tests.Combat
                 go =>
                 {
                     go.AddComponent<Node>();
+                    Arena.Node(go, NodeID.Root);
                     go.AddComponent<TeamUser>().Team = team;
                     GameObject body = new GameObject("Collision", typeof(CircleCollider2D));
                     body.transform.SetParent(go.transform, false);
@@ -130,6 +131,16 @@ namespace MelbeTiaGames.Tests.Combat
                     setUp?.Invoke(character);
                 });
             return character;
+        }
+
+        /// <summary>
+        /// A child node <paramref name="id"/> of <paramref name="parent"/>.
+        /// </summary>
+        public static Node Node(GameObject parent, NodeID id)
+        {
+            GameObject child = new GameObject(id.ToString());
+            child.transform.SetParent(parent.transform, false);
+            return child.AddComponent<Node>().Set("nodeID", id);
         }
 
         /// <summary>
@@ -218,7 +229,7 @@ namespace MelbeTiaGames.Tests.Combat
                 go.AddComponent<EnergyUser>().Set("energy", new Energy(10));
                 go.AddComponent<InventoryUser>();
                 go.AddComponent<InteractableUser>();
-                LightMapLight light = EngineLoop.CreatePrefab("Light", go => go.AddComponent<SpriteRenderer>()).AddComponent<LightMapLight>();
+                LightMapLight light = Arena.Light();
                 hero.Set("healthConfig", Arena.Health(10, "Hero"))
                     .Set("humanBrain", brain)
                     .Set("lightPrefabDefault", light)
@@ -228,6 +239,33 @@ namespace MelbeTiaGames.Tests.Combat
                     .Set("lightningGunReticleFX", go.AddComponent<Reticle>());
                 setUp?.Invoke(hero);
             });
+        }
+
+        /// <summary>
+        /// The companion prefab: BrainAICompanion follows the hero, BrainHumanCompanion obeys a second player.
+        /// </summary>
+        public static Companion Companion()
+        {
+            BrainAICompanion ai = Arena.Brain<BrainAICompanion>("CompanionAI", brain => brain.Set("distanceFromHero", 20f).Set("angleFromHero", 135f));
+            BrainHumanCompanion human = Arena.Brain<BrainHumanCompanion>("CompanionHuman");
+            return Arena.Prefab<Companion>("Companion", Team.Player, companion =>
+            {
+                companion.gameObject.AddComponent<Talker>();
+                foreach (string sound in new[] { "flySFX", "takeControlSFX", "releaseControlSFX", "hornChatterSFX", "impulseHornSFX" })
+                {
+                    companion.Set(sound, Arena.Asset<SoundEffect>(sound));
+                }
+
+                companion.Set("lightPrefabDefault", Arena.Light())
+                    .Set("aiBrain", ai)
+                    .Set("humanBrain", human)
+                    .Set("isAIControlled", true);
+            });
+        }
+
+        private static LightMapLight Light()
+        {
+            return EngineLoop.CreatePrefab("Light", go => go.AddComponent<SpriteRenderer>()).AddComponent<LightMapLight>();
         }
 
         private static void BuildSingletons()

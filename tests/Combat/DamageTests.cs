@@ -36,8 +36,7 @@ namespace MelbeTiaGames.Tests.Combat
             BrainAIFighter brain = Arena.Brain<BrainAIFighter>("GruntBrain");
             Grunt attackerPrefab = Arena.Prefab<Grunt>("Hero", Team.Player, grunt =>
             {
-                new GameObject("Attack0", typeof(Node)).transform.SetParent(grunt.transform, false);
-                grunt.transform.Find("Attack0").GetComponent<Node>().Set("nodeID", NodeID.Attack0);
+                Arena.Node(grunt.gameObject, NodeID.Attack0);
                 grunt.Set("healthConfig", Arena.Health(10, "Hero"))
                     .Set("aiBrain", brain)
                     .Set("isAIControlled", true)
