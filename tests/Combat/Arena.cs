@@ -120,17 +120,27 @@ namespace MelbeTiaGames.Tests.Combat
                     go.AddComponent<Node>();
                     Arena.Node(go, NodeID.Root);
                     go.AddComponent<TeamUser>().Team = team;
-                    GameObject body = new GameObject("Collision", typeof(CircleCollider2D));
-                    body.transform.SetParent(go.transform, false);
-                    go.AddComponent<Animator>();
-                    object config = default(BaseController2D.Configuration);
-                    config.Set("updateEveryFrame", true).Set("gravityScale", 1f).Set("mass", 1f).Set("clampHeight", 0.5f).Set("isPushable", true);
-                    BipedController2D controller = go.AddComponent<BipedController2D>().Set("physicsTransform", body.transform).Set("configBase2d", config);
-                    controller.ConfigBiped2d.Set("moveSpeed", 60f).Set("maximumMoveSpeed", 120f).Set("moveAcceleration", 600f).Set("faceRotationDamping", 0.1f);
+                    GameObject sprites = new GameObject("Sprites", typeof(SpriteRenderer), typeof(Animator));
+                    sprites.transform.SetParent(go.transform, false);
+                    Arena.Controller<BipedController2D>(go).ConfigBiped2d.Set("moveSpeed", 60f).Set("maximumMoveSpeed", 120f).Set("moveAcceleration", 600f).Set("faceRotationDamping", 0.1f);
                     character = go.AddComponent<T>();
                     setUp?.Invoke(character);
                 });
             return character;
+        }
+
+        /// <summary>
+        /// Adds the controller <typeparamref name="T"/> to <paramref name="go"/>, moving a body collider (child
+        /// "Collision") every frame, with gravity and a mass of 1.
+        /// </summary>
+        public static T Controller<T>(GameObject go)
+            where T : BaseController2D
+        {
+            GameObject body = new GameObject("Collision", typeof(CircleCollider2D));
+            body.transform.SetParent(go.transform, false);
+            object config = default(BaseController2D.Configuration);
+            config.Set("updateEveryFrame", true).Set("gravityScale", 1f).Set("mass", 1f).Set("clampHeight", 0.5f).Set("isPushable", true);
+            return go.AddComponent<T>().Set("physicsTransform", body.transform).Set("configBase2d", config);
         }
 
         /// <summary>
@@ -141,6 +151,22 @@ namespace MelbeTiaGames.Tests.Combat
             GameObject child = new GameObject(id.ToString());
             child.transform.SetParent(parent.transform, false);
             return child.AddComponent<Node>().Set("nodeID", id);
+        }
+
+        /// <summary>
+        /// A grunt prefab of <paramref name="health"/> points on <paramref name="team"/>, driven by BrainAIFighter.
+        /// </summary>
+        public static Grunt Grunt(string name, Team team, int health, Action<Grunt> setUp = null)
+        {
+            BrainAIFighter brain = Arena.Brain<BrainAIFighter>(name + "Brain");
+            return Arena.Prefab<Grunt>(name, team, grunt =>
+            {
+                grunt.Set("healthConfig", Arena.Health(health, name))
+                    .Set("aiBrain", brain)
+                    .Set("isAIControlled", true)
+                    .Set("landingFXPrefab", Arena.Fx("Dust"));
+                setUp?.Invoke(grunt);
+            });
         }
 
         /// <summary>
@@ -229,6 +255,7 @@ namespace MelbeTiaGames.Tests.Combat
                 go.AddComponent<EnergyUser>().Set("energy", new Energy(10));
                 go.AddComponent<InventoryUser>();
                 go.AddComponent<InteractableUser>();
+                Arena.Node(go, NodeID.Attach0);
                 LightMapLight light = Arena.Light();
                 hero.Set("healthConfig", Arena.Health(10, "Hero"))
                     .Set("humanBrain", brain)
@@ -236,7 +263,9 @@ namespace MelbeTiaGames.Tests.Combat
                     .Set("lightPrefabSparkLight", light)
                     .Set("peaShooterReticleFX", go.AddComponent<Reticle>())
                     .Set("plasmaGunReticleFX", go.AddComponent<Reticle>())
-                    .Set("lightningGunReticleFX", go.AddComponent<Reticle>());
+                    .Set("lightningGunReticleFX", go.AddComponent<Reticle>())
+                    .Set("threeRCBlimpHitAchievement", Arena.Asset<UserAchievement>("ThreeRCBlimpHit"))
+                    .Set("accumulateFallDistAchievement", Arena.Asset<UserAchievement>("AccumulateFallDist"));
                 setUp?.Invoke(hero);
             });
         }

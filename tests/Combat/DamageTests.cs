@@ -33,21 +33,13 @@ namespace MelbeTiaGames.Tests.Combat
                 .Set("attackCollisionNodeID", NodeID.Attack0)
                 .Set("damageInfo", Arena.Damage(2f, DamageInfo.HitReaction.Flinch))
                 .Set("attackEventWindows", DamageTests.Windows((Attack.WindowAction.EnableAttackCollision, 0f, 0.2f)));
-            BrainAIFighter brain = Arena.Brain<BrainAIFighter>("GruntBrain");
-            Grunt attackerPrefab = Arena.Prefab<Grunt>("Hero", Team.Player, grunt =>
+            Grunt attackerPrefab = Arena.Grunt("Hero", Team.Player, 10, grunt =>
             {
                 Arena.Node(grunt.gameObject, NodeID.Attack0);
-                grunt.Set("healthConfig", Arena.Health(10, "Hero"))
-                    .Set("aiBrain", brain)
-                    .Set("isAIControlled", true)
-                    .Set("currentAnimTemplate", Arena.Anims((swing, 0.5f, false)));
+                grunt.Set("currentAnimTemplate", Arena.Anims((swing, 0.5f, false)));
                 grunt.Get<Attack.EnumKeyedListAttack>("attacks")[Fighter.AttackType.Melee1] = melee;
             });
-            Grunt victimPrefab = Arena.Prefab<Grunt>("Grunt", Team.Badguys, grunt => grunt
-                .Set("healthConfig", Arena.Health(3, "Grunt"))
-                .Set("aiBrain", brain)
-                .Set("isAIControlled", true)
-                .Set("landingFXPrefab", Arena.Fx("Dust")));
+            Grunt victimPrefab = Arena.Grunt("Grunt", Team.Badguys, 3);
 
             Grunt attacker = Arena.Spawn(attackerPrefab);
             Grunt victim = Arena.Spawn(victimPrefab, 10f);
