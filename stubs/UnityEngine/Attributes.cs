@@ -82,14 +82,23 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class RequireComponent : Attribute
     {
+        /// <summary>The first required type.</summary>
+        public Type m_Type0;
+
+        /// <summary>The second required type, or null.</summary>
+        public Type m_Type1;
+
         /// <summary>Requires one component type.</summary>
         public RequireComponent(Type requiredComponent)
         {
+            this.m_Type0 = requiredComponent;
         }
 
         /// <summary>Requires two component types.</summary>
         public RequireComponent(Type requiredComponent, Type requiredComponent2)
         {
+            this.m_Type0 = requiredComponent;
+            this.m_Type1 = requiredComponent2;
         }
     }
 

@@ -158,9 +158,20 @@ namespace UnityEngine
             return (T)this.AddComponent(typeof(T));
         }
 
-        /// <summary>Adds a component of the given type.</summary>
+        /// <summary>Adds a component of the given type, after the components its RequireComponent attributes name that are missing.</summary>
         public Component AddComponent(Type componentType)
         {
+            foreach (RequireComponent require in componentType.GetCustomAttributes(typeof(RequireComponent), true))
+            {
+                foreach (Type required in new[] { require.m_Type0, require.m_Type1 })
+                {
+                    if (required != null && !required.IsAbstract && this.GetComponent(required) == null)
+                    {
+                        this.AddComponent(required);
+                    }
+                }
+            }
+
             Component component = (Component)Activator.CreateInstance(componentType, true);
             if (component is Transform newTransform)
             {
