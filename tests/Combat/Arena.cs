@@ -8,6 +8,7 @@ using MelbeTiaGames.Host;
 using MelbeTiaGames.Sparklite.WorldGen;
 using MelbeTiaGames.Tools;
 using MelbeTiaGames.Tools.SaveGame;
+using Rewired;
 using UnityEngine;
 using UnityEngine.Audio;
 using UnityEngine.PostProcessing;
@@ -151,6 +152,48 @@ namespace MelbeTiaGames.Tests.Combat
             GameObject child = new GameObject(id.ToString());
             child.transform.SetParent(parent.transform, false);
             return child.AddComponent<Node>().Set("nodeID", id);
+        }
+
+        /// <summary>
+        /// Pea shooters costing <paramref name="energyCost"/>, firing peas of 2 damage at 120 units a second.
+        /// </summary>
+        public static GunData PeaShooters(int energyCost)
+        {
+            PeaShooterProjectile pea = null;
+            EngineLoop.CreatePrefab("Pea", go =>
+            {
+                go.AddComponent<Node>();
+                Arena.Controller<ProjectileController2D>(go);
+                pea = go.AddComponent<PeaShooterProjectile>();
+                pea.Set("damage", Arena.Damage(2f)).Set("maxNumHits", 1)
+                    .Set("initialControllerConfig", new ProjectileController2D.Configuration { SpeedXY = 120f });
+                pea.ProjectileFX.Hit = Arena.Fx("Spark");
+            });
+            GunData data = Arena.Asset<GunData>("PeaShooters").Set("energyCost", new EnergyCost(energyCost)).Set("isEquippable", true);
+            EngineLoop.CreatePrefab("PeaShooters", go =>
+            {
+                go.AddComponent<Node>();
+                GameObject sprite = new GameObject("Sprite", typeof(SpriteRenderer));
+                sprite.transform.SetParent(go.transform, false);
+                data.Set("prefab", go.AddComponent<PeaShooters>()
+                    .Set("data", data).Set("projectile", pea).Set("rotatingSprite", sprite.AddComponent<RotatingSprite>())
+                    .Set("fullChargeTime", 0.5f).Set("minSpeedScale", 1f).Set("maxSpeedScale", 1f));
+            });
+            return data;
+        }
+
+        /// <summary>
+        /// Presses the button of the hero's first item slot for a frame, the stick pointing down.
+        /// </summary>
+        public static void Fire(Joystick pad)
+        {
+            Rewired.Player input = ReInput.players.GetPlayer(0);
+            input.SetAxis(RewiredConsts.Action.FighterMoveY, -1f);
+            input.SetButton(RewiredConsts.Action.EquipSlotA, true, pad);
+            EngineLoop.RunFrame();
+            input.SetAxis(RewiredConsts.Action.FighterMoveY, 0f);
+            input.SetButton(RewiredConsts.Action.EquipSlotA, false);
+            EngineLoop.RunFrames(5);
         }
 
         /// <summary>

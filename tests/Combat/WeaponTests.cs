@@ -19,50 +19,25 @@ namespace MelbeTiaGames.Tests.Combat
         [Fact]
         public void EquippedGunFiresAProjectileThatHurtsWhatItHits()
         {
-            FX spark = Arena.Fx("Spark");
-            PeaShooterProjectile pea = null;
-            EngineLoop.CreatePrefab("Pea", go =>
-            {
-                go.AddComponent<Node>();
-                Arena.Controller<ProjectileController2D>(go);
-                pea = go.AddComponent<PeaShooterProjectile>();
-                pea.Set("damage", Arena.Damage(2f)).Set("maxNumHits", 1);
-                pea.Set("initialControllerConfig", new ProjectileController2D.Configuration { SpeedXY = 120f });
-                pea.ProjectileFX.Hit = spark;
-            });
-            GunData data = Arena.Asset<GunData>("PeaShooters").Set("energyCost", new EnergyCost(3)).Set("isEquippable", true);
-            PeaShooters gun = null;
-            EngineLoop.CreatePrefab("PeaShooters", go =>
-            {
-                go.AddComponent<Node>();
-                GameObject sprite = new GameObject("Sprite", typeof(SpriteRenderer));
-                sprite.transform.SetParent(go.transform, false);
-                gun = go.AddComponent<PeaShooters>();
-                gun.Set("data", data).Set("projectile", pea).Set("rotatingSprite", sprite.AddComponent<RotatingSprite>())
-                    .Set("fullChargeTime", 0.5f).Set("minSpeedScale", 1f).Set("maxSpeedScale", 1f);
-            });
-            data.Set("prefab", gun);
+            GunData data = Arena.PeaShooters(3);
             Grunt gruntPrefab = Arena.Grunt("Grunt", Team.Badguys, 5);
             Joystick pad = ReInput.controllers.AddJoystick("Pad");
             Hero hero = Arena.Level(Arena.Hero()).LastSpawnedHero;
             Grunt target = Arena.Spawn(gruntPrefab, 240f, 60f);
             hero.EquipItem(data, 0);
-            Rewired.Player input = ReInput.players.GetPlayer(0);
-            input.SetAxis(RewiredConsts.Action.FighterMoveY, -1f);
-            input.SetButton(RewiredConsts.Action.EquipSlotA, true, pad);
-            EngineLoop.RunFrame();
-            input.SetAxis(RewiredConsts.Action.FighterMoveY, 0f);
-            input.SetButton(RewiredConsts.Action.EquipSlotA, false);
+            Arena.Fire(pad);
 
-            PeaShooterProjectile shot = null;
-            RunUntil(() => (shot = Object.FindObjectOfType<PeaShooterProjectile>()) != null, 30);
+            PeaShooterProjectile shot = Object.FindObjectOfType<PeaShooterProjectile>();
+            Assert.NotNull(shot);
             Assert.Equal(7, hero.GetComponent<EnergyUser>().Energy.CurrentEnergy);
+            Assert.Equal(2f, shot.Get<DamageInfo>("damage").Amount);
             float startY = shot.transform.position.y;
             EngineLoop.RunFrames(10);
             Assert.True(shot.transform.position.y < startY - 10f, "flies down: " + shot.transform.position);
 
             WeaponTests.Hit(shot, target);
             Assert.Equal(3, target.HealthUser.Health.CurrentHealth);
+            Assert.NotNull(Object.FindObjectOfType<FX>());
             RunUntil(() => shot == null, 120);
             Assert.Empty(EngineLoop.Exceptions);
         }

@@ -1,0 +1,67 @@
+using MelbeTiaGames.Host;
+using Rewired;
+using UnityEngine;
+using Xunit;
+
+namespace MelbeTiaGames.Tests.Combat
+{
+    /// <summary>
+    /// Job 21: energy.
+    /// </summary>
+    public class EnergyTests : EngineTest
+    {
+        /// <summary>
+        /// The hero's 10 energy pays two shots of 5 (consumed, then depleted); a third is refused. Energy pickups
+        /// refill it: 3 points (gained), then 20 clamped to the maximum (full); one that a grunt touches is
+        /// not taken.
+        /// </summary>
+        [Fact]
+        public void ShotsConsumeEnergyAndPickupsRefillIt()
+        {
+            GameObject gruntPrefab = Arena.Grunt("Grunt", Team.Badguys, 5).gameObject;
+            Joystick pad = ReInput.controllers.AddJoystick("Pad");
+            Hero hero = Arena.Level(Arena.Hero()).LastSpawnedHero;
+            Energy energy = hero.GetComponent<EnergyUser>().Energy;
+            Heard heard = new Heard();
+            energy.NotificationListeners.AddListener(heard);
+            hero.EquipItem(Arena.PeaShooters(5), 0);
+
+            Arena.Fire(pad);
+            Arena.Fire(pad);
+            Arena.Fire(pad);
+            Assert.Equal(0, energy.CurrentEnergy);
+            Assert.Single(heard.Of<Energy.Notify.EnergyConsumed>());
+            Assert.Single(heard.Of<Energy.Notify.EnergyDepleted>());
+            Assert.Equal(2, Object.FindObjectsOfType<PeaShooterProjectile>().Length);
+
+            EnergyTests.Touch(EnergyTests.Pickup(3, hero), hero.gameObject);
+            Assert.Equal(3, energy.CurrentEnergy);
+            Assert.Single(heard.Of<Energy.Notify.EnergyGained>());
+
+            Pickup big = EnergyTests.Pickup(20, hero);
+            EnergyTests.Touch(big, Object.Instantiate(gruntPrefab));
+            Assert.Equal(3, energy.CurrentEnergy);
+            EnergyTests.Touch(big, hero.gameObject);
+            Assert.Equal(10, energy.CurrentEnergy);
+            Assert.Single(heard.Of<Energy.Notify.EnergyFull>());
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        private static Pickup Pickup(int value, WorldObject near)
+        {
+            EnergyPickupInfo info = Arena.Asset<EnergyPickupInfo>("Energy" + value).Set("value", value).Set("animTemplate", Arena.Anims());
+            return global::Pickup.SpawnAtPosition(info, near.Root.TopDownPosition + new TopDown2DVector(new Vector2(20f, 0f), 0f));
+        }
+
+        /// <summary>
+        /// The contact of <paramref name="toucher"/>'s body with the pickup's trigger, then frames until it is taken or not.
+        /// </summary>
+        private static void Touch(Pickup pickup, GameObject toucher)
+        {
+            EngineLoop.RunFrame();
+            Collider2D body = toucher.transform.Find("Collision").GetComponent<Collider2D>();
+            typeof(Pickup).GetMethod("OnTriggerEnter2D", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(pickup, new object[] { body });
+            EngineLoop.RunFrames(60);
+        }
+    }
+}
