@@ -243,11 +243,12 @@ namespace MelbeTiaGames.Tests.Combat
         }
     
         /// <summary>
-        /// The arena: a game level whose zone holds one room (480 x 270 at the origin) and whose spawn point is
-        /// its centre, built as its scene file would hold it; the "Singletons" scene joins it. Frames run until the
+        /// The arena: a game level whose zone holds one room (480 x 270 at the origin; <paramref name="zoneBuff"/> its
+        /// environment buff) and whose spawn point is its centre, built as its scene file would hold it; the
+        /// "Singletons" scene joins it. Frames run until the
         /// level is running: the hero (and the companion when given) spawned for the primary player.
         /// </summary>
-        public static GameLevelManager Level(Hero hero, Companion companion = null, Action<Room> furnish = null)
+        public static GameLevelManager Level(Hero hero, Companion companion = null, Action<Room> furnish = null, BuffTemplate zoneBuff = null)
         {
             for (int i = 0; i < 2; i++)
             {
@@ -264,7 +265,7 @@ namespace MelbeTiaGames.Tests.Combat
                     GameObject levelObject = new GameObject("LevelManager");
                     Zone zone = levelObject.AddComponent<Zone>();
                     Room room = new GameObject("Room").AddComponent<Room>();
-                    zone.SetUpInEditor(new[] { room }, new List<CompiledHeightMarkupMap> { new CompiledHeightMarkupMap(Room.StandardSize) }, WeatherID.None, null);
+                    zone.SetUpInEditor(new[] { room }, new List<CompiledHeightMarkupMap> { new CompiledHeightMarkupMap(Room.StandardSize) }, WeatherID.None, zoneBuff);
                     furnish?.Invoke(room);
                     GameObject spawn = new GameObject("Spawn", typeof(Node));
                     spawn.transform.position = new Vector3(240f, 135f, 0f);
