@@ -213,6 +213,34 @@ namespace MelbeTiaGames.Tests.Combat
         }
 
         /// <summary>
+        /// Gives <paramref name="fighter"/> the melee attack Melee1, dealing <paramref name="damage"/>: a 0.5 s
+        /// swing whose attack collision (at node Attack0) is out for its first 0.2 s; the AI uses it within
+        /// <paramref name="range"/>, once a second.
+        /// </summary>
+        public static void Sword(Fighter fighter, DamageInfo damage, float range)
+        {
+            Enum swing = Arena.Id(typeof(Fighter), "AttackAnimIDBasic", "Attack");
+            GameObject collision = EngineLoop.CreatePrefab("SwordCollision", go => go.AddComponent<CircleCollider2D>());
+            collision.AddComponent<AttackCollision>();
+            AttackWindow[] windows = new AttackWindow[Enum.GetValues(typeof(Attack.WindowAction)).Length];
+            for (int i = 0; i < windows.Length; i++)
+            {
+                bool open = i == (int)Attack.WindowAction.EnableAttackCollision;
+                windows[i] = ((AttackWindow)Activator.CreateInstance(typeof(AttackWindow), true)).Set("startTime", open ? 0f : -1f).Set("endTime", open ? 0.2f : -1f);
+            }
+
+            Arena.Node(fighter.gameObject, NodeID.Attack0);
+            fighter.Set("currentAnimTemplate", Arena.Anims((swing, 0.5f, false)));
+            fighter.Get<Attack.EnumKeyedListAttack>("attacks")[Fighter.AttackType.Melee1] = Arena.Asset<Attack>("Sword")
+                .Set("animationEnum", (EnumerationEntry)swing)
+                .Set("attackCollisionPrefab", collision)
+                .Set("attackCollisionNodeID", NodeID.Attack0)
+                .Set("damageInfo", damage)
+                .Set("attackEventWindows", windows)
+                .Set("aiAttackInfo", new Attack.AIConfig().Set("maxRange", range).Set("coolDown", 1f));
+        }
+
+        /// <summary>
         /// A brain prefab of type <typeparamref name="T"/>.
         /// </summary>
         public static T Brain<T>(string name, Action<T> setUp = null)

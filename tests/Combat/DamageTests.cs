@@ -24,21 +24,7 @@ namespace MelbeTiaGames.Tests.Combat
         [Fact]
         public void HitOnFighterTakesHealthAndDiesAtZero()
         {
-            Enum swing = Arena.Id(typeof(Fighter), "AttackAnimIDBasic", "Attack");
-            GameObject collision = EngineLoop.CreatePrefab("SwordCollision", go => go.AddComponent<CircleCollider2D>());
-            collision.AddComponent<AttackCollision>();
-            Attack melee = Arena.Asset<Attack>("Melee")
-                .Set("animationEnum", (EnumerationEntry)swing)
-                .Set("attackCollisionPrefab", collision)
-                .Set("attackCollisionNodeID", NodeID.Attack0)
-                .Set("damageInfo", Arena.Damage(2f, DamageInfo.HitReaction.Flinch))
-                .Set("attackEventWindows", DamageTests.Windows((Attack.WindowAction.EnableAttackCollision, 0f, 0.2f)));
-            Grunt attackerPrefab = Arena.Grunt("Hero", Team.Player, 10, grunt =>
-            {
-                Arena.Node(grunt.gameObject, NodeID.Attack0);
-                grunt.Set("currentAnimTemplate", Arena.Anims((swing, 0.5f, false)));
-                grunt.Get<Attack.EnumKeyedListAttack>("attacks")[Fighter.AttackType.Melee1] = melee;
-            });
+            Grunt attackerPrefab = Arena.Grunt("Hero", Team.Player, 10, grunt => Arena.Sword(grunt, Arena.Damage(2f, DamageInfo.HitReaction.Flinch), 20f));
             Grunt victimPrefab = Arena.Grunt("Grunt", Team.Badguys, 3);
 
             Grunt attacker = Arena.Spawn(attackerPrefab);
@@ -74,22 +60,6 @@ namespace MelbeTiaGames.Tests.Combat
             Assert.Equal("Grunt", attackerHeard.Of<Fighter.Notify.KilledSomething>().Single().VictimHealthUserID);
             RunUntil(() => victim == null, 300);
             Assert.Empty(EngineLoop.Exceptions);
-        }
-
-        private static AttackWindow[] Windows(params (Attack.WindowAction Action, float Start, float End)[] open)
-        {
-            AttackWindow[] windows = new AttackWindow[Enum.GetValues(typeof(Attack.WindowAction)).Length];
-            for (int i = 0; i < windows.Length; i++)
-            {
-                windows[i] = ((AttackWindow)Activator.CreateInstance(typeof(AttackWindow), true)).Set("startTime", -1f).Set("endTime", -1f);
-            }
-
-            foreach ((Attack.WindowAction action, float start, float end) in open)
-            {
-                windows[(int)action].Set("startTime", start).Set("endTime", end);
-            }
-
-            return windows;
         }
     }
 }
