@@ -155,20 +155,30 @@ namespace MelbeTiaGames.Tests.Combat
         }
 
         /// <summary>
+        /// A projectile prefab of <paramref name="damage"/>, flying at 120 units a second, showing a spark on its hit.
+        /// </summary>
+        public static T Projectile<T>(string name, float damage)
+            where T : Projectile
+        {
+            T projectile = null;
+            EngineLoop.CreatePrefab(name, go =>
+            {
+                go.AddComponent<Node>();
+                Arena.Controller<ProjectileController2D>(go);
+                projectile = go.AddComponent<T>();
+                projectile.Set("damage", Arena.Damage(damage)).Set("maxNumHits", 1)
+                    .Set("initialControllerConfig", new ProjectileController2D.Configuration { SpeedXY = 120f });
+                projectile.ProjectileFX.Hit = Arena.Fx("Spark");
+            });
+            return projectile;
+        }
+
+        /// <summary>
         /// Pea shooters costing <paramref name="energyCost"/>, firing peas of 2 damage at 120 units a second.
         /// </summary>
         public static GunData PeaShooters(int energyCost)
         {
-            PeaShooterProjectile pea = null;
-            EngineLoop.CreatePrefab("Pea", go =>
-            {
-                go.AddComponent<Node>();
-                Arena.Controller<ProjectileController2D>(go);
-                pea = go.AddComponent<PeaShooterProjectile>();
-                pea.Set("damage", Arena.Damage(2f)).Set("maxNumHits", 1)
-                    .Set("initialControllerConfig", new ProjectileController2D.Configuration { SpeedXY = 120f });
-                pea.ProjectileFX.Hit = Arena.Fx("Spark");
-            });
+            PeaShooterProjectile pea = Arena.Projectile<PeaShooterProjectile>("Pea", 2f);
             GunData data = Arena.Asset<GunData>("PeaShooters").Set("energyCost", new EnergyCost(energyCost)).Set("isEquippable", true);
             EngineLoop.CreatePrefab("PeaShooters", go =>
             {
@@ -372,7 +382,7 @@ namespace MelbeTiaGames.Tests.Combat
         private static void BuildSingletons()
         {
             Arena.Singletons();
-            GameObject camera = new GameObject("Camera", typeof(Camera), typeof(ProCamera2D), typeof(ProCamera2DTransitionsFX), typeof(ProCamera2DRooms), typeof(ProCamera2DPixelPerfect));
+            GameObject camera = new GameObject("Camera", typeof(Camera), typeof(ProCamera2D), typeof(ProCamera2DTransitionsFX), typeof(ProCamera2DRooms), typeof(ProCamera2DPixelPerfect), typeof(ProCamera2DCinematics));
             camera.tag = "MainCamera";
             camera.AddComponent<PostProcessingBehaviour>().profile = ScriptableObject.CreateInstance<PostProcessingProfile>();
             GameObject managers = new GameObject("Managers");

@@ -1,0 +1,92 @@
+using MelbeTiaGames.Host;
+using UnityEngine;
+using Xunit;
+
+namespace MelbeTiaGames.Tests.Combat
+{
+    /// <summary>
+    /// Job 25: bosses.
+    /// </summary>
+    public class BossTests : EngineTest
+    {
+        /// <summary>
+        /// The arena's room is the ScubaTitan's boss room: entering it begins the boss encounter, the titan
+        /// waits in its intro with its lasers sunk. Killed, it dies without a hit reaction, the encounter
+        /// succeeds and plays its finish cinematic, which blows the boss up, records the swamp's boss as
+        /// defeated and unlocks the companion; the exit door, not yet in play, stays shut.
+        /// </summary>
+        [Fact]
+        public void KillingTheBossWinsItsEncounter()
+        {
+            EngineLoop.FrameDeltaTime = 0.05f;
+            ScubaTitan titanPrefab = Arena.Prefab<ScubaTitan>("ScubaTitan", Team.Badguys, titan => titan
+                .Set("healthConfig", Arena.Health(6, "ScubaTitan"))
+                .Set("aiBrain", Arena.Brain<BrainAIScubaTitan>("ScubaTitanBrain"))
+                .Set("isAIControlled", true)
+                .Set("autoDestroyAfterDeath", false)
+                .Set("currentAnimTemplate", Arena.Anims((Character.AnimID.Dead, 1f, true)))
+                .Set("laserHelperPrefab", BossTests.LaserHelper())
+                .Set("pinkBlobPrefab", Arena.Projectile<Projectile>("PinkBlob", 1f))
+                .Set("enemyPrefab", Arena.Prefab<JetpackGremlin>("Gremlin", Team.Badguys)));
+            ScubaTitan boss = null;
+            ScubaTitanBossEncounter encounter = null;
+            GameObject door = null;
+            Arena.Level(Arena.Hero(), furnish: room =>
+            {
+                boss = Object.Instantiate(titanPrefab.gameObject, new Vector3(240f, 200f, 0f), Quaternion.identity).GetComponent<ScubaTitan>();
+                boss.transform.SetParent(room.transform, true);
+                BossFinishCinematicForest finish = new GameObject("FinishCinematic").AddComponent<BossFinishCinematicForest>()
+                    .Set("bossExplosionFX", Arena.Fx("Explosion"))
+                    .Set("beatBossStinger", Arena.Asset<SoundEffect>("BeatBossStinger"));
+                door = new GameObject("ExitDoor", typeof(Node), typeof(Door), typeof(CinematicInteractable));
+                door.SetActive(false);
+                encounter = room.gameObject.AddComponent<ScubaTitanBossEncounter>()
+                    .Set("boss", boss)
+                    .Set("bossBiome", BiomeID.Swamp)
+                    .Set("bossFinishCinematic", finish)
+                    .Set("doorToSparkliteCoreRoom", door.AddComponent<DoorInteractable>());
+                boss.Set("bossEncounter", encounter);
+            });
+            RunUntil(() => encounter.IsStarted, 10);
+            EngineLoop.RunFrames(10);
+            Assert.Contains("BossIntro", Arena.State(boss));
+
+            boss.HealthUser.Health.TakeDamage(new Damage(Arena.Damage(6f, DamageInfo.HitReaction.Knockback), boss.Root.TopDownPosition));
+            RunUntil(() => encounter.IsSuccess, 20);
+            EngineLoop.RunFrames(40);
+            Assert.NotNull(boss);
+            RunUntil(() => boss == null, 200);
+            SaveGameData save = ApplicationManager.Instance.CurrentSaveGameData;
+            RunUntil(() => save.IsBossDefeatedForBiome(BiomeID.Swamp), 200);
+            Assert.True(save.HasUnlockedCompanion);
+            Assert.Equal(GameEndScenario.BossKilled, save.GameEndScenario);
+            EngineLoop.RunFrames(40);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        /// <summary>
+        /// The titan's laser helper: four laser sources around a pivot.
+        /// </summary>
+        private static ScubaTitanLaserHelper LaserHelper()
+        {
+            ScubaTitanLaserHelper helper = null;
+            EngineLoop.CreatePrefab("LaserHelper", go =>
+            {
+                go.AddComponent<Node>();
+                helper = go.AddComponent<ScubaTitanLaserHelper>();
+                helper.mainPivotNode = Arena.Node(go, NodeID.Pivot45);
+                object sources = helper.Get<object>("laserSources");
+                foreach (string corner in new[] { "UR", "DR", "DL", "UL" })
+                {
+                    GameObject source = new GameObject("Laser" + corner, typeof(Node));
+                    source.transform.SetParent(go.transform, false);
+                    ScubaTitanLaserSource laser = source.AddComponent<ScubaTitanLaserSource>();
+                    laser.SpawnNode = Arena.Node(source, NodeID.FX0);
+                    laser.PivotNode = laser.Root;
+                    sources.Set("LaserSources" + corner, laser);
+                }
+            });
+            return helper;
+        }
+    }
+}
