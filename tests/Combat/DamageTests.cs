@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using MelbeTiaGames.Host;
 using UnityEngine;
 using Xunit;
@@ -60,6 +61,44 @@ namespace MelbeTiaGames.Tests.Combat
             Assert.Equal("Grunt", attackerHeard.Of<Fighter.Notify.KilledSomething>().Single().VictimHealthUserID);
             RunUntil(() => victim == null, 300);
             Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        /// <summary>
+        /// KnockbackTester, on Space, knocks each of its victims back in turn, a second apart: the victim loses 4
+        /// health (its own damage, allowed to hurt it), plays its knockback and is thrown up; the next victim
+        /// waits for its turn.
+        /// </summary>
+        [Fact]
+        public void KnockbackTesterKnocksEachVictimBackInTurn()
+        {
+            Grunt prefab = Arena.Grunt("Grunt", Team.Badguys, 10);
+            Grunt first = Arena.Spawn(prefab, 0f);
+            Grunt second = Arena.Spawn(prefab, 50f);
+            Type testType = typeof(KnockbackTester).GetNestedType("KnockbackTest", BindingFlags.NonPublic);
+            Array tests = Array.CreateInstance(testType, 2);
+            tests.SetValue(DamageTests.KnockbackTest(testType, first, 600f), 0);
+            tests.SetValue(DamageTests.KnockbackTest(testType, second, 300f), 1);
+            new GameObject("KnockbackTester").AddComponent<KnockbackTester>().Set("timeBetweenTests", 1f).Set("knockbackTests", tests);
+            EngineLoop.RunFrames(2);
+
+            Input.SetKey(KeyCode.Space, true);
+            EngineLoop.RunFrame();
+            Input.SetKey(KeyCode.Space, false);
+            EngineLoop.RunFrame();
+            Assert.Equal(6, first.HealthUser.Health.CurrentHealth);
+            Assert.Contains("HitKnockback", Arena.State(first));
+            Assert.True(first.BipedController.Velocity.z > 0f, "thrown up");
+            Assert.Equal(10, second.HealthUser.Health.CurrentHealth);
+
+            EngineLoop.RunFrames(60);
+            Assert.Equal(6, second.HealthUser.Health.CurrentHealth);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        private static object KnockbackTest(Type testType, WorldObject victim, float force)
+        {
+            object test = Activator.CreateInstance(testType);
+            return test.Set("Victim", victim).Set("Force", force).Set("Direction", new Vector3(1f, 0f, 1f));
         }
     }
 }
