@@ -95,6 +95,70 @@ namespace MelbeTiaGames.Tests.Combat
             Assert.Empty(EngineLoop.Exceptions);
         }
 
+        /// <summary>
+        /// Health's rules over a grunt's hits: hits on the own team or on oneself are ignored (the attacker is not
+        /// even told) unless the damage allows them; an immune method, invulnerability and the window after a
+        /// hurting hit deny it (the attacker hears DamageDenied) unless the damage ignores the window; amounts are
+        /// rounded down; an invincible health keeps one point; the dead take nothing.
+        /// </summary>
+        [Fact]
+        public void HealthIgnoresFriendsAndDeniesImmuneAndInvulnerableHits()
+        {
+            Grunt victim = Arena.Spawn(Arena.Grunt("Grunt", Team.Badguys, 10));
+            Grunt friend = Arena.Spawn(Arena.Grunt("Friend", Team.Badguys, 10), 20f);
+            Grunt foe = Arena.Spawn(Arena.Grunt("Foe", Team.Player, 10), 40f);
+            EngineLoop.RunFrames(2);
+            HealthConfig config = victim.Get<HealthConfig>("healthConfig");
+            Health health = victim.HealthUser.Health;
+            Heard foeHeard = new Heard();
+            Heard friendHeard = new Heard();
+            foe.HealthUser.Health.NotificationListeners.AddListener(foeHeard);
+            friend.HealthUser.Health.NotificationListeners.AddListener(friendHeard);
+
+            DamageTests.Hit(victim, friend, 2f);
+            DamageTests.Hit(victim, victim, 2f);
+            Assert.Equal(10, health.CurrentHealth);
+            Assert.Empty(friendHeard.Messages);
+            DamageTests.Hit(victim, friend, 1.9f, info => info.AllowFriendlyFire = true);
+            Assert.Equal(9, health.CurrentHealth);
+
+            EngineLoop.RunFrames(40);
+            config.HitInvulnerabilityDuration = 0.5f;
+            config.ImmuneMethods = DamageInfo.DamageMethod.GroundSlam;
+            DamageTests.Hit(victim, foe, 3f, info => info.Method = DamageInfo.DamageMethod.GroundSlam);
+            victim.HealthUser.SetInvulnerable(true);
+            DamageTests.Hit(victim, foe, 3f);
+            victim.HealthUser.SetInvulnerable(false);
+            Assert.Equal(9, health.CurrentHealth);
+            Assert.Equal(2, foeHeard.Of<Health.Notify.DamageDenied>().Count);
+
+            DamageTests.Hit(victim, foe, 3f);
+            DamageTests.Hit(victim, foe, 3f);
+            Assert.Equal(6, health.CurrentHealth);
+            DamageTests.Hit(victim, foe, 1f, info => info.IgnoreInvulnerability = true);
+            Assert.Equal(5, health.CurrentHealth);
+            EngineLoop.RunFrames(40);
+
+            victim.HealthUser.SetInvincible(true);
+            DamageTests.Hit(victim, foe, 100f);
+            Assert.Equal(1, health.CurrentHealth);
+            victim.HealthUser.SetInvincible(false);
+            EngineLoop.RunFrames(40);
+            DamageTests.Hit(victim, foe, 100f);
+            Assert.True(health.IsDead);
+            int heard = foeHeard.Messages.Count;
+            DamageTests.Hit(victim, foe, 1f);
+            Assert.Equal(heard, foeHeard.Messages.Count);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        private static void Hit(WorldObject victim, WorldObject attacker, float amount, Action<DamageInfo> change = null)
+        {
+            DamageInfo info = Arena.Damage(amount);
+            change?.Invoke(info);
+            victim.GetComponent<HealthUser>().Health.TakeDamage(new Damage(info, victim.Root.TopDownPosition, default, new DamageOwner(attacker)));
+        }
+
         private static object KnockbackTest(Type testType, WorldObject victim, float force)
         {
             object test = Activator.CreateInstance(testType);
