@@ -52,7 +52,7 @@ namespace MelbeTiaGames.Tests.Combat
             Assert.Empty(EngineLoop.Exceptions);
         }
 
-        private static object Modifier(StatType stat, StatModifier.ModifyMode mode, float value)
+        internal static object Modifier(StatType stat, StatModifier.ModifyMode mode, float value)
         {
             object modifier = default(StatModifier);
             modifier.Set("statDescriptor", new StatDescriptor { StatType = stat }).Set("modifyMode", mode).Set("value", value);

@@ -152,6 +152,52 @@ namespace MelbeTiaGames.Tests.Combat
             Assert.Empty(EngineLoop.Exceptions);
         }
 
+        /// <summary>
+        /// A fighter plays only the hit reactions it allows: a stun it cannot play hurts without a reaction. In
+        /// an attack a flinch is dropped and the swing goes on, a stumble cuts it. A protection buff refuses hits.
+        /// A lethal hit always plays as a knockback.
+        /// </summary>
+        [Fact]
+        public void FighterPlaysTheHitReactionsItCan()
+        {
+            Grunt grunt = Arena.Spawn(Arena.Grunt("Grunt", Team.Badguys, 10, fighter =>
+            {
+                Arena.Sword(fighter, Arena.Damage(1f), 20f);
+                fighter.Set("allowedHitReactions", DamageInfo.HitReaction.Flinch | DamageInfo.HitReaction.Stumble | DamageInfo.HitReaction.Knockback);
+            }));
+            Grunt foe = Arena.Spawn(Arena.Grunt("Foe", Team.Player, 10), 40f);
+            EngineLoop.RunFrames(2);
+            Heard heard = new Heard();
+            grunt.NotificationListeners.AddListener(heard);
+
+            DamageTests.Hit(grunt, foe, 1f, info => info.Reaction = DamageInfo.HitReaction.Stun);
+            Assert.Equal(9, grunt.HealthUser.Health.CurrentHealth);
+            Assert.Empty(heard.Of<Fighter.Notify.PlayingHitReaction>());
+
+            grunt.WantsTo.Attack = true;
+            grunt.WantsTo.AttackType = Fighter.AttackType.Melee1;
+            EngineLoop.RunFrames(2);
+            grunt.WantsTo.Attack = false;
+            DamageTests.Hit(grunt, foe, 1f, info => info.Reaction = DamageInfo.HitReaction.Flinch);
+            Assert.Equal(Fighter.AttackType.Melee1, grunt.CurrentAttackType);
+            Assert.Empty(heard.Of<Fighter.Notify.PlayingHitReaction>());
+            DamageTests.Hit(grunt, foe, 1f, info => info.Reaction = DamageInfo.HitReaction.Stumble);
+            Assert.Null(grunt.CurrentAttackType);
+            Assert.Single(heard.Of<Fighter.Notify.AttackCompleted>());
+            Assert.Equal(DamageInfo.HitReaction.Stumble, heard.Of<Fighter.Notify.PlayingHitReaction>().Single().HitReaction);
+
+            BuffTemplate shield = Arena.Asset<BuffTemplate>("Shield").Set("duration", -1f).Set("behavior", BuffTemplate.BehaviorMode.ModifyStat)
+                .Set("statModifier", BuffTests.Modifier(StatType.ProtectionLevel, StatModifier.ModifyMode.AddValue, 1f));
+            Buff shielded = grunt.BuffUser.ApplyBuff(shield);
+            DamageTests.Hit(grunt, foe, 5f);
+            Assert.Equal(7, grunt.HealthUser.Health.CurrentHealth);
+            shielded.Cancel();
+            DamageTests.Hit(grunt, foe, 7f, info => info.Reaction = DamageInfo.HitReaction.Flinch);
+            Assert.Equal(DamageInfo.HitReaction.Knockback, heard.Of<Fighter.Notify.PlayingHitReaction>().Last().HitReaction);
+            Assert.Single(heard.Of<Fighter.Notify.ReceivedLethalHit>());
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
         private static void Hit(WorldObject victim, WorldObject attacker, float amount, Action<DamageInfo> change = null)
         {
             DamageInfo info = Arena.Damage(amount);
