@@ -1,5 +1,7 @@
 using System.Collections.Generic;
+using System.Linq;
 using MelbeTiaGames.Host;
+using MelbeTiaGames.Tools;
 using UnityEngine;
 using Xunit;
 
@@ -46,6 +48,45 @@ namespace MelbeTiaGames.Tests.Combat
             RunUntil(() => grunt.CurrentAttackType != null, 120);
             Assert.Equal(Fighter.AttackType.Melee1, grunt.CurrentAttackType);
             Assert.Equal(-1f, grunt.Root.FaceDirection.x, 1);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        /// <summary>
+        /// A buff sending the serialized message MoleHog_SpawnRocks at its start and every second makes a mole hog
+        /// throw its volley: its pattern spawner fires three rocks at once, along the pattern's headings, each
+        /// crediting the mole hog with its damage.
+        /// </summary>
+        [Fact]
+        public void SerializedMessageMakesAMoleHogThrowItsRockPattern()
+        {
+            Arena.Singletons();
+            Projectile rock = Arena.Projectile<Projectile>("Rock", 1f);
+            MoleHog moleHog = Arena.Spawn(Arena.Prefab<MoleHog>("MoleHog", Team.Badguys, mole => mole
+                .Set("healthConfig", Arena.Health(5, "MoleHog"))
+                .Set("aiBrain", Arena.Brain<BrainAIMoleHog>("MoleHogBrain"))
+                .Set("isAIControlled", true)
+                .Set("rockProjectilePrefab", rock)
+                .Set("projectileSpawnNode", Arena.Node(mole.gameObject, NodeID.Proj0))
+                .Set("projectileSpawnHeadingPattern", HeadingPattern.CreateInstance("Fan", 0f, 90f, -90f))
+                .Set("numProjectilesToSpawn", new IntBounds(3, 3))));
+            EngineLoop.RunFrames(2);
+            BuffTemplate rumble = Arena.Asset<BuffTemplate>("Rumble")
+                .Set("duration", 1.5f)
+                .Set("behavior", BuffTemplate.BehaviorMode.EventOverTime)
+                .Set("eventOverTimeBehavior", BuffTemplate.EventOverTimeBehaviorMode.SendMessage)
+                .Set("eventOverTimeConfig", new BuffTemplate.EventOverTimeConfiguration { EventIntervalInSeconds = 1f, PerformEventAtStart = true })
+                .Set("sendMessageOverTimeConfig", new BuffTemplate.SendMessageOverTimeConfiguration { MessageToSend = SerializedMessage.ID.MoleHog_SpawnRocks });
+
+            moleHog.BuffUser.ApplyBuff(rumble);
+            Projectile[] rocks = Object.FindObjectsOfType<Projectile>();
+            Assert.Equal(3, rocks.Length);
+            Assert.All(rocks, shot => Assert.Same(moleHog, shot.DamageOwner.WorldObject));
+            int[] headings = rocks.Select(shot => Mathf.RoundToInt(Vector2Utilities.GetHeadingFromDirection(shot.InitialControllerConfig.MoveDirection))).OrderBy(h => h).ToArray();
+            Assert.Equal(new[] { -90, 0, 90 }, headings);
+
+
+            EngineLoop.RunFrames(70);
+            Assert.Equal(6, Object.FindObjectsOfType<Projectile>().Length);
             Assert.Empty(EngineLoop.Exceptions);
         }
     }
