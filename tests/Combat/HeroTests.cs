@@ -52,5 +52,39 @@ namespace MelbeTiaGames.Tests.Combat
             RunUntil(() => Arena.State(hero).Contains("Idle"), 60);
             Assert.Empty(EngineLoop.Exceptions);
         }
+
+        /// <summary>
+        /// While something takes control of the hero's brain (as cinematics do), the player's stick does nothing; a
+        /// second taker waits its turn and gets control on the first release; after the last release the stick
+        /// drives the hero again.
+        /// </summary>
+        [Fact]
+        public void BrainIgnoresInputWhileOthersControlItInTurn()
+        {
+            Joystick pad = ReInput.controllers.AddJoystick("Pad");
+            Hero hero = Arena.Level(Arena.Hero()).LastSpawnedHero;
+            Rewired.Player input = ReInput.players.GetPlayer(0);
+            input.SetButton(RewiredConsts.Action.UseWidget, true, pad);
+            input.SetAxis(RewiredConsts.Action.FighterMoveX, 1f);
+            Node first = new GameObject("FirstCinematic").AddComponent<Node>();
+            Node second = new GameObject("SecondCinematic").AddComponent<Node>();
+
+            hero.Brain.SendMsg(new Brain.Messages.PauseControl { ExternallyControllingObject = first });
+            hero.Brain.SendMsg(new Brain.Messages.PauseControl { ExternallyControllingObject = second });
+            EngineLoop.RunFrames(3);
+            Assert.Equal(0f, hero.WantsTo.MoveThrottle);
+            Assert.Same(first, hero.Brain.ExternallyControllingObject);
+
+            hero.Brain.SendMsg(new Brain.Messages.ResumeControl { ExternallyControllingObject = first });
+            EngineLoop.RunFrames(3);
+            Assert.Same(second, hero.Brain.ExternallyControllingObject);
+            Assert.Equal(0f, hero.WantsTo.MoveThrottle);
+
+            hero.Brain.SendMsg(new Brain.Messages.ResumeControl { ExternallyControllingObject = second });
+            EngineLoop.RunFrames(3);
+            Assert.False(hero.Brain.IsInExternalControl);
+            Assert.Equal(1f, hero.WantsTo.MoveThrottle);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
     }
 }
