@@ -1,4 +1,5 @@
 using MelbeTiaGames.Host;
+using MelbeTiaGames.Tools.SaveGame;
 using Rewired;
 using UnityEngine;
 using Xunit;
@@ -45,6 +46,45 @@ namespace MelbeTiaGames.Tests.Combat
             EngineLoop.RunFrames(2);
             Assert.IsType<BrainAICompanion>(companion.Brain);
             Assert.True(companion.IsAIControlled);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        /// <summary>
+        /// The sparklight training cinematic has the companion shout its tip every 30 seconds while none of the
+        /// three lanterns is lit; once one is, the tips stop.
+        /// </summary>
+        [Fact]
+        public void SparklightTrainingRepeatsItsTipUntilALanternIsLit()
+        {
+            EngineLoop.FrameDeltaTime = 0.5f;
+            SaveGameKey tipShouted = SaveGameKey.Create("TipShouted");
+            SpeechDialogueNode tip = Arena.Asset<SpeechDialogueNode>("SparklightTip").Set("stringToSpeak", Arena.Asset<GameStringInfo>("TipText"));
+            tip.TalkEvents.Add(Arena.Asset<SetSaveGameBoolTalkEvent>("MarkTip").Set("saveGameKey", tipShouted));
+            OnOffSwitch[] lanterns = new OnOffSwitch[3];
+            CompanionSparklightTrainingCinematic training = null;
+            Arena.Level(Arena.Hero(), Arena.Companion(), room =>
+            {
+                for (int i = 0; i < lanterns.Length; i++)
+                {
+                    lanterns[i] = new GameObject("Lantern" + i, typeof(Node)).AddComponent<OnOffSwitch>();
+                }
+
+                training = new GameObject("SparklightTraining").AddComponent<CompanionSparklightTrainingCinematic>()
+                    .Set("sparklightShoutNode", tip).Set("lanternA", lanterns[0]).Set("lanternB", lanterns[1]).Set("lanternC", lanterns[2]);
+            });
+            SaveGameData save = ApplicationManager.Instance.CurrentSaveGameData;
+            training.WaitForTipIfNeeded();
+
+            EngineLoop.RunFrames(50);
+            Assert.False(save.GenericProgression.GetBool(tipShouted, false));
+            EngineLoop.RunFrames(20);
+            Assert.True(save.GenericProgression.GetBool(tipShouted, false));
+
+            save.GenericProgression.SetBool(tipShouted, false);
+            lanterns[1].SendMsg(new OnOffSwitch.Messages.TurnOn());
+            EngineLoop.RunFrames(70);
+            Assert.True(lanterns[1].IsOn);
+            Assert.False(save.GenericProgression.GetBool(tipShouted, false));
             Assert.Empty(EngineLoop.Exceptions);
         }
     }
