@@ -1,0 +1,75 @@
+using System;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace MelbeTiaGames.Host
+{
+    /// <summary>
+    /// What scene files hold besides scripts: child objects, data assets and blank art.
+    /// </summary>
+    public static class Objects
+    {
+        /// <summary>
+        /// Creates the child <paramref name="name"/> of <paramref name="parent"/> (a root when null)
+        /// with <paramref name="components"/>.
+        /// </summary>
+        public static GameObject Child(GameObject parent, string name, params Type[] components)
+        {
+            GameObject child = new GameObject(name, components);
+            if (parent != null)
+            {
+                child.transform.SetParent(parent.transform, false);
+            }
+
+            return child;
+        }
+
+        /// <summary>
+        /// Creates the child <paramref name="name"/> of <paramref name="parent"/> holding a
+        /// <typeparamref name="T"/> and returns that component.
+        /// </summary>
+        public static T Add<T>(GameObject parent, string name)
+            where T : Component
+        {
+            return Objects.Child(parent, name).AddComponent<T>();
+        }
+
+        /// <summary>
+        /// Creates the data asset <paramref name="name"/> of type <typeparamref name="T"/>, its
+        /// serialized fields as a newly made asset file holds them.
+        /// </summary>
+        public static T Asset<T>(string name)
+            where T : ScriptableObject
+        {
+            T asset = ScriptableObject.CreateInstance<T>();
+            asset.name = name;
+            return asset.Filled();
+        }
+
+        /// <summary>
+        /// A blank 1x1 sprite standing for art.
+        /// </summary>
+        public static Sprite BlankSprite()
+        {
+            return Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), new Vector2(0.5f, 0.5f));
+        }
+
+        /// <summary>
+        /// A child image showing a blank sprite.
+        /// </summary>
+        public static Image Image(GameObject parent, string name)
+        {
+            Image image = Objects.Add<Image>(parent, name);
+            image.sprite = Objects.BlankSprite();
+            return image;
+        }
+
+        /// <summary>
+        /// A child button.
+        /// </summary>
+        public static Button Button(GameObject parent, string name)
+        {
+            return Objects.Add<Button>(parent, name);
+        }
+    }
+}

@@ -1,0 +1,192 @@
+using System.Collections.Generic;
+using Com.LuisPedroFonseca.ProCamera2D;
+using MelbeTiaGames.Sparklite.UI;
+using MelbeTiaGames.Tools;
+using MelbeTiaGames.Tools.SaveGame;
+using MelbeTiaGames.Sparklite.WorldGen;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.PostProcessing;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+namespace MelbeTiaGames.Host
+{
+    /// <summary>
+    /// The scenes of the shipped start, as their scene files would hold them: "Logos" (the first
+    /// scene), "Singletons" (the application-wide managers), "Title" and "Loading" (the loading
+    /// screen SceneLoader shows between scenes).
+    /// </summary>
+    public static class StartScenes
+    {
+        /// <summary>
+        /// The number of save slots the title screen offers.
+        /// </summary>
+        public const int SaveSlotCount = 3;
+
+        /// <summary>
+        /// Registers the builders of the start's scenes with the engine.
+        /// </summary>
+        public static void Register()
+        {
+            SceneManager.RegisterSceneBuilder("Logos", StartScenes.BuildLogos);
+            SceneManager.RegisterSceneBuilder("Singletons", StartScenes.BuildSingletons);
+            SceneManager.RegisterSceneBuilder("Title", StartScenes.BuildTitle);
+            SceneManager.RegisterSceneBuilder("Loading", StartScenes.BuildLoading);
+        }
+
+        /// <summary>
+        /// "Logos": LogosManager and the dialog fading two logos in and out.
+        /// </summary>
+        public static void BuildLogos()
+        {
+            GameObject canvas = Objects.Child(null, "LogosCanvas", typeof(Canvas));
+            LogosDialogSimple dialog = Objects.Add<LogosDialogSimple>(canvas, "LogosDialog");
+            dialog.gameObject.SetActive(false);
+            dialog.SetItems(
+                    "logos",
+                    Serialized.NewItem(typeof(LogosDialogSimple), "logos", "Logo", Objects.Image(dialog.gameObject, "PublisherLogo"), "ShowTime", 1.0f),
+                    Serialized.NewItem(typeof(LogosDialogSimple), "logos", "Logo", Objects.Image(dialog.gameObject, "StudioLogo"), "ShowTime", 1.0f))
+                .Set("loadingIconHider", Objects.Image(dialog.gameObject, "LoadingIconHider"));
+
+            Objects.Child(null, "LogosManager").AddComponent<LogosManager>().Set("logosDialog", dialog);
+        }
+
+        /// <summary>
+        /// "Singletons": the application, camera, sound, music, time, save and data managers, the
+        /// event system and the scene creator.
+        /// </summary>
+        public static void BuildSingletons()
+        {
+            Objects.Child(null, "ApplicationManager").AddComponent<ApplicationManager>()
+                .Set("overlayFadeDialogPrefab", StartScenes.OverlayFadeDialogPrefab())
+                .Set("globalRewardTable", Objects.Asset<RewardTable>("GlobalRewardTable"))
+                .Set("furnaceRewardIDs", new List<RewardSourceID>())
+                .Set("sparklite50Reward", Objects.Asset<CurrencyAmountReward>("Sparklite50"));
+
+            Objects.Child(null, "SaveGameManager").AddComponent<SaveGameManager>()
+                .Set("initialSaveGame", StartScenes.InitialSaveGame());
+            Objects.Child(null, "SaveGameKeyLibrary").AddComponent<SaveGameKeyLibrary>()
+                .Set("hasPickedUpBeatKey", SaveGameKey.Create("HasPickedUpBeat"))
+                .Set("hasCrashLandedInTutorial", SaveGameKey.Create("HasCrashLandedInTutorial"))
+                .Set("hasLeftVaultInTutorial", SaveGameKey.Create("HasLeftVaultInTutorial"))
+                .Set("hasEnteredDigsiteInTutorial", SaveGameKey.Create("HasEnteredDigsiteInTutorial"))
+                .Set("hasCompletedTutorial", SaveGameKey.Create("HasCompletedTutorial"));
+            Objects.Child(null, "RoomInfoLibrary").AddComponent<RoomInfoLibrary>()
+                .Set("allRooms", new List<RoomInfo>());
+
+            GameObject cameraManager = Objects.Child(null, "CameraManager");
+            GameObject mainCamera = Objects.Child(
+                cameraManager,
+                "Main Camera",
+                typeof(Camera),
+                typeof(PostProcessingBehaviour),
+                typeof(ProCamera2D),
+                typeof(ProCamera2DPixelPerfect),
+                typeof(ProCamera2DForwardFocus),
+                typeof(ProCamera2DNumericBoundaries),
+                typeof(ProCamera2DRooms),
+                typeof(ProCamera2DCinematics),
+                typeof(ProCamera2DTransitionsFX));
+            mainCamera.tag = "MainCamera";
+            cameraManager.AddComponent<CameraManager>()
+                .Set("lightmapCamera", Objects.Add<Camera>(cameraManager, "LightmapCamera"))
+                .Set("darknessOverlay", Objects.Child(cameraManager, "DarknessOverlay"))
+                .SetItems("weatherComponents");
+
+            GameObject soundManager = Objects.Child(null, "SoundManager");
+            Objects.Add<AudioListener>(soundManager, "AudioListener");
+            soundManager.AddComponent<SoundManager>();
+            Objects.Child(null, "MusicManager").AddComponent<MusicManager>();
+            Objects.Child(null, "TimeManager").AddComponent<TimeManager>();
+            Objects.Child(null, "LocalizationManager").AddComponent<LocalizationManager>();
+            Objects.Child(null, "EventSystem").AddComponent<EventSystem>();
+            Objects.Child(null, "SceneCreator").AddComponent<SceneCreator>()
+                .Set("defaultPrefabsInScene", new GameObject[0]);
+
+            GameObject gearFade = Objects.Child(null, "GearFade", typeof(Canvas));
+            gearFade.AddComponent<GearFade>().Set("canvasGroup", Objects.Add<CanvasGroup>(gearFade, "Gears"));
+        }
+
+        /// <summary>
+        /// "Title": TitleLevelManager with the title screen dialog it shows.
+        /// </summary>
+        public static void BuildTitle()
+        {
+            Objects.Child(null, "TitleLevelManager").AddComponent<TitleLevelManager>()
+                .Set("titleScreenDialog", StartScenes.TitleScreenDialogPrefab())
+                .Set("titleMusic", Objects.Asset<MusicTrack>("TitleMusic").Set("trackLayers", new MusicTrack.EnumKeyedListMusicTrackLayer()));
+        }
+
+        /// <summary>
+        /// "Loading": the loading screen, with the companion's picture and the loading icon.
+        /// </summary>
+        public static void BuildLoading()
+        {
+            GameObject canvas = Objects.Child(null, "LoadScreenCanvas", typeof(Canvas));
+            canvas.AddComponent<LoadScreen>().Set("companionImage", Objects.Image(canvas, "CompanionImage").gameObject);
+
+            AnimTemplate template = Objects.Asset<AnimTemplate>("LoadingIconAnims");
+            template.AddAnimationSet(typeof(Character.AnimID));
+            template.AssignAnimToBestLabel(Objects.Asset<Anim>("Idle").Set("animatorState", "Idle"));
+            RuntimeAnimatorController controller = new RuntimeAnimatorController();
+            controller.AddState("Idle", 1.0f, true);
+            template.Set("generatedController", controller);
+            Objects.Child(canvas, "LoadingIcon", typeof(Animator), typeof(SpriteRenderer)).AddComponent<LoadingIcon>()
+                .Set("animTemplate", template)
+                .Set("animToPlay", (EnumerationEntry)Character.AnimID.Idle);
+        }
+
+        private static SaveGameData InitialSaveGame()
+        {
+            SaveGameData save = Objects.Asset<SaveGameData>("InitialSaveGame");
+            EnumKeyedListInt townUpgradeLevels = save.Get<EnumKeyedListInt>("townUpgradeLevels");
+            townUpgradeLevels[System.Enum.GetValues(typeof(TownUpgrade.ID)).Length - 1] = 0;
+            return save;
+        }
+
+        private static UIDialog OverlayFadeDialogPrefab()
+        {
+            OverlayFadeDialog dialog = null;
+            EngineLoop.CreatePrefab(
+                "OverlayFadeDialog",
+                go =>
+                {
+                    go.AddComponent<Canvas>();
+                    dialog = go.AddComponent<OverlayFadeDialog>();
+                    Image color = Objects.Image(go, "Color");
+                    dialog.Set("colorFadeCanvasGroup", color.gameObject.AddComponent<CanvasGroup>());
+                });
+            return dialog;
+        }
+
+        private static UIDialog TitleScreenDialogPrefab()
+        {
+            TitleScreenDialog dialog = null;
+            EngineLoop.CreatePrefab(
+                "TitleScreenDialog",
+                go =>
+                {
+                    go.AddComponent<Canvas>();
+                    dialog = go.AddComponent<TitleScreenDialog>();
+                    SaveGameSelectMenu menu = Objects.Add<SaveGameSelectMenu>(go, "SaveGameSelectMenu");
+                    object[] slots = new object[StartScenes.SaveSlotCount];
+                    for (int i = 0; i < slots.Length; i++)
+                    {
+                        GameObject slot = Objects.Child(menu.gameObject, "SaveSlot" + i, typeof(Button));
+                        slots[i] = slot.AddComponent<SaveSlotView>()
+                            .Set("emptySlotView", Objects.Child(slot, "Empty"))
+                            .Set("savedGameView", Objects.Child(slot, "Saved"))
+                            .Set("deleteButton", Objects.Button(slot, "Delete"));
+                    }
+
+                    menu.SetItems("saveSlots", slots)
+                        .Set("confirmationPromptString", Objects.Asset<GameStringInfo>("ConfirmDeleteSave"));
+                    menu.gameObject.AddComponent<CanvasGroup>().alpha = 0.0f;
+                    dialog.Set("saveGameSelectMenu", menu)
+                        .Set("pressButtonPrompt", Objects.Child(go, "PressButtonPrompt"));
+                });
+            return dialog;
+        }
+    }
+}
