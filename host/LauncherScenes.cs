@@ -1,7 +1,6 @@
 using MelbeTiaGames.Sparklite.Launcher;
 using MelbeTiaGames.Sparklite.WorldGen;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 
 namespace MelbeTiaGames.Host
 {
@@ -20,7 +19,17 @@ namespace MelbeTiaGames.Host
         /// </summary>
         public static void Register()
         {
-            SceneManager.RegisterSceneBuilder(LauncherScenes.SceneName, LauncherScenes.BuildLauncher);
+            Objects.RegisterScene(LauncherScenes.SceneName, LauncherScenes.BuildLauncher);
+        }
+
+        /// <summary>
+        /// Tells the launcher, as a tester's editor setting would, to land in
+        /// <paramref name="biome"/> at its room of <paramref name="door"/>.
+        /// </summary>
+        public static void SetLaunchTarget(BiomeID biome, RoomInfo.Category door)
+        {
+            PlayerPrefs.SetInt(SparkliteLauncherManager.KeyForBiomeID, (int)biome);
+            PlayerPrefs.SetInt(SparkliteLauncherManager.KeyForDoorIndex, (int)door);
         }
 
         /// <summary>
@@ -29,7 +38,8 @@ namespace MelbeTiaGames.Host
         public static void BuildLauncher()
         {
             GameObject launcher = Objects.Child(null, "SparkliteLauncherManager");
-            WorldGeneratorTrigger generator = launcher.AddComponent<WorldGeneratorTrigger>();
+            WorldGeneratorTrigger generator = launcher.AddComponent<WorldGeneratorTrigger>()
+                .Set("crewCard", Objects.Asset<GenericReward>("CrewCard"));
             launcher.AddComponent<SparkliteLauncherManager>().Set("worldGenerator", generator);
         }
     }

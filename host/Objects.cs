@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
 namespace MelbeTiaGames.Host
@@ -9,6 +10,39 @@ namespace MelbeTiaGames.Host
     /// </summary>
     public static class Objects
     {
+        /// <summary>
+        /// Registers <paramref name="build"/> as the scene <paramref name="sceneName"/>: the scripts
+        /// it creates get their serialized fields as the scene file would hold them.
+        /// </summary>
+        public static void RegisterScene(string sceneName, Action build)
+        {
+            SceneManager.RegisterSceneBuilder(
+                sceneName,
+                () =>
+                {
+                    build();
+                    foreach (GameObject root in SceneManager.GetSceneByName(sceneName).GetRootGameObjects())
+                    {
+                        Objects.FillScripts(root);
+                    }
+                });
+        }
+
+        /// <summary>
+        /// Creates the prefab asset <paramref name="name"/> built by <paramref name="build"/>; its
+        /// scripts get their serialized fields as the prefab file would hold them.
+        /// </summary>
+        public static GameObject Prefab(string name, Action<GameObject> build)
+        {
+            return EngineLoop.CreatePrefab(
+                name,
+                go =>
+                {
+                    build(go);
+                    Objects.FillScripts(go);
+                });
+        }
+
         /// <summary>
         /// Creates the child <paramref name="name"/> of <paramref name="parent"/> (a root when null)
         /// with <paramref name="components"/>.
@@ -44,6 +78,17 @@ namespace MelbeTiaGames.Host
             T asset = ScriptableObject.CreateInstance<T>();
             asset.name = name;
             return asset.Filled();
+        }
+
+        private static void FillScripts(GameObject root)
+        {
+            foreach (MonoBehaviour script in root.GetComponentsInChildren<MonoBehaviour>(true))
+            {
+                if (script.GetType().Assembly == typeof(RBMonoBehaviour).Assembly)
+                {
+                    script.Filled();
+                }
+            }
         }
 
         /// <summary>

@@ -1,4 +1,6 @@
 using System;
+using System.Linq;
+using MelbeTiaGames.Tools;
 using MelbeTiaGames.Sparklite.UI;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -15,6 +17,8 @@ namespace MelbeTiaGames.Host
     {
         private const int MaxFrames = 3000;
 
+        private const int MaxFaults = 5;
+
         private static string lastState;
 
         /// <summary>
@@ -23,6 +27,11 @@ namespace MelbeTiaGames.Host
         public static int Main(string[] args)
         {
             bool launcher = args.Length > 0 && args[0] == "launcher";
+            if (launcher)
+            {
+                LauncherScenes.SetLaunchTarget(BiomeID.Foothills, RoomInfo.Category.LandingZone);
+            }
+
             StartScenes.Register();
             LauncherScenes.Register();
             SceneManager.sceneLoaded += (scene, mode) => Program.Print("scene loaded: " + scene.name + " (" + mode + ")");
@@ -66,7 +75,32 @@ namespace MelbeTiaGames.Host
 
         private static bool RunLauncher()
         {
-            return Program.RunUntil(() => SceneManager.GetSceneByName("GeneratedZone").isLoaded, "the generated level");
+            if (!Program.RunUntil(() => SceneLoader.CurrentSceneLoader != null, "the load request"))
+            {
+                return false;
+            }
+
+            SaveGameData save = ApplicationManager.Instance.CurrentSaveGameData;
+            Program.Print("tutorial marked done: " + save.TutorialProgress.GetBool(SaveGameKeyLibrary.Instance.HasCompletedTutorial));
+            RoomGridBlueprint grid = save.CurrentWorldBlueprint.WorldGrid;
+            Program.Print(
+                "world generated: seed " + save.LastWorldSeed + ", " + grid.Dimensions.x + "x" + grid.Dimensions.y
+                + " cells, quests placed: " + string.Join(", ", grid.PlacedQuests.Select(quest => quest.name)));
+            foreach (IGrouping<BiomeID, RoomBlueprint> biome in grid.GetEnumerableEntries().Select(entry => entry.Item2.Room).Where(room => room.RoomInfo != null).GroupBy(room => room.BiomeID))
+            {
+                Program.Print(
+                    "  " + biome.Key + ": " + biome.Count() + " rooms ("
+                    + string.Join(", ", biome.GroupBy(room => room.Category).Select(category => category.Key + " " + category.Count())) + ")");
+            }
+
+            Program.Print("load requested: generated level of " + ApplicationManager.Instance.DesiredBiomeID + ", portal " + ApplicationManager.Instance.DesiredPortalID);
+            if (!Program.RunUntil(() => SceneManager.GetSceneByName("GeneratedZone").isLoaded, "the generated level"))
+            {
+                return false;
+            }
+
+            Program.Print("scene created: GeneratedZone, holding " + SceneManager.GetSceneByName("GeneratedZone").GetRootGameObjects().Length + " objects");
+            return true;
         }
 
         private static bool RunUntil(Func<bool> condition, string what)
@@ -76,6 +110,11 @@ namespace MelbeTiaGames.Host
                 if (condition())
                 {
                     return true;
+                }
+
+                if (EngineLoop.Exceptions.Count > Program.MaxFaults)
+                {
+                    break;
                 }
 
                 EngineLoop.RunFrame();

@@ -29,10 +29,10 @@ namespace MelbeTiaGames.Host
         /// </summary>
         public static void Register()
         {
-            SceneManager.RegisterSceneBuilder("Logos", StartScenes.BuildLogos);
-            SceneManager.RegisterSceneBuilder("Singletons", StartScenes.BuildSingletons);
-            SceneManager.RegisterSceneBuilder("Title", StartScenes.BuildTitle);
-            SceneManager.RegisterSceneBuilder("Loading", StartScenes.BuildLoading);
+            Objects.RegisterScene("Logos", StartScenes.BuildLogos);
+            Objects.RegisterScene("Singletons", StartScenes.BuildSingletons);
+            Objects.RegisterScene("Title", StartScenes.BuildTitle);
+            Objects.RegisterScene("Loading", StartScenes.BuildLoading);
         }
 
         /// <summary>
@@ -45,8 +45,8 @@ namespace MelbeTiaGames.Host
             dialog.gameObject.SetActive(false);
             dialog.SetItems(
                     "logos",
-                    Serialized.NewItem(typeof(LogosDialogSimple), "logos", "Logo", Objects.Image(dialog.gameObject, "PublisherLogo"), "ShowTime", 1.0f),
-                    Serialized.NewItem(typeof(LogosDialogSimple), "logos", "Logo", Objects.Image(dialog.gameObject, "StudioLogo"), "ShowTime", 1.0f))
+                    Serialized.New(typeof(LogosDialogSimple), "logos", "Logo", Objects.Image(dialog.gameObject, "PublisherLogo"), "ShowTime", 1.0f),
+                    Serialized.New(typeof(LogosDialogSimple), "logos", "Logo", Objects.Image(dialog.gameObject, "StudioLogo"), "ShowTime", 1.0f))
                 .Set("loadingIconHider", Objects.Image(dialog.gameObject, "LoadingIconHider"));
 
             Objects.Child(null, "LogosManager").AddComponent<LogosManager>().Set("logosDialog", dialog);
@@ -72,8 +72,7 @@ namespace MelbeTiaGames.Host
                 .Set("hasLeftVaultInTutorial", SaveGameKey.Create("HasLeftVaultInTutorial"))
                 .Set("hasEnteredDigsiteInTutorial", SaveGameKey.Create("HasEnteredDigsiteInTutorial"))
                 .Set("hasCompletedTutorial", SaveGameKey.Create("HasCompletedTutorial"));
-            Objects.Child(null, "RoomInfoLibrary").AddComponent<RoomInfoLibrary>()
-                .Set("allRooms", new List<RoomInfo>());
+            WorldAssets.BuildSingletons();
 
             GameObject cameraManager = Objects.Child(null, "CameraManager");
             GameObject mainCamera = Objects.Child(
@@ -96,7 +95,7 @@ namespace MelbeTiaGames.Host
 
             GameObject soundManager = Objects.Child(null, "SoundManager");
             Objects.Add<AudioListener>(soundManager, "AudioListener");
-            soundManager.AddComponent<SoundManager>();
+            soundManager.AddComponent<SoundManager>().Set("audioMixer", new UnityEngine.Audio.AudioMixer());
             Objects.Child(null, "MusicManager").AddComponent<MusicManager>();
             Objects.Child(null, "TimeManager").AddComponent<TimeManager>();
             Objects.Child(null, "LocalizationManager").AddComponent<LocalizationManager>();
@@ -147,28 +146,25 @@ namespace MelbeTiaGames.Host
 
         private static UIDialog OverlayFadeDialogPrefab()
         {
-            OverlayFadeDialog dialog = null;
-            EngineLoop.CreatePrefab(
+            return Objects.Prefab(
                 "OverlayFadeDialog",
                 go =>
                 {
                     go.AddComponent<Canvas>();
-                    dialog = go.AddComponent<OverlayFadeDialog>();
+                    OverlayFadeDialog dialog = go.AddComponent<OverlayFadeDialog>();
                     Image color = Objects.Image(go, "Color");
                     dialog.Set("colorFadeCanvasGroup", color.gameObject.AddComponent<CanvasGroup>());
-                });
-            return dialog;
+                }).GetComponent<UIDialog>();
         }
 
         private static UIDialog TitleScreenDialogPrefab()
         {
-            TitleScreenDialog dialog = null;
-            EngineLoop.CreatePrefab(
+            return Objects.Prefab(
                 "TitleScreenDialog",
                 go =>
                 {
                     go.AddComponent<Canvas>();
-                    dialog = go.AddComponent<TitleScreenDialog>();
+                    TitleScreenDialog dialog = go.AddComponent<TitleScreenDialog>();
                     SaveGameSelectMenu menu = Objects.Add<SaveGameSelectMenu>(go, "SaveGameSelectMenu");
                     object[] slots = new object[StartScenes.SaveSlotCount];
                     for (int i = 0; i < slots.Length; i++)
@@ -185,8 +181,7 @@ namespace MelbeTiaGames.Host
                     menu.gameObject.AddComponent<CanvasGroup>().alpha = 0.0f;
                     dialog.Set("saveGameSelectMenu", menu)
                         .Set("pressButtonPrompt", Objects.Child(go, "PressButtonPrompt"));
-                });
-            return dialog;
+                }).GetComponent<UIDialog>();
         }
     }
 }
