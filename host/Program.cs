@@ -1,6 +1,8 @@
 using System;
+using System.IO;
 using System.Linq;
 using MelbeTiaGames.Tools;
+using MelbeTiaGames.Tools.SaveGame;
 using MelbeTiaGames.Sparklite.UI;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -68,9 +70,26 @@ namespace MelbeTiaGames.Host
             }
 
             Program.Print("dialog shown: SaveGameSelectMenu, primary player " + (Player.Primary != null ? "created" : "missing"));
-            Program.Print("player picks save slot 0");
-            menu.GetComponentInChildren<SaveSlotView>().GetComponent<Button>().onClick.Invoke();
-            return Program.RunUntil(() => SceneManager.GetSceneByName("TutorialGyro").isLoaded, "the first level");
+            SaveSlotView[] slots = menu.GetComponentsInChildren<SaveSlotView>();
+            int slot = -1;
+            for (int i = 0; i < slots.Length; i++)
+            {
+                bool isSaved = SaveGameManager.Instance.GetSaveGameDataAtIndex(i) != null;
+                Program.Print("  save slot " + i + ": " + (isSaved ? "saved game" : "empty"));
+                slot = slot < 0 && !isSaved ? i : slot;
+            }
+
+            slot = Math.Max(slot, 0);
+            Program.Print("player picks save slot " + slot);
+            slots[slot].GetComponent<Button>().onClick.Invoke();
+            if (!Program.RunUntil(() => SceneLoader.CurrentSceneLoader != null, "the scene load"))
+            {
+                return false;
+            }
+
+            Program.Print("save file: " + Path.GetFileName(Directory.GetFiles(Application.persistentDataPath, "SaveGame" + slot + ".json").FirstOrDefault()));
+            Program.Print("SceneLoader loads: " + SceneLoader.CurrentSceneLoader.Get<string>("nextSceneName"));
+            return Program.RunUntil(() => SceneManager.GetSceneByName(SceneLoader.CurrentSceneLoader.Get<string>("nextSceneName")).isLoaded, "the first level");
         }
 
         private static bool RunLauncher()
