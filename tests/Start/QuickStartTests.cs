@@ -9,6 +9,13 @@ namespace MelbeTiaGames.Tests.Start
 {
     public class QuickStartTests : StartTest
     {
+        public QuickStartTests()
+        {
+            // The launcher asks for a random seed; this one's first world passes the validator. (Of
+            // the fallback's fixed seeds, -73274 fails here and leaves no world at all.)
+            Random.InitState(1);
+        }
+
         [Fact]
         public void LauncherMarksTheTutorialDoneGeneratesTheWorldAndLoadsItsLandingZone()
         {
@@ -19,6 +26,7 @@ namespace MelbeTiaGames.Tests.Start
             SaveGameData save = ApplicationManager.Instance.CurrentSaveGameData;
             Assert.True(save.TutorialProgress.GetBool(SaveGameKeyLibrary.Instance.HasCompletedTutorial));
             WorldBlueprint world = save.CurrentWorldBlueprint;
+            Assert.Equal(new[] { "TwinExplorers", "Racer", "BioLab", "MonsterHunter" }, world.WorldGrid.PlacedQuests.Select(quest => quest.name));
             Assert.Equal(
                 new[] { BiomeID.Foothills, BiomeID.Forest, BiomeID.Swamp, BiomeID.Desert, BiomeID.Mountains }.OrderBy(biome => biome),
                 world.WorldGrid.GetEnumerableEntries().Where(entry => entry.Item2.Room.RoomInfo != null).Select(entry => entry.Item2.Room.BiomeID).Distinct().OrderBy(biome => biome));

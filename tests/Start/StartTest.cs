@@ -1,7 +1,9 @@
 using MelbeTiaGames.Host;
 using MelbeTiaGames.Sparklite.UI;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 
 namespace MelbeTiaGames.Tests.Start
 {
@@ -30,6 +32,14 @@ namespace MelbeTiaGames.Tests.Start
                 string name = LevelManager.Instance?.StateMachineInstance?.CurrentStateName;
                 return name?.Substring(name.LastIndexOf('+') + 1);
             }
+        }
+
+        /// <summary>
+        /// Clicks the button on <paramref name="target"/>'s object as a player's pointer would.
+        /// </summary>
+        protected static void Click(Component target)
+        {
+            target.GetComponent<Button>().OnPointerClick(new PointerEventData(EventSystem.current));
         }
 
         /// <summary>

@@ -1,5 +1,6 @@
 using System.IO;
 using MelbeTiaGames.Host;
+using MelbeTiaGames.Sparklite.UI;
 using MelbeTiaGames.Tools.SaveGame;
 using UnityEngine;
 using UnityEngine.UI;
@@ -34,8 +35,8 @@ namespace MelbeTiaGames.Tests.Start
             RunUntil(() => menu.IsShown);
 
             // A second click, on a saved slot, comes too late to change the pick.
-            slots[0].GetComponent<Button>().onClick.Invoke();
-            slots[1].GetComponent<Button>().onClick.Invoke();
+            Click(slots[0]);
+            Click(slots[1]);
             RunUntil(() => IsLoaded("TutorialGyro"));
             Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "SaveGame0.json")));
             Assert.False(IsLoaded("Title"));
@@ -52,10 +53,42 @@ namespace MelbeTiaGames.Tests.Start
         {
             OpenTitle();
             SaveGameInSlot(2, tutorialSteps);
-            OpenSaveSlots().GetComponentsInChildren<SaveSlotView>()[2].GetComponent<Button>().onClick.Invoke();
+            Click(OpenSaveSlots().GetComponentsInChildren<SaveSlotView>()[2]);
             RunUntil(() => IsLoaded(firstScene));
             Assert.False(File.Exists(Path.Combine(Application.persistentDataPath, "SaveGame0.json")));
             Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        [Fact]
+        public void ConfirmSaveSlotStartsTheFirstLevelOnceOrGoesBackToThePreviousPanel()
+        {
+            OpenTitle();
+            ConfirmSaveSlotMenu previous = ConfirmPanel();
+            ConfirmSaveSlotMenu confirm = ConfirmPanel();
+            confirm.Show(previous);
+            previous.Hide();
+            Click(confirm.Get<Button>("backButton"));
+            Assert.False(confirm.gameObject.activeSelf);
+            Assert.True(previous.gameObject.activeSelf);
+
+            // The start button turns both off, so a second press does nothing.
+            Click(previous.Get<Button>("startGameButton"));
+            Assert.False(previous.Get<Button>("backButton").interactable);
+            Click(previous.Get<Button>("startGameButton"));
+            Click(previous.Get<Button>("backButton"));
+            Assert.True(previous.gameObject.activeSelf);
+            RunUntil(() => IsLoaded("TutorialGyro"));
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        private static ConfirmSaveSlotMenu ConfirmPanel()
+        {
+            GameObject prefab = Objects.Prefab(
+                "ConfirmSaveSlotMenu",
+                panel => panel.AddComponent<ConfirmSaveSlotMenu>()
+                    .Set("backButton", Objects.Button(panel, "Back"))
+                    .Set("startGameButton", Objects.Button(panel, "StartGame")));
+            return Object.Instantiate(prefab).GetComponent<ConfirmSaveSlotMenu>();
         }
 
         private static void SaveGameInSlot(int slot, params string[] tutorialSteps)
