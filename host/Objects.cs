@@ -80,6 +80,16 @@ namespace MelbeTiaGames.Host
             return asset.Filled();
         }
 
+        /// <summary>
+        /// A child image showing a blank 1x1 sprite in place of art.
+        /// </summary>
+        public static Image Image(GameObject parent, string name)
+        {
+            Image image = Objects.Add<Image>(parent, name);
+            image.sprite = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), new Vector2(0.5f, 0.5f));
+            return image;
+        }
+
         private static void FillScripts(GameObject root)
         {
             foreach (MonoBehaviour script in root.GetComponentsInChildren<MonoBehaviour>(true))
@@ -89,32 +99,6 @@ namespace MelbeTiaGames.Host
                     script.Filled();
                 }
             }
-        }
-
-        /// <summary>
-        /// A blank 1x1 sprite standing for art.
-        /// </summary>
-        public static Sprite BlankSprite()
-        {
-            return Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), new Vector2(0.5f, 0.5f));
-        }
-
-        /// <summary>
-        /// A child image showing a blank sprite.
-        /// </summary>
-        public static Image Image(GameObject parent, string name)
-        {
-            Image image = Objects.Add<Image>(parent, name);
-            image.sprite = Objects.BlankSprite();
-            return image;
-        }
-
-        /// <summary>
-        /// A child button.
-        /// </summary>
-        public static Button Button(GameObject parent, string name)
-        {
-            return Objects.Add<Button>(parent, name);
         }
     }
 }

@@ -5,6 +5,7 @@ using MelbeTiaGames.Tools;
 using MelbeTiaGames.Tools.SaveGame;
 using MelbeTiaGames.Sparklite.UI;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
@@ -81,7 +82,7 @@ namespace MelbeTiaGames.Host
 
             slot = Math.Max(slot, 0);
             Program.Print("player picks save slot " + slot);
-            slots[slot].GetComponent<Button>().onClick.Invoke();
+            slots[slot].GetComponent<Button>().OnPointerClick(new PointerEventData(EventSystem.current));
             if (!Program.RunUntil(() => SceneLoader.CurrentSceneLoader != null, "the scene load"))
             {
                 return false;
@@ -137,9 +138,8 @@ namespace MelbeTiaGames.Host
                 }
 
                 EngineLoop.RunFrame();
-                string state = LevelManager.Instance != null && LevelManager.Instance.StateMachineInstance != null
-                    ? LevelManager.Instance.GetType().Name + " " + LevelManager.Instance.StateMachineInstance.CurrentStateName.Substring(LevelManager.Instance.StateMachineInstance.CurrentStateName.LastIndexOf('+') + 1)
-                    : null;
+                string state = LevelManager.Instance?.StateMachineInstance?.CurrentStateName;
+                state = state == null ? null : LevelManager.Instance.GetType().Name + " " + state.Substring(state.LastIndexOf('+') + 1);
                 if (state != null && state != Program.lastState)
                 {
                     Program.Print("level manager: " + state);

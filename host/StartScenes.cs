@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using Com.LuisPedroFonseca.ProCamera2D;
 using MelbeTiaGames.Sparklite.UI;
 using MelbeTiaGames.Tools;
@@ -61,7 +60,6 @@ namespace MelbeTiaGames.Host
             Objects.Child(null, "ApplicationManager").AddComponent<ApplicationManager>()
                 .Set("overlayFadeDialogPrefab", StartScenes.OverlayFadeDialogPrefab())
                 .Set("globalRewardTable", Objects.Asset<RewardTable>("GlobalRewardTable"))
-                .Set("furnaceRewardIDs", new List<RewardSourceID>())
                 .Set("sparklite50Reward", Objects.Asset<CurrencyAmountReward>("Sparklite50"));
 
             Objects.Child(null, "SaveGameManager").AddComponent<SaveGameManager>()
@@ -90,8 +88,7 @@ namespace MelbeTiaGames.Host
             mainCamera.tag = "MainCamera";
             cameraManager.AddComponent<CameraManager>()
                 .Set("lightmapCamera", Objects.Add<Camera>(cameraManager, "LightmapCamera"))
-                .Set("darknessOverlay", Objects.Child(cameraManager, "DarknessOverlay"))
-                .SetItems("weatherComponents");
+                .Set("darknessOverlay", Objects.Child(cameraManager, "DarknessOverlay"));
 
             GameObject soundManager = Objects.Child(null, "SoundManager");
             Objects.Add<AudioListener>(soundManager, "AudioListener");
@@ -100,8 +97,7 @@ namespace MelbeTiaGames.Host
             Objects.Child(null, "TimeManager").AddComponent<TimeManager>();
             Objects.Child(null, "LocalizationManager").AddComponent<LocalizationManager>();
             Objects.Child(null, "EventSystem").AddComponent<EventSystem>();
-            Objects.Child(null, "SceneCreator").AddComponent<SceneCreator>()
-                .Set("defaultPrefabsInScene", new GameObject[0]);
+            Objects.Child(null, "SceneCreator").AddComponent<SceneCreator>();
 
             GameObject gearFade = Objects.Child(null, "GearFade", typeof(Canvas));
             gearFade.AddComponent<GearFade>().Set("canvasGroup", Objects.Add<CanvasGroup>(gearFade, "Gears"));
@@ -114,7 +110,7 @@ namespace MelbeTiaGames.Host
         {
             Objects.Child(null, "TitleLevelManager").AddComponent<TitleLevelManager>()
                 .Set("titleScreenDialog", StartScenes.TitleScreenDialogPrefab())
-                .Set("titleMusic", Objects.Asset<MusicTrack>("TitleMusic").Set("trackLayers", new MusicTrack.EnumKeyedListMusicTrackLayer()));
+                .Set("titleMusic", Objects.Asset<MusicTrack>("TitleMusic"));
         }
 
         /// <summary>
@@ -138,9 +134,9 @@ namespace MelbeTiaGames.Host
 
         private static SaveGameData InitialSaveGame()
         {
+            // The asset holds a level, zero, for every town upgrade.
             SaveGameData save = Objects.Asset<SaveGameData>("InitialSaveGame");
-            EnumKeyedListInt townUpgradeLevels = save.Get<EnumKeyedListInt>("townUpgradeLevels");
-            townUpgradeLevels[System.Enum.GetValues(typeof(TownUpgrade.ID)).Length - 1] = 0;
+            save.Get<EnumKeyedListInt>("townUpgradeLevels")[System.Enum.GetValues(typeof(TownUpgrade.ID)).Length - 1] = 0;
             return save;
         }
 
@@ -173,7 +169,7 @@ namespace MelbeTiaGames.Host
                         slots[i] = slot.AddComponent<SaveSlotView>()
                             .Set("emptySlotView", Objects.Child(slot, "Empty"))
                             .Set("savedGameView", Objects.Child(slot, "Saved"))
-                            .Set("deleteButton", Objects.Button(slot, "Delete"));
+                            .Set("deleteButton", Objects.Add<Button>(slot, "Delete"));
                     }
 
                     menu.SetItems("saveSlots", slots)

@@ -86,8 +86,8 @@ namespace MelbeTiaGames.Tests.Start
             GameObject prefab = Objects.Prefab(
                 "ConfirmSaveSlotMenu",
                 panel => panel.AddComponent<ConfirmSaveSlotMenu>()
-                    .Set("backButton", Objects.Button(panel, "Back"))
-                    .Set("startGameButton", Objects.Button(panel, "StartGame")));
+                    .Set("backButton", Objects.Add<Button>(panel, "Back"))
+                    .Set("startGameButton", Objects.Add<Button>(panel, "StartGame")));
             return Object.Instantiate(prefab).GetComponent<ConfirmSaveSlotMenu>();
         }
 
