@@ -55,6 +55,7 @@ namespace MelbeTiaGames.Tests.Start
             SaveGameInSlot(2, tutorialSteps);
             Click(OpenSaveSlots().GetComponentsInChildren<SaveSlotView>()[2]);
             RunUntil(() => IsLoaded(firstScene));
+            Assert.Equal(7, ApplicationManager.Instance.CurrentSaveGameData.NumRuns);
             Assert.False(File.Exists(Path.Combine(Application.persistentDataPath, "SaveGame0.json")));
             Assert.Empty(EngineLoop.Exceptions);
         }
@@ -95,6 +96,7 @@ namespace MelbeTiaGames.Tests.Start
         {
             SaveGameManager saves = SaveGameManager.Instance;
             SaveGameData save = saves.CreateNewSaveFile(slot);
+            save.NumRuns = 7;
             foreach (string step in tutorialSteps)
             {
                 save.TutorialProgress.SetBool(SaveGameKeyLibrary.Instance.Get<SaveGameKey>(step), true);
