@@ -27,6 +27,7 @@ namespace MelbeTiaGames.Tests.Start
             OpenTitle();
             LevelManager oldLevel = LevelManager.Instance;
             Objects.Child(null, "Exit").AddComponent<LoadScene>().Set("sceneName", "Title").ExecuteAction();
+            // A second request while a load runs is dropped.
             SceneLoader.LoadScene("Town");
             RunUntil(() => IsLoaded("Loading"));
             EngineLoop.RunFrame();
