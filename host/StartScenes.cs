@@ -2,11 +2,9 @@ using Com.LuisPedroFonseca.ProCamera2D;
 using MelbeTiaGames.Sparklite.UI;
 using MelbeTiaGames.Tools;
 using MelbeTiaGames.Tools.SaveGame;
-using MelbeTiaGames.Sparklite.WorldGen;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.PostProcessing;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
 namespace MelbeTiaGames.Host
