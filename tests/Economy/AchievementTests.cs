@@ -1,0 +1,81 @@
+using System.IO;
+using MelbeTiaGames.Host;
+using Rewired;
+using UnityEngine;
+using Xunit;
+
+namespace MelbeTiaGames.Tests.Economy
+{
+    public class AchievementTests : EconomyTest
+    {
+        private static string RecordFile
+        {
+            get { return Path.Combine(Application.persistentDataPath, "UserAchievements.json"); }
+        }
+
+        [Fact]
+        public void AchievementsAndStatsAreRecordedForTheUser()
+        {
+            Joystick pad = ReInput.controllers.AddJoystick("Pad");
+            this.Start();
+            var pressed = Asset<UserAchievement>("KeyPressed");
+            var presses = Asset<UserStat>("KeysPressed");
+            new GameObject("AchievementTester").AddComponent<AchievementTester>().Set("keyPressedAchievement", pressed).Set("keysPressed", presses);
+
+            Press(pad, 1);
+            Press(pad, 1);
+            Press(pad, 2);
+            this.Inventory.AddCurrencyAmount(new CurrencyAmount(this.Scrap, 60));
+            this.Inventory.AddCurrencyAmount(new CurrencyAmount(this.Shiny, 60));
+            Assert.False(this.Achievements.HasAwarded(this.LotOfScrapAchievement));
+            this.Inventory.AddCurrencyAmount(new CurrencyAmount(this.Scrap, 40));
+            this.Inventory.AddReward(this.GoldCard);
+            Assert.False(this.Achievements.HasAwarded(this.InventAllAchievement));
+            this.Inventory.AddReward(this.Gun);
+
+            Assert.Equal(2, PlatformUserService.GetStat(presses.name));
+            Assert.Equal(100, PlatformUserService.GetStat(this.SparkliteStat.name));
+            Assert.Equal(100, this.Save.ScrapAcquiredThisRun);
+            foreach (UserAchievement achievement in new[] { pressed, this.LotOfScrapAchievement, this.GoldCardAchievement, this.InventAllAchievement })
+            {
+                Assert.True(this.Achievements.HasAwarded(achievement), achievement.name);
+                Assert.Contains(achievement.name, File.ReadAllText(RecordFile));
+            }
+
+            Input.SetKey(KeyCode.R, true);
+            EngineLoop.RunFrame();
+            Assert.False(this.Achievements.HasAwarded(pressed));
+            Assert.Equal(0, PlatformUserService.GetStat(presses.name));
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        [Fact]
+        public void AllFurnacesAchievementNeedsEveryDistinctFurnace()
+        {
+            var allFurnaces = Asset<UserAchievement>("AllFurnaces");
+            this.Start();
+            this.App.GlobalAchievementData.Set("completeAllFurnacesAchievement", allFurnaces);
+            int furnaces = this.Save.FurnaceLayouts.GetNumLayouts();
+
+            for (int i = 0; i < furnaces - 1; i++)
+            {
+                this.Save.SetFurnaceCompleted(i);
+                this.Save.SetFurnaceCompleted(i);
+            }
+
+            Assert.False(this.Achievements.HasAwarded(allFurnaces));
+            this.Save.ResetForPlayerDeath();
+            this.Save.SetFurnaceCompleted(furnaces - 1);
+            Assert.True(this.Achievements.HasAwarded(allFurnaces));
+            Assert.False(this.Save.IsFurnaceCompletedThisRun(0));
+        }
+
+        private static void Press(Joystick pad, int button)
+        {
+            pad.SetButton(button, true);
+            EngineLoop.RunFrame();
+            pad.SetButton(button, false);
+            EngineLoop.RunFrame();
+        }
+    }
+}
