@@ -18,8 +18,8 @@ namespace MelbeTiaGames.Tests.Economy
         {
             Joystick pad = ReInput.controllers.AddJoystick("Pad");
             this.Start();
-            var pressed = Asset<UserAchievement>("KeyPressed");
-            var presses = Asset<UserStat>("KeysPressed");
+            var pressed = Objects.Asset<UserAchievement>("KeyPressed");
+            var presses = Objects.Asset<UserStat>("KeysPressed");
             new GameObject("AchievementTester").AddComponent<AchievementTester>().Set("keyPressedAchievement", pressed).Set("keysPressed", presses);
 
             Press(pad, 1);
@@ -52,7 +52,7 @@ namespace MelbeTiaGames.Tests.Economy
         [Fact]
         public void AllFurnacesAchievementNeedsEveryDistinctFurnace()
         {
-            var allFurnaces = Asset<UserAchievement>("AllFurnaces");
+            var allFurnaces = Objects.Asset<UserAchievement>("AllFurnaces");
             this.Start();
             this.App.GlobalAchievementData.Set("completeAllFurnacesAchievement", allFurnaces);
             int furnaces = this.Save.FurnaceLayouts.GetNumLayouts();

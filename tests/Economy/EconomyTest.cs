@@ -1,41 +1,40 @@
 using System;
 using System.Collections.Generic;
 using MelbeTiaGames.Host;
-using MelbeTiaGames.Tools;
+using MelbeTiaGames.Sparklite.UI;
 using MelbeTiaGames.Tools.SaveGame;
-using MelbeTiaGames.Sparklite.WorldGen;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
 namespace MelbeTiaGames.Tests.Economy
 {
     /// <summary>
-    /// Base of the economy tests: the reward assets of a small game, the "Singletons" scene that holds
-    /// them (ApplicationManager, SaveGameManager, ItemLibrary, QuestLibrary...), the primary player with
-    /// their user, and a hero object carrying an <see cref="InventoryPlayerUser"/>.
+    /// Base of the economy tests: the reward assets of a small game, the host's "Singletons" scene holding
+    /// also the item and quest libraries and the achievements data, the primary player with their user,
+    /// and the hero spawned with the current save's inventory, as a level spawns it.
     /// </summary>
     public abstract class EconomyTest : EngineTest
     {
-        protected readonly Currency Scrap = Asset<Currency>("Scrap");
-        protected readonly Currency Sparklite = Asset<Currency>("SparkliteChunk");
-        protected readonly Currency Shiny = Asset<Currency>("ShinyPiece");
-        protected readonly Patch EmptyPatch = Asset<Patch>("EmptyPatch").Set("patchSize", Vector2Int.zero);
-        protected readonly Patch HealthPatch = Asset<Patch>("MaxHealthPatch").Set("healthToAdd", 2);
-        protected readonly Patch WidePatch = Asset<Patch>("WidePatch").Set("patchSize", new Vector2Int(2, 1));
-        protected readonly Patch BigPatch = Asset<Patch>("BigPatch").Set("patchSize", new Vector2Int(2, 2));
-        protected readonly Gear GoldCard = Asset<Gear>("GoldCard");
-        protected readonly GunData Gun = Asset<GunData>("Crossbow");
-        protected readonly Part Cog = Asset<Part>("Cog");
-        protected readonly DungeonKey Key = Asset<DungeonKey>("VaultKey");
-        protected readonly WidgetData Bomb = Asset<WidgetData>("Bomb").Set("initialNumUses", 3);
-        protected readonly RewardSourceID ChestSource = Asset<RewardSourceID>("ChestSource");
-        protected readonly UserAchievement GoldCardAchievement = Asset<UserAchievement>("GoldCardAchievement");
-        protected readonly UserAchievement InventAllAchievement = Asset<UserAchievement>("InventAllAchievement");
-        protected readonly UserAchievement InventOneAchievement = Asset<UserAchievement>("InventOneAchievement");
-        protected readonly UserAchievement LotOfScrapAchievement = Asset<UserAchievement>("LotOfScrapAchievement");
-        protected readonly UserStat SparkliteStat = Asset<UserStat>("SparkliteStat");
-        protected readonly SaveGameData InitialSave = ScriptableObject.CreateInstance<SaveGameData>();
+        protected readonly Currency Scrap = Objects.Asset<Currency>("Scrap");
+        protected readonly Currency Sparklite = Objects.Asset<Currency>("SparkliteChunk");
+        protected readonly Currency Shiny = Objects.Asset<Currency>("ShinyPiece");
+        protected readonly Patch EmptyPatch = Objects.Asset<Patch>("EmptyPatch").Set("patchSize", Vector2Int.zero);
+        protected readonly Patch HealthPatch = Objects.Asset<Patch>("MaxHealthPatch").Set("healthToAdd", 2);
+        protected readonly Patch WidePatch = Objects.Asset<Patch>("WidePatch").Set("patchSize", new Vector2Int(2, 1));
+        protected readonly Patch BigPatch = Objects.Asset<Patch>("BigPatch").Set("patchSize", new Vector2Int(2, 2));
+        protected readonly Gear GoldCard = Objects.Asset<Gear>("GoldCard");
+        protected readonly GunData Gun = Objects.Asset<GunData>("Crossbow");
+        protected readonly Part Cog = Objects.Asset<Part>("Cog");
+        protected readonly DungeonKey Key = Objects.Asset<DungeonKey>("VaultKey");
+        protected readonly WidgetData Bomb = Objects.Asset<WidgetData>("Bomb").Set("initialNumUses", 3);
+        protected readonly RewardSourceID ChestSource = Objects.Asset<RewardSourceID>("ChestSource");
+        protected readonly UserAchievement GoldCardAchievement = Objects.Asset<UserAchievement>("GoldCardAchievement");
+        protected readonly UserAchievement InventAllAchievement = Objects.Asset<UserAchievement>("InventAllAchievement");
+        protected readonly UserAchievement InventOneAchievement = Objects.Asset<UserAchievement>("InventOneAchievement");
+        protected readonly UserAchievement LotOfScrapAchievement = Objects.Asset<UserAchievement>("LotOfScrapAchievement");
+        protected readonly UserStat SparkliteStat = Objects.Asset<UserStat>("SparkliteStat");
         protected readonly List<Quest> Quests = new List<Quest>();
+        protected readonly List<Patch> Patches = new List<Patch>();
         protected readonly List<RewardTable.RewardEntry> RewardEntries = new List<RewardTable.RewardEntry>();
 
         protected EconomyTest()
@@ -43,12 +42,7 @@ namespace MelbeTiaGames.Tests.Economy
             this.Gun.Set("prototypeCost", new List<CurrencyAmount> { new CurrencyAmount(this.Scrap, 10) })
                 .Set("inventPartCost", new List<Part> { this.Cog })
                 .Set("inventCurrencyCost", new List<CurrencyAmount> { new CurrencyAmount(this.Shiny, 10) });
-            this.InitialSave
-                .Set("townUpgradeLevels", Levels(0, 0, 0, 0, 0))
-                .Set("equippedItems", new SaveableGUID[2])
-                .Set("savedHealthPoints", new ClampedValue(10, 10))
-                .Set("savedEnergyPoints", new ClampedValue(5, 5));
-            AsFromFile(this.InitialSave);
+            this.Patches.AddRange(new[] { this.HealthPatch, this.WidePatch, this.BigPatch });
         }
 
         protected ApplicationManager App
@@ -66,92 +60,155 @@ namespace MelbeTiaGames.Tests.Economy
             get { return Player.Primary.User.Achievements; }
         }
 
-        /// <summary>The hero object made by <see cref="Start"/>.</summary>
-        protected InventoryPlayerUser Hero { get; private set; }
+        /// <summary>The hero spawned by <see cref="Start"/>.</summary>
+        protected Hero Hero { get; private set; }
+
+        protected InventoryUser HeroInventoryUser
+        {
+            get { return this.Hero.GetComponent<InventoryUser>(); }
+        }
 
         protected Inventory Inventory
         {
             get { return this.Hero.Inventory; }
         }
 
-        /// <summary>
-        /// A named data asset, as the project's asset files hold them.
-        /// </summary>
-        protected static T Asset<T>(string name) where T : ScriptableObject
-        {
-            T asset = ScriptableObject.CreateInstance<T>();
-            asset.name = name;
-            return AsFromFile(asset);
-        }
-
-        /// <summary>
-        /// Gives the serialized fields left null their empty values, as reading the asset's file does.
-        /// </summary>
-        protected static T AsFromFile<T>(T asset)
-        {
-            SaveGameSerializer.FromJsonOverwrite(SaveGameSerializer.ToJson(asset), asset);
-            return asset;
-        }
-
         protected CurrencyPickupInfo ScrapPickup(int amount)
         {
-            return Asset<CurrencyPickupInfo>("Scrap" + amount).Set("currencyAmount", new CurrencyAmount(this.Scrap, amount));
-        }
-
-        protected static EnumKeyedListInt Levels(params int[] levels)
-        {
-            var list = new EnumKeyedListInt();
-            for (int i = 0; i < levels.Length; i++)
-            {
-                list[i] = levels[i];
-            }
-
-            return list;
-        }
-
-        protected RewardSourceID AddRewardSource(RewardSourceID source, Reward reward)
-        {
-            this.RewardEntries.Add(new RewardTable.RewardEntry { SourceID = source, Reward = reward });
-            return source;
+            return Objects.Asset<CurrencyPickupInfo>("Scrap" + amount).Set("currencyAmount", new CurrencyAmount(this.Scrap, amount));
         }
 
         /// <summary>
         /// Loads the "Singletons" scene as the game does at start, picks save slot 0, creates the primary
-        /// player (clearing the achievements the platform recorded for them) and gives them a hero whose
-        /// inventory is read from the current save, as a level does when it spawns the hero.
+        /// player (clearing the achievements the platform recorded for them) and loads the level.
         /// </summary>
         protected void Start()
         {
-            SceneManager.RegisterSceneBuilder("Singletons", this.BuildSingletons);
+            EngineLoop.FrameDeltaTime = 0.1f;
+            Objects.RegisterScene("Singletons", this.BuildSingletons);
             SceneManager.LoadScene("Singletons");
             EngineLoop.RunFrame();
+            LevelManager.IsSingletonSceneLoaded = true;
             SaveGameManager.Instance.SetCurrentGameIndex(0);
 
             Player.CreateDefault();
             this.Achievements.ResetAll();
-            this.SpawnHero();
+            this.LoadLevel();
         }
 
         /// <summary>
-        /// Replaces the hero with a new one holding the current save's inventory.
+        /// Loads the level "Town" (again) as the game loads a level, which spawns the hero with the current
+        /// save's inventory; runs it until its level manager is running.
         /// </summary>
-        protected void SpawnHero()
+        protected void LoadLevel()
         {
-            if (this.Hero != null)
-            {
-                UnityEngine.Object.DestroyImmediate(this.Hero.gameObject);
-            }
+            GameLevelManager level = null;
+            Objects.RegisterScene("Town", () => level = this.BuildLevel());
+            this.App.LoadScene("Town", 0, -1);
+            RunUntil(() => level != null && level.HasStartedRunning, 200);
+            this.Hero = level.LastSpawnedHero;
+        }
 
-            var heroObject = new GameObject("Hero");
-            this.Hero = heroObject.AddComponent<InventoryPlayerUser>();
-            Player.Primary.PlayerObject = heroObject;
-            this.Hero.Inventory = this.Save.GetSavedInventory();
+        /// <summary>
+        /// Fills the level scene being built: its level manager, with one room.
+        /// </summary>
+        protected virtual GameLevelManager BuildLevel()
+        {
+            GameObject level = new GameObject("Level");
+            Zone zone = level.AddComponent<Zone>();
+            Room room = new GameObject("Room").AddComponent<Room>();
+            zone.SetUpInEditor(new[] { room }, new List<CompiledHeightMarkupMap> { new CompiledHeightMarkupMap(Room.StandardSize) }, WeatherID.None, null);
+            Node spawnPoint = new GameObject("SpawnPoint").AddComponent<Node>();
+            spawnPoint.transform.position = new Vector3(100f, 100f);
+            return level.AddComponent<GameLevelManager>()
+                .Set("heroPrefab", HeroPrefab())
+                .Set("companionPrefab", Objects.Prefab("Companion", go => go.AddComponent<Companion>()).GetComponent<Companion>())
+                .Set("zone", zone)
+                .Set("spawnPoint", spawnPoint)
+                .Set("gameOverUIDialogPrefab", Objects.Prefab("GameOver", go => go.AddComponent<UIDialog>()).GetComponent<UIDialog>());
         }
 
         public override void Dispose()
         {
             Player.Primary?.Destroy();
             base.Dispose();
+        }
+
+        private static Hero HeroPrefab()
+        {
+            return Objects.Prefab(
+                "Hero",
+                go =>
+                {
+                    go.AddComponent<Node>();
+                    go.AddComponent<TeamUser>().Set("team", Team.Player);
+                    go.AddComponent<Rigidbody2D>();
+                    go.AddComponent<BipedController2D>().Set("physicsTransform", Objects.Add<CircleCollider2D>(go, "Body").transform);
+                    go.AddComponent<EnergyUser>().Set("energy", new Energy(5));
+                    go.AddComponent<InventoryPlayerUser>();
+                    go.AddComponent<InteractableUser>();
+                    Objects.Add<SpriteRenderer>(go, "Sprites");
+                    ReticleFX reticle = Objects.Add<PlasmaGunReticleFX>(go, "Reticle")
+                        .Set("arrowSpriteRender", Objects.Add<SpriteRenderer>(go, "Arrow"))
+                        .Set("dotOneSpriteRender", Objects.Add<SpriteRenderer>(go, "DotOne"))
+                        .Set("dotTwoSpriteRender", Objects.Add<SpriteRenderer>(go, "DotTwo"));
+                    LightMapLight light = Objects.Prefab("Light", l => l.AddComponent<SpriteRenderer>().gameObject.AddComponent<LightMapLight>()).GetComponent<LightMapLight>();
+                    go.AddComponent<Hero>()
+                        .Set("landingFXPrefab", Objects.Prefab("LandingFX", fx => fx.AddComponent<Node>().gameObject.AddComponent<FX>()).GetComponent<FX>())
+                        .Set("humanBrain", Objects.Prefab("Brain", b => b.AddComponent<BrainHumanHero>()).GetComponent<Brain>())
+                        .Set("healthConfig", Objects.Asset<HealthConfig>("Hero").Set("maxHealth", 10).Set("healthUserID", "Hero"))
+                        .Set("lightPrefabDefault", light)
+                        .Set("lightPrefabSparkLight", light)
+                        .Set("peaShooterReticleFX", reticle)
+                        .Set("plasmaGunReticleFX", reticle)
+                        .Set("lightningGunReticleFX", reticle);
+                }).GetComponent<Hero>();
+        }
+
+        private void BuildSingletons()
+        {
+            StartScenes.BuildSingletons();
+            var achievements = new GlobalAchievementData()
+                .Set("inventionAchievementData", new InventionAchievementData()
+                    .Set("inventAnInventionAchievement", this.InventOneAchievement)
+                    .Set("inventAllInventionsAchievement", this.InventAllAchievement)
+                    .Set("qualifyingInventions", new InventionData[] { this.GoldCard, this.Gun }))
+                .Set("currencyCollectionAchievementData", new CurrencyCollectionAchievementData()
+                    .Set("qualifyingSparkliteCurrency", this.Scrap)
+                    .Set("collectSparkliteStat", this.SparkliteStat)
+                    .Set("getALotOfScrapInRunAchievement", this.LotOfScrapAchievement)
+                    .Set("getALotOfScrapInRunAchievementThreshold", 100))
+                .Set("montyAchievementData", new MontyAchievementData()
+                    .Set("goldCardAchievement", this.GoldCardAchievement)
+                    .Set("qualifyingGoldCardGear", this.GoldCard));
+            Singleton<ApplicationManager>()
+                .Set("globalAchievementData", achievements)
+                .Get<RewardTable>("globalRewardTable").Set("entries", this.RewardEntries);
+            Singleton<SaveGameManager>().Get<SaveGameData>("initialSaveGame")
+                .Set("equippedItems", new SaveableGUID[2])
+                .Set("savedHealthPoints", new ClampedValue(10, 10))
+                .Set("savedEnergyPoints", new ClampedValue(5, 5));
+
+            ItemLibrary library = Singleton<ItemLibrary>();
+            library.Currencies.Scrap = this.Scrap;
+            library.Currencies.SparkliteChunk = this.Sparklite;
+            library.Currencies.ShinyPiece = this.Shiny;
+            library.Set("emptyPatch", this.EmptyPatch)
+                .Set("patches", this.Patches.ToArray())
+                .Set("gearDatas", new[] { this.GoldCard })
+                .Set("widgets", new[] { this.Bomb })
+                .Set("otherRewards", new Reward[] { this.Gun, this.Cog, this.Key });
+            Singleton<QuestLibrary>().Set("allQuests", this.Quests);
+        }
+
+        /// <summary>
+        /// The scene's object of type <typeparamref name="T"/>, made when the scene has none.
+        /// </summary>
+        private static T Singleton<T>()
+            where T : Component
+        {
+            T found = UnityEngine.Object.FindObjectOfType<T>();
+            return found != null ? found : new GameObject(typeof(T).Name).AddComponent<T>();
         }
 
         /// <summary>
@@ -170,43 +227,6 @@ namespace MelbeTiaGames.Tests.Economy
             {
                 this.received(msg);
             }
-        }
-
-        private void BuildSingletons()
-        {
-            var achievements = new GlobalAchievementData()
-                .Set("inventionAchievementData", new InventionAchievementData()
-                    .Set("inventAnInventionAchievement", this.InventOneAchievement)
-                    .Set("inventAllInventionsAchievement", this.InventAllAchievement)
-                    .Set("qualifyingInventions", new InventionData[] { this.GoldCard, this.Gun }))
-                .Set("currencyCollectionAchievementData", new CurrencyCollectionAchievementData()
-                    .Set("qualifyingSparkliteCurrency", this.Scrap)
-                    .Set("collectSparkliteStat", this.SparkliteStat)
-                    .Set("getALotOfScrapInRunAchievement", this.LotOfScrapAchievement)
-                    .Set("getALotOfScrapInRunAchievementThreshold", 100))
-                .Set("montyAchievementData", new MontyAchievementData()
-                    .Set("goldCardAchievement", this.GoldCardAchievement)
-                    .Set("qualifyingGoldCardGear", this.GoldCard));
-
-            var app = new GameObject("ApplicationManager").AddComponent<ApplicationManager>()
-                .Set("globalAchievementData", achievements)
-                .Set("globalRewardTable", ScriptableObject.CreateInstance<RewardTable>().Set("entries", this.RewardEntries))
-                .Set("furnaceRewardIDs", new List<RewardSourceID>())
-                .Set("headingPatterns", new ApplicationManager.HeadingPatternSet());
-            app.gameObject.AddComponent<SaveGameManager>().Set("initialSaveGame", this.InitialSave);
-
-            var library = new GameObject("ItemLibrary").AddComponent<ItemLibrary>();
-            library.Currencies.Scrap = this.Scrap;
-            library.Currencies.SparkliteChunk = this.Sparklite;
-            library.Currencies.ShinyPiece = this.Shiny;
-            library.Set("emptyPatch", this.EmptyPatch)
-                .Set("patches", new[] { this.HealthPatch, this.WidePatch, this.BigPatch })
-                .Set("gearDatas", new[] { this.GoldCard })
-                .Set("widgets", new[] { this.Bomb })
-                .Set("otherRewards", new Reward[] { this.Gun, this.Cog, this.Key });
-
-            new GameObject("QuestLibrary").AddComponent<QuestLibrary>().Set("allQuests", this.Quests);
-            new GameObject("RoomInfoLibrary").AddComponent<RoomInfoLibrary>().Set("allRooms", new List<RoomInfo>());
         }
     }
 }

@@ -14,7 +14,7 @@ namespace MelbeTiaGames.Tests.Economy
         public void CurrencyAndItemsAddedAndSpentAreRestoredFromTheSave()
         {
             this.Start();
-            var fiveShiny = Asset<CurrencyAmountReward>("FiveShiny").Set("currencyAmount", new CurrencyAmount(this.Shiny, 5));
+            var fiveShiny = Objects.Asset<CurrencyAmountReward>("FiveShiny").Set("currencyAmount", new CurrencyAmount(this.Shiny, 5));
             this.Inventory.AddCurrencyAmount(new CurrencyAmount(this.Scrap, 30));
             this.Inventory.AddCurrencyAmount(new CurrencyAmount(this.Scrap, 25));
             this.Inventory.AddReward(fiveShiny);
@@ -33,7 +33,7 @@ namespace MelbeTiaGames.Tests.Economy
             this.Save.SaveInventory(this.Inventory);
             SaveGameManager.Instance.SaveCurrentGame();
             SaveGameManager.Instance.UnloadGame(0);
-            this.SpawnHero();
+            this.LoadLevel();
 
             Assert.Equal(35, this.Inventory.GetAmountOfCurrency(this.Scrap));
             Assert.Equal(0, this.Inventory.GetAmountOfCurrency(this.Shiny));
@@ -95,7 +95,7 @@ namespace MelbeTiaGames.Tests.Economy
             ItemLibrary.Instance.Set("patches", new Patch[0]).Set("otherRewards", new Reward[0]);
             ItemLibrary.Instance.Currencies.ShinyPiece = null;
 
-            this.SpawnHero();
+            this.LoadLevel();
 
             Assert.Empty(this.Inventory.Patches);
             Assert.Empty(this.Inventory.Parts);

@@ -8,10 +8,10 @@ namespace MelbeTiaGames.Tests.Economy
 {
     public class QuestTests : EconomyTest
     {
-        private readonly UserAchievement racerAchievement = Asset<UserAchievement>("RacerAchievement");
-        private readonly RacerQuest racer = Asset<RacerQuest>("RacerQuest");
-        private readonly TwinExplorersQuest twins = Asset<TwinExplorersQuest>("TwinsQuest").Set("isRepeatable", true);
-        private readonly BioLabQuest bioLab = Asset<BioLabQuest>("BioLabQuest");
+        private readonly UserAchievement racerAchievement = Objects.Asset<UserAchievement>("RacerAchievement");
+        private readonly RacerQuest racer = Objects.Asset<RacerQuest>("RacerQuest");
+        private readonly TwinExplorersQuest twins = Objects.Asset<TwinExplorersQuest>("TwinsQuest").Set("isRepeatable", true);
+        private readonly BioLabQuest bioLab = Objects.Asset<BioLabQuest>("BioLabQuest");
 
         public QuestTests()
         {
@@ -24,9 +24,9 @@ namespace MelbeTiaGames.Tests.Economy
         public void QuestCompletedInDialogueGivesItsRewardAndStaysCompletedInTheSave()
         {
             this.Start();
-            var accept = Asset<SetQuestProgressTalkEvent>("AcceptRace").Set("quest", this.racer);
-            var complete = Asset<CompleteQuestNode>("FinishRace").Set("questToComplete", this.racer);
-            var started = Asset<QuestStatusDecisionNode>("RaceStarted?").Set("quest", this.racer).Set("statusToCheckFor", Status.InProgress).Set("trueNode", complete);
+            var accept = Objects.Asset<SetQuestProgressTalkEvent>("AcceptRace").Set("quest", this.racer);
+            var complete = Objects.Asset<CompleteQuestNode>("FinishRace").Set("questToComplete", this.racer);
+            var started = Objects.Asset<QuestStatusDecisionNode>("RaceStarted?").Set("quest", this.racer).Set("statusToCheckFor", Status.InProgress).Set("trueNode", complete);
 
             Assert.Null(Talk(started));
             accept.Execute();
@@ -51,7 +51,7 @@ namespace MelbeTiaGames.Tests.Economy
         public void QuestLineCompletesItsFirstOpenQuestAndRepeatableQuestsReopen()
         {
             this.Start();
-            var questLine = Asset<CompleteOneQuestInQuestLine>("QuestLine").Set("possibleQuests", new List<Quest> { this.racer, this.twins, this.bioLab });
+            var questLine = Objects.Asset<CompleteOneQuestInQuestLine>("QuestLine").Set("possibleQuests", new List<Quest> { this.racer, this.twins, this.bioLab });
             this.Save.SetQuestProgress(this.racer, Status.Completed);
             this.Save.SetQuestProgress(this.twins, Status.ActiveNotStarted);
             this.Save.SetQuestProgress(this.bioLab, Status.InProgress);
@@ -68,7 +68,7 @@ namespace MelbeTiaGames.Tests.Economy
             Talk(questLine);
             Assert.Single(this.Inventory.Parts);
 
-            Talk(Asset<CompleteQuestNode>("NoQuest"));
+            Talk(Objects.Asset<CompleteQuestNode>("NoQuest"));
             this.Save.ResetForPlayerDeath();
             this.Save.ResetForPlayerDeath();
             Assert.False(this.Save.TwinEvacueesAreInTown);

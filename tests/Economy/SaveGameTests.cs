@@ -10,10 +10,10 @@ namespace MelbeTiaGames.Tests.Economy
 {
     public class SaveGameTests : EconomyTest
     {
-        private readonly SaveGameKey tutorialDone = Asset<SaveGameKey>("HasCompletedTutorial");
-        private readonly SaveGameKey metCaptain = Asset<SaveGameKey>("MetCaptain");
-        private readonly SaveGameKey timesTalked = Asset<SaveGameKey>("TimesTalked");
-        private readonly RacerQuest racerQuest = Asset<RacerQuest>("RacerQuest");
+        private readonly SaveGameKey tutorialDone = Objects.Asset<SaveGameKey>("HasCompletedTutorial");
+        private readonly SaveGameKey metCaptain = Objects.Asset<SaveGameKey>("MetCaptain");
+        private readonly SaveGameKey timesTalked = Objects.Asset<SaveGameKey>("TimesTalked");
+        private readonly RacerQuest racerQuest = Objects.Asset<RacerQuest>("RacerQuest");
 
         private static string SlotFile
         {
@@ -78,9 +78,9 @@ namespace MelbeTiaGames.Tests.Economy
         [Fact]
         public void OldVersionSaveIsUpgradedOnLoad()
         {
-            Patch oldQuestPatch = Asset<Patch>("OldFlameBurstPatch").Set("saveableGUID", new SaveableGUID("2dda1dc4-87f9-4f2b-996d-4cac313cbfb1"));
-            Patch subQuestPatch = Asset<Patch>("FlameBurstPatch").Set("saveableGUID", new SaveableGUID("56ba6663-e5a3-44cc-ba2e-4dcfcf54c6b1"));
-            Quest flameBurst = Asset<RacerQuest>("FlameBurstQuest").Set("saveableGUID", new SaveableGUID("cae2ad00-8243-4912-a03a-6ed7a8efde49"));
+            Patch oldQuestPatch = Objects.Asset<Patch>("OldFlameBurstPatch").Set("saveableGUID", new SaveableGUID("2dda1dc4-87f9-4f2b-996d-4cac313cbfb1"));
+            Patch subQuestPatch = Objects.Asset<Patch>("FlameBurstPatch").Set("saveableGUID", new SaveableGUID("56ba6663-e5a3-44cc-ba2e-4dcfcf54c6b1"));
+            Quest flameBurst = Objects.Asset<RacerQuest>("FlameBurstQuest").Set("saveableGUID", new SaveableGUID("cae2ad00-8243-4912-a03a-6ed7a8efde49"));
             this.Quests.Add(flameBurst);
             this.Start();
             ItemLibrary.Instance.Set("patches", new[] { this.HealthPatch, oldQuestPatch, subQuestPatch });
@@ -126,11 +126,11 @@ namespace MelbeTiaGames.Tests.Economy
         public void SaveGameDecisionNodesBranchOnTheSavedKeys()
         {
             this.Start();
-            DialogueNode yes = Asset<CompleteQuestNode>("Yes");
-            DialogueNode no = Asset<CompleteQuestNode>("No");
-            var metCaptainNode = Asset<SaveGameDecisionNode>("MetCaptain?").Set("saveGameKey", this.metCaptain).Set("trueNode", yes).Set("falseNode", no);
-            var talkedToday = Asset<TempBoolDecisionNode>("TalkedToday?").Set("saveGameKey", this.metCaptain).Set("trueNode", yes).Set("falseNode", no);
-            var talkedTwice = Asset<SaveGameIntDecisionNode>("TalkedTwice?").Set("saveGameKey", this.timesTalked).Set("comparisonValue", 2).Set("trueNode", yes).Set("falseNode", no);
+            DialogueNode yes = Objects.Asset<CompleteQuestNode>("Yes");
+            DialogueNode no = Objects.Asset<CompleteQuestNode>("No");
+            var metCaptainNode = Objects.Asset<SaveGameDecisionNode>("MetCaptain?").Set("saveGameKey", this.metCaptain).Set("trueNode", yes).Set("falseNode", no);
+            var talkedToday = Objects.Asset<TempBoolDecisionNode>("TalkedToday?").Set("saveGameKey", this.metCaptain).Set("trueNode", yes).Set("falseNode", no);
+            var talkedTwice = Objects.Asset<SaveGameIntDecisionNode>("TalkedTwice?").Set("saveGameKey", this.timesTalked).Set("comparisonValue", 2).Set("trueNode", yes).Set("falseNode", no);
 
             Assert.Same(no, metCaptainNode.GetNextNodeForResponse(null));
             Assert.Same(yes, talkedTwice.Set("operation", 1).GetNextNodeForResponse(null));
