@@ -1,0 +1,56 @@
+using MelbeTiaGames.Host;
+using MelbeTiaGames.Sparklite.UI;
+using MelbeTiaGames.Tools.SaveGame;
+using UnityEngine;
+using Xunit;
+
+namespace MelbeTiaGames.Tests.Economy
+{
+    public class InventingTests : EconomyTest
+    {
+        [Fact]
+        public void SchematicInventedAtTheMachineSpendsItsCostAndGivesThePrototype()
+        {
+            var crossbowPlans = Objects.Asset<Schematic>("CrossbowSchematic").Set("inventionData", this.Gun);
+            var cardPlans = Objects.Asset<Schematic>("GoldCardSchematic").Set("inventionData", this.GoldCard.Set("inventCurrencyCost", new System.Collections.Generic.List<CurrencyAmount> { new CurrencyAmount(this.Shiny, 30) }));
+            this.Start();
+            ItemLibrary.Instance.Set("schematics", new[] { crossbowPlans, cardPlans });
+            this.Inventory.AddReward(cardPlans);
+            this.Inventory.AddReward(crossbowPlans);
+            this.Inventory.AddCurrencyAmount(new CurrencyAmount(this.Shiny, 15));
+            var machine = Object.Instantiate(Objects.Prefab("InventionMachine", go =>
+                go.AddComponent<InventionMachineInteractable>().Set("itemSpriteRenderer", Objects.Add<SpriteRenderer>(go, "Item"))));
+            machine.GetComponent<InventionMachineInteractable>().SaveGameWorkbenchIndex = 1;
+            EngineLoop.RunFrame();
+            var bench = machine.GetComponent<InventionMachineInteractable>();
+
+            this.Hero.GetComponent<InteractableUser>().StartUsingInteractableWhenAble(bench);
+            RunUntil(() => Object.FindObjectOfType<InventionSchematicsMenu>() != null);
+            var menu = Object.FindObjectOfType<InventionSchematicsMenu>();
+            ItemGridView grid = menu.Get<ItemGridView>("schematicsGrid");
+            Assert.False(bench.IsUsable());
+            Menus.Select(grid, 0);
+            Assert.False(menu.Get<RectTransform>("inventButton").gameObject.activeSelf);
+            Menus.Press(RInput.Action.Submit);
+            Assert.True(menu != null && menu.gameObject.activeInHierarchy);
+            Menus.Select(grid, 1);
+            Assert.True(menu.Get<RectTransform>("inventButton").gameObject.activeSelf);
+            Menus.Press(RInput.Action.Submit);
+            RunUntil(() => menu == null);
+            EngineLoop.RunFrame();
+
+            Assert.Equal(Invention.Progress.Prototyped, this.Inventory.GetInventionProgress(this.Gun));
+            Assert.Equal(5, this.Inventory.GetAmountOfCurrency(this.Shiny));
+            Assert.Equal(new[] { cardPlans }, this.Inventory.Schematics);
+            Assert.Same(crossbowPlans, bench.AssignedReward);
+            Assert.False(bench.IsUsable());
+            Assert.Equal(10, bench.InteractCost.Amount);
+            Assert.True(this.Achievements.HasAwarded(this.InventOneAchievement));
+            Assert.False(this.Hero.GetComponent<InteractableUser>().IsInteracting);
+            SaveGameManager.Instance.SaveCurrentGame();
+            SaveGameManager.Instance.UnloadGame(0);
+            Assert.Same(crossbowPlans, this.Save.GetWorkbenchRewardAt(1));
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+    }
+}
