@@ -52,5 +52,40 @@ namespace MelbeTiaGames.Tests.Economy
             Assert.Same(crossbowPlans, this.Save.GetWorkbenchRewardAt(1));
             Assert.Empty(EngineLoop.Exceptions);
         }
+
+        [Fact]
+        public void PartsGivenToTheWishingWellTurnIntoAGadgetFromTheSecondPart()
+        {
+            GadgetData mine = Objects.Asset<GadgetData>("MineDispenser");
+            Part sparklitePart = Objects.Asset<Part>("SparklitePart").Set("partType", Part.PartTypes.Sparklite);
+            this.Start();
+            ItemLibrary.Instance.Get<GadgetData.EnumKeyedListGadgetData>("gadgets")[GadgetID.MineDispenser] = mine;
+            this.Inventory.AddReward(sparklitePart);
+            this.Inventory.AddReward(this.Cog);
+            this.Inventory.AddReward(this.Cog);
+            var well = Object.Instantiate(Objects.Prefab("WishingWell", go =>
+                go.AddComponent<WishingWellInteractable>()
+                    .Set("outputNode", Objects.Add<Node>(go, "Output"))
+                    .Set("steamFX", Objects.Prefab("Steam", fx => fx.AddComponent<Node>().gameObject.AddComponent<FX>()).GetComponent<FX>())
+                    .Set("inventShakeTween", go.AddComponent<DG.Tweening.DOTweenAnimation>()))).GetComponent<WishingWellInteractable>();
+            EngineLoop.RunFrame();
+
+            for (int contribution = 1; contribution <= 2; contribution++)
+            {
+                this.Hero.GetComponent<InteractableUser>().StartUsingInteractableWhenAble(well);
+                RunUntil(() => Object.FindObjectOfType<PartsDialog>() != null);
+                ItemGridView grid = Object.FindObjectOfType<PartsDialog>().Get<ItemGridView>("partsGrid");
+                Assert.Equal(3 - contribution, grid.NumberOfItemsInSlots);
+                Assert.Same(this.Cog, Menus.Select(grid, 0).Reward);
+                Menus.Press(RInput.Action.Submit);
+                Assert.Equal(contribution, well.PartCountInWell);
+                RunUntil(() => well.IsAvailable);
+            }
+
+            Assert.Equal(0, well.PartCountInWell);
+            Assert.Equal(new[] { mine }, this.Inventory.GadgetDatas);
+            Assert.Equal(new[] { sparklitePart }, this.Inventory.Parts);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
     }
 }
