@@ -141,6 +141,8 @@ namespace MelbeTiaGames.Tests.Economy
                 go =>
                 {
                     go.AddComponent<Node>();
+                    go.AddComponent<Animator>();
+                    Objects.Add<Node>(go, "FX1").Set("nodeID", NodeID.FX1);
                     go.AddComponent<TeamUser>().Set("team", Team.Player);
                     go.AddComponent<Rigidbody2D>();
                     go.AddComponent<BipedController2D>().Set("physicsTransform", Objects.Add<CircleCollider2D>(go, "Body").transform);
@@ -161,8 +163,27 @@ namespace MelbeTiaGames.Tests.Economy
                         .Set("lightPrefabSparkLight", light)
                         .Set("peaShooterReticleFX", reticle)
                         .Set("plasmaGunReticleFX", reticle)
-                        .Set("lightningGunReticleFX", reticle);
+                        .Set("lightningGunReticleFX", reticle)
+                        .Set("currentAnimTemplate", HeroAnims())
+                        .Set("cheerItemFX", Objects.Prefab("ItemAcquiredFX", fx => fx.AddComponent<Node>().gameObject.AddComponent<ItemAcquiredFX>().Set("itemSpriteRenderer", fx.AddComponent<SpriteRenderer>())).GetComponent<ItemAcquiredFX>());
                 }).GetComponent<Hero>();
+        }
+
+        /// <summary>
+        /// The hero's animations this economy needs: the cheer on acquiring something new.
+        /// </summary>
+        private static AnimTemplate HeroAnims()
+        {
+            AnimTemplate template = Objects.Asset<AnimTemplate>("HeroAnims");
+            template.AddAnimationSet(typeof(Hero.AnimID));
+            var controller = new RuntimeAnimatorController();
+            foreach (string state in new[] { "EmoteCheerStart", "EmoteCheerLoop" })
+            {
+                template.AssignAnimToBestLabel(Objects.Asset<Anim>(state).Set("animatorState", state));
+                controller.AddState(state, 0.3f, state.EndsWith("Loop"));
+            }
+
+            return template.Set("generatedController", controller);
         }
 
         private void BuildSingletons()

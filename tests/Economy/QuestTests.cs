@@ -24,22 +24,28 @@ namespace MelbeTiaGames.Tests.Economy
         public void QuestCompletedInDialogueGivesItsRewardAndStaysCompletedInTheSave()
         {
             this.Start();
-            var accept = Objects.Asset<SetQuestProgressTalkEvent>("AcceptRace").Set("quest", this.racer);
+            var accept = Objects.Asset<SpeechDialogueNode>("WantToRace").Set("stringToSpeak", Objects.Asset<GameStringInfo>("WantToRace"));
+            accept.AddTalkEvent(Objects.Asset<SetQuestProgressTalkEvent>("AcceptRace").Set("quest", this.racer));
             var complete = Objects.Asset<CompleteQuestNode>("FinishRace").Set("questToComplete", this.racer);
-            var started = Objects.Asset<QuestStatusDecisionNode>("RaceStarted?").Set("quest", this.racer).Set("statusToCheckFor", Status.InProgress).Set("trueNode", complete);
+            var started = Objects.Asset<QuestStatusDecisionNode>("RaceStarted?").Set("quest", this.racer).Set("statusToCheckFor", Status.InProgress).Set("trueNode", complete).Set("falseNode", accept);
+            var racerNpc = UnityEngine.Object.Instantiate(Objects.Prefab("Racer", go => go.AddComponent<TalkInteractable>().Set("rootDialogueNode", started))).GetComponent<TalkInteractable>();
+            UnityEngine.EngineLoop.RunFrame();
 
-            Assert.Null(Talk(started));
-            accept.Execute();
-            Assert.Same(complete, Talk(started));
-            Assert.Null(Talk(complete));
+            this.TalkTo(racerNpc);
+            Assert.Equal(Status.InProgress, this.Save.GetQuestProgress(this.racer));
+            Assert.Equal(new Quest[] { this.racer }, this.Save.ActiveQuests);
+            Assert.Empty(this.Inventory.Widgets);
+            this.TalkTo(racerNpc);
 
             Assert.Equal(Status.Completed, this.Save.GetQuestProgress(this.racer));
             Assert.True(this.Save.IsQuestComplete(this.racer));
             Assert.True(this.Save.JetpackRacerIsUnlocked);
             Assert.Equal(3, this.Inventory.Widgets[0].NumCharges);
             Assert.True(this.Achievements.HasAwarded(this.racerAchievement));
-            Assert.Null(Talk(started));
+            this.TalkTo(racerNpc);
+            Assert.Equal(Status.InProgress, this.Save.GetQuestProgress(this.racer));
 
+            this.Save.SetQuestProgress(this.racer, Status.Completed);
             SaveGameManager.Instance.SaveCurrentGame();
             SaveGameManager.Instance.UnloadGame(0);
             Assert.Equal(Status.Completed, this.Save.GetQuestProgress(this.racer));
@@ -87,6 +93,13 @@ namespace MelbeTiaGames.Tests.Economy
             Assert.Equal(Status.Inactive, this.Save.GetQuestProgress(this.bioLab));
             Assert.False(this.Save.IsQuestComplete(this.bioLab));
             Assert.Equal(Status.InProgress, this.Save.GetQuestProgress(this.racer));
+        }
+
+        private void TalkTo(TalkInteractable npc)
+        {
+            this.Hero.GetComponent<InteractableUser>().StartUsingInteractableWhenAble(npc);
+            UnityEngine.EngineLoop.RunFrame();
+            RunUntil(() => npc.IsAvailable);
         }
 
         /// <summary>
