@@ -85,12 +85,17 @@ namespace UnityEngine
         /// <summary>Requires one component type.</summary>
         public RequireComponent(Type requiredComponent)
         {
+            this.Types = new[] { requiredComponent };
         }
 
         /// <summary>Requires two component types.</summary>
         public RequireComponent(Type requiredComponent, Type requiredComponent2)
         {
+            this.Types = new[] { requiredComponent, requiredComponent2 };
         }
+
+        /// <summary>The required component types.</summary>
+        internal Type[] Types { get; }
     }
 
     /// <summary>Allows one component of this type on a GameObject.</summary>

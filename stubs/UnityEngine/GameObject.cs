@@ -158,9 +158,20 @@ namespace UnityEngine
             return (T)this.AddComponent(typeof(T));
         }
 
-        /// <summary>Adds a component of the given type.</summary>
+        /// <summary>Adds a component of the given type, after the missing ones its [RequireComponent] names (not abstract ones).</summary>
         public Component AddComponent(Type componentType)
         {
+            foreach (RequireComponent required in componentType.GetCustomAttributes(typeof(RequireComponent), true))
+            {
+                foreach (Type requiredType in required.Types)
+                {
+                    if (!requiredType.IsAbstract && this.GetComponent(requiredType) == null)
+                    {
+                        this.AddComponent(requiredType);
+                    }
+                }
+            }
+
             Component component = (Component)Activator.CreateInstance(componentType, true);
             if (component is Transform newTransform)
             {
