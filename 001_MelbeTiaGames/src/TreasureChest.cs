@@ -246,7 +246,7 @@ public partial class TreasureChest : WorldObject
         // The item starts hidden. The tween only shows it when the acquired text will be
         // displayed.
         ItemNode.gameObject.SetActive(false);
-        ItemNode.GetComponentInChildren<SpriteRenderer>().sprite = this.Reward.RewardSprite;
+        ItemNode.GetComponentInChildren<SpriteRenderer>(true).sprite = this.Reward.RewardSprite;
         // The item rises 23 units over 1 second after a 0.4 second delay, in step with the lid.
         var tween = ItemNode.transform.DOLocalMoveY(23f, 1f).SetEase(Ease.OutCubic).SetDelay(0.4f);
 
