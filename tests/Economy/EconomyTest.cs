@@ -73,9 +73,42 @@ namespace MelbeTiaGames.Tests.Economy
             get { return this.Hero.Inventory; }
         }
 
+        /// <summary>
+        /// The file of save slot 0.
+        /// </summary>
+        protected static string SlotFile
+        {
+            get { return System.IO.Path.Combine(Application.persistentDataPath, "SaveGame0.json"); }
+        }
+
+        /// <summary>
+        /// Rewrites the file of save slot 0, as an older build of the game would have written it.
+        /// </summary>
+        protected static void EditSlotFile(Action<System.Text.Json.Nodes.JsonNode> edit)
+        {
+            var json = System.Text.Json.Nodes.JsonNode.Parse(System.IO.File.ReadAllText(SlotFile));
+            edit(json);
+            System.IO.File.WriteAllText(SlotFile, json.ToJsonString());
+        }
+
+        protected RewardSourceID AddRewardSource(RewardSourceID source, Reward reward)
+        {
+            this.RewardEntries.Add(new RewardTable.RewardEntry { SourceID = source, Reward = reward });
+            return source;
+        }
+
         protected CurrencyPickupInfo ScrapPickup(int amount)
         {
-            return Objects.Asset<CurrencyPickupInfo>("Scrap" + amount).Set("currencyAmount", new CurrencyAmount(this.Scrap, amount));
+            return PickupOf<CurrencyPickupInfo>("Scrap" + amount).Set("currencyAmount", new CurrencyAmount(this.Scrap, amount));
+        }
+
+        /// <summary>
+        /// A pickup that goes to the hero once it lands.
+        /// </summary>
+        protected static T PickupOf<T>(string name)
+            where T : PickupInfo
+        {
+            return Objects.Asset<T>(name).Set("autoAcquire", true).Set("animTemplate", Objects.Asset<AnimTemplate>(name + "Anims"));
         }
 
         /// <summary>

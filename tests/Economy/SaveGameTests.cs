@@ -15,11 +15,6 @@ namespace MelbeTiaGames.Tests.Economy
         private readonly SaveGameKey timesTalked = Objects.Asset<SaveGameKey>("TimesTalked");
         private readonly RacerQuest racerQuest = Objects.Asset<RacerQuest>("RacerQuest");
 
-        private static string SlotFile
-        {
-            get { return Path.Combine(Application.persistentDataPath, "SaveGame0.json"); }
-        }
-
         [Fact]
         public void SaveMadeThroughManagerReadsBackWithItsData()
         {
@@ -93,19 +88,20 @@ namespace MelbeTiaGames.Tests.Economy
             SaveGameManager.Instance.SaveCurrentGame();
             SaveGameManager.Instance.UnloadGame(0);
 
-            JsonNode json = JsonNode.Parse(File.ReadAllText(SlotFile));
-            json["version"] = 1;
-            json["nextPatchToPutInShop"] = new JsonArray(2, 2, 2);
-            json["maxUnlockedPatchTier"] = new JsonArray(5, 5, 5);
-            json["savedHealthPoints"] = new JsonObject { ["current"] = 5, ["max"] = 10 };
-            var board = new JsonArray(Guid(this.HealthPatch));
-            for (int i = 1; i < 25; i++)
+            EditSlotFile(json =>
             {
-                board.Add(Guid(this.EmptyPatch));
-            }
+                json["version"] = 1;
+                json["nextPatchToPutInShop"] = new JsonArray(2, 2, 2);
+                json["maxUnlockedPatchTier"] = new JsonArray(5, 5, 5);
+                json["savedHealthPoints"] = new JsonObject { ["current"] = 5, ["max"] = 10 };
+                var board = new JsonArray(Guid(this.HealthPatch));
+                for (int i = 1; i < 25; i++)
+                {
+                    board.Add(Guid(this.EmptyPatch));
+                }
 
-            json["patchboardSaveData"]["EquippedPatches"] = board;
-            File.WriteAllText(SlotFile, json.ToJsonString());
+                json["patchboardSaveData"]["EquippedPatches"] = board;
+            });
 
             SaveGameData upgraded = SaveGameManager.Instance.GetSaveGameDataAtIndex(0);
             Assert.Equal(new[] { 1, 1, 1, 0 }, Enumerable.Range(0, 4).Select(upgraded.GetMaxUnlockedPatchTier));
