@@ -41,6 +41,7 @@ namespace UnityEngine.UI
         /// <summary>
         /// Event of a button's click.
         /// </summary>
+        [System.Serializable]
         public class ButtonClickedEvent : UnityEvent
         {
         }

@@ -52,6 +52,7 @@ namespace UnityEngine.UI
         /// <summary>
         /// Event of a slider's change.
         /// </summary>
+        [System.Serializable]
         public class SliderEvent : UnityEvent<float>
         {
         }

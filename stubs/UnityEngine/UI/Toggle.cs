@@ -65,6 +65,7 @@ namespace UnityEngine.UI
         /// <summary>
         /// Event of a switch's change.
         /// </summary>
+        [System.Serializable]
         public class ToggleEvent : UnityEvent<bool>
         {
         }
