@@ -1,5 +1,6 @@
 using System.Linq;
 using MelbeTiaGames.Host;
+using MelbeTiaGames.Sparklite.UI;
 using UnityEngine;
 using Xunit;
 
@@ -55,6 +56,60 @@ namespace MelbeTiaGames.Tests.Economy
             Assert.False(board.CanFitPatch(Vector2Int.one, 9));
             Assert.Equal(12, this.Hero.GetComponent<HealthUser>().Health.MaxHealth);
             Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        [Fact]
+        public void PatchesArePutOnTheBoardFromTheMenuOnlyAtThePatchMachine()
+        {
+            this.Start();
+            this.Inventory.AddReward(this.HealthPatch);
+            this.Inventory.AddReward(this.HealthPatch);
+            this.Inventory.AddReward(this.BigPatch);
+            RunUntil(() => !this.Hero.WantsToHero.PlayEmote && !this.Hero.IsEmoting);
+            InGameMenu menuPrefab = Menus.InGameMenu();
+            var machine = Object.Instantiate(Objects.Prefab("PatchMachine", go => go.AddComponent<PatchMachineInteractable>()
+                .Set("dialogPrefab", menuPrefab).Set("isInGameMenu", true).Set("inGameMenuPage", InGameMenu.PageIndex.Patches))).GetComponent<Interactable>();
+            EngineLoop.RunFrame();
+
+            this.Hero.GetComponent<InteractableUser>().StartUsingInteractableWhenAble(machine);
+            PatchMenu menu = OpenedPatchMenu();
+            ItemGridView list = menu.Get<ItemGridView>("patchesGrid");
+            ItemGridView board = menu.Get<ItemGridView>("patchBoardGrid");
+            Assert.True(menu.CanChangePatches);
+            Assert.Equal(3, list.NumberOfItemsInSlots);
+            Menus.Select(list, 2);
+            Menus.Press(RInput.Action.Submit);
+            Menus.Select(board, 4);
+            Menus.Press(RInput.Action.Submit);
+            Menus.Select(list, 0);
+            Menus.Press(RInput.Action.Submit);
+            Menus.Select(board, 5);
+            Menus.Press(RInput.Action.Submit);
+            Menus.Select(board, 0);
+            Menus.Press(RInput.Action.Submit);
+
+            Assert.Equal(1, list.NumberOfItemsInSlots);
+            Assert.Same(this.BigPatch, this.Hero.PatchBoard.EquippedPatches[4]);
+            Assert.Same(this.HealthPatch, this.Hero.PatchBoard.EquippedPatches[0]);
+            Assert.Equal(12, this.Hero.GetComponent<HealthUser>().Health.MaxHealth);
+            Menus.Press(RInput.Action.Cancel);
+            RunUntil(() => machine.IsAvailable);
+            Assert.Equal(this.HealthPatch.SaveableGUID, this.Save.SavedPatchBoardData.EquippedPatches[0]);
+
+            ((UIDialog)menuPrefab).ShowOnCamera(null, Player.Primary);
+            Object.FindObjectOfType<InGameMenu>().ShowPage(InGameMenu.PageIndex.Patches);
+            menu = OpenedPatchMenu();
+            Assert.False(menu.CanChangePatches);
+            Menus.Select(menu.Get<ItemGridView>("patchBoardGrid"), 0);
+            Menus.Press(RInput.Action.Submit);
+            Assert.Same(this.HealthPatch, this.Hero.PatchBoard.EquippedPatches[0]);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        private static PatchMenu OpenedPatchMenu()
+        {
+            RunUntil(() => Object.FindObjectOfType<PatchMenu>() != null && Object.FindObjectOfType<PatchMenu>().HasStarted);
+            return Object.FindObjectOfType<PatchMenu>();
         }
     }
 }
