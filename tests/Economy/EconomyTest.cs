@@ -164,6 +164,7 @@ namespace MelbeTiaGames.Tests.Economy
         public override void Dispose()
         {
             Player.Primary?.Destroy();
+            LevelManager.IsSingletonSceneLoaded = false;
             base.Dispose();
         }
 

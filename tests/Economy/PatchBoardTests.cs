@@ -65,14 +65,7 @@ namespace MelbeTiaGames.Tests.Economy
             this.Inventory.AddReward(this.HealthPatch);
             this.Inventory.AddReward(this.HealthPatch);
             this.Inventory.AddReward(this.BigPatch);
-            RunUntil(() => !this.Hero.WantsToHero.PlayEmote && !this.Hero.IsEmoting);
-            InGameMenu menuPrefab = Menus.InGameMenu();
-            var machine = Object.Instantiate(Objects.Prefab("PatchMachine", go => go.AddComponent<PatchMachineInteractable>()
-                .Set("dialogPrefab", menuPrefab).Set("isInGameMenu", true).Set("inGameMenuPage", InGameMenu.PageIndex.Patches))).GetComponent<Interactable>();
-            EngineLoop.RunFrame();
-
-            this.Hero.GetComponent<InteractableUser>().StartUsingInteractableWhenAble(machine);
-            PatchMenu menu = OpenedPatchMenu();
+            PatchMenu menu = this.UsePatchMachine(out Interactable machine);
             ItemGridView list = menu.Get<ItemGridView>("patchesGrid");
             ItemGridView board = menu.Get<ItemGridView>("patchBoardGrid");
             Assert.True(menu.CanChangePatches);
@@ -96,7 +89,7 @@ namespace MelbeTiaGames.Tests.Economy
             RunUntil(() => machine.IsAvailable);
             Assert.Equal(this.HealthPatch.SaveableGUID, this.Save.SavedPatchBoardData.EquippedPatches[0]);
 
-            ((UIDialog)menuPrefab).ShowOnCamera(null, Player.Primary);
+            ((UIDialog)Menus.InGameMenu()).ShowOnCamera(null, Player.Primary);
             Object.FindObjectOfType<InGameMenu>().ShowPage(InGameMenu.PageIndex.Patches);
             menu = OpenedPatchMenu();
             Assert.False(menu.CanChangePatches);
@@ -104,6 +97,50 @@ namespace MelbeTiaGames.Tests.Economy
             Menus.Press(RInput.Action.Submit);
             Assert.Same(this.HealthPatch, this.Hero.PatchBoard.EquippedPatches[0]);
             Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        [Fact]
+        public void MatchingPatchesFuseOnTheBoardOnceTheMedicalBayAllowsIt()
+        {
+            Patch bigHealth = Objects.Asset<Patch>("BigMaxHealthPatch").Set("healthToAdd", 5);
+            this.HealthPatch.Set("patchWhenFused", bigHealth).Set("sparkliteCostToFuse", 30);
+            this.Patches.Add(bigHealth);
+            this.Start();
+            this.Inventory.AddReward(this.HealthPatch);
+            this.Inventory.AddReward(this.HealthPatch);
+            this.Inventory.AddCurrencyAmount(new CurrencyAmount(this.Scrap, 40));
+            this.Hero.PatchBoard.EquipPatch(this.HealthPatch, 0);
+            PatchMenu menu = this.UsePatchMachine(out Interactable machine);
+            ItemGridView board = menu.Get<ItemGridView>("patchBoardGrid");
+
+            Menus.Select(menu.Get<ItemGridView>("patchesGrid"), 0);
+            Menus.Press(RInput.Action.Submit);
+            Menus.Select(board, 0);
+            Menus.Press(RInput.Action.Submit);
+            Assert.Same(this.HealthPatch, menu.Get<Patch>("pickedUpPatch"));
+            Assert.Equal(40, this.Inventory.GetAmountOfCurrency(this.Scrap));
+
+            this.Save.TownUpgradeLevels[TownUpgrade.ID.MedicalBay] = 2;
+            Menus.Press(RInput.Action.Submit);
+            Assert.Null(menu.Get<Patch>("pickedUpPatch"));
+            Assert.Equal(10, this.Inventory.GetAmountOfCurrency(this.Scrap));
+            Assert.Equal(new[] { bigHealth }, this.Inventory.Patches);
+            Assert.Same(bigHealth, this.Hero.PatchBoard.EquippedPatches[0]);
+            Assert.Equal(15, this.Hero.GetComponent<HealthUser>().Health.MaxHealth);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        /// <summary>
+        /// Places a patch machine, lets the hero's cheers end and uses the machine; gives its menu's patch page.
+        /// </summary>
+        private PatchMenu UsePatchMachine(out Interactable machine)
+        {
+            RunUntil(() => !this.Hero.WantsToHero.PlayEmote && !this.Hero.IsEmoting);
+            machine = Object.Instantiate(Objects.Prefab("PatchMachine", go => go.AddComponent<PatchMachineInteractable>()
+                .Set("dialogPrefab", Menus.InGameMenu()).Set("isInGameMenu", true).Set("inGameMenuPage", InGameMenu.PageIndex.Patches))).GetComponent<Interactable>();
+            EngineLoop.RunFrame();
+            this.Hero.GetComponent<InteractableUser>().StartUsingInteractableWhenAble(machine);
+            return OpenedPatchMenu();
         }
 
         private static PatchMenu OpenedPatchMenu()
