@@ -47,6 +47,22 @@ namespace MelbeTiaGames.Tests.Economy
         }
 
         [Fact]
+        public void DropWithoutLootStillFindsItsBeatAndTellsListeners()
+        {
+            this.Start();
+            var dropper = new GameObject("Shaker", typeof(Node)).AddComponent<LootDropper>();
+            dropper.BeatID = 2;
+            LootDropper dropped = null;
+            dropper.LootDropped += d => dropped = d;
+
+            dropper.DropLoot(dropper.GetComponent<Node>());
+            Assert.Same(dropper, dropped);
+            Assert.True(this.Save.MetaLootTable.BeatsTable.GetBeatFoundByBeatID(2));
+            Assert.Equal(1, this.Save.GetTotalNumBeatsFound());
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        [Fact]
         public void ChestGivesTheRewardOfItsSourceOnceAndRecordsIt()
         {
             this.AddRewardSource(this.ChestSource, this.HealthPatch);
