@@ -158,16 +158,16 @@ namespace UnityEngine
             return (T)this.AddComponent(typeof(T));
         }
 
-        /// <summary>Adds a component of the given type, after the components its RequireComponent attributes name that are missing.</summary>
+        /// <summary>Adds a component of the given type, after the missing ones its [RequireComponent] names (not abstract ones).</summary>
         public Component AddComponent(Type componentType)
         {
-            foreach (RequireComponent require in componentType.GetCustomAttributes(typeof(RequireComponent), true))
+            foreach (RequireComponent required in componentType.GetCustomAttributes(typeof(RequireComponent), true))
             {
-                foreach (Type required in new[] { require.m_Type0, require.m_Type1 })
+                foreach (Type requiredType in required.Types)
                 {
-                    if (required != null && !required.IsAbstract && this.GetComponent(required) == null)
+                    if (!requiredType.IsAbstract && this.GetComponent(requiredType) == null)
                     {
-                        this.AddComponent(required);
+                        this.AddComponent(requiredType);
                     }
                 }
             }
