@@ -3,15 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using MelbeTiaGames.StateMachine;
-using Com.LuisPedroFonseca.ProCamera2D;
 using MelbeTiaGames.Host;
-using MelbeTiaGames.Sparklite.WorldGen;
 using MelbeTiaGames.Tools;
 using MelbeTiaGames.Tools.SaveGame;
 using Rewired;
 using UnityEngine;
-using UnityEngine.Audio;
-using UnityEngine.PostProcessing;
+using Object = UnityEngine.Object;
 using UnityEngine.SceneManagement;
 using Xunit;
 
@@ -24,32 +21,21 @@ namespace MelbeTiaGames.Tests.Combat
     internal static class Arena
     {
         /// <summary>
-        /// The managers combat calls: ApplicationManager (buff templates), SurfaceManager, TimeManager, SoundManager.
+        /// The "Singletons" scene as the host builds it, with what combat adds to it: the surface manager (the data
+        /// of every surface), the item library and a new game whose hero has 10 health and 10 energy.
         /// </summary>
         public static void Singletons()
         {
-            new GameObject("ApplicationManager").AddComponent<ApplicationManager>();
+            StartScenes.BuildSingletons();
             SurfaceManager surfaces = new GameObject("SurfaceManager").AddComponent<SurfaceManager>();
             foreach (SurfaceID id in Enum.GetValues(typeof(SurfaceID)))
             {
                 surfaces.Get<EnumKeyedList<SurfaceManager.SurfaceData>>("surfaceData")[id] = new SurfaceManager.SurfaceData();
             }
 
-            new GameObject("TimeManager").AddComponent<TimeManager>();
-            GameObject sound = new GameObject("SoundManager");
-            new GameObject("AudioListener", typeof(AudioListener)).transform.SetParent(sound.transform);
-            sound.AddComponent<SoundManager>().Set("audioMixer", new AudioMixer());
-        }
-
-        /// <summary>
-        /// A data asset named <paramref name="name"/>.
-        /// </summary>
-        public static T Asset<T>(string name)
-            where T : ScriptableObject
-        {
-            T asset = ScriptableObject.CreateInstance<T>();
-            asset.name = name;
-            return asset;
+            new GameObject("ItemLibrary").AddComponent<ItemLibrary>().Set("emptyPatch", Objects.Asset<Patch>("EmptyPatch"));
+            Object.FindObjectOfType<SaveGameManager>().InitialSaveGame.Set("equippedItems", new SaveableGUID[2])
+                .Set("savedHealthPoints", new ClampedValue(10, 10)).Set("savedEnergyPoints", new ClampedValue(10, 10));
         }
 
         /// <summary>
@@ -57,7 +43,7 @@ namespace MelbeTiaGames.Tests.Combat
         /// </summary>
         public static HealthConfig Health(int maxHealth, string id = "Enemy")
         {
-            HealthConfig config = Arena.Asset<HealthConfig>(id + "Health");
+            HealthConfig config = Objects.Asset<HealthConfig>(id + "Health");
             config.MaxHealth = maxHealth;
             config.HealthUserID = id;
             return config;
@@ -68,7 +54,7 @@ namespace MelbeTiaGames.Tests.Combat
         /// </summary>
         public static DamageInfo Damage(float amount, DamageInfo.HitReaction reaction = DamageInfo.HitReaction.None, float force = 0f)
         {
-            DamageInfo info = Arena.Asset<DamageInfo>("Damage" + amount);
+            DamageInfo info = Objects.Asset<DamageInfo>("Damage" + amount);
             info.Amount = amount;
             info.Reaction = reaction;
             info.DefaultForce = force;
@@ -89,7 +75,7 @@ namespace MelbeTiaGames.Tests.Combat
         /// </summary>
         public static AnimTemplate Anims(params (Enum Id, float Length, bool Loop)[] anims)
         {
-            AnimTemplate template = Arena.Asset<AnimTemplate>("Anims");
+            AnimTemplate template = Objects.Asset<AnimTemplate>("Anims");
             RuntimeAnimatorController controller = new RuntimeAnimatorController();
             foreach ((Enum id, float length, bool loop) in anims)
             {
@@ -98,7 +84,7 @@ namespace MelbeTiaGames.Tests.Combat
                     template.AddAnimationSet(id.GetType());
                 }
 
-                Anim anim = Arena.Asset<Anim>(id.ToString()).Set("animatorState", id.ToString()).Set("isLooping", loop);
+                Anim anim = Objects.Asset<Anim>(id.ToString()).Set("animatorState", id.ToString()).Set("isLooping", loop);
                 template.AssignAnimToBestLabel(anim);
                 controller.AddState(id.ToString(), length, loop);
             }
@@ -179,7 +165,7 @@ namespace MelbeTiaGames.Tests.Combat
         public static GunData PeaShooters(int energyCost)
         {
             PeaShooterProjectile pea = Arena.Projectile<PeaShooterProjectile>("Pea", 2f);
-            GunData data = Arena.Asset<GunData>("PeaShooters").Set("energyCost", new EnergyCost(energyCost)).Set("isEquippable", true);
+            GunData data = Objects.Asset<GunData>("PeaShooters").Set("energyCost", new EnergyCost(energyCost)).Set("isEquippable", true);
             EngineLoop.CreatePrefab("PeaShooters", go =>
             {
                 go.AddComponent<Node>();
@@ -241,7 +227,7 @@ namespace MelbeTiaGames.Tests.Combat
 
             Arena.Node(fighter.gameObject, NodeID.Attack0);
             fighter.Set("currentAnimTemplate", Arena.Anims((swing, 0.5f, false)));
-            fighter.Get<Attack.EnumKeyedListAttack>("attacks")[Fighter.AttackType.Melee1] = Arena.Asset<Attack>("Sword")
+            fighter.Get<Attack.EnumKeyedListAttack>("attacks")[Fighter.AttackType.Melee1] = Objects.Asset<Attack>("Sword")
                 .Set("animationEnum", (EnumerationEntry)swing)
                 .Set("attackCollisionPrefab", collision)
                 .Set("attackCollisionNodeID", NodeID.Attack0)
@@ -294,9 +280,9 @@ namespace MelbeTiaGames.Tests.Combat
             }
 
             LevelManager.IsSingletonSceneLoaded = false;
-            SceneManager.RegisterSceneBuilder("Singletons", Arena.BuildSingletons);
+            Objects.RegisterScene("Singletons", Arena.Singletons);
             GameLevelManager manager = null;
-            SceneManager.RegisterSceneBuilder(
+            Objects.RegisterScene(
                 "Arena",
                 () =>
                 {
@@ -346,8 +332,8 @@ namespace MelbeTiaGames.Tests.Combat
                     .Set("peaShooterReticleFX", go.AddComponent<Reticle>())
                     .Set("plasmaGunReticleFX", go.AddComponent<Reticle>())
                     .Set("lightningGunReticleFX", go.AddComponent<Reticle>())
-                    .Set("threeRCBlimpHitAchievement", Arena.Asset<UserAchievement>("ThreeRCBlimpHit"))
-                    .Set("accumulateFallDistAchievement", Arena.Asset<UserAchievement>("AccumulateFallDist"));
+                    .Set("threeRCBlimpHitAchievement", Objects.Asset<UserAchievement>("ThreeRCBlimpHit"))
+                    .Set("accumulateFallDistAchievement", Objects.Asset<UserAchievement>("AccumulateFallDist"));
                 setUp?.Invoke(hero);
             });
         }
@@ -364,7 +350,7 @@ namespace MelbeTiaGames.Tests.Combat
                 companion.gameObject.AddComponent<Talker>();
                 foreach (string sound in new[] { "flySFX", "takeControlSFX", "releaseControlSFX", "hornChatterSFX", "impulseHornSFX" })
                 {
-                    companion.Set(sound, Arena.Asset<SoundEffect>(sound));
+                    companion.Set(sound, Objects.Asset<SoundEffect>(sound));
                 }
 
                 companion.Set("lightPrefabDefault", Arena.Light())
@@ -377,25 +363,6 @@ namespace MelbeTiaGames.Tests.Combat
         private static LightMapLight Light()
         {
             return EngineLoop.CreatePrefab("Light", go => go.AddComponent<SpriteRenderer>()).AddComponent<LightMapLight>();
-        }
-
-        private static void BuildSingletons()
-        {
-            Arena.Singletons();
-            GameObject camera = new GameObject("Camera", typeof(Camera), typeof(ProCamera2D), typeof(ProCamera2DTransitionsFX), typeof(ProCamera2DRooms), typeof(ProCamera2DPixelPerfect), typeof(ProCamera2DCinematics));
-            camera.tag = "MainCamera";
-            camera.AddComponent<PostProcessingBehaviour>().profile = ScriptableObject.CreateInstance<PostProcessingProfile>();
-            GameObject managers = new GameObject("Managers");
-            SaveGameData save = Arena.Asset<SaveGameData>("InitialSaveGame").Set("equippedItems", new SaveableGUID[2])
-                .Set("savedHealthPoints", new ClampedValue(10, 10)).Set("savedEnergyPoints", new ClampedValue(10, 10));
-            save.Get<EnumKeyedListInt>("townUpgradeLevels")[TownUpgrade.ID.BioLab] = 0;
-            managers.AddComponent<SaveGameManager>().Set("initialSaveGame", save);
-            managers.AddComponent<CameraManager>().Set("lightmapCamera", new GameObject("LightmapCamera").AddComponent<Camera>());
-            managers.AddComponent<MusicManager>();
-            managers.AddComponent<RoomInfoLibrary>();
-            managers.AddComponent<ItemLibrary>().Set("emptyPatch", Arena.Asset<Patch>("EmptyPatch"));
-            GameObject fade = new GameObject("GearFade");
-            fade.AddComponent<GearFade>().Set("canvasGroup", fade.AddComponent<CanvasGroup>());
         }
 
         /// <summary>

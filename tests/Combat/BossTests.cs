@@ -37,7 +37,7 @@ namespace MelbeTiaGames.Tests.Combat
                 boss.transform.SetParent(room.transform, true);
                 BossFinishCinematicForest finish = new GameObject("FinishCinematic").AddComponent<BossFinishCinematicForest>()
                     .Set("bossExplosionFX", Arena.Fx("Explosion"))
-                    .Set("beatBossStinger", Arena.Asset<SoundEffect>("BeatBossStinger"));
+                    .Set("beatBossStinger", Objects.Asset<SoundEffect>("BeatBossStinger"));
                 door = new GameObject("ExitDoor", typeof(Node), typeof(Door), typeof(CinematicInteractable));
                 door.SetActive(false);
                 encounter = room.gameObject.AddComponent<ScubaTitanBossEncounter>()

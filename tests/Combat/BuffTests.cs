@@ -18,13 +18,13 @@ namespace MelbeTiaGames.Tests.Combat
         [Fact]
         public void RoomBuffSlowsTheHeroAndHitInvulnerabilityExpires()
         {
-            BuffTemplate slow = Arena.Asset<BuffTemplate>("Slow")
+            BuffTemplate slow = Objects.Asset<BuffTemplate>("Slow")
                 .Set("duration", 1f)
                 .Set("behavior", BuffTemplate.BehaviorMode.ModifyStat)
                 .Set("statModifier", BuffTests.Modifier(StatType.MoveSpeed, StatModifier.ModifyMode.Scale, 0.5f));
             Joystick pad = ReInput.controllers.AddJoystick("Pad");
             Hero hero = Arena.Level(Arena.Hero(), zoneBuff: slow).LastSpawnedHero;
-            BuffTemplate invulnerable = Arena.Asset<BuffTemplate>("HitInvulnerability").Set("duration", 0.5f);
+            BuffTemplate invulnerable = Objects.Asset<BuffTemplate>("HitInvulnerability").Set("duration", 0.5f);
             ApplicationManager.Instance.BuffTemplates.HitInvulnerability = invulnerable;
             Grunt grunt = Arena.Spawn(Arena.Grunt("Grunt", Team.Badguys, 5), 100f, 100f);
             EngineLoop.RunFrames(2);
@@ -117,7 +117,7 @@ namespace MelbeTiaGames.Tests.Combat
 
         private static BuffTemplate Template(string name, float duration, BuffTemplate.MultipleApplicationMode mode)
         {
-            return Arena.Asset<BuffTemplate>(name).Set("duration", duration).Set("multiApplicationMode", mode);
+            return Objects.Asset<BuffTemplate>(name).Set("duration", duration).Set("multiApplicationMode", mode);
         }
 
         private static void Hit(Fighter victim, Fighter attacker, DamageInfo.DamageMethod method)

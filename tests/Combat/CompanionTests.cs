@@ -58,8 +58,8 @@ namespace MelbeTiaGames.Tests.Combat
         {
             EngineLoop.FrameDeltaTime = 0.5f;
             SaveGameKey tipShouted = SaveGameKey.Create("TipShouted");
-            SpeechDialogueNode tip = Arena.Asset<SpeechDialogueNode>("SparklightTip").Set("stringToSpeak", Arena.Asset<GameStringInfo>("TipText"));
-            tip.TalkEvents.Add(Arena.Asset<SetSaveGameBoolTalkEvent>("MarkTip").Set("saveGameKey", tipShouted));
+            SpeechDialogueNode tip = Objects.Asset<SpeechDialogueNode>("SparklightTip").Set("stringToSpeak", Objects.Asset<GameStringInfo>("TipText"));
+            tip.TalkEvents.Add(Objects.Asset<SetSaveGameBoolTalkEvent>("MarkTip").Set("saveGameKey", tipShouted));
             OnOffSwitch[] lanterns = new OnOffSwitch[3];
             CompanionSparklightTrainingCinematic training = null;
             Arena.Level(Arena.Hero(), Arena.Companion(), room =>

@@ -186,7 +186,7 @@ namespace MelbeTiaGames.Tests.Combat
             Assert.Single(heard.Of<Fighter.Notify.AttackCompleted>());
             Assert.Equal(DamageInfo.HitReaction.Stumble, heard.Of<Fighter.Notify.PlayingHitReaction>().Single().HitReaction);
 
-            BuffTemplate shield = Arena.Asset<BuffTemplate>("Shield").Set("duration", -1f).Set("behavior", BuffTemplate.BehaviorMode.ModifyStat)
+            BuffTemplate shield = Objects.Asset<BuffTemplate>("Shield").Set("duration", -1f).Set("behavior", BuffTemplate.BehaviorMode.ModifyStat)
                 .Set("statModifier", BuffTests.Modifier(StatType.ProtectionLevel, StatModifier.ModifyMode.AddValue, 1f));
             Buff shielded = grunt.BuffUser.ApplyBuff(shield);
             DamageTests.Hit(grunt, foe, 5f);

@@ -70,7 +70,7 @@ namespace MelbeTiaGames.Tests.Combat
                 .Set("projectileSpawnHeadingPattern", HeadingPattern.CreateInstance("Fan", 0f, 90f, -90f))
                 .Set("numProjectilesToSpawn", new IntBounds(3, 3))));
             EngineLoop.RunFrames(2);
-            BuffTemplate rumble = Arena.Asset<BuffTemplate>("Rumble")
+            BuffTemplate rumble = Objects.Asset<BuffTemplate>("Rumble")
                 .Set("duration", 1.5f)
                 .Set("behavior", BuffTemplate.BehaviorMode.EventOverTime)
                 .Set("eventOverTimeBehavior", BuffTemplate.EventOverTimeBehaviorMode.SendMessage)

@@ -49,7 +49,7 @@ namespace MelbeTiaGames.Tests.Combat
 
         private static Pickup Pickup(int value, WorldObject near)
         {
-            EnergyPickupInfo info = Arena.Asset<EnergyPickupInfo>("Energy" + value).Set("value", value).Set("animTemplate", Arena.Anims());
+            EnergyPickupInfo info = Objects.Asset<EnergyPickupInfo>("Energy" + value).Set("value", value).Set("animTemplate", Arena.Anims());
             return global::Pickup.SpawnAtPosition(info, near.Root.TopDownPosition + new TopDown2DVector(new Vector2(20f, 0f), 0f));
         }
 

@@ -23,7 +23,7 @@ namespace MelbeTiaGames.Tests.Combat
             AnimTemplate anims = Arena.Anims((swing, 0.3f, false), (move, 1f, true));
             anims.GetAnimFromEnum(move).Set("motionCurve", Curve.CreateCurve(new Keyframe(0f, 1f), new Keyframe(1f, 1f)));
             Hero heroPrefab = Arena.Hero(hero => hero.Set("currentAnimTemplate", anims).Get<Attack.EnumKeyedListAttack>("attacks")[Fighter.AttackType.Melee2] =
-                Arena.Asset<Attack>("SwingB").Set("animationEnum", (EnumerationEntry)swing));
+                Objects.Asset<Attack>("SwingB").Set("animationEnum", (EnumerationEntry)swing));
             Joystick pad = ReInput.controllers.AddJoystick("Pad");
             Hero hero = Arena.Level(heroPrefab).LastSpawnedHero;
             Rewired.Player input = ReInput.players.GetPlayer(0);
