@@ -56,7 +56,8 @@ namespace MelbeTiaGames.Tests.Combat
         /// How a BuffUser takes a buff again: stacked intensity compounds a melee-only damage scale (explosive
         /// damage is untouched) and ends one step at a time; a refreshed buff lasts from its last application; an
         /// ignored repeat is refused; a buff that prevents another keeps it off, one that cancels another ends it.
-        /// A heal over time heals at each interval.
+        /// A heal over time heals at each interval; a damage over time of intensity 2 hurts twice as much, its
+        /// damage asset unchanged.
         /// </summary>
         [Fact]
         public void BuffsStackRefreshPreventAndCancelAsTheirTemplatesSay()
@@ -112,6 +113,19 @@ namespace MelbeTiaGames.Tests.Combat
             buffs.ApplyBuff(regen);
             EngineLoop.RunFrames(90);
             Assert.Equal(healthBefore + 4, health.CurrentHealth);
+
+            DamageInfo sting = Arena.Damage(1f);
+            sting.Method = DamageInfo.DamageMethod.None;
+            BuffTemplate poison = BuffTests.Template("Poison", 1.1f, BuffTemplate.MultipleApplicationMode.StackIntensity)
+                .Set("behavior", BuffTemplate.BehaviorMode.EventOverTime)
+                .Set("eventOverTimeBehavior", BuffTemplate.EventOverTimeBehaviorMode.Damage)
+                .Set("eventOverTimeConfig", new BuffTemplate.EventOverTimeConfiguration { EventIntervalInSeconds = 0.5f })
+                .Set("damageOverTimeConfig", new BuffTemplate.DamageOverTimeConfiguration { DamageInfo = sting });
+            buffs.ApplyBuff(poison);
+            buffs.ApplyBuff(poison);
+            EngineLoop.RunFrames(70);
+            Assert.Equal(healthBefore, health.CurrentHealth);
+            Assert.Equal(1f, sting.Amount);
             Assert.Empty(EngineLoop.Exceptions);
         }
 
