@@ -43,6 +43,39 @@ namespace MelbeTiaGames.Tests.Combat
         }
 
         /// <summary>
+        /// The hero's second slot holds a mine dispenser: its button drops a mine at the hero, credited to the hero;
+        /// the mine arms, triggers itself, burns its fuse and blows up into its area of effect, owned by the hero.
+        /// </summary>
+        [Fact]
+        public void GadgetDropsAMineThatBlowsUpIntoTheHerosAreaOfEffect()
+        {
+            AOE blast = EngineLoop.CreatePrefab("Blast", go => go.AddComponent<Node>()).AddComponent<AOE>().Set("damageInfo", Arena.Damage(3f));
+            Mine minePrefab = EngineLoop.CreatePrefab("Mine", go => go.AddComponent<Node>()).AddComponent<Mine>()
+                .Set("triggeredByTime", true).Set("triggerTime", 0.2f).Set("fuseTime", 0.3f);
+            minePrefab.Get<object>("chainedFX").Set("dying", blast);
+            GadgetData data = Objects.Asset<GadgetData>("MineDispenser").Set("isEquippable", true);
+            data.Set("prefab", EngineLoop.CreatePrefab("MineDispenser", go => go.AddComponent<Node>()).AddComponent<MineDispenser>().Set("data", data).Set("doodadPrefab", minePrefab));
+            Joystick pad = ReInput.controllers.AddJoystick("Pad");
+            Hero hero = Arena.Level(Arena.Hero()).LastSpawnedHero;
+            hero.EquipItem(data, 1);
+
+            Rewired.Player input = ReInput.players.GetPlayer(0);
+            input.SetButton(RewiredConsts.Action.EquipSlotB, true, pad);
+            EngineLoop.RunFrame();
+            input.SetButton(RewiredConsts.Action.EquipSlotB, false);
+            EngineLoop.RunFrame();
+            Mine mine = Object.FindObjectOfType<Mine>();
+            Assert.NotNull(mine);
+            Assert.Same(hero, mine.DamageOwner.WorldObject);
+            Assert.Equal(hero.transform.position, mine.transform.position);
+
+            RunUntil(() => Object.FindObjectOfType<AOE>() != null, 60);
+            Assert.Same(hero, Object.FindObjectOfType<AOE>().DamageOwner.WorldObject);
+            RunUntil(() => mine == null, 60);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        /// <summary>
         /// What the projectile controller's cast along its path reports when it meets <paramref name="victim"/>'s body.
         /// </summary>
         private static void Hit(Projectile shot, WorldObject victim)
