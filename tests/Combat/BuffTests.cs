@@ -53,8 +53,8 @@ namespace MelbeTiaGames.Tests.Combat
         }
 
         /// <summary>
-        /// How a BuffUser takes a buff again: stacked intensity compounds a melee-only damage scale (explosive
-        /// damage is untouched) and ends one step at a time; a refreshed buff lasts from its last application; an
+        /// How a BuffUser takes a buff again: stacked intensity compounds a melee-only damage scale (other damage
+        /// is untouched), ends one step at a time and, once expired, leaves melee hits as they were; a refreshed buff lasts from its last application; an
         /// ignored repeat is refused; a buff that prevents another keeps it off, one that cancels another ends it.
         /// A heal over time heals at each interval; a damage over time of intensity 2 hurts twice as much, its
         /// damage asset unchanged.
@@ -126,6 +126,11 @@ namespace MelbeTiaGames.Tests.Combat
             EngineLoop.RunFrames(70);
             Assert.Equal(healthBefore, health.CurrentHealth);
             Assert.Equal(1f, sting.Amount);
+
+            EngineLoop.RunFrames(90);
+            Assert.False(buffs.HasBuffOfTemplate(exposed));
+            BuffTests.Hit(grunt, foe, DamageInfo.DamageMethod.Melee);
+            Assert.Equal(healthBefore - 1, health.CurrentHealth);
             Assert.Empty(EngineLoop.Exceptions);
         }
 
