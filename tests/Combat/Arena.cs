@@ -2,15 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using MelbeTiaGames.StateMachine;
 using MelbeTiaGames.Host;
+using MelbeTiaGames.StateMachine;
 using MelbeTiaGames.Tools;
 using MelbeTiaGames.Tools.SaveGame;
 using Rewired;
 using UnityEngine;
-using Object = UnityEngine.Object;
 using UnityEngine.SceneManagement;
 using Xunit;
+using Object = UnityEngine.Object;
 
 namespace MelbeTiaGames.Tests.Combat
 {
@@ -93,8 +93,9 @@ namespace MelbeTiaGames.Tests.Combat
         }
 
         /// <summary>
-        /// The prefab of a character <typeparamref name="T"/> on <paramref name="team"/>: a root Node, a body collider
-        /// (child "Collision"), a BipedController2D, an Animator, then <paramref name="setUp"/> sets its fields.
+        /// The prefab of a character <typeparamref name="T"/> on <paramref name="team"/>: a root Node with a child
+        /// Root node, sprites with their Animator, a BipedController2D moving a body collider (child "Collision"),
+        /// then <paramref name="setUp"/> sets its fields.
         /// </summary>
         public static T Prefab<T>(string name, Team team, Action<T> setUp = null)
             where T : Character
@@ -265,21 +266,15 @@ namespace MelbeTiaGames.Tests.Combat
             Collider2D body = victim.transform.Find("Collision").GetComponent<Collider2D>();
             typeof(AttackCollision).GetMethod("OnTriggerEnter2D", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(attack, new object[] { body });
         }
-    
+
         /// <summary>
         /// The arena: a game level whose zone holds one room (480 x 270 at the origin; <paramref name="zoneBuff"/> its
-        /// environment buff) and whose spawn point is its centre, built as its scene file would hold it; the
-        /// "Singletons" scene joins it. Frames run until the
-        /// level is running: the hero (and the companion when given) spawned for the primary player.
+        /// environment buff; <paramref name="furnish"/> adds to it) and whose spawn point is its centre, built as its
+        /// scene file would hold it; the "Singletons" scene joins it. Frames run until the level is running: the
+        /// hero (and the companion when given) spawned for the primary player.
         /// </summary>
         public static GameLevelManager Level(Hero hero, Companion companion = null, Action<Room> furnish = null, BuffTemplate zoneBuff = null)
         {
-            for (int i = 0; i < 2; i++)
-            {
-                Player.FromIndex(i)?.Destroy();
-            }
-
-            LevelManager.IsSingletonSceneLoaded = false;
             Objects.RegisterScene("Singletons", Arena.Singletons);
             GameLevelManager manager = null;
             Objects.RegisterScene(
@@ -379,6 +374,33 @@ namespace MelbeTiaGames.Tests.Combat
         public static string State(IStateMachineUser user)
         {
             return user.StateMachineInstance.CurrentStateName;
+        }
+    }
+
+    /// <summary>
+    /// Base of the combat tests: no player and no "Singletons" scene loaded, before and after each test.
+    /// </summary>
+    public abstract class ArenaTest : EngineTest
+    {
+        protected ArenaTest()
+        {
+            ArenaTest.Forget();
+        }
+
+        public override void Dispose()
+        {
+            ArenaTest.Forget();
+            base.Dispose();
+        }
+
+        private static void Forget()
+        {
+            for (int i = 0; i < 2; i++)
+            {
+                Player.FromIndex(i)?.Destroy();
+            }
+
+            LevelManager.IsSingletonSceneLoaded = false;
         }
     }
 

@@ -7,7 +7,7 @@ namespace MelbeTiaGames.Tests.Combat
     /// <summary>
     /// Job 25: bosses.
     /// </summary>
-    public class BossTests : EngineTest
+    public class BossTests : ArenaTest
     {
         /// <summary>
         /// The arena's room is the ScubaTitan's boss room: entering it begins the boss encounter, the titan

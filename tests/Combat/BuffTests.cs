@@ -8,7 +8,7 @@ namespace MelbeTiaGames.Tests.Combat
     /// <summary>
     /// Job 22: buffs and stats.
     /// </summary>
-    public class BuffTests : EngineTest
+    public class BuffTests : ArenaTest
     {
         /// <summary>
         /// The arena's environment buff (move speed scaled by 0.5) is kept on the hero: its stick moves it at half

@@ -9,7 +9,7 @@ namespace MelbeTiaGames.Tests.Combat
     /// <summary>
     /// Job 19: the companion.
     /// </summary>
-    public class CompanionTests : EngineTest
+    public class CompanionTests : ArenaTest
     {
         /// <summary>
         /// The arena spawns the companion with the hero; its AI brain follows the hero. A second player's pad

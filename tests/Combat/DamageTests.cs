@@ -10,7 +10,7 @@ namespace MelbeTiaGames.Tests.Combat
     /// <summary>
     /// Job 20: damage, health and knockback.
     /// </summary>
-    public class DamageTests : EngineTest
+    public class DamageTests : ArenaTest
     {
         public DamageTests()
         {

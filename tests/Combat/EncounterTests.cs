@@ -7,7 +7,7 @@ namespace MelbeTiaGames.Tests.Combat
     /// <summary>
     /// Job 26: encounters.
     /// </summary>
-    public class EncounterTests : EngineTest
+    public class EncounterTests : ArenaTest
     {
         /// <summary>
         /// The arena's room holds a kill encounter of 2 seconds over its enemy spawner: entering the room begins

@@ -10,7 +10,7 @@ namespace MelbeTiaGames.Tests.Combat
     /// <summary>
     /// Job 24: enemy AI and spawning.
     /// </summary>
-    public class EnemyTests : EngineTest
+    public class EnemyTests : ArenaTest
     {
         /// <summary>
         /// The arena's room holds an enemy spawner: entering the room spawns its grunt, whose AI brain joins the

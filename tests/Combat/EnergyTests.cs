@@ -8,7 +8,7 @@ namespace MelbeTiaGames.Tests.Combat
     /// <summary>
     /// Job 21: energy.
     /// </summary>
-    public class EnergyTests : EngineTest
+    public class EnergyTests : ArenaTest
     {
         /// <summary>
         /// The hero's 10 energy pays two shots of 5 (consumed, then depleted); a third is refused. Energy pickups

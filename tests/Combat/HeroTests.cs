@@ -9,7 +9,7 @@ namespace MelbeTiaGames.Tests.Combat
     /// <summary>
     /// Job 18: input and hero control.
     /// </summary>
-    public class HeroTests : EngineTest
+    public class HeroTests : ArenaTest
     {
         /// <summary>
         /// The arena spawns the hero for the primary player; its BrainHumanHero reads the player's gamepad: the

@@ -7,7 +7,7 @@ namespace MelbeTiaGames.Tests.Combat
     /// <summary>
     /// The base classes the combat jobs rest on: RBMonoBehaviour's life cycle and Singleton.
     /// </summary>
-    public class SingletonTests : EngineTest
+    public class SingletonTests : ArenaTest
     {
         /// <summary>
         /// A scene holding two TimeManagers: both initialize on Awake, the first becomes the instance and starts

@@ -9,7 +9,7 @@ namespace MelbeTiaGames.Tests.Combat
     /// <summary>
     /// Job 23: weapons and gadgets.
     /// </summary>
-    public class WeaponTests : EngineTest
+    public class WeaponTests : ArenaTest
     {
         /// <summary>
         /// The hero equips pea shooters costing 3 energy; the gun's button fires them: the energy is paid, a
