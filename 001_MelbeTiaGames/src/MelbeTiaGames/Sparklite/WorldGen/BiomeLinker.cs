@@ -7,8 +7,8 @@ using UnityEngine.Assertions;
 namespace MelbeTiaGames.Sparklite.WorldGen
 {
     /// <summary>
-    /// Chooses one foyer per outer zone: the north one into the mountains first, then east, south
-    /// and west out of the foothills. It then opens exits between each chosen pair of cells.
+    /// Chooses one foyer per outer zone: the north one into the mountains first, then west, south
+    /// and east out of the foothills. It then opens exits between each chosen pair of cells.
     /// </summary>
     public class BiomeLinker
     {
@@ -61,8 +61,9 @@ namespace MelbeTiaGames.Sparklite.WorldGen
             biomeTransitionLinks.Add(new List<RoomGridBlueprintSearcher.BiomeConnection> { new RoomGridBlueprintSearcher.BiomeConnection(BiomeID.Foothills, BiomeID.Swamp, RoomWalls.South) });
             biomeTransitionLinks.Add(new List<RoomGridBlueprintSearcher.BiomeConnection> { new RoomGridBlueprintSearcher.BiomeConnection(BiomeID.Foothills, BiomeID.Desert, RoomWalls.East) });
 
-            // Order matters: east is picked before south and west, so it chooses from the most
-            // candidates left.
+            // Order matters: west is picked before south and east, so it chooses from the most
+            // candidates left. The sides face the edges BiomeDistributor seeds the biomes on
+            // (forest west, swamp south, desert east), East being +x as everywhere in the grid.
             foreach (var biomeTransitionLink in biomeTransitionLinks)
             {
                 RoomGridBlueprintSearcher.CellWall bestCell = this.GetRandomCellForPrioritizedTransitions(allPossibleFoyersCopy, biomeTransitionLink, rng);

@@ -1,0 +1,111 @@
+using System.Collections.Generic;
+using System.Linq;
+using MelbeTiaGames.Sparklite.WorldGen;
+using MelbeTiaGames.Tools;
+using UnityEngine;
+using Xunit;
+
+namespace MelbeTiaGames.Tests.World
+{
+    public class WorldBlueprintTests : EngineTest
+    {
+        private static readonly BiomeID[] Biomes = { BiomeID.Foothills, BiomeID.Forest, BiomeID.Swamp, BiomeID.Desert, BiomeID.Mountains };
+
+        [Fact]
+        public void GenerateAndSaveWorldSavesAValidWorldAndTheSameOneAgainForItsSeed()
+        {
+            WorldGeneratorTrigger trigger = WorldFixture.Singletons(WorldFixture.Rooms());
+            trigger.GenerateAndSaveWorld(4242);
+            SaveGameData save = ApplicationManager.Instance.CurrentSaveGameData;
+            RoomGridBlueprint grid = save.CurrentWorldBlueprint.WorldGrid;
+            Assert.Equal(4242, save.LastWorldSeed);
+            Assert.Equal(new Vector2Int(17, 10), grid.Dimensions);
+            Assert.True(new RoomGridBlueprintValidator(0.16f).IsBlueprintValid(grid));
+            var entries = grid.GetEnumerableEntries();
+
+            // Exits agree on both sides, and every room with exits is reached from the landing zone.
+            foreach (var (cell, pair) in entries)
+            {
+                foreach (RoomWalls wall in RoomWallsUtilities.AllDirections.Where(w => pair.Room.ExitsForReal.IsSet(w)))
+                {
+                    Vector2Int next = cell + RoomWallsUtilities.GetDirectionForWall(wall);
+                    Assert.True(grid.IsPointInBounds(next) && grid.GetBlueprintByLocalCoordinate(next).ExitsForReal.IsSet(wall.GetOpposite()), cell + " " + wall);
+                }
+            }
+
+            Vector2Int landing = entries.Single(e => e.Item2.Room.Category == RoomInfo.Category.LandingZone).Item1;
+            Assert.Equal(BiomeID.Foothills, grid.GetBlueprintByLocalCoordinate(landing).BiomeID);
+            var reached = new HashSet<Vector2Int> { landing };
+            var open = new Queue<Vector2Int>(reached);
+            while (open.Count > 0)
+            {
+                Vector2Int cell = open.Dequeue();
+                foreach (RoomWalls wall in RoomWallsUtilities.AllDirections.Where(w => grid.GetBlueprintByLocalCoordinate(cell).ExitsForReal.IsSet(w)))
+                {
+                    Vector2Int next = cell + RoomWallsUtilities.GetDirectionForWall(wall);
+                    if (reached.Add(next))
+                    {
+                        open.Enqueue(next);
+                    }
+                }
+            }
+
+            Assert.Equal(entries.Where(e => e.Item2.Room.ExitsForReal != RoomWalls.None).Select(e => e.Item1).OrderBy(c => c.y * 100 + c.x), reached.OrderBy(c => c.y * 100 + c.x));
+
+            // The foothills open into the other biomes on the sides the biome distributor seeds them.
+            var sides = new Dictionary<BiomeID, RoomWalls> { { BiomeID.Forest, RoomWalls.West }, { BiomeID.Swamp, RoomWalls.South }, { BiomeID.Desert, RoomWalls.East }, { BiomeID.Mountains, RoomWalls.North } };
+            foreach (var side in sides)
+            {
+                Assert.Contains(entries, e => e.Item2.Room.BiomeID == BiomeID.Foothills && e.Item2.Room.ExitsForReal.IsSet(side.Value)
+                    && grid.GetBlueprintByLocalCoordinate(e.Item1 + RoomWallsUtilities.GetDirectionForWall(side.Value)).BiomeID == side.Key);
+            }
+
+            // Every biome has its digsite and shrine; each room got a library room of its category,
+            // the quests' rooms the tagged ones, cave holes a room with a cave door; foyers lead to
+            // each other and every room has its small chest loot.
+            foreach (BiomeID biome in Biomes)
+            {
+                Assert.True(grid.DoesBiomeContainRoomCateogry(biome, RoomInfo.Category.Digsite), biome + " digsite");
+                Assert.True(grid.DoesBiomeContainRoomCateogry(biome, RoomInfo.Category.Shrine), biome + " shrine");
+            }
+
+            Assert.Equal(4, grid.PlacedQuests.Count);
+            for (int i = 0; i < grid.NumRooms; i++)
+            {
+                RoomBlueprint room = grid.GetBlueprintForRoomByIndex(i);
+                RoomBlueprint cave = grid.GetCaveBlueprintForRoomByIndex(i);
+                Assert.Equal(room.Category, room.RoomInfo.PrimaryCategory);
+                Assert.Equal(cave.Category, cave.RoomInfo.PrimaryCategory);
+                Assert.Equal(room.PointOfInterestTagsToSpawn, room.RoomInfo.POITags & room.PointOfInterestTagsToSpawn);
+                Assert.True(!grid.DoesRoomAtIndexRequireCave(i) || room.RoomInfo.HasCaveDoor);
+                Assert.Equal("SmallChest", room.Loot.SmallChestLoot.name);
+                if (room.Category.ToString().StartsWith("ExitTo"))
+                {
+                    DoorBinding door = room.DoorBindings.InteriorDoor;
+                    DoorBinding partner = entries.SelectMany(e => e.Item2.Room.DoorBindings.GetAllBindings()).Single(d => d.PortalID == door.DestinationPortalID);
+                    Assert.Equal(door.PortalID, partner.DestinationPortalID);
+                }
+            }
+
+            foreach (PointOfInterestTags tag in new[] { PointOfInterestTags.JetpackRacer, PointOfInterestTags.JetpackRacerFinishLine, PointOfInterestTags.BioLabEvacuee, PointOfInterestTags.TwinExplorerBoy, PointOfInterestTags.TwinExplorerGirl })
+            {
+                Assert.Single(entries, e => e.Item2.Room.PointOfInterestTagsToSpawn.IsSet(tag));
+            }
+
+            // Generating again from the seed gives the same world; only the door ids go on counting.
+            string first = WorldBlueprintTests.Describe(grid);
+            trigger.GenerateAndSaveWorld(4242);
+            Assert.Equal(first, WorldBlueprintTests.Describe(save.CurrentWorldBlueprint.WorldGrid));
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        private static string Describe(RoomGridBlueprint grid)
+        {
+            int firstDoor = grid.GetEnumerableEntries().SelectMany(e => e.Item2.Room.DoorBindings.GetAllBindings().Concat(e.Item2.CaveRoom.DoorBindings.GetAllBindings())).Min(d => d.PortalID);
+            string Door(DoorBinding d) => (d.PortalID - firstDoor) + ">" + (d.DestinationPortalID > 0 ? d.DestinationPortalID - firstDoor : d.DestinationPortalID) + d.DestinationZoneID + d.DestinationCategoryVariant;
+            string Room(RoomBlueprint r) => string.Join(",", r.BiomeID, r.Category, r.ExitsForReal, r.PrimaryPath, r.RoomInfo.name, r.PointOfInterestTagsToSpawn, r.PointsOfInterestSeed,
+                r.DoodadSetupSeed, r.RoomZ, r.CategoryVariantID, string.Join("+", r.DoorBindings.GetAllBindings().Select(Door)));
+            return string.Join("\n", grid.GetEnumerableEntries().Select(e => Room(e.Item2.Room) + " / " + Room(e.Item2.CaveRoom)));
+        }
+    }
+}
