@@ -119,7 +119,8 @@ namespace MelbeTiaGames.Sparklite.WorldGen
                 {
                     425233767,
                     21966,
-                    -73274,
+                    // -73274 found no forest foyer on these random helpers, so the fallback gave no world.
+                    -73272,
                 };
 
                 var fixSeed = goodBlueprintSeeds.GetRandomElement();
