@@ -3,6 +3,7 @@ using System.Linq;
 using MelbeTiaGames.Sparklite.WorldGen;
 using MelbeTiaGames.Tools;
 using UnityEngine;
+using MelbeTiaGames.Host;
 using Xunit;
 
 namespace MelbeTiaGames.Tests.World
@@ -69,6 +70,16 @@ namespace MelbeTiaGames.Tests.World
                 Assert.True(grid.DoesBiomeContainRoomCateogry(biome, RoomInfo.Category.Shrine), biome + " shrine");
             }
 
+            // A new save forces the minigame into the foothills; mine entrances get furnace layouts of
+            // their biome, shrines each their own vault.
+            RoomBlueprint minigame = entries.Single(e => e.Item2.Room.Category == RoomInfo.Category.Minigame).Item2.Room;
+            Assert.Equal((BiomeID.Foothills, 0), (minigame.BiomeID, minigame.CategoryVariantID));
+            var mines = entries.Select(e => e.Item2.Room).Where(r => r.Category == RoomInfo.Category.MineEntrance).ToList();
+            Assert.NotEmpty(mines);
+            Assert.All(mines, r => Assert.Contains(r.CategoryVariantID, save.FurnaceLayouts.GetAllLayoutIDsForBiome(r.BiomeID)));
+            var vaults = entries.Where(e => e.Item2.Room.Category == RoomInfo.Category.Shrine).Select(e => e.Item2.Room.CategoryVariantID).ToList();
+            Assert.Equal(vaults.Count, vaults.Distinct().Count());
+
             Assert.Equal(4, grid.PlacedQuests.Count);
             for (int i = 0; i < grid.NumRooms; i++)
             {
@@ -97,6 +108,22 @@ namespace MelbeTiaGames.Tests.World
             trigger.GenerateAndSaveWorld(4242);
             Assert.Equal(first, WorldBlueprintTests.Describe(save.CurrentWorldBlueprint.WorldGrid));
             Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        [Fact]
+        public void QuestsThatFitNoWorldFallBackToAKnownSeedWithoutQuests()
+        {
+            WorldGeneratorTrigger trigger = WorldFixture.Singletons(WorldFixture.Rooms());
+            QuestRequirementDistributor.Instance.Get<object>("twinQuestLine").Get<Quest>("introQuest").Set("anchorBiome", BiomeID.Caves);
+            trigger.GenerateAndSaveWorld(0);
+            SaveGameData save = ApplicationManager.Instance.CurrentSaveGameData;
+            Assert.InRange(save.LastWorldSeed, -100000, 99999);
+            Assert.NotEqual(0, save.LastWorldSeed);
+            RoomGridBlueprint grid = save.CurrentWorldBlueprint.WorldGrid;
+            Assert.Empty(grid.PlacedQuests);
+            Assert.All(grid.GetEnumerableEntries(), e => Assert.Equal(PointOfInterestTags.None, e.Item2.Room.PointOfInterestTagsToSpawn));
+            Assert.True(grid.DoesBiomeContainRoomCateogry(BiomeID.Foothills, RoomInfo.Category.LandingZone));
+            Assert.True(grid.DoesBiomeContainRoomCateogry(BiomeID.Foothills, RoomInfo.Category.Minigame));
         }
 
         private static string Describe(RoomGridBlueprint grid)
