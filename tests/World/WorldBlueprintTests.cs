@@ -126,6 +126,39 @@ namespace MelbeTiaGames.Tests.World
             Assert.True(grid.DoesBiomeContainRoomCateogry(BiomeID.Foothills, RoomInfo.Category.Minigame));
         }
 
+        [Fact]
+        public void RoomFitterPrefersUnusedThenFewestExtraExitsAndUsesUniqueRoomsOnce()
+        {
+            RoomInfo wide = WorldFixture.Room("Wide", RoomInfo.Category.Passthrough);
+            RoomInfo exact = WorldFixture.Room("Exact", RoomInfo.Category.Passthrough).Set("openings", new RoomExits(RoomExitOpening.Closed, RoomExitOpening.Open, RoomExitOpening.Closed, RoomExitOpening.Open));
+            RoomInfo unique = WorldFixture.Room("Unique", RoomInfo.Category.Event).Set("isUnique", true);
+            var library = new GameObject("Library").AddComponent<RoomInfoLibrary>().Set("allRooms", new List<RoomInfo> { wide, exact, unique, WorldFixture.Room("Cave", RoomInfo.Category.Null, BiomeID.Caves) });
+            var fitter = new ZoneRoomFitter(library);
+            RoomGridBlueprint Row(params RoomInfo.Category[] categories) => new RoomGridBlueprint(categories.Select(c => new RoomGridBlueprint.RoomCaveBlueprintPair
+            {
+                Room = new RoomBlueprint { BiomeID = BiomeID.Forest, Category = c, ExitsForReal = RoomWalls.East | RoomWalls.West },
+                CaveRoom = new RoomBlueprint { BiomeID = BiomeID.Caves },
+            }).ToList(), categories.Length, new List<Quest>());
+
+            RoomGridBlueprint fitted = fitter.FitRoomsToZone(Row(RoomInfo.Category.Passthrough, RoomInfo.Category.Passthrough, RoomInfo.Category.Event), new System.Random(1));
+            Assert.Equal(new[] { "Exact", "Wide", "Unique" }, fitted.GetEnumerableEntries().Select(e => e.Item2.Room.RoomInfo.name));
+            Assert.All(fitted.GetEnumerableEntries(), e => Assert.Equal("Cave", e.Item2.CaveRoom.RoomInfo.name));
+            Assert.Throws<System.InvalidOperationException>(() => fitter.FitRoomsToZone(Row(RoomInfo.Category.Event, RoomInfo.Category.Event), new System.Random(1)));
+            Assert.Throws<System.ArgumentNullException>(() => new ZoneRoomFitter(null));
+        }
+
+        [Fact]
+        public void ValidatorRefusesMissingGridsOutOfBoundsRoomsAndShortBiomes()
+        {
+            RoomGridBlueprint Grid(params BiomeID[] biomes) => new RoomGridBlueprint(biomes.Select(b => new RoomGridBlueprint.RoomCaveBlueprintPair { Room = new RoomBlueprint { BiomeID = b } }).ToList(), 5, new List<Quest>());
+            var validator = new RoomGridBlueprintValidator(0.2f);
+            BiomeID[] all = WorldBlueprintTests.Biomes.Concat(WorldBlueprintTests.Biomes).ToArray();
+            Assert.True(validator.IsBlueprintValid(Grid(all)));
+            Assert.False(validator.IsBlueprintValid(null));
+            Assert.False(validator.IsBlueprintValid(Grid(all.Take(9).Append(BiomeID.OutOfBounds).ToArray())));
+            Assert.False(validator.IsBlueprintValid(Grid(all.Select(b => b == BiomeID.Desert ? BiomeID.Foothills : b).ToArray())));
+        }
+
         private static string Describe(RoomGridBlueprint grid)
         {
             int firstDoor = grid.GetEnumerableEntries().SelectMany(e => e.Item2.Room.DoorBindings.GetAllBindings().Concat(e.Item2.CaveRoom.DoorBindings.GetAllBindings())).Min(d => d.PortalID);
