@@ -1,10 +1,13 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
+using System.Reflection;
 using MelbeTiaGames.Host;
 using MelbeTiaGames.Sparklite.WorldGen;
 using MelbeTiaGames.Tools;
 using MelbeTiaGames.Tools.SaveGame;
 using UnityEngine;
+using UnityEngine.Tilemaps;
 
 namespace MelbeTiaGames.Tests.World
 {
@@ -57,6 +60,67 @@ namespace MelbeTiaGames.Tests.World
             return rooms;
         }
 
+        /// <summary>
+        /// A tile asset; its name tells what was painted.
+        /// </summary>
+        internal static TileBase Tile(string name)
+        {
+            return Asset<NamedTile>(name);
+        }
+
+        /// <summary>
+        /// Worldmap path tiles of a biome, named biome and exits (e.g. "Forest10" for east and west).
+        /// </summary>
+        internal static WorldmapPathTileGroup PathTiles(BiomeID biome)
+        {
+            var group = Asset<WorldmapPathTileGroup>(biome + "Tiles");
+            foreach (RoomWalls walls in RoomWallsUtilities.Layouts.AllLayouts)
+            {
+                group.SetTileForExits(RoomExits.ConvertFromWalls(walls), Tile(biome.ToString() + (int)walls));
+            }
+
+            return group;
+        }
+
+        /// <summary>
+        /// A value for the serialized field <paramref name="field"/> of <paramref name="owner"/> (an
+        /// element where it is a list or array), its fields set from name, value pairs.
+        /// </summary>
+        internal static object Item(Type owner, string field, params object[] namesAndValues)
+        {
+            Type type = owner.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).FieldType;
+            type = type.IsArray ? type.GetElementType() : type.IsGenericType ? type.GetGenericArguments()[0] : type;
+            object item = Activator.CreateInstance(type, true);
+            for (int i = 0; i < namesAndValues.Length; i += 2)
+            {
+                item.Set((string)namesAndValues[i], namesAndValues[i + 1]);
+            }
+
+            return item;
+        }
+
+        /// <summary>
+        /// Sets the serialized list or array <paramref name="field"/> of <paramref name="target"/> to the items.
+        /// </summary>
+        internal static T SetItems<T>(this T target, string field, IEnumerable<object> items)
+        {
+            Type type = target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).FieldType;
+            var list = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(type.IsArray ? type.GetElementType() : type.GetGenericArguments()[0]));
+            foreach (object item in items)
+            {
+                list.Add(item);
+            }
+
+            if (type.IsArray)
+            {
+                Array array = Array.CreateInstance(type.GetElementType(), list.Count);
+                list.CopyTo(array, 0);
+                return target.Set(field, array);
+            }
+
+            return target.Set(field, list);
+        }
+
         internal static T Asset<T>(string name) where T : ScriptableObject
         {
             var asset = ScriptableObject.CreateInstance<T>();
@@ -84,9 +148,7 @@ namespace MelbeTiaGames.Tests.World
             initialSave.Get<EnumKeyedListInt>("townUpgradeLevels")[TownUpgrade.ID.BioLab] = 0;
             root.AddComponent<SaveGameManager>().Set("initialSaveGame", initialSave);
             var loot = Asset<LootInfo>("SmallChest");
-            root.AddComponent<LootDistributor>().Set("fallbackSmallChestLoot", loot)
-                .Set("smallChestLootPerCategories", Activator.CreateInstance(typeof(List<>).MakeGenericType(typeof(LootDistributor).GetNestedType("LootPerCategory", System.Reflection.BindingFlags.NonPublic))))
-                .Set("beatsLoots", Activator.CreateInstance(typeof(List<>).MakeGenericType(typeof(LootDistributor).GetNestedType("BeatPerBiome", System.Reflection.BindingFlags.NonPublic))));
+            root.AddComponent<LootDistributor>().Set("fallbackSmallChestLoot", loot);
             root.AddComponent<QuestRequirementDistributor>()
                 .Set("twinQuestLine", QuestLine(Asset<TwinExplorersQuest>("Twins").Set("anchorBiome", BiomeID.Forest).Set("destinationBiome", BiomeID.Swamp)))
                 .Set("racerQuestLine", QuestLine(Asset<RacerQuest>("Racer").Set("anchorBiome", BiomeID.Mountains).Set("validCategories", new List<RoomInfo.Category> { RoomInfo.Category.Event, RoomInfo.Category.Passthrough })))
@@ -97,8 +159,11 @@ namespace MelbeTiaGames.Tests.World
 
         private static object QuestLine(Quest intro)
         {
-            object line = Activator.CreateInstance(typeof(QuestRequirementDistributor).GetNestedType("QuestLine", System.Reflection.BindingFlags.NonPublic), true);
-            return line.Set("introQuest", intro).Set("mainQuests", new List<Quest>()).Set("bonusQuests", new List<Quest>());
+            return Item(typeof(QuestRequirementDistributor), "twinQuestLine", "introQuest", intro, "mainQuests", new List<Quest>(), "bonusQuests", new List<Quest>());
+        }
+
+        private sealed class NamedTile : TileBase
+        {
         }
     }
 }

@@ -1,0 +1,178 @@
+using System.Collections.Generic;
+using System.Linq;
+using MelbeTiaGames.Host;
+using MelbeTiaGames.Sparklite.WorldGen;
+using MelbeTiaGames.Tools;
+using UnityEngine;
+using UnityEngine.Tilemaps;
+using UnityEngine.UI;
+using Xunit;
+
+namespace MelbeTiaGames.Tests.World
+{
+    public class WorldGenTesterTests : EngineTest
+    {
+        /// <summary>
+        /// Reads back the walls painted as tiles named by their value, -1 for an empty cell.
+        /// </summary>
+        private static int[,] ReadWalls(Tilemap tilemap, Vector2Int size, string prefix = "")
+        {
+            var walls = new int[size.x, size.y];
+            for (int x = 0; x < size.x; x++)
+            {
+                for (int y = 0; y < size.y; y++)
+                {
+                    TileBase tile = tilemap.GetTile(new Vector3Int(x, y, 0));
+                    walls[x, y] = tile == null ? -1 : int.Parse(tile.name.Substring(prefix.Length));
+                }
+            }
+
+            return walls;
+        }
+
+        /// <summary>
+        /// Asserts that open walls meet open walls and that every cell with walls joins one maze.
+        /// </summary>
+        private static void AssertOneMaze(int[,] walls)
+        {
+            var cells = new List<Vector2Int>();
+            for (int x = 0; x < walls.GetLength(0); x++)
+            {
+                for (int y = 0; y < walls.GetLength(1); y++)
+                {
+                    if (walls[x, y] > 0)
+                    {
+                        cells.Add(new Vector2Int(x, y));
+                    }
+                }
+            }
+
+            var reached = new HashSet<Vector2Int> { cells[0] };
+            var open = new Queue<Vector2Int>(reached);
+            while (open.Count > 0)
+            {
+                Vector2Int cell = open.Dequeue();
+                foreach (RoomWalls wall in RoomWallsUtilities.AllDirections.Where(w => ((RoomWalls)walls[cell.x, cell.y]).IsSet(w)))
+                {
+                    Vector2Int next = cell + RoomWallsUtilities.GetDirectionForWall(wall);
+                    Assert.True(walls.PointIsInBounds(next) && walls[next.x, next.y] > 0 && ((RoomWalls)walls[next.x, next.y]).IsSet(wall.GetOpposite()), cell + " " + wall);
+                    if (reached.Add(next))
+                    {
+                        open.Enqueue(next);
+                    }
+                }
+            }
+
+            Assert.Equal(cells.Count, reached.Count);
+        }
+
+        [Fact]
+        public void PrimsMazeTesterPaintsAMazeStepByStepThenCutsLoops()
+        {
+            var maze = new GameObject("Maze");
+            Tilemap tilemap = maze.AddComponent<Tilemap>();
+            var tiles = Enumerable.Range(-1, 16).Where(w => w != 15)
+                .Select(w => WorldFixture.Item(typeof(PrimsMazeGeneratorTester), "tiles", "walls", (RoomWalls)w, "tile", WorldFixture.Tile((w < 0 ? 15 : w).ToString())));
+            Text label = new GameObject("Label").AddComponent<Text>();
+            var tester = maze.AddComponent<PrimsMazeGeneratorTester>().Set("seed", 7).Set("textLabel", label).SetItems("tiles", tiles);
+            EngineLoop.FrameDeltaTime = 0.05f;
+
+            tester.Test();
+            Assert.Equal("Prims Maze", label.text);
+            Assert.Equal(2, WorldGenTesterTests.ReadWalls(tilemap, new Vector2Int(5, 5)).Cast<int>().Count(w => w > 0));
+            RunUntil(() => label.text == "Cutting Loops", 100);
+            int[,] tree = WorldGenTesterTests.ReadWalls(tilemap, new Vector2Int(5, 5));
+            RunUntil(() => label.text == "Done", 20);
+            int[,] walls = WorldGenTesterTests.ReadWalls(tilemap, new Vector2Int(5, 5));
+
+            // The three corner cells left out of the grid stay empty; the tree has one wall pair fewer
+            // than its 22 cells (plus the first loop, cut in the frame the tree is done), the five
+            // loops one pair each at most.
+            Assert.Equal(new[] { -1, -1, -1 }, new[] { walls[0, 0], walls[1, 0], walls[0, 1] });
+            WorldGenTesterTests.AssertOneMaze(tree);
+            WorldGenTesterTests.AssertOneMaze(walls);
+            int Openings(int[,] grid) => grid.Cast<int>().Where(w => w > 0).Sum(w => RoomWallsUtilities.AllDirections.Count(d => ((RoomWalls)w).IsSet(d)));
+            Assert.InRange(Openings(tree), 2 * 21, 2 * 22);
+            Assert.InRange(Openings(walls), Openings(tree), 2 * 26);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        [Fact]
+        public void BiomeDistributorTesterPaintsOneTilePerRoomAndLeavesBiomesWithoutTileEmpty()
+        {
+            var map = new GameObject("Biomes");
+            Tilemap tilemap = map.AddComponent<Tilemap>();
+            var tiles = new[] { BiomeID.Foothills, BiomeID.Forest, BiomeID.Swamp, BiomeID.Desert }
+                .Select(b => WorldFixture.Item(typeof(BiomeDistributorTester), "tiles", "biome", b, "tile", WorldFixture.Tile(b.ToString())));
+            var tester = map.AddComponent<BiomeDistributorTester>().SetItems("tiles", tiles).Set("seed", 3)
+                .Set("minSize", new Vector2Int(12, 8)).Set("maxSize", new Vector2Int(12, 8))
+                .Set("foothillsFillPercent", new FloatBounds(0.2f, 0.2f)).Set("cornerShiftPercent", new FloatBounds(0f, 0.45f));
+
+            tester.Test();
+            var painted = new Dictionary<string, int>();
+            for (int x = -1; x <= 12; x++)
+            {
+                for (int y = -1; y <= 8; y++)
+                {
+                    TileBase tile = tilemap.GetTile(new Vector3Int(x, y, 0));
+                    bool inGrid = x >= 0 && x < 12 && y >= 0 && y < 8;
+                    Assert.True(tile == null || inGrid);
+                    string name = tile == null ? "none" : tile.name;
+                    painted[name] = painted.GetValueOrDefault(name) + (inGrid ? 1 : 0);
+                }
+            }
+
+            // The foothills grow a fifth of the rooms from the centre; the other biomes fill the rest,
+            // the mountains (no tile) too.
+            Assert.Equal("Foothills", tilemap.GetTile(new Vector3Int(6, 4, 0)).name);
+            Assert.Equal(19, painted["Foothills"]);
+            Assert.All(new[] { "Forest", "Swamp", "Desert" }, b => Assert.True(painted.GetValueOrDefault(b) > 0, b));
+            Assert.True(painted["none"] > 0, "mountains");
+
+            // A smaller grid repaints from scratch.
+            tester.Set("minSize", new Vector2Int(4, 3)).Set("maxSize", new Vector2Int(4, 3)).Test();
+            Assert.Null(tilemap.GetTile(new Vector3Int(6, 4, 0)));
+            Assert.NotNull(tilemap.GetTile(new Vector3Int(2, 1, 0)));
+        }
+
+        [Fact]
+        public void ExitsDistributorTesterShowsAValidWorldExploredOnTheWorldmap()
+        {
+            var map = new GameObject("Worldmap");
+            Tilemap tilemap = map.AddComponent<Tilemap>();
+            map.AddComponent<WorldmapTilemap>().Set("foothillsMapTiles", WorldFixture.PathTiles(BiomeID.Foothills))
+                .Set("forestMapTiles", WorldFixture.PathTiles(BiomeID.Forest)).Set("swampMapTiles", WorldFixture.PathTiles(BiomeID.Swamp))
+                .Set("desertMapTiles", WorldFixture.PathTiles(BiomeID.Desert)).Set("mountainsMapTiles", WorldFixture.PathTiles(BiomeID.Mountains))
+                .Set("fogTilemap", new GameObject("Fog").AddComponent<Tilemap>());
+            var tester = map.AddComponent<ExitsDistributorTester>().Set("seed", 11)
+                .Set("minSize", new Vector2Int(17, 10)).Set("maxSize", new Vector2Int(17, 10))
+                .Set("foothillsFillPercent", new FloatBounds(0.16f, 0.2f)).Set("cornerShiftPercent", new FloatBounds(0f, 0.45f));
+
+            tester.Test();
+
+            // Each room shows its biome's tile for its exits, the exits form one maze, and a closed
+            // border of the edge rooms' biomes surrounds it.
+            var biomes = new int[17, 10];
+            var walls = new int[17, 10];
+            for (int x = 0; x < 17; x++)
+            {
+                for (int y = 0; y < 10; y++)
+                {
+                    string name = tilemap.GetTile(new Vector3Int(x, y, 0)).name;
+                    int digits = name.IndexOfAny("0123456789".ToCharArray());
+                    biomes[x, y] = (int)System.Enum.Parse<BiomeID>(name.Substring(0, digits));
+                    walls[x, y] = int.Parse(name.Substring(digits));
+                }
+            }
+
+            WorldGenTesterTests.AssertOneMaze(walls);
+            Assert.Equal(5, biomes.Cast<int>().Distinct().Count());
+            Assert.True(new RoomGridBlueprintValidator(0.16f).IsBlueprintValid(new RoomGridBlueprint(
+                Enumerable.Range(0, 170).Select(i => new RoomGridBlueprint.RoomCaveBlueprintPair { Room = new RoomBlueprint { BiomeID = (BiomeID)biomes[i % 17, i / 17] } }).ToList(), 17, null)));
+            Assert.Equal(((BiomeID)biomes[0, 0]) + "0", tilemap.GetTile(new Vector3Int(-1, 0, 0)).name);
+            Assert.Equal(((BiomeID)biomes[16, 9]) + "0", tilemap.GetTile(new Vector3Int(17, 10, 0)).name);
+            Assert.Equal(new BoundsInt(-1, -1, 0, 19, 12, 1), tilemap.cellBounds);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+    }
+}
