@@ -4,7 +4,8 @@ namespace MelbeTiaGames.Tools
 
     /// <summary>
     /// Random helpers on System.Random, whose seeded sequences repeat (world generation relies
-    /// on that), and a shared generator for everything unseeded.
+    /// on that), and a shared generator for everything unseeded, drawing from the engine's
+    /// Random so that Random.InitState repeats those draws too (DecorationWeights relies on that).
     /// </summary>
     public static class RandomUtilities
     {
@@ -19,7 +20,7 @@ namespace MelbeTiaGames.Tools
             {
                 if (RandomUtilities.rngSingleton == null)
                 {
-                    RandomUtilities.rngSingleton = new Random();
+                    RandomUtilities.rngSingleton = new EngineRandom();
                 }
 
                 return RandomUtilities.rngSingleton;
@@ -58,6 +59,39 @@ namespace MelbeTiaGames.Tools
         public static float GetFloatInRange(this Random rng, float min, float max)
         {
             return min + (float)(rng.NextDouble() * (max - min));
+        }
+
+        /// <summary>
+        /// A System.Random whose draws come from UnityEngine.Random.
+        /// </summary>
+        private sealed class EngineRandom : Random
+        {
+            private const int SampleSteps = 1 << 24;
+
+            public override int Next()
+            {
+                return UnityEngine.Random.Range(0, int.MaxValue);
+            }
+
+            public override int Next(int maxValue)
+            {
+                return UnityEngine.Random.Range(0, maxValue);
+            }
+
+            public override int Next(int minValue, int maxValue)
+            {
+                return UnityEngine.Random.Range(minValue, maxValue);
+            }
+
+            public override double NextDouble()
+            {
+                return this.Sample();
+            }
+
+            protected override double Sample()
+            {
+                return UnityEngine.Random.Range(0, SampleSteps) / (double)SampleSteps;
+            }
         }
     }
 }
