@@ -15,7 +15,7 @@ namespace MelbeTiaGames.Tests.World
         [Fact]
         public void GenerateAndSaveWorldSavesAValidWorldAndTheSameOneAgainForItsSeed()
         {
-            WorldGeneratorTrigger trigger = WorldFixture.Singletons(WorldFixture.Rooms());
+            WorldGeneratorTrigger trigger = WorldFixture.Singletons();
             trigger.GenerateAndSaveWorld(4242);
             SaveGameData save = ApplicationManager.Instance.CurrentSaveGameData;
             RoomGridBlueprint grid = save.CurrentWorldBlueprint.WorldGrid;
@@ -89,7 +89,7 @@ namespace MelbeTiaGames.Tests.World
                 Assert.Equal(cave.Category, cave.RoomInfo.PrimaryCategory);
                 Assert.Equal(room.PointOfInterestTagsToSpawn, room.RoomInfo.POITags & room.PointOfInterestTagsToSpawn);
                 Assert.True(!grid.DoesRoomAtIndexRequireCave(i) || room.RoomInfo.HasCaveDoor);
-                Assert.Equal("SmallChest", room.Loot.SmallChestLoot.name);
+                Assert.Equal("SmallChestLoot", room.Loot.SmallChestLoot.name);
                 if (room.Category.ToString().StartsWith("ExitTo"))
                 {
                     DoorBinding door = room.DoorBindings.InteriorDoor;
@@ -113,7 +113,7 @@ namespace MelbeTiaGames.Tests.World
         [Fact]
         public void QuestsThatFitNoWorldFallBackToAKnownSeedWithoutQuests()
         {
-            WorldGeneratorTrigger trigger = WorldFixture.Singletons(WorldFixture.Rooms());
+            WorldGeneratorTrigger trigger = WorldFixture.Singletons();
             QuestRequirementDistributor.Instance.Get<object>("twinQuestLine").Get<Quest>("introQuest").Set("anchorBiome", BiomeID.Caves);
             trigger.GenerateAndSaveWorld(0);
             SaveGameData save = ApplicationManager.Instance.CurrentSaveGameData;
@@ -130,7 +130,7 @@ namespace MelbeTiaGames.Tests.World
         public void RoomFitterPrefersUnusedThenFewestExtraExitsAndUsesUniqueRoomsOnce()
         {
             RoomInfo wide = WorldFixture.Room("Wide", RoomInfo.Category.Passthrough);
-            RoomInfo exact = WorldFixture.Room("Exact", RoomInfo.Category.Passthrough).Set("openings", new RoomExits(RoomExitOpening.Closed, RoomExitOpening.Open, RoomExitOpening.Closed, RoomExitOpening.Open));
+            RoomInfo exact = WorldFixture.Room("Exact", RoomInfo.Category.Passthrough).Set("openings", RoomExits.Layouts.EastWest);
             RoomInfo unique = WorldFixture.Room("Unique", RoomInfo.Category.Event).Set("isUnique", true);
             var library = new GameObject("Library").AddComponent<RoomInfoLibrary>().Set("allRooms", new List<RoomInfo> { wide, exact, unique, WorldFixture.Room("Cave", RoomInfo.Category.Null, BiomeID.Caves) });
             var fitter = new ZoneRoomFitter(library);

@@ -1,63 +1,35 @@
-using System;
-using System.Collections;
-using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using MelbeTiaGames.Host;
 using MelbeTiaGames.Sparklite.WorldGen;
-using MelbeTiaGames.Tools;
-using MelbeTiaGames.Tools.SaveGame;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.Tilemaps;
 
 namespace MelbeTiaGames.Tests.World
 {
     /// <summary>
-    /// The assets and singletons world generation reads, made as the Singletons scene and the room
-    /// library would hold them: one room a category, all playable biomes, any exits.
+    /// The world tests' assets: the host's Singletons scene for world generation, rooms, named
+    /// tiles, a biome and a painted room markup.
     /// </summary>
     internal static class WorldFixture
     {
-        internal const BiomeID Playable = BiomeID.Foothills | BiomeID.Forest | BiomeID.Swamp | BiomeID.Desert | BiomeID.Mountains;
-
-        internal const PointOfInterestTags QuestTags = PointOfInterestTags.JetpackRacer | PointOfInterestTags.JetpackRacerFinishLine
-            | PointOfInterestTags.BioLabEvacuee | PointOfInterestTags.TwinExplorerBoy | PointOfInterestTags.TwinExplorerGirl;
-
-        internal static RoomInfo Room(string name, RoomInfo.Category category, BiomeID biomes = Playable, PointOfInterestTags tags = PointOfInterestTags.None, bool caveDoor = false)
+        /// <summary>
+        /// Loads the host's "Singletons" scene (save games, application manager, room library, loot
+        /// and quest distributors) and returns a world generator trigger as the launcher holds it.
+        /// </summary>
+        internal static WorldGeneratorTrigger Singletons()
         {
-            var room = ScriptableObject.CreateInstance<RoomInfo>();
-            room.name = name;
-            room.Set("primaryCategory", category).Set("allowedBiomes", biomes).Set("openings", RoomExits.Layouts.Any)
-                .Set("poiTags", tags).Set("hasCaveDoor", caveDoor);
-            return room;
+            StartScenes.Register();
+            SceneManager.LoadScene("Singletons");
+            EngineLoop.RunFrame();
+            return Objects.Child(null, "WorldGenerator").AddComponent<WorldGeneratorTrigger>()
+                .Set("crewCard", Objects.Asset<GenericReward>("CrewCard"));
         }
 
-        /// <summary>
-        /// A room for every category the generator hands out; Passthrough and Event twice (with and
-        /// without a cave door, with and without the quests' points of interest).
-        /// </summary>
-        internal static List<RoomInfo> Rooms()
+        internal static RoomInfo Room(string name, RoomInfo.Category category, BiomeID biomes = BiomeID.Forest)
         {
-            var rooms = new List<RoomInfo>
-            {
-                Room("Passthrough", RoomInfo.Category.Passthrough),
-                Room("PassthroughCave", RoomInfo.Category.Passthrough, tags: QuestTags, caveDoor: true),
-                Room("Event", RoomInfo.Category.Event),
-                Room("EventQuest", RoomInfo.Category.Event, tags: QuestTags),
-                Room("Cave", RoomInfo.Category.Null, BiomeID.Caves),
-                Room("CaveHole", RoomInfo.Category.CaveHoleEntrance, BiomeID.Caves),
-            };
-            foreach (RoomInfo.Category category in new[]
-            {
-                RoomInfo.Category.Empty, RoomInfo.Category.PassthroughHard, RoomInfo.Category.LandingZone, RoomInfo.Category.Digsite,
-                RoomInfo.Category.Shrine, RoomInfo.Category.Minigame, RoomInfo.Category.MineEntrance, RoomInfo.Category.CagedEvacuee,
-                RoomInfo.Category.ExitToFoothills, RoomInfo.Category.ExitToForest, RoomInfo.Category.ExitToSwamp,
-                RoomInfo.Category.ExitToDesert, RoomInfo.Category.ExitToMountains,
-            })
-            {
-                rooms.Add(Room(category.ToString(), category, tags: category.ToString().StartsWith("ExitTo") ? QuestTags : PointOfInterestTags.None));
-            }
-
-            return rooms;
+            return Objects.Asset<RoomInfo>(name).Set("primaryCategory", category).Set("allowedBiomes", biomes).Set("openings", RoomExits.Layouts.Any);
         }
 
         /// <summary>
@@ -65,7 +37,7 @@ namespace MelbeTiaGames.Tests.World
         /// </summary>
         internal static TileBase Tile(string name)
         {
-            return Asset<NamedTile>(name);
+            return Objects.Asset<NamedTile>(name);
         }
 
         /// <summary>
@@ -73,93 +45,70 @@ namespace MelbeTiaGames.Tests.World
         /// </summary>
         internal static WorldmapPathTileGroup PathTiles(BiomeID biome)
         {
-            var group = Asset<WorldmapPathTileGroup>(biome + "Tiles");
+            var group = Objects.Asset<WorldmapPathTileGroup>(biome + "Tiles");
             foreach (RoomWalls walls in RoomWallsUtilities.Layouts.AllLayouts)
             {
-                group.SetTileForExits(RoomExits.ConvertFromWalls(walls), Tile(biome.ToString() + (int)walls));
+                group.SetTileForExits(RoomExits.ConvertFromWalls(walls), WorldFixture.Tile(biome.ToString() + (int)walls));
             }
 
             return group;
         }
 
         /// <summary>
-        /// A value for the serialized field <paramref name="field"/> of <paramref name="owner"/> (an
-        /// element where it is a list or array), its fields set from name, value pairs.
+        /// A biome whose tiles are named by their field and height index (e.g. "groundTiles2"),
+        /// with 2-tile borders 2 high, 4-tile door gaps, and decorations on its first ground tile.
         /// </summary>
-        internal static object Item(Type owner, string field, params object[] namesAndValues)
+        internal static BiomeInfo Biome()
         {
-            Type type = owner.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).FieldType;
-            type = type.IsArray ? type.GetElementType() : type.IsGenericType ? type.GetGenericArguments()[0] : type;
-            object item = Activator.CreateInstance(type, true);
-            for (int i = 0; i < namesAndValues.Length; i += 2)
+            var biome = Objects.Asset<BiomeInfo>("ForestBiome");
+            foreach (FieldInfo field in typeof(BiomeInfo).GetFields(BindingFlags.Instance | BindingFlags.NonPublic))
             {
-                item.Set((string)namesAndValues[i], namesAndValues[i + 1]);
+                if (field.FieldType == typeof(TileBase[]))
+                {
+                    field.SetValue(biome, new[] { 0, 1, 2 }.Select(i => WorldFixture.Tile(field.Name + i)).ToArray());
+                }
+                else if (field.FieldType == typeof(TileBase))
+                {
+                    field.SetValue(biome, WorldFixture.Tile(field.Name));
+                }
             }
 
-            return item;
+            biome.Borders.Set("borderWidth", 2).Set("borderHeight", 2).Set("northSouthGap", 4).Set("eastWestGap", 4);
+            biome.DecorationDensity = 1f;
+            object Weights(params string[] decorations) => new DecorationWeights().SetItems("weightedDecorations", decorations.Select((d, i) =>
+                Serialized.New(typeof(DecorationWeights), "weightedDecorations", "decoration", EngineLoop.CreatePrefab(d, go => { }), "weight", i == 0 ? 3 : 1)).ToArray());
+            biome.BiomeDecorations.SetItems("tileDecorations", Serialized.New(typeof(BiomeDecorations), "tileDecorations", "tile", biome.GroundTiles[0], "weightedDecorations", Weights("Flower", "Rock")))
+                .Set("largeDoodads", Weights("Tree"));
+            return biome;
         }
 
         /// <summary>
-        /// Sets the serialized list or array <paramref name="field"/> of <paramref name="target"/> to the items.
+        /// A room's markup as the room editor lays it out: 10x8 ground with a 4x3 plateau 2 high,
+        /// a closed north door raising the gap (4..5, 7) to 2, shallow water at (1..2, 1) and a
+        /// dirt path north at (4, 6).
         /// </summary>
-        internal static T SetItems<T>(this T target, string field, IEnumerable<object> items)
+        internal static MarkupMapGroup PaintedMarkup()
         {
-            Type type = target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).FieldType;
-            var list = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(type.IsArray ? type.GetElementType() : type.GetGenericArguments()[0]));
-            foreach (object item in items)
+            MarkupMapGroup markup = MelbeTiaGames.Sparklite.RoomEditor.RoomCreator.AddMarkupMapGroupToRoom(new GameObject("Room").transform);
+            var ground = Objects.Asset<HeightMarkupGroundTile>("GroundMarkup");
+            for (int x = 0; x < 10; x++)
             {
-                list.Add(item);
+                for (int y = 0; y < 8; y++)
+                {
+                    bool plateau = x >= 3 && x <= 6 && y >= 3 && y <= 5;
+                    markup.BaseHeightMarkupMap.SetTile(new Vector3Int(x, y, plateau ? 2 : 0), ground);
+                }
             }
 
-            if (type.IsArray)
-            {
-                Array array = Array.CreateInstance(type.GetElementType(), list.Count);
-                list.CopyTo(array, 0);
-                return target.Set(field, array);
-            }
-
-            return target.Set(field, list);
-        }
-
-        internal static T Asset<T>(string name) where T : ScriptableObject
-        {
-            var asset = ScriptableObject.CreateInstance<T>();
-            asset.name = name;
-            return asset;
-        }
-
-        /// <summary>
-        /// The Singletons scene's part for world generation: save games, application manager, room
-        /// library, loot and quest distributors; returns a generator trigger with its crew card.
-        /// </summary>
-        internal static WorldGeneratorTrigger Singletons(List<RoomInfo> rooms)
-        {
-            var root = new GameObject("Singletons");
-            root.AddComponent<RoomInfoLibrary>().Set("allRooms", rooms);
-            var furnaceRewards = new List<RewardSourceID>();
-            for (int i = 0; i < FurnaceLayoutTable.Generate().GetAllIds().Count; i++)
-            {
-                furnaceRewards.Add(Asset<RewardSourceID>("Furnace" + i));
-            }
-
-            root.AddComponent<ApplicationManager>().Set("furnaceRewardIDs", furnaceRewards)
-                .Set("sparklite50Reward", Asset<CurrencyAmountReward>("Sparklite50"));
-            var initialSave = Asset<SaveGameData>("InitialSave");
-            initialSave.Get<EnumKeyedListInt>("townUpgradeLevels")[TownUpgrade.ID.BioLab] = 0;
-            root.AddComponent<SaveGameManager>().Set("initialSaveGame", initialSave);
-            var loot = Asset<LootInfo>("SmallChest");
-            root.AddComponent<LootDistributor>().Set("fallbackSmallChestLoot", loot);
-            root.AddComponent<QuestRequirementDistributor>()
-                .Set("twinQuestLine", QuestLine(Asset<TwinExplorersQuest>("Twins").Set("anchorBiome", BiomeID.Forest).Set("destinationBiome", BiomeID.Swamp)))
-                .Set("racerQuestLine", QuestLine(Asset<RacerQuest>("Racer").Set("anchorBiome", BiomeID.Mountains).Set("validCategories", new List<RoomInfo.Category> { RoomInfo.Category.Event, RoomInfo.Category.Passthrough })))
-                .Set("bioLabQuest", Asset<BioLabQuest>("BioLab"))
-                .Set("monsterHunterQuest", Asset<CagedEvacueeQuest>("MonsterHunter").Set("biomeRequirement", BiomeID.Mountains).Set("questCategory", RoomInfo.Category.CagedEvacuee));
-            return new GameObject("WorldGenerator").AddComponent<WorldGeneratorTrigger>().Set("crewCard", Asset<CurrencyAmountReward>("CrewCard"));
-        }
-
-        private static object QuestLine(Quest intro)
-        {
-            return Item(typeof(QuestRequirementDistributor), "twinQuestLine", "introQuest", intro, "mainQuests", new List<Quest>(), "bonusQuests", new List<Quest>());
+            markup.GetHeightMarkupForExit(RoomWalls.North).SetTile(new Vector3Int(4, 7, 2), ground);
+            markup.GetHeightMarkupForExit(RoomWalls.North).SetTile(new Vector3Int(5, 7, 2), ground);
+            SurfaceMarkupTile Surface(SurfaceID id) => Objects.Asset<SurfaceMarkupTile>(id + "Markup").Set("surface", id);
+            SurfaceMarkupTile water = Surface(SurfaceID.WaterShallow);
+            markup.BaseSurfaceTilemap.SetTile(new Vector3Int(1, 1, water.SurfaceTilemapZ), water);
+            markup.BaseSurfaceTilemap.SetTile(new Vector3Int(2, 1, water.SurfaceTilemapZ), water);
+            SurfaceMarkupTile dirt = Surface(SurfaceID.Dirt);
+            markup.GetPathMarkupMapForExit(RoomWalls.North).SetTile(new Vector3Int(4, 6, dirt.SurfaceTilemapZ), dirt);
+            return markup;
         }
 
         private sealed class NamedTile : TileBase

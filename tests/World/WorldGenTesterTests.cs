@@ -72,9 +72,9 @@ namespace MelbeTiaGames.Tests.World
             var maze = new GameObject("Maze");
             Tilemap tilemap = maze.AddComponent<Tilemap>();
             var tiles = Enumerable.Range(-1, 16).Where(w => w != 15)
-                .Select(w => WorldFixture.Item(typeof(PrimsMazeGeneratorTester), "tiles", "walls", (RoomWalls)w, "tile", WorldFixture.Tile((w < 0 ? 15 : w).ToString())));
+                .Select(w => Serialized.New(typeof(PrimsMazeGeneratorTester), "tiles", "walls", (RoomWalls)w, "tile", WorldFixture.Tile((w < 0 ? 15 : w).ToString())));
             Text label = new GameObject("Label").AddComponent<Text>();
-            var tester = maze.AddComponent<PrimsMazeGeneratorTester>().Set("seed", 7).Set("textLabel", label).SetItems("tiles", tiles);
+            var tester = maze.AddComponent<PrimsMazeGeneratorTester>().Set("seed", 7).Set("textLabel", label).SetItems("tiles", tiles.ToArray());
             EngineLoop.FrameDeltaTime = 0.05f;
 
             tester.Test();
@@ -103,8 +103,8 @@ namespace MelbeTiaGames.Tests.World
             var map = new GameObject("Biomes");
             Tilemap tilemap = map.AddComponent<Tilemap>();
             var tiles = new[] { BiomeID.Foothills, BiomeID.Forest, BiomeID.Swamp, BiomeID.Desert }
-                .Select(b => WorldFixture.Item(typeof(BiomeDistributorTester), "tiles", "biome", b, "tile", WorldFixture.Tile(b.ToString())));
-            var tester = map.AddComponent<BiomeDistributorTester>().SetItems("tiles", tiles).Set("seed", 3)
+                .Select(b => Serialized.New(typeof(BiomeDistributorTester), "tiles", "biome", b, "tile", WorldFixture.Tile(b.ToString())));
+            var tester = map.AddComponent<BiomeDistributorTester>().SetItems("tiles", tiles.ToArray()).Set("seed", 3)
                 .Set("minSize", new Vector2Int(12, 8)).Set("maxSize", new Vector2Int(12, 8))
                 .Set("foothillsFillPercent", new FloatBounds(0.2f, 0.2f)).Set("cornerShiftPercent", new FloatBounds(0f, 0.45f));
 
