@@ -1,0 +1,79 @@
+using System.Linq;
+using MelbeTiaGames.Host;
+using MelbeTiaGames.Sparklite.RoomEditor;
+using MelbeTiaGames.Tools;
+using UnityEngine;
+using UnityEngine.Tilemaps;
+using Xunit;
+
+namespace MelbeTiaGames.Tests.World
+{
+    public class RoomEditorTests : EngineTest
+    {
+        private static string Row(CompiledHeightMarkupMap map, int y)
+        {
+            return string.Concat(Enumerable.Range(0, map.Size.x).Select(x => map.GetTileDataAtCell(x, y).IsEmpty ? "." : map.GetTileDataAtCell(x, y).Height.ToString()));
+        }
+
+        [Fact]
+        public void RoomCreatorBuildsARoomWithBorderWallsDoorGapsAndWallStampsForClosedExits()
+        {
+            BiomeInfo biome = WorldFixture.Biome().Set("doodadWallStampGroup", Objects.Prefab("Stamps", go => { go.AddComponent<PolygonCollider2D>(); go.AddComponent<ObjectStampGroup>(); }).GetComponent<ObjectStampGroup>());
+            var creator = new RoomCreator(biome, Objects.Asset<HeightMarkupGroundTile>("GroundMarkup"));
+            Room room = creator.BuildRoom("Room", new RoomExits(RoomExitOpening.Open, RoomExitOpening.Closed, RoomExitOpening.Either, RoomExitOpening.Open));
+
+            // A 30x17 room: 2-high borders 2 wide; open north and west doors are gaps, the closed
+            // east one is wall, the optional south one is a gap walled only by its own layer.
+            CompiledHeightMarkupMap floor = room.CompiledMarkupMapGroup.GetCompiledHeightMarkupForExit(RoomWalls.None);
+            Assert.Equal((6, new Vector2Int(30, 17)), (room.Version, floor.Size));
+            Assert.Equal("2222222222222" + "0000" + "2222222222222", RoomEditorTests.Row(floor, 16));
+            Assert.Equal("2222222222222" + "0000" + "2222222222222", RoomEditorTests.Row(floor, 0));
+            Assert.Equal("00" + new string('0', 26) + "22", RoomEditorTests.Row(floor, 8));
+            Assert.Equal("22" + new string('0', 26) + "22", RoomEditorTests.Row(floor, 3));
+            CompiledHeightMarkupMap southDoor = room.CompiledMarkupMapGroup.GetCompiledHeightMarkupForExit(RoomWalls.South);
+            Assert.Equal((new Vector2Int(13, 0), new Vector2Int(4, 2), "2222"), (southDoor.Origin, southDoor.Size, RoomEditorTests.Row(southDoor, 0)));
+            Assert.Equal(Vector2Int.zero, room.CompiledMarkupMapGroup.GetCompiledHeightMarkupForExit(RoomWalls.East).Size);
+
+            // The gameplay grid holds a wall stamp for each side that is not always open, shown only
+            // while that side is closed.
+            Assert.Equal(room.GameplayGrid.transform, room.GridGameObjectsTilemap.transform.parent);
+            Assert.Equal(new[] { "East_Stamps", "South_Stamps" }, room.GridGameObjectsTilemap.transform.GetImmediateChildren().Select(t => t.name).OrderBy(n => n));
+            Assert.Equal(new[] { RoomExitOpening.Closed, RoomExitOpening.Closed }, room.ExitSpecificObjects.Select(g => g.RequiredExits[g.Objects[0].name.StartsWith("East") ? RoomWalls.East : RoomWalls.South]));
+            Assert.All(room.ExitSpecificObjects, g => Assert.Equal(RoomExitOpening.Either, g.RequiredExits.North));
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        [Fact]
+        public void PreviewerBuildsTheRoomForTheWallsAskedAndLeavesTheMarkupAsItWas()
+        {
+            MarkupMapGroup markup = WorldFixture.PaintedMarkup();
+            markup.GetHeightMarkupForExit(RoomWalls.South).gameObject.SetActive(false);
+            var previewer = new GameObject("RoomPreviewer").AddComponent<RoomPreviewer>();
+            previewer.SyncedRoom = markup.transform.parent.gameObject.AddComponent<Room>().Filled();
+            previewer.MarkupTileGroup = markup;
+            previewer.SetBiome(WorldFixture.Biome());
+
+            // With the north wall asked for, the door gap is raised, a heightmap is made from the
+            // markup, and the tiles get a border two wide, drawn from the rows two above the markup.
+            previewer.GenerateForWalls(RoomWalls.North, RoomWalls.None);
+            Assert.Equal("0000220000", RoomEditorTests.Row(previewer.LastCompiledHeightMakupMap, 7));
+            Assert.NotNull(previewer.ScreenHeightmap);
+            Tilemap all = previewer.GetComponentInChildren<MasterTilemaps>().GetTilemapLayer(MasterTilemaps.LayerID.AllTiles);
+            Assert.Equal(new BoundsInt(-2, 0, 0, 14, 12, 3), all.cellBounds);
+            string picture = string.Join("/", Enumerable.Range(0, 12).Reverse().Select(y => string.Concat(Enumerable.Range(-2, 14).Select(x => all.GetFrontmostTile(new Vector2Int(x, y))?.name.Substring(0, 1) ?? "."))));
+            Assert.Equal("......gg....../......gg....../......gg....../......ww....../gggggggggggggg/gggggggggggggg/gggggggggggggg/"
+                + "gggggwwwwggggg/gggggwwwwggggg/gggggggggggggg/gggggggggggggg/gggggggggggggg", picture);
+            Assert.NotNull(all.GetComponent<CompositeCollider2D>());
+            Assert.NotEmpty(previewer.GetComponentInChildren<RoomDecorator>().transform.GetImmediateChildren());
+            Assert.Equal(new[] { true, true, true, false, true }, RoomWallsUtilities.AllDirectionsAndNone.Select(w => markup.GetHeightMarkupForExit(w).gameObject.activeSelf));
+
+            // Asked again with the door open and the north path, the previous build is replaced.
+            previewer.GenerateForWalls(RoomWalls.None, RoomWalls.North);
+            Assert.Equal("0000000000", RoomEditorTests.Row(previewer.LastCompiledHeightMakupMap, 7));
+            MasterTilemaps tiles = previewer.GetComponentInChildren<MasterTilemaps>();
+            Assert.Single(previewer.GetComponentsInChildren<MasterTilemaps>());
+            Assert.NotNull(tiles.GetSurfaceTilemapLayer(SurfaceID.Dirt).GetTile(new Vector3Int(4, 6, 0)));
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+    }
+}
