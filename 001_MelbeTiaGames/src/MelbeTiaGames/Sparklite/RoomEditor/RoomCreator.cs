@@ -196,7 +196,8 @@ namespace MelbeTiaGames.Sparklite.RoomEditor
 
 		private static void UpgradeRoomFromVersion5to6(Room room)
         {
-			// Nothing needs to happen here.
+			// Only the version number changes.
+			room.Version = 6;
         }
 
 		private static void WarnForUncompiledExitObjects(Room room)
