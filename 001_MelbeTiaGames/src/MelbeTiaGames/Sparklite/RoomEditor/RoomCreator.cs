@@ -247,8 +247,9 @@ namespace MelbeTiaGames.Sparklite.RoomEditor
 
 		private static int GetRoomVersion(Room room)
 		{
-			// If room was serialized with a version, early-out and use it
-			if (room.Version != 0)
+			// If room was serialized with a version, early-out and use it (unversioned rooms hold
+			// the field's default, -1)
+			if (room.Version > 0)
 			{
 				return room.Version;
 			}
