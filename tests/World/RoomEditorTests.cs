@@ -75,5 +75,62 @@ namespace MelbeTiaGames.Tests.World
             Assert.NotNull(tiles.GetSurfaceTilemapLayer(SurfaceID.Dirt).GetTile(new Vector3Int(4, 6, 0)));
             Assert.Empty(EngineLoop.Exceptions);
         }
+
+        [Fact]
+        public void UpgradeTakesOldRoomsUpTheirVersionsAndLeavesUnknownOnesAlone()
+        {
+            // A version 1 room: no path markup, doodads in their own tilemap, enemies, mottling and
+            // decals beside the gameplay grid.
+            var old = new GameObject("OldRoom");
+            Room room = old.AddComponent<Room>().Filled();
+            room.OriginalMarkupMap = RoomCreator.AddMarkupMapGroupToRoom(old.transform);
+            foreach (RoomWalls wall in RoomWallsUtilities.AllDirections)
+            {
+                room.OriginalMarkupMap.SetPathTilesForExit(wall, null);
+            }
+
+            Transform Child(string name, Transform parent = null)
+            {
+                var child = new GameObject(name).transform;
+                child.SetParent(parent ?? old.transform, false);
+                return child;
+            }
+
+            Child("GameplayGrid").gameObject.AddComponent<Grid>();
+            Transform doodads = Child("Doodads");
+            doodads.gameObject.AddComponent<Tilemap>();
+            Child("Bush", doodads);
+            Child("Stone", doodads);
+            Child("Slime", Child("Enemies"));
+            Child("Mottling");
+            Child("Decals");
+
+            Assert.True(RoomCreator.UpgradeRoomToLatestVersion(room));
+            Assert.All(RoomWallsUtilities.AllDirections, w => Assert.NotNull(room.OriginalMarkupMap.GetPathMarkupMapForExit(w)));
+            Assert.Equal("GameplayGrid", room.GameplayGrid.name);
+            Assert.Equal(new[] { "Bush", "Slime", "Stone" }, room.GridGameObjectsTilemap.transform.GetImmediateChildren().Select(t => t.name).OrderBy(n => n));
+            Assert.Equal(new[] { "GameplayGrid", "MarkupMapGroup" }, old.transform.GetImmediateChildren().Select(t => t.name).OrderBy(n => n));
+
+            // A version 4 room hands the exits of its exit-specific groups to the compiled objects in
+            // them and ends at the current version.
+            Room newer = new GameObject("NewerRoom").AddComponent<Room>().Filled();
+            newer.Version = 4;
+            var door = new GameObject("Door");
+            door.AddComponent<CompiledRoomObjectUser>();
+            door.transform.SetParent(newer.transform);
+            var plant = new GameObject("Plant");
+            plant.transform.SetParent(newer.transform);
+            RoomExits eastClosed = new RoomExits(RoomExits.Layouts.Any) { East = RoomExitOpening.Closed };
+            newer.AddExitSpecificObjects_Editor(eastClosed, door, plant);
+            Assert.True(RoomCreator.UpgradeRoomToLatestVersion(newer));
+            Assert.Equal(6, newer.Version);
+            Assert.Equal(eastClosed, door.GetComponent<CompiledRoomObjectUser>().ConditionalExits);
+            Assert.Equal(new[] { plant }, newer.ExitSpecificObjects.Single().Objects);
+
+            // A room of no known version, and one already current, are left as they are.
+            Assert.False(RoomCreator.UpgradeRoomToLatestVersion(new GameObject("Unknown").AddComponent<Room>().Filled()));
+            Assert.False(RoomCreator.UpgradeRoomToLatestVersion(newer));
+            Assert.Empty(EngineLoop.Exceptions);
+        }
     }
 }
