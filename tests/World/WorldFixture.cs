@@ -41,6 +41,14 @@ namespace MelbeTiaGames.Tests.World
         }
 
         /// <summary>
+        /// A blank sprite standing for art.
+        /// </summary>
+        internal static Sprite Sprite()
+        {
+            return UnityEngine.Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), new Vector2(0.5f, 0.5f));
+        }
+
+        /// <summary>
         /// Worldmap path tiles of a biome, named biome and exits (e.g. "Forest10" for east and west).
         /// </summary>
         internal static WorldmapPathTileGroup PathTiles(BiomeID biome)

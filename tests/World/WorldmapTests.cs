@@ -15,8 +15,8 @@ namespace MelbeTiaGames.Tests.World
         {
             WorldFixture.Singletons().GenerateAndSaveWorld(4242);
             WorldBlueprint world = ApplicationManager.Instance.CurrentSaveGameData.CurrentWorldBlueprint;
-            Sprite stamp = Objects.BlankSprite();
-            Sprite hiddenStamp = Objects.BlankSprite();
+            Sprite stamp = WorldFixture.Sprite();
+            Sprite hiddenStamp = WorldFixture.Sprite();
             foreach (RoomInfo room in RoomInfoLibrary.Instance.AllRooms.Where(r => r.name == "LandingZone" || r.name == "Minigame"))
             {
                 room.Set("mapStamp", stamp).Set("mapStampHidden", hiddenStamp);
@@ -24,8 +24,8 @@ namespace MelbeTiaGames.Tests.World
 
             // The worldmap prefab: a 24-pixel grid with the path tilemap, its fog, the clouds and a
             // digsite sticker for two biomes.
-            Sprite digsite = Objects.BlankSprite();
-            Sprite digsiteDone = Objects.BlankSprite();
+            Sprite digsite = WorldFixture.Sprite();
+            Sprite digsiteDone = WorldFixture.Sprite();
             GameObject prefab = Objects.Prefab("Worldmap", go =>
             {
                 SpriteRenderer Sticker(BiomeID biome)
