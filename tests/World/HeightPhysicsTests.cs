@@ -124,5 +124,26 @@ namespace MelbeTiaGames.Tests.World
             Assert.Equal(Plateau, lost.GroundHeight, 3);
             Assert.Empty(EngineLoop.Exceptions);
         }
+
+        [Fact]
+        public void HeightmapsFromMarkupTilesAndFromCompiledMarkupAgreeOnHeightsAndHiddenCells()
+        {
+            MarkupMapGroup markup = WorldFixture.PaintedMarkup();
+            var fromTiles = new TileBasedHeightMap(Vector3.zero, markup.BaseHeightMarkupMap);
+            var fromCompiled = new CompiledHeightMarkupMapBasedHeightmap(Vector3.zero, CompiledMarkupMapGroup.ExtractFromMarkupMapComponent(markup).GetCompiledHeightMarkupForExit(RoomWalls.None));
+            Assert.Equal((160, 128, 2, 0), (fromTiles.Width, fromTiles.Height, fromTiles.MaxHeightLayer, fromTiles.MinHeightLayer));
+            for (int x = 0; x < 10; x++)
+            {
+                for (int y = 0; y < 8; y++)
+                {
+                    float expected = x >= 3 && x <= 6 ? (y >= 3 && y <= 5 ? 2f : y >= 6 ? HeightMap.InvalidHeightLayer : 0f) : 0f;
+                    Assert.Equal(expected, fromTiles.GetHeightLayerAtWorldPoint(Cell(x + 0.5f, y + 0.5f)));
+                    Assert.Equal(expected, fromCompiled.GetHeightLayerAtWorldPoint(Cell(x + 0.5f, y + 0.5f)));
+                }
+            }
+
+            Assert.False(fromTiles.IsCoordinateInBounds(new Vector2(-1f, 5f)));
+            Assert.True(fromCompiled.IsCoordinateInBounds(new Vector2(159f, 127f)));
+        }
     }
 }
