@@ -23,8 +23,47 @@ namespace MelbeTiaGames.Tests.World
             StartScenes.Register();
             SceneManager.LoadScene("Singletons");
             EngineLoop.RunFrame();
+            return WorldFixture.Generator();
+        }
+
+        /// <summary>
+        /// A world generator trigger as the launcher holds it.
+        /// </summary>
+        internal static WorldGeneratorTrigger Generator()
+        {
             return Objects.Child(null, "WorldGenerator").AddComponent<WorldGeneratorTrigger>()
                 .Set("crewCard", Objects.Asset<GenericReward>("CrewCard"));
+        }
+
+        /// <summary>
+        /// The worldmap prefab: a 24-pixel grid with the path tilemap ("Paths"), its fog, the clouds
+        /// and a hidden digsite sticker for each playable biome (e.g. "ForestDigsite").
+        /// </summary>
+        internal static Worldmap WorldmapPrefab()
+        {
+            return Objects.Prefab("Worldmap", go =>
+            {
+                SpriteRenderer Sticker(BiomeID biome)
+                {
+                    SpriteRenderer sticker = Objects.Add<SpriteRenderer>(go, biome + "Digsite");
+                    sticker.gameObject.SetActive(false);
+                    return sticker;
+                }
+
+                go.AddComponent<Grid>().cellSize = new Vector3(24, 24, 0);
+                GameObject paths = Objects.Child(go, "Paths", typeof(Tilemap));
+                GameObject fog = Objects.Child(go, "Fog", typeof(Tilemap));
+                GameObject clouds = Objects.Child(go, "Clouds", typeof(Tilemap));
+                go.AddComponent<Worldmap>()
+                    .Set("worldmapTilemap", paths.AddComponent<WorldmapTilemap>().Set("fogTilemap", fog.GetComponent<Tilemap>()).Set("fogTile", WorldFixture.Tile("Fog"))
+                        .Set("foothillsMapTiles", WorldFixture.PathTiles(BiomeID.Foothills)).Set("forestMapTiles", WorldFixture.PathTiles(BiomeID.Forest))
+                        .Set("swampMapTiles", WorldFixture.PathTiles(BiomeID.Swamp)).Set("desertMapTiles", WorldFixture.PathTiles(BiomeID.Desert))
+                        .Set("mountainsMapTiles", WorldFixture.PathTiles(BiomeID.Mountains)))
+                    .Set("cloudTilemap", clouds.AddComponent<WorldmapClouds>().Set("cloudTile", WorldFixture.Tile("Cloud")))
+                    .Set("digsiteStickerSprite", WorldFixture.Sprite()).Set("digsiteCompletedStickerSprite", WorldFixture.Sprite())
+                    .SetItems("stickerWidgets", BiomeIDUtilities.PlayableBiomes.Select(b => Serialized.New(typeof(Worldmap), "stickerWidgets",
+                        "biome", b, "category", RoomInfo.Category.Digsite, "spriteRenderer", Sticker(b))).ToArray());
+            }).GetComponent<Worldmap>();
         }
 
         internal static RoomInfo Room(string name, RoomInfo.Category category, BiomeID biomes = BiomeID.Forest)

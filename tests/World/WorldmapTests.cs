@@ -22,34 +22,10 @@ namespace MelbeTiaGames.Tests.World
                 room.Set("mapStamp", stamp).Set("mapStampHidden", hiddenStamp);
             }
 
-            // The worldmap prefab: a 24-pixel grid with the path tilemap, its fog, the clouds and a
-            // digsite sticker for two biomes.
-            Sprite digsite = WorldFixture.Sprite();
-            Sprite digsiteDone = WorldFixture.Sprite();
-            GameObject prefab = Objects.Prefab("Worldmap", go =>
-            {
-                SpriteRenderer Sticker(BiomeID biome)
-                {
-                    SpriteRenderer sticker = Objects.Add<SpriteRenderer>(go, biome + "Digsite");
-                    sticker.gameObject.SetActive(false);
-                    return sticker;
-                }
-
-                go.AddComponent<Grid>().cellSize = new Vector3(24, 24, 0);
-                GameObject paths = Objects.Child(go, "Paths", typeof(Tilemap));
-                GameObject fog = Objects.Child(go, "Fog", typeof(Tilemap));
-                GameObject clouds = Objects.Child(go, "Clouds", typeof(Tilemap));
-                go.AddComponent<Worldmap>()
-                    .Set("worldmapTilemap", paths.AddComponent<WorldmapTilemap>().Set("fogTilemap", fog.GetComponent<Tilemap>()).Set("fogTile", WorldFixture.Tile("Fog"))
-                        .Set("foothillsMapTiles", WorldFixture.PathTiles(BiomeID.Foothills)).Set("forestMapTiles", WorldFixture.PathTiles(BiomeID.Forest))
-                        .Set("swampMapTiles", WorldFixture.PathTiles(BiomeID.Swamp)).Set("desertMapTiles", WorldFixture.PathTiles(BiomeID.Desert))
-                        .Set("mountainsMapTiles", WorldFixture.PathTiles(BiomeID.Mountains)))
-                    .Set("cloudTilemap", clouds.AddComponent<WorldmapClouds>().Set("cloudTile", WorldFixture.Tile("Cloud")))
-                    .Set("digsiteStickerSprite", digsite).Set("digsiteCompletedStickerSprite", digsiteDone)
-                    .SetItems("stickerWidgets", new[] { BiomeID.Foothills, BiomeID.Forest }.Select(b => Serialized.New(typeof(Worldmap), "stickerWidgets",
-                        "biome", b, "category", RoomInfo.Category.Digsite, "spriteRenderer", Sticker(b))).ToArray());
-            });
-            Worldmap map = Object.Instantiate(prefab).GetComponent<Worldmap>();
+            Worldmap prefab = WorldFixture.WorldmapPrefab();
+            Sprite digsite = prefab.Get<Sprite>("digsiteStickerSprite");
+            Sprite digsiteDone = prefab.Get<Sprite>("digsiteCompletedStickerSprite");
+            Worldmap map = Object.Instantiate(prefab);
 
             // The hero has explored the landing zone and knows of the rooms around it.
             Vector2Int landing = world.GetCellForCategoryInBiome(BiomeID.Foothills, RoomInfo.Category.LandingZone);
