@@ -1,9 +1,9 @@
 using System.Collections.Generic;
 using System.Linq;
+using MelbeTiaGames.Host;
 using MelbeTiaGames.Sparklite.WorldGen;
 using MelbeTiaGames.Tools;
 using UnityEngine;
-using MelbeTiaGames.Host;
 using Xunit;
 
 namespace MelbeTiaGames.Tests.World
@@ -24,34 +24,17 @@ namespace MelbeTiaGames.Tests.World
             Assert.True(new RoomGridBlueprintValidator(0.16f).IsBlueprintValid(grid));
             var entries = grid.GetEnumerableEntries();
 
-            // Exits agree on both sides, and every room with exits is reached from the landing zone.
+            // Exits agree on both sides, and every room with exits is in one maze with the landing zone.
+            var walls = new int[17, 10];
             foreach (var (cell, pair) in entries)
             {
-                foreach (RoomWalls wall in RoomWallsUtilities.AllDirections.Where(w => pair.Room.ExitsForReal.IsSet(w)))
-                {
-                    Vector2Int next = cell + RoomWallsUtilities.GetDirectionForWall(wall);
-                    Assert.True(grid.IsPointInBounds(next) && grid.GetBlueprintByLocalCoordinate(next).ExitsForReal.IsSet(wall.GetOpposite()), cell + " " + wall);
-                }
+                walls[cell.x, cell.y] = (int)pair.Room.ExitsForReal;
             }
 
+            WorldFixture.AssertOneMaze(walls);
             Vector2Int landing = entries.Single(e => e.Item2.Room.Category == RoomInfo.Category.LandingZone).Item1;
             Assert.Equal(BiomeID.Foothills, grid.GetBlueprintByLocalCoordinate(landing).BiomeID);
-            var reached = new HashSet<Vector2Int> { landing };
-            var open = new Queue<Vector2Int>(reached);
-            while (open.Count > 0)
-            {
-                Vector2Int cell = open.Dequeue();
-                foreach (RoomWalls wall in RoomWallsUtilities.AllDirections.Where(w => grid.GetBlueprintByLocalCoordinate(cell).ExitsForReal.IsSet(w)))
-                {
-                    Vector2Int next = cell + RoomWallsUtilities.GetDirectionForWall(wall);
-                    if (reached.Add(next))
-                    {
-                        open.Enqueue(next);
-                    }
-                }
-            }
-
-            Assert.Equal(entries.Where(e => e.Item2.Room.ExitsForReal != RoomWalls.None).Select(e => e.Item1).OrderBy(c => c.y * 100 + c.x), reached.OrderBy(c => c.y * 100 + c.x));
+            Assert.True(walls[landing.x, landing.y] > 0);
 
             // The foothills open into the other biomes on the sides the biome distributor seeds them.
             var sides = new Dictionary<BiomeID, RoomWalls> { { BiomeID.Forest, RoomWalls.West }, { BiomeID.Swamp, RoomWalls.South }, { BiomeID.Desert, RoomWalls.East }, { BiomeID.Mountains, RoomWalls.North } };

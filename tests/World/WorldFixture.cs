@@ -1,10 +1,13 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using MelbeTiaGames.Host;
 using MelbeTiaGames.Sparklite.WorldGen;
+using MelbeTiaGames.Tools;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.Tilemaps;
+using Xunit;
 
 namespace MelbeTiaGames.Tests.World
 {
@@ -64,6 +67,42 @@ namespace MelbeTiaGames.Tests.World
                     .SetItems("stickerWidgets", BiomeIDUtilities.PlayableBiomes.Select(b => Serialized.New(typeof(Worldmap), "stickerWidgets",
                         "biome", b, "category", RoomInfo.Category.Digsite, "spriteRenderer", Sticker(b))).ToArray());
             }).GetComponent<Worldmap>();
+        }
+
+        /// <summary>
+        /// Asserts that open walls meet open walls and that every cell with walls joins one maze.
+        /// </summary>
+        internal static void AssertOneMaze(int[,] walls)
+        {
+            var cells = new List<Vector2Int>();
+            for (int x = 0; x < walls.GetLength(0); x++)
+            {
+                for (int y = 0; y < walls.GetLength(1); y++)
+                {
+                    if (walls[x, y] > 0)
+                    {
+                        cells.Add(new Vector2Int(x, y));
+                    }
+                }
+            }
+
+            var reached = new HashSet<Vector2Int> { cells[0] };
+            var open = new Queue<Vector2Int>(reached);
+            while (open.Count > 0)
+            {
+                Vector2Int cell = open.Dequeue();
+                foreach (RoomWalls wall in RoomWallsUtilities.AllDirections.Where(w => ((RoomWalls)walls[cell.x, cell.y]).IsSet(w)))
+                {
+                    Vector2Int next = cell + RoomWallsUtilities.GetDirectionForWall(wall);
+                    Assert.True(walls.PointIsInBounds(next) && walls[next.x, next.y] > 0 && ((RoomWalls)walls[next.x, next.y]).IsSet(wall.GetOpposite()), cell + " " + wall);
+                    if (reached.Add(next))
+                    {
+                        open.Enqueue(next);
+                    }
+                }
+            }
+
+            Assert.Equal(cells.Count, reached.Count);
         }
 
         internal static RoomInfo Room(string name, RoomInfo.Category category, BiomeID biomes = BiomeID.Forest)

@@ -30,42 +30,6 @@ namespace MelbeTiaGames.Tests.World
             return walls;
         }
 
-        /// <summary>
-        /// Asserts that open walls meet open walls and that every cell with walls joins one maze.
-        /// </summary>
-        private static void AssertOneMaze(int[,] walls)
-        {
-            var cells = new List<Vector2Int>();
-            for (int x = 0; x < walls.GetLength(0); x++)
-            {
-                for (int y = 0; y < walls.GetLength(1); y++)
-                {
-                    if (walls[x, y] > 0)
-                    {
-                        cells.Add(new Vector2Int(x, y));
-                    }
-                }
-            }
-
-            var reached = new HashSet<Vector2Int> { cells[0] };
-            var open = new Queue<Vector2Int>(reached);
-            while (open.Count > 0)
-            {
-                Vector2Int cell = open.Dequeue();
-                foreach (RoomWalls wall in RoomWallsUtilities.AllDirections.Where(w => ((RoomWalls)walls[cell.x, cell.y]).IsSet(w)))
-                {
-                    Vector2Int next = cell + RoomWallsUtilities.GetDirectionForWall(wall);
-                    Assert.True(walls.PointIsInBounds(next) && walls[next.x, next.y] > 0 && ((RoomWalls)walls[next.x, next.y]).IsSet(wall.GetOpposite()), cell + " " + wall);
-                    if (reached.Add(next))
-                    {
-                        open.Enqueue(next);
-                    }
-                }
-            }
-
-            Assert.Equal(cells.Count, reached.Count);
-        }
-
         [Fact]
         public void PrimsMazeTesterPaintsAMazeStepByStepThenCutsLoops()
         {
@@ -89,8 +53,8 @@ namespace MelbeTiaGames.Tests.World
             // than its 22 cells (plus the first loop, cut in the frame the tree is done), the five
             // loops one pair each at most.
             Assert.Equal(new[] { -1, -1, -1 }, new[] { walls[0, 0], walls[1, 0], walls[0, 1] });
-            WorldGenTesterTests.AssertOneMaze(tree);
-            WorldGenTesterTests.AssertOneMaze(walls);
+            WorldFixture.AssertOneMaze(tree);
+            WorldFixture.AssertOneMaze(walls);
             int Openings(int[,] grid) => grid.Cast<int>().Where(w => w > 0).Sum(w => RoomWallsUtilities.AllDirections.Count(d => ((RoomWalls)w).IsSet(d)));
             Assert.InRange(Openings(tree), 2 * 21, 2 * 22);
             Assert.InRange(Openings(walls), Openings(tree), 2 * 26);
@@ -165,7 +129,7 @@ namespace MelbeTiaGames.Tests.World
                 }
             }
 
-            WorldGenTesterTests.AssertOneMaze(walls);
+            WorldFixture.AssertOneMaze(walls);
             Assert.Equal(5, biomes.Cast<int>().Distinct().Count());
             Assert.True(new RoomGridBlueprintValidator(0.16f).IsBlueprintValid(new RoomGridBlueprint(
                 Enumerable.Range(0, 170).Select(i => new RoomGridBlueprint.RoomCaveBlueprintPair { Room = new RoomBlueprint { BiomeID = (BiomeID)biomes[i % 17, i / 17] } }).ToList(), 17, null)));
