@@ -182,7 +182,6 @@ namespace UnityEngine
                 return newTransform;
             }
 
-            ObjectCloner.FillSerializedDefaults(component);
             this.AttachComponent(component);
             if (component is MonoBehaviour behaviour && this.activeInHierarchy)
             {

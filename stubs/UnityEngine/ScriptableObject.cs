@@ -11,9 +11,7 @@ namespace UnityEngine
         /// <summary>Creates an instance of the asset type T.</summary>
         public static T CreateInstance<T>() where T : ScriptableObject
         {
-            T asset = (T)Activator.CreateInstance(typeof(T), true);
-            ObjectCloner.FillSerializedDefaults(asset);
-            return asset;
+            return (T)Activator.CreateInstance(typeof(T), true);
         }
     }
 }
