@@ -21,13 +21,23 @@ namespace MelbeTiaGames.Tests.Combat
     internal static class Arena
     {
         /// <summary>
-        /// The "Singletons" scene as the host builds it, with what combat adds to it: the surface manager (the data
-        /// of every surface), the item library and a new game whose hero has 10 health and 10 energy.
+        /// Loads the "Singletons" scene, for the tests that need no level.
         /// </summary>
         public static void Singletons()
         {
+            Objects.RegisterScene("Singletons", Arena.BuildSingletons);
+            SceneManager.LoadScene("Singletons");
+            EngineLoop.RunFrame();
+        }
+
+        /// <summary>
+        /// The "Singletons" scene as the host builds it, with what combat adds to it: the surface manager (the data
+        /// of every surface), the item library and a new game whose hero has 10 health and 10 energy.
+        /// </summary>
+        private static void BuildSingletons()
+        {
             StartScenes.BuildSingletons();
-            SurfaceManager surfaces = new GameObject("SurfaceManager").AddComponent<SurfaceManager>();
+            SurfaceManager surfaces = new GameObject("SurfaceManager").AddComponent<SurfaceManager>().Filled();
             foreach (SurfaceID id in Enum.GetValues(typeof(SurfaceID)))
             {
                 surfaces.Get<EnumKeyedList<SurfaceManager.SurfaceData>>("surfaceData")[id] = new SurfaceManager.SurfaceData();
@@ -67,7 +77,7 @@ namespace MelbeTiaGames.Tests.Combat
         /// </summary>
         public static FX Fx(string name)
         {
-            return EngineLoop.CreatePrefab(name, go => go.AddComponent<Node>()).AddComponent<FX>();
+            return Objects.Prefab(name, go => go.AddComponent<Node>()).AddComponent<FX>().Filled();
         }
 
         /// <summary>
@@ -101,7 +111,7 @@ namespace MelbeTiaGames.Tests.Combat
             where T : Character
         {
             T character = null;
-            EngineLoop.CreatePrefab(
+            Objects.Prefab(
                 name,
                 go =>
                 {
@@ -111,7 +121,7 @@ namespace MelbeTiaGames.Tests.Combat
                     GameObject sprites = new GameObject("Sprites", typeof(SpriteRenderer), typeof(Animator));
                     sprites.transform.SetParent(go.transform, false);
                     Arena.Controller<BipedController2D>(go).ConfigBiped2d.Set("moveSpeed", 60f).Set("maximumMoveSpeed", 120f).Set("moveAcceleration", 600f).Set("faceRotationDamping", 0.1f);
-                    character = go.AddComponent<T>();
+                    character = go.AddComponent<T>().Filled();
                     setUp?.Invoke(character);
                 });
             return character;
@@ -128,7 +138,7 @@ namespace MelbeTiaGames.Tests.Combat
             body.transform.SetParent(go.transform, false);
             object config = default(BaseController2D.Configuration);
             config.Set("updateEveryFrame", true).Set("gravityScale", 1f).Set("mass", 1f).Set("clampHeight", 0.5f).Set("isPushable", true);
-            return go.AddComponent<T>().Set("physicsTransform", body.transform).Set("configBase2d", config);
+            return go.AddComponent<T>().Filled().Set("physicsTransform", body.transform).Set("configBase2d", config);
         }
 
         /// <summary>
@@ -148,11 +158,11 @@ namespace MelbeTiaGames.Tests.Combat
             where T : Projectile
         {
             T projectile = null;
-            EngineLoop.CreatePrefab(name, go =>
+            Objects.Prefab(name, go =>
             {
                 go.AddComponent<Node>();
                 Arena.Controller<ProjectileController2D>(go);
-                projectile = go.AddComponent<T>();
+                projectile = go.AddComponent<T>().Filled();
                 projectile.Set("damage", Arena.Damage(damage)).Set("maxNumHits", 1)
                     .Set("initialControllerConfig", new ProjectileController2D.Configuration { SpeedXY = 120f });
                 projectile.ProjectileFX.Hit = Arena.Fx("Spark");
@@ -167,7 +177,7 @@ namespace MelbeTiaGames.Tests.Combat
         {
             PeaShooterProjectile pea = Arena.Projectile<PeaShooterProjectile>("Pea", 2f);
             GunData data = Objects.Asset<GunData>("PeaShooters").Set("energyCost", new EnergyCost(energyCost)).Set("isEquippable", true);
-            EngineLoop.CreatePrefab("PeaShooters", go =>
+            Objects.Prefab("PeaShooters", go =>
             {
                 go.AddComponent<Node>();
                 GameObject sprite = new GameObject("Sprite", typeof(SpriteRenderer));
@@ -217,8 +227,8 @@ namespace MelbeTiaGames.Tests.Combat
         public static void Sword(Fighter fighter, DamageInfo damage, float range)
         {
             Enum swing = Arena.Id(typeof(Fighter), "AttackAnimIDBasic", "Attack");
-            GameObject collision = EngineLoop.CreatePrefab("SwordCollision", go => go.AddComponent<CircleCollider2D>());
-            collision.AddComponent<AttackCollision>();
+            GameObject collision = Objects.Prefab("SwordCollision", go => go.AddComponent<CircleCollider2D>());
+            collision.AddComponent<AttackCollision>().Filled();
             AttackWindow[] windows = new AttackWindow[Enum.GetValues(typeof(Attack.WindowAction)).Length];
             for (int i = 0; i < windows.Length; i++)
             {
@@ -243,7 +253,7 @@ namespace MelbeTiaGames.Tests.Combat
         public static T Brain<T>(string name, Action<T> setUp = null)
             where T : Brain
         {
-            T brain = EngineLoop.CreatePrefab(name, null).AddComponent<T>();
+            T brain = Objects.Prefab(name, go => { }).AddComponent<T>().Filled();
             setUp?.Invoke(brain);
             return brain;
         }
@@ -275,7 +285,7 @@ namespace MelbeTiaGames.Tests.Combat
         /// </summary>
         public static GameLevelManager Level(Hero hero, Companion companion = null, Action<Room> furnish = null, BuffTemplate zoneBuff = null)
         {
-            Objects.RegisterScene("Singletons", Arena.Singletons);
+            Objects.RegisterScene("Singletons", Arena.BuildSingletons);
             GameLevelManager manager = null;
             Objects.RegisterScene(
                 "Arena",
@@ -357,7 +367,7 @@ namespace MelbeTiaGames.Tests.Combat
 
         private static LightMapLight Light()
         {
-            return EngineLoop.CreatePrefab("Light", go => go.AddComponent<SpriteRenderer>()).AddComponent<LightMapLight>();
+            return Objects.Prefab("Light", go => go.AddComponent<SpriteRenderer>()).AddComponent<LightMapLight>().Filled();
         }
 
         /// <summary>

@@ -70,10 +70,10 @@ namespace MelbeTiaGames.Tests.Combat
         private static ScubaTitanLaserHelper LaserHelper()
         {
             ScubaTitanLaserHelper helper = null;
-            EngineLoop.CreatePrefab("LaserHelper", go =>
+            Objects.Prefab("LaserHelper", go =>
             {
                 go.AddComponent<Node>();
-                helper = go.AddComponent<ScubaTitanLaserHelper>();
+                helper = go.AddComponent<ScubaTitanLaserHelper>().Filled();
                 helper.mainPivotNode = Arena.Node(go, NodeID.Pivot45);
                 object sources = helper.Get<object>("laserSources");
                 foreach (string corner in new[] { "UR", "DR", "DL", "UL" })

@@ -27,7 +27,7 @@ namespace MelbeTiaGames.Tests.Combat
                 GameObject point = new GameObject("EnemySpawner", typeof(SpriteRenderer));
                 point.transform.SetParent(room.transform, false);
                 point.transform.position = new Vector3(300f, 135f, 0f);
-                EnemySpawner spawner = point.AddComponent<EnemySpawner>().Set("pickMethod", 2);
+                EnemySpawner spawner = point.AddComponent<EnemySpawner>().Filled().Set("pickMethod", 2);
                 spawner.AddCharacterToPool(new EnemySpawner.CharacterAtDifficulty { Character = gruntPrefab, Difficulties = EnemySpawner.Difficulties.Easy });
                 reward = new GameObject("Reward");
                 reward.transform.SetParent(room.transform, false);

@@ -32,7 +32,7 @@ namespace MelbeTiaGames.Tests.Combat
                 GameObject point = new GameObject("EnemySpawner", typeof(SpriteRenderer));
                 point.transform.SetParent(room.transform, false);
                 point.transform.position = new Vector3(270f, 135f, 0f);
-                spawner = point.AddComponent<EnemySpawner>().Set("pickMethod", 2);
+                spawner = point.AddComponent<EnemySpawner>().Filled().Set("pickMethod", 2);
                 spawner.AddCharacterToPool(new EnemySpawner.CharacterAtDifficulty { Character = gruntPrefab, Difficulties = EnemySpawner.Difficulties.Easy });
             }).LastSpawnedHero;
 
