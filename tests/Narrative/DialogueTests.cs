@@ -1,0 +1,62 @@
+using MelbeTiaGames.Host;
+using MelbeTiaGames.Tools;
+using UnityEngine;
+using Xunit;
+
+namespace MelbeTiaGames.Tests.Narrative
+{
+    /// <summary>
+    /// Job 34: dialogue and talking — the DialogueNode graph, TalkEvent kinds, Talker, TalkInteractable, DialogueNodeView.
+    /// </summary>
+    public class DialogueTests : NarrativeTest
+    {
+        /// <summary>
+        /// Talking to a mechanic through the HUD's chat bubble: the greeting is said once, the player pays with a
+        /// Yes button while they have the scrap and is turned away when they no longer do; the talk events set
+        /// the save's flag and take the scrap, and the HUD fades out while talking.
+        /// </summary>
+        [Fact]
+        public void TalkingToANpcWalksItsGraphThroughTheChatBubble()
+        {
+            this.Start();
+            SaveGameKey met = SaveGameKey.Create("MetMechanic");
+            var price = new CurrencyAmount(this.Scrap, 5);
+            SpeechDialogueNode paid = Line("Done!", null, Objects.Asset<TakeCurrencyTalkEvent>("Pay").Set("amountToTake", price));
+            var canPay = Objects.Asset<CurrencyCheckDecisionNode>("CanPay?").Set("currencyAmountToCheck", price)
+                .Set("trueNode", paid).Set("falseNode", Line("Come back with scrap."));
+            SpeechDialogueNode offer = Line("Fix your gear for 5 scrap?")
+                .Set("possibleResponses", SpeechDialogueNode.ResponseSet.YesNo)
+                .Set("yes", Response("Sure", canPay))
+                .Set("no", Response("No thanks", Line("Suit yourself.")));
+            SpeechDialogueNode greeting = Line("Hi there!", offer, Objects.Asset<SetSaveGameBoolTalkEvent>("Met").Set("saveGameKey", met));
+            var root = Objects.Asset<SpokenNodeDecision>("Greeted?").Set("spokenNode", greeting).Set("trueNode", offer).Set("falseNode", greeting);
+            var mechanic = Object.Instantiate(Objects.Prefab("Mechanic", go => go.AddComponent<TalkInteractable>().Set("rootDialogueNode", root))).GetComponent<TalkInteractable>();
+            this.Save.SetRewardSeen(this.Scrap, true);
+            this.Inventory.AddCurrencyAmount(new CurrencyAmount(this.Scrap, 7));
+            EngineLoop.RunFrame();
+
+            this.Hero.GetComponent<InteractableUser>().StartUsingInteractableWhenAble(mechanic);
+            this.WaitForBubble("Hi there!");
+            Assert.False(mechanic.IsAvailable);
+            Assert.True(this.Save.GenericProgression.GetBool(met, false));
+            Submit();
+            this.WaitForBubble("Fix your gear for 5 scrap?");
+            Assert.Equal(0f, this.Hud.Get<CanvasGroup>("mainCanvasGroup").alpha);
+            Assert.Equal(new[] { "Sure", "No thanks" }, System.Array.ConvertAll(this.Bubble.GetComponentsInChildren<MelbeTiaGames.Sparklite.UI.DialogueButton>(true), b => b.ResponseText));
+            this.Answer(0);
+            this.WaitForBubble("Done!");
+            Assert.Equal(2, this.Inventory.GetAmountOfCurrency(this.Scrap));
+            Submit();
+            RunUntil(() => mechanic.IsAvailable);
+
+            this.Hero.GetComponent<InteractableUser>().StartUsingInteractableWhenAble(mechanic);
+            this.WaitForBubble("Fix your gear for 5 scrap?");
+            this.Answer(0);
+            this.WaitForBubble("Come back with scrap.");
+            Submit();
+            RunUntil(() => mechanic.IsAvailable);
+            Assert.Equal(2, this.Inventory.GetAmountOfCurrency(this.Scrap));
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+    }
+}
