@@ -136,7 +136,10 @@ namespace MelbeTiaGames.Tests.Narrative
                         .Set("heroEquipsHUD", Objects.Add<UIWidget>(go, "HeroEquips"))
                         .Set("robotEquipsHUD", Objects.Add<UIWidget>(go, "RobotEquips"))
                         .Set("widgetUseView", Objects.Child(go, "WidgetUse", typeof(RectTransform)).AddComponent<WidgetUseView>())
-                        .Set("debugRoomText", Objects.Add<Text>(go, "RoomText"));
+                        .Set("debugRoomText", Objects.Add<Text>(go, "RoomText"))
+                        .Set("interactView", Objects.Add<InteractView>(go, "InteractView")
+                            .Set("interactableDisplay", Objects.Add<UIWidget>(go, "InteractableDisplay"))
+                            .Set("interactButton", Objects.Add<UIWidget>(go, "InteractButton")));
                     foreach (string display in new[] { "energyHPContainer", "gadgetDisplay", "gunDisplay", "widgetDisplay", "useCompanionDisplay" })
                     {
                         hud.Set(display, Objects.Child(go, display, typeof(RectTransform)).transform);
