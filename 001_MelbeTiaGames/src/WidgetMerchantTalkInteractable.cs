@@ -147,7 +147,7 @@ public class WidgetMerchantTalkInteractable : TalkInteractable
     protected override void HandleRootDialogueClosed(DialogueNode rootNode, DialogueNode lastSpokenNode)
     {
         // Check if the Widget Merchant should immediately get widget bag after this dialog.
-        if (this.Talker.CurrentDialogNode == this.dialogueToGiveBagAfter)
+        if (lastSpokenNode == this.dialogueToGiveBagAfter)
         {
             this.GiveWidgetBag();
         }
