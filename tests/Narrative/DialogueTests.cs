@@ -58,5 +58,50 @@ namespace MelbeTiaGames.Tests.Narrative
             Assert.Equal(2, this.Inventory.GetAmountOfCurrency(this.Scrap));
             Assert.Empty(EngineLoop.Exceptions);
         }
+
+        /// <summary>
+        /// The widget merchant asks for his kit, takes it once the hero has it and, the talk ending on the turn-in
+        /// line, hands over his widget bag; he then keeps to his thanks, and the save holds how far his quest got.
+        /// </summary>
+        [Fact]
+        public void WidgetMerchantTradesHisBagForHisKit()
+        {
+            this.Start();
+            Gear kit = Objects.Asset<Gear>("WidgetMakersKit");
+            Gear bag = Objects.Asset<Gear>("WidgetBag");
+            SpeechDialogueNode turnIn = Line("My kit! Take my bag.");
+            var merchant = Object.Instantiate(Objects.Prefab("WidgetMerchant", go => go.AddComponent<WidgetMerchantTalkInteractable>()
+                .Set("widgetMakersKitGear", kit).Set("widgetBag", bag)
+                .Set("introDialogueBeforeQuest", Line("Find my kit!"))
+                .Set("introDialogueDuringQuest", Line("Still no kit?"))
+                .Set("introDialogueQuestTurnIn", turnIn)
+                .Set("introDialogueQuestTurnInRepeat", Line("Enjoy the bag."))
+                .Set("dialogueToGiveBagAfter", turnIn))).GetComponent<WidgetMerchantTalkInteractable>();
+            this.Save.SetRewardSeen(kit, true);
+            this.Save.SetRewardSeen(bag, true);
+            EngineLoop.RunFrame();
+
+            foreach (string line in new[] { "Find my kit!", "Still no kit?" })
+            {
+                this.Talk(merchant, line);
+            }
+
+            Assert.Equal(SaveGameData.NPCProgression.OldWidgetBagHawk.TalkedToQuestPending, this.Save.GenericProgression.OldWidgetBagHawkProgression);
+            this.Inventory.AddInvention(kit, Invention.Progress.Prototyped);
+            this.Talk(merchant, "My kit! Take my bag.");
+            Assert.DoesNotContain(kit, this.Inventory.Gear);
+            Assert.True(this.Inventory.HasInvention(bag));
+            Assert.Equal(SaveGameData.NPCProgression.OldWidgetBagHawk.QuestComplete, this.Save.GenericProgression.OldWidgetBagHawkProgression);
+            this.Talk(merchant, "Enjoy the bag.");
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        private void Talk(TalkInteractable npc, string line)
+        {
+            this.Hero.GetComponent<InteractableUser>().StartUsingInteractableWhenAble(npc);
+            this.WaitForBubble(line);
+            Submit();
+            RunUntil(() => npc.IsAvailable);
+        }
     }
 }
