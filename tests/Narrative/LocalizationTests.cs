@@ -1,7 +1,9 @@
+using System.Collections.Generic;
 using MelbeTiaGames.Host;
 using MelbeTiaGames.Tools;
 using TMPro;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace MelbeTiaGames.Tests.Narrative
@@ -52,6 +54,52 @@ namespace MelbeTiaGames.Tests.Narrative
             this.PressKey(KeyCode.RightArrow);
             this.WaitForBubble("[German]Hello[German]");
             Assert.Equal("Current DialogNode:\n[2] Hi", ui.transform.Find("Debug").GetComponent<TextMeshProUGUI>().text);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        /// <summary>
+        /// A game string read from its spreadsheet row speaks each language from that language's column, goes out
+        /// again as cells safe for the sheet (breaks dropped, commas quoted), keeps its status on an unknown one,
+        /// and leaves its table when not to be translated; a dropdown's unknown value picks English.
+        /// </summary>
+        [Fact]
+        public void GameStringsReadAndWriteTheirSpreadsheetRow()
+        {
+            Objects.RegisterScene("Singletons", StartScenes.BuildSingletons);
+            SceneManager.LoadScene("Singletons");
+            EngineLoop.RunFrame();
+            var table = Objects.Asset<GameStringTable>("GameStrings");
+            GameStringInfo row = Objects.Asset<GameStringInfo>("Greeting");
+            var columns = new Dictionary<string, LocalizedLanguage>
+            {
+                { "English (US)", LocalizedLanguage.English }, { "Spanish", LocalizedLanguage.Spanish }, { "French", LocalizedLanguage.French },
+                { "German", LocalizedLanguage.German }, { "Chinese (Simplified)", LocalizedLanguage.Chinese },
+                { "Traditional Chinese", LocalizedLanguage.TraditionalChinese }, { "Japanese", LocalizedLanguage.Japanese },
+            };
+            foreach (string header in row.GetHeaders())
+            {
+                row.SetValueForHeaderValuePair(header, header == "Comment" ? "Said at the door, twice" : header + "\ntext");
+            }
+
+            foreach (KeyValuePair<string, LocalizedLanguage> column in columns)
+            {
+                LocalizationManager.Instance.SetLanguage(column.Value);
+                Assert.Equal(column.Key + "\ntext", row.UnformattedString);
+                Assert.Equal(column.Key + "text", row.GetStringValueForHeader(column.Key));
+            }
+
+            Assert.Equal("Greeting", row.GetStringValueForHeader("FileName (Read Only)"));
+            Assert.Equal("\"Said at the door, twice\"", row.GetStringValueForHeader("Comment"));
+            row.SetValueForHeaderValuePair("Translation Status", "Translated");
+            row.SetValueForHeaderValuePair("Translation Status", "Done");
+            Assert.Equal("Translated", row.GetStringValueForHeader("Translation Status"));
+            Assert.Equal("No", row.GetStringValueForHeader("Should be Translated"));
+            Assert.True(table.ShouldSkipEntry(row));
+            row.SetValueForHeaderValuePair("Should be Translated", "Yes");
+            Assert.False(table.ShouldSkipEntry(row));
+
+            LocalizationManager.Instance.SetLanguageByValue(99);
+            Assert.Equal(LocalizedLanguage.English, LocalizationManager.Instance.CurrentLanguage);
             Assert.Empty(EngineLoop.Exceptions);
         }
 
