@@ -57,6 +57,45 @@ namespace MelbeTiaGames.Tests.Narrative
         }
 
         /// <summary>
+        /// A building's upgrade cinematic started by its trigger action pans the camera to the building over a second
+        /// and holds two more, a second start and a late change of length making no difference; a replayable
+        /// interactable can then play it again.
+        /// </summary>
+        [Fact]
+        public void UpgradeCinematicPansToTheBuildingForItsSetTimeAndReplays()
+        {
+            this.Start();
+            Transform building = new GameObject("Building").transform;
+            building.position = new Vector3(300f, 200f, 0f);
+            GameObject stage = Object.Instantiate(Objects.Prefab("UpgradeCinematic", go =>
+            {
+                var cinematic = go.AddComponent<UpgradeTownBuildingCinematic>().Set("buildingCameraTarget", building);
+                go.AddComponent<StartCinematic>().Set("cinematic", cinematic);
+                go.AddComponent<CinematicInteractable>().Set("cinematic", cinematic).Set("canBeReplayed", true);
+            }));
+            var upgrade = stage.GetComponent<UpgradeTownBuildingCinematic>();
+            EngineLoop.RunFrame();
+
+            stage.GetComponent<StartCinematic>().ExecuteEvent();
+            float started = Time.time;
+            Assert.True(upgrade.IsRunning);
+            EngineLoop.RunFrames(12);
+            Assert.Equal(building.position, stage.transform.Find("UpgradeCinematic(Clone)_CameraMarker").position);
+            upgrade.SetDuration(10f);
+            stage.GetComponent<StartCinematic>().ExecuteEvent();
+            RunUntil(() => !upgrade.IsRunning, 40);
+            Assert.InRange(Time.time - started, 2.9f, 3.2f);
+            EngineLoop.RunFrame();
+            Assert.Null(stage.transform.Find("UpgradeCinematic(Clone)_CameraMarker"));
+
+            var replay = stage.GetComponent<CinematicInteractable>();
+            Assert.True(replay.IsUsable());
+            this.Hero.GetComponent<InteractableUser>().StartUsingInteractableWhenAble(replay);
+            RunUntil(() => upgrade.IsRunning, 10);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        /// <summary>
         /// Walking into a radio moment makes the hero talk over the radio in a radio-coloured bubble; the moment's
         /// callback runs once the player closes it, and the save remembers it so walking in again says nothing.
         /// </summary>
