@@ -1,6 +1,8 @@
+using System.Collections.Generic;
 using MelbeTiaGames.Host;
 using MelbeTiaGames.Tools;
 using UnityEngine;
+using UnityEngine.Events;
 using Xunit;
 
 namespace MelbeTiaGames.Tests.Narrative
@@ -94,6 +96,50 @@ namespace MelbeTiaGames.Tests.Narrative
             Assert.Equal(SaveGameData.NPCProgression.OldWidgetBagHawk.QuestComplete, this.Save.GenericProgression.OldWidgetBagHawkProgression);
             this.Talk(merchant, "Enjoy the bag.");
             Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        /// <summary>
+        /// A guard's talk runs its callbacks for the lines spoken and the talk finished; ending on the line that
+        /// sends the hero on, it hands him straight to the captain, who starts from the chained line.
+        /// </summary>
+        [Fact]
+        public void TalkEndingOnItsChainedLineHandsTheHeroToTheNextSpeaker()
+        {
+            this.Start();
+            var heard = new List<string>();
+            SpeechDialogueNode send = Line("See the captain.");
+            SpeechDialogueNode halt = Line("Halt!", send);
+            var captain = Object.Instantiate(Objects.Prefab("Captain", go => go.AddComponent<TalkInteractable>().Set("rootDialogueNode", Line("Who are you?"))))
+                .GetComponent<TalkInteractable>();
+            var guard = Object.Instantiate(Objects.Prefab("Guard", go =>
+            {
+                go.AddComponent<TalkInteractable>().Set("rootDialogueNode", halt)
+                    .SetItems("onNodeSpokenEvents", NodeEvent("onNodeSpokenEvents", halt, heard, "halt"))
+                    .SetItems("onDialgoueTreeFinishedEvents", NodeEvent("onDialgoueTreeFinishedEvents", halt, heard, "ended on halt"), NodeEvent("onDialgoueTreeFinishedEvents", send, heard, "ended on send"));
+                go.AddComponent<ChainTalkInteractions>().Set("finishedRootNode", send).Set("chainedTalker", captain).Set("nextNode", Line("At ease."));
+            })).GetComponent<TalkInteractable>();
+            guard.Get<UnityEvent>("rootDialogueCompleteCallback").AddListener(() => heard.Add("complete"));
+            EngineLoop.RunFrame();
+
+            this.Hero.GetComponent<InteractableUser>().StartUsingInteractableWhenAble(guard);
+            this.WaitForBubble("Halt!");
+            Submit();
+            this.WaitForBubble("See the captain.");
+            Submit();
+            this.WaitForBubble("At ease.");
+            Assert.True(guard.IsAvailable);
+            Assert.False(captain.IsAvailable);
+            Assert.Equal(new[] { "halt", "complete", "ended on send" }, heard);
+            Submit();
+            RunUntil(() => captain.IsAvailable);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        private static object NodeEvent(string field, DialogueNode node, List<string> heard, string name)
+        {
+            var callback = new UnityEvent();
+            callback.AddListener(() => heard.Add(name));
+            return Serialized.New(typeof(TalkInteractable), field, "node", node, "callback", callback);
         }
 
         private void Talk(TalkInteractable npc, string line)
