@@ -15,7 +15,7 @@ namespace MelbeTiaGames.Tests.Narrative
         /// <summary>
         /// Talking to a mechanic through the HUD's chat bubble: the greeting is said once, the player pays with a
         /// Yes button while they have the scrap and is turned away when they no longer do; the talk events set
-        /// the save's flag and take the scrap, and the HUD fades out while talking.
+        /// the save's flag (past a deleted event) and take the scrap, and the HUD fades out while talking.
         /// </summary>
         [Fact]
         public void TalkingToANpcWalksItsGraphThroughTheChatBubble()
@@ -30,7 +30,7 @@ namespace MelbeTiaGames.Tests.Narrative
                 .Set("possibleResponses", SpeechDialogueNode.ResponseSet.YesNo)
                 .Set("yes", Response("Sure", canPay))
                 .Set("no", Response("No thanks", Line("Suit yourself.")));
-            SpeechDialogueNode greeting = Line("Hi there!", offer, Objects.Asset<SetSaveGameBoolTalkEvent>("Met").Set("saveGameKey", met));
+            SpeechDialogueNode greeting = Line("Hi there!", offer, null, Objects.Asset<SetSaveGameBoolTalkEvent>("Met").Set("saveGameKey", met));
             var root = Objects.Asset<SpokenNodeDecision>("Greeted?").Set("spokenNode", greeting).Set("trueNode", offer).Set("falseNode", greeting);
             var mechanic = Object.Instantiate(Objects.Prefab("Mechanic", go => go.AddComponent<TalkInteractable>().Set("rootDialogueNode", root))).GetComponent<TalkInteractable>();
             this.Save.SetRewardSeen(this.Scrap, true);

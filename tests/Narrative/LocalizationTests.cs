@@ -103,6 +103,31 @@ namespace MelbeTiaGames.Tests.Narrative
             Assert.Empty(EngineLoop.Exceptions);
         }
 
+        /// <summary>
+        /// The game starts in the language of the player's system, English when it offers no translation for it.
+        /// </summary>
+        [Theory]
+        [InlineData("zh-TW", LocalizedLanguage.TraditionalChinese)]
+        [InlineData("zh-CN", LocalizedLanguage.Chinese)]
+        [InlineData("ja-JP", LocalizedLanguage.Japanese)]
+        [InlineData("ko-KR", LocalizedLanguage.English)]
+        public void GameStartsInTheSystemsLanguage(string culture, LocalizedLanguage expected)
+        {
+            System.Globalization.CultureInfo before = System.Globalization.CultureInfo.CurrentUICulture;
+            System.Globalization.CultureInfo.CurrentUICulture = new System.Globalization.CultureInfo(culture);
+            try
+            {
+                Objects.RegisterScene("Singletons", StartScenes.BuildSingletons);
+                SceneManager.LoadScene("Singletons");
+                EngineLoop.RunFrame();
+                Assert.Equal(expected, LocalizationManager.Instance.CurrentLanguage);
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentUICulture = before;
+            }
+        }
+
         private void PressKey(KeyCode key)
         {
             Input.SetKey(key, true);
