@@ -1,8 +1,10 @@
 using System.Collections.Generic;
 using MelbeTiaGames.Host;
 using MelbeTiaGames.Tools;
+using MelbeTiaGames.Tools.TextTyper;
 using UnityEngine;
 using UnityEngine.Events;
+using UnityEngine.UI;
 using Xunit;
 
 namespace MelbeTiaGames.Tests.Narrative
@@ -132,6 +134,35 @@ namespace MelbeTiaGames.Tests.Narrative
             Assert.Equal(new[] { "halt", "complete", "ended on send" }, heard);
             Submit();
             RunUntil(() => captain.IsAvailable);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        /// <summary>
+        /// The chat bubble's first press shows the rest of a line at once and only the next goes on; once a line is
+        /// typed its page marker shows, telling a line with more to come from the last.
+        /// </summary>
+        [Fact]
+        public void ChatBubbleFinishesTypingBeforeGoingOnAndMarksTheLastLine()
+        {
+            this.Start();
+            const string First = "Listen well, for this is a long story about the old days.";
+            var elder = Object.Instantiate(Objects.Prefab("Elder", go => go.AddComponent<TalkInteractable>().Set("rootDialogueNode", Line(First, Line("The end.")))))
+                .GetComponent<TalkInteractable>();
+            Image marker = this.Bubble.Get<Image>("pageIndicator");
+            EngineLoop.RunFrame();
+
+            this.Hero.GetComponent<InteractableUser>().StartUsingInteractableWhenAble(elder);
+            RunUntil(() => this.Bubble.GetComponentInChildren<TextTyper>().IsTyping, 20);
+            Assert.False(marker.gameObject.activeSelf);
+            Submit();
+            Assert.Equal(First, this.BubbleText);
+            Assert.True(marker.gameObject.activeSelf);
+            Assert.Same(this.Bubble.Get<Sprite>("nextPageIndicatorSprite"), marker.sprite);
+            Submit();
+            this.WaitForBubble("The end.");
+            Assert.Same(this.Bubble.Get<Sprite>("endPageIndicatorSprite"), marker.sprite);
+            Submit();
+            RunUntil(() => elder.IsAvailable);
             Assert.Empty(EngineLoop.Exceptions);
         }
 

@@ -165,8 +165,8 @@ namespace MelbeTiaGames.Tests.Narrative
                 .Set("chatTextTyper", text.GetComponent<TextTyper>())
                 .Set("tooltipGlyph", tooltip.AddComponent<RewiredActionGlyphViewBinder>())
                 .Set("pageIndicator", Objects.Image(view, "PageIndicator"))
-                .Set("nextPageIndicatorSprite", sprite)
-                .Set("endPageIndicatorSprite", sprite)
+                .Set("nextPageIndicatorSprite", Objects.Image(view, "NextPage").sprite)
+                .Set("endPageIndicatorSprite", Objects.Image(view, "EndPage").sprite)
                 .SetItems("responseWidgets", Enumerable.Range(0, 2).Select(i => (object)ResponseButton(view, i)).ToArray());
         }
 
