@@ -166,6 +166,32 @@ namespace MelbeTiaGames.Tests.Narrative
             Assert.Empty(EngineLoop.Exceptions);
         }
 
+        /// <summary>
+        /// A talk set to be voiced by the companion has the hero's companion say it; with no companion about, the
+        /// speaker voices it itself.
+        /// </summary>
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void CompanionVoicesTheTalksGivenToItWhenThere(bool withCompanion)
+        {
+            this.WithCompanion = withCompanion;
+            this.Start();
+            var sign = Object.Instantiate(Objects.Prefab("Sign", go => go.AddComponent<TalkInteractable>().Set("useCompanionAsTalker", true).Set("rootDialogueNode", Line("Beep boop."))))
+                .GetComponent<TalkInteractable>();
+            EngineLoop.RunFrame();
+
+            this.Hero.GetComponent<InteractableUser>().StartUsingInteractableWhenAble(sign);
+            this.WaitForBubble("Beep boop.");
+            Talker speaker = withCompanion ? this.Hero.Companion.GetComponent<Talker>() : sign.GetComponent<Talker>();
+            Assert.True(speaker.IsSpeaking);
+            Assert.Equal(withCompanion, sign.GetComponent<Talker>() == null);
+            Submit();
+            RunUntil(() => sign.IsAvailable);
+            Assert.False(speaker.IsSpeaking);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
         private static object NodeEvent(string field, DialogueNode node, List<string> heard, string name)
         {
             var callback = new UnityEvent();

@@ -3,6 +3,7 @@ using System.Linq;
 using MelbeTiaGames.Host;
 using MelbeTiaGames.Sparklite.UI;
 using MelbeTiaGames.Tests.Economy;
+using MelbeTiaGames.Tools;
 using MelbeTiaGames.Tools.Fungus;
 using MelbeTiaGames.Tools.TextTyper;
 using TMPro;
@@ -18,6 +19,9 @@ namespace MelbeTiaGames.Tests.Narrative
     /// </summary>
     public abstract class NarrativeTest : EconomyTest
     {
+        /// <summary>Whether the level spawns the combat tests' companion, who can talk, beside the hero.</summary>
+        protected bool WithCompanion { get; set; }
+
         /// <summary>The HUD the level spawned.</summary>
         protected HUD Hud
         {
@@ -103,7 +107,7 @@ namespace MelbeTiaGames.Tests.Narrative
 
         /// <summary>
         /// The economy's level with the HUD prefab, and its hero given buffs and a radio: a talker and the
-        /// radio emote's animations.
+        /// radio emote's animations; the talking companion, and the surfaces it walks on, when asked for.
         /// </summary>
         protected override GameLevelManager BuildLevel()
         {
@@ -116,6 +120,16 @@ namespace MelbeTiaGames.Tests.Narrative
             {
                 anims.AssignAnimToBestLabel(Objects.Asset<Anim>(state).Set("animatorState", state));
                 anims.Get<RuntimeAnimatorController>("generatedController").AddState(state, 0.3f, state.EndsWith("Loop"));
+            }
+
+            if (this.WithCompanion)
+            {
+                level.Set("companionPrefab", Combat.Arena.Companion()).Set("alwaysSpawnCompanion", true);
+                SurfaceManager surfaces = new GameObject("SurfaceManager").AddComponent<SurfaceManager>().Filled();
+                foreach (SurfaceID id in Enum.GetValues(typeof(SurfaceID)))
+                {
+                    surfaces.Get<EnumKeyedList<SurfaceManager.SurfaceData>>("surfaceData")[id] = new SurfaceManager.SurfaceData();
+                }
             }
 
             return level.Set("hudPrefab", HudPrefab());
