@@ -57,14 +57,16 @@ namespace MelbeTiaGames.Tests.Narrative
         }
 
         /// <summary>
-        /// A building's upgrade cinematic started by its trigger action pans the camera to the building over a second
-        /// and holds two more, a second start and a late change of length making no difference; a replayable
-        /// interactable can then play it again.
+        /// A building's upgrade cinematic started by its trigger action holds the companion and pans the camera to the
+        /// building over a second and holds two more, a second start and a late change of length making no
+        /// difference; it lets the companion go, and a replayable interactable can then play it again.
         /// </summary>
         [Fact]
         public void UpgradeCinematicPansToTheBuildingForItsSetTimeAndReplays()
         {
+            this.WithCompanion = true;
             this.Start();
+            Brain companion = this.Hero.Companion.GetComponentInChildren<Brain>();
             Transform building = new GameObject("Building").transform;
             building.position = new Vector3(300f, 200f, 0f);
             GameObject stage = Object.Instantiate(Objects.Prefab("UpgradeCinematic", go =>
@@ -79,6 +81,7 @@ namespace MelbeTiaGames.Tests.Narrative
             stage.GetComponent<StartCinematic>().ExecuteEvent();
             float started = Time.time;
             Assert.True(upgrade.IsRunning);
+            Assert.True(companion.IsInExternalControl);
             EngineLoop.RunFrames(12);
             Assert.Equal(building.position, stage.transform.Find("UpgradeCinematic(Clone)_CameraMarker").position);
             upgrade.SetDuration(10f);
@@ -87,6 +90,7 @@ namespace MelbeTiaGames.Tests.Narrative
             Assert.InRange(Time.time - started, 2.9f, 3.2f);
             EngineLoop.RunFrame();
             Assert.Null(stage.transform.Find("UpgradeCinematic(Clone)_CameraMarker"));
+            Assert.False(companion.IsInExternalControl);
 
             var replay = stage.GetComponent<CinematicInteractable>();
             Assert.True(replay.IsUsable());
