@@ -192,6 +192,47 @@ namespace MelbeTiaGames.Tests.Narrative
             Assert.Empty(EngineLoop.Exceptions);
         }
 
+        /// <summary>
+        /// A BioLab statue of an enemy the hero has beaten fills its lines with that enemy's name, description and
+        /// kills; answering yes to its question makes the enemy the most hated, lighting the statue's rune.
+        /// </summary>
+        [Fact]
+        public void BioLabStatueNamesItsEnemyAndTakesItAsMostHated()
+        {
+            this.Start();
+            for (int i = 0; i < 3; i++)
+            {
+                this.Save.IncrementKillsAgainstEnemyID("MoleHog");
+            }
+
+            var info = Objects.Asset<BioLabStatueInfo>("MoleHogStatue")
+                .Set("health", Combat.Arena.Health(3, "MoleHog")).Set("enemyName", Text("Mole Hog")).Set("enemyDescription", Text("Digs."));
+            SpeechDialogueNode confirm = Line("Marked.");
+            SpeechDialogueNode question = Line("Hate the {0}?")
+                .Set("possibleResponses", SpeechDialogueNode.ResponseSet.YesNo).Set("yes", Response("Yes", confirm)).Set("no", Response("No", null));
+            SpeechDialogueNode stats = Line("{0}: {1} ({2} beaten)", question);
+            GameObject statue = Object.Instantiate(Objects.Prefab("Statue", go =>
+            {
+                go.AddComponent<Node>();
+                var talk = go.AddComponent<BioLabStatueTalkInteractable>().Set("rootDialogueNode", stats).Set("statsNode", stats)
+                    .Set("questionNode", question).Set("confirmNode", confirm).Set("interactTrigger", go.AddComponent<CircleCollider2D>());
+                go.AddComponent<BioLabStatue>().Set("sourceInfo", info).Set("talkInteractable", talk)
+                    .Set("statueSpriteRenderer", Objects.Add<SpriteRenderer>(go, "Statue")).Set("runeSpriteRenderer", Objects.Add<SpriteRenderer>(go, "Rune"));
+            }));
+            EngineLoop.RunFrame();
+            Assert.False(statue.transform.Find("Rune").gameObject.activeSelf);
+
+            this.Hero.GetComponent<InteractableUser>().StartUsingInteractableWhenAble(statue.GetComponent<BioLabStatueTalkInteractable>());
+            this.WaitForBubble("Mole Hog: Digs. (3 beaten)");
+            Submit();
+            this.WaitForBubble("Hate the Mole Hog?");
+            this.Answer(0);
+            this.WaitForBubble("Marked.");
+            Assert.Equal("MoleHog", this.Save.FavoredEnemyOffenseID);
+            Assert.True(statue.transform.Find("Rune").gameObject.activeSelf);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
         private static object NodeEvent(string field, DialogueNode node, List<string> heard, string name)
         {
             var callback = new UnityEvent();
