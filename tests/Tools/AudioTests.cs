@@ -1,0 +1,119 @@
+using System.Linq;
+using MelbeTiaGames.Host;
+using MelbeTiaGames.Tools;
+using UnityEngine;
+using UnityEngine.Audio;
+using Xunit;
+
+namespace MelbeTiaGames.Tests.Tools
+{
+    /// <summary>
+    /// Job 40: Audio: SoundManager, SoundInstance, MusicManager, MusicTrack.
+    /// </summary>
+    public class AudioTests : ToolsTest
+    {
+        /// <summary>
+        /// A sound effect played at a point (one of two half-second clips at random) sounds there on an audio
+        /// source of its own object at the clip's volume, and once the clip has played the object and its
+        /// source are gone.
+        /// </summary>
+        [Fact]
+        public void SoundEffectPlaysItsClipThenCleansUp()
+        {
+            ToolsTest.Singletons();
+            AudioClip[] clips = { Clip("Thunder1", 0.5f), Clip("Thunder2", 0.5f) };
+            SoundEffect thunder = Effect("Thunder", AudioClipSet.PlayBackMode.Random, clips);
+
+            SoundInstance sound = SoundManager.Instance.PlaySoundAt(thunder, new TopDown2DVector(new Vector2(10f, 20f), 0f));
+            EngineLoop.RunFrame();
+
+            AudioSource source = sound.GetComponentInChildren<AudioSource>();
+            Assert.Equal(new Vector3(10f, 20f, 0f), sound.transform.position);
+            Assert.True(source.isPlaying);
+            Assert.Contains(source.clip, clips);
+            Assert.Equal(0.4f, source.volume, 3);
+
+            ToolsTest.RunSeconds(0.6f);
+            Assert.True(sound == null);
+            Assert.Empty(Object.FindObjectsOfType<AudioSource>());
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        /// <summary>
+        /// A music track plays each layer's intro (half a second after it is asked for), then its loop from the intro's end; asking for the track
+        /// already playing leaves it as it is; stopping fades it to silence over the given time.
+        /// </summary>
+        [Fact]
+        public void MusicPlaysIntroThenLoopAndFadesOut()
+        {
+            ToolsTest.Singletons();
+            MusicTrack track = Objects.Asset<MusicTrack>("TownMusic").Set("volumeScale", 0.8f);
+            track.TrackLayers[MusicTrack.LayerID.Base] = new MusicTrack.Layer { IntroClip = Clip("Intro", 2f), LoopClip = Clip("Loop", 4f) };
+
+            MusicManager.Instance.PlayMusic(track);
+            ToolsTest.RunSeconds(1f);
+            MusicManager.Instance.PlayMusic(track);
+            ToolsTest.RunSeconds(0.1f);
+            AudioSource intro = Object.FindObjectsOfType<AudioSource>().Single(s => s.clip != null && s.clip.name == "Intro");
+            AudioSource loop = Object.FindObjectsOfType<AudioSource>().Single(s => s.clip != null && s.clip.name == "Loop");
+            Assert.True(MusicManager.Instance.IsPlayingTrack(track));
+            Assert.Single(Object.FindObjectsOfType<MusicTrackInstance>());
+            Assert.InRange(intro.time, 0.55f, 0.65f);
+            Assert.Equal(0f, loop.time);
+
+            ToolsTest.RunSeconds(2f);
+            Assert.False(intro.isPlaying);
+            Assert.InRange(loop.time, 0.55f, 0.65f);
+            Assert.Equal(0.8f, loop.volume, 3);
+
+            MusicManager.Instance.StopMusic(1f);
+            ToolsTest.RunSeconds(0.5f);
+            Assert.InRange(loop.volume, 0.3f, 0.5f);
+            ToolsTest.RunSeconds(0.6f);
+            Assert.False(MusicManager.Instance.IsPlayingTrack(track));
+            Assert.False(loop.isPlaying);
+            Assert.Equal(0f, loop.volume);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        /// <summary>
+        /// A user volume slider sets its mixer levels in decibels (-80 at 0, -20 at 0.5, 0 at 1); the
+        /// effects slider sets the ambience and voice levels with it.
+        /// </summary>
+        [Theory]
+        [InlineData(SoundManager.ExposedUserMixerVolume.UserMusicVolume, 0f, -80f, "user.volume.music")]
+        [InlineData(SoundManager.ExposedUserMixerVolume.UserMasterVolume, 0.5f, -20f, "user.volume.master")]
+        [InlineData(SoundManager.ExposedUserMixerVolume.UserFXVolume, 1f, 0f, "user.volume.fx user.volume.ambience user.volume.vo")]
+        public void VolumeSliderSetsItsMixerLevels(SoundManager.ExposedUserMixerVolume volume, float level, float decibels, string parameters)
+        {
+            ToolsTest.Singletons();
+            AudioMixer mixer = SoundManager.Instance.Get<AudioMixer>("audioMixer");
+
+            SoundManager.Instance.SetMixerVolume(volume, level);
+
+            foreach (string name in new[] { "user.volume.master", "user.volume.music", "user.volume.fx", "user.volume.ambience", "user.volume.vo", "user.volume.ui" })
+            {
+                bool isSet = mixer.GetFloat(name, out float value);
+                Assert.Equal(parameters.Split(' ').Contains(name), isSet);
+                Assert.Equal(isSet ? decibels : 0f, value, 3);
+            }
+        }
+
+        private static AudioClip Clip(string name, float seconds)
+        {
+            return AudioClip.Create(name, (int)(seconds * 44100), 1, 44100, false);
+        }
+
+        private static SoundEffect Effect(string name, AudioClipSet.PlayBackMode mode, params AudioClip[] clips)
+        {
+            AudioClipSet.AudioClipData[] datas = clips.Select(clip => new AudioClipSet.AudioClipData
+            {
+                AudioClip = clip,
+                VolumeRange = new FloatBounds(0.5f, 0.5f),
+                PitchRange = new FloatBounds(0f, 0f),
+            }).ToArray();
+            AudioClipSet set = new AudioClipSet().Filled().Set("audioClipDatas", datas).Set("playbackMode", mode).Set("volumeScale", 0.8f);
+            return Objects.Asset<SoundEffect>(name).SetItems("audioClipSets", set);
+        }
+    }
+}
