@@ -21,8 +21,8 @@ namespace MelbeTiaGames.Tests.Tools
         public void SoundEffectPlaysItsClipThenCleansUp()
         {
             ToolsTest.Singletons();
-            AudioClip[] clips = { Clip("Thunder1", 0.5f), Clip("Thunder2", 0.5f) };
-            SoundEffect thunder = Effect("Thunder", AudioClipSet.PlayBackMode.Random, clips);
+            AudioClip[] clips = { ToolsTest.Clip("Thunder1", 0.5f), ToolsTest.Clip("Thunder2", 0.5f) };
+            SoundEffect thunder = ToolsTest.Effect("Thunder", AudioClipSet.PlayBackMode.Random, clips);
 
             SoundInstance sound = SoundManager.Instance.PlaySoundAt(thunder, new TopDown2DVector(new Vector2(10f, 20f), 0f));
             EngineLoop.RunFrame();
@@ -48,7 +48,7 @@ namespace MelbeTiaGames.Tests.Tools
         {
             ToolsTest.Singletons();
             MusicTrack track = Objects.Asset<MusicTrack>("TownMusic").Set("volumeScale", 0.8f);
-            track.TrackLayers[MusicTrack.LayerID.Base] = new MusicTrack.Layer { IntroClip = Clip("Intro", 2f), LoopClip = Clip("Loop", 4f) };
+            track.TrackLayers[MusicTrack.LayerID.Base] = new MusicTrack.Layer { IntroClip = ToolsTest.Clip("Intro", 2f), LoopClip = ToolsTest.Clip("Loop", 4f) };
 
             MusicManager.Instance.PlayMusic(track);
             ToolsTest.RunSeconds(1f);
@@ -97,23 +97,6 @@ namespace MelbeTiaGames.Tests.Tools
                 Assert.Equal(parameters.Split(' ').Contains(name), isSet);
                 Assert.Equal(isSet ? decibels : 0f, value, 3);
             }
-        }
-
-        private static AudioClip Clip(string name, float seconds)
-        {
-            return AudioClip.Create(name, (int)(seconds * 44100), 1, 44100, false);
-        }
-
-        private static SoundEffect Effect(string name, AudioClipSet.PlayBackMode mode, params AudioClip[] clips)
-        {
-            AudioClipSet.AudioClipData[] datas = clips.Select(clip => new AudioClipSet.AudioClipData
-            {
-                AudioClip = clip,
-                VolumeRange = new FloatBounds(0.5f, 0.5f),
-                PitchRange = new FloatBounds(0f, 0f),
-            }).ToArray();
-            AudioClipSet set = new AudioClipSet().Filled().Set("audioClipDatas", datas).Set("playbackMode", mode).Set("volumeScale", 0.8f);
-            return Objects.Asset<SoundEffect>(name).SetItems("audioClipSets", set);
         }
     }
 }
