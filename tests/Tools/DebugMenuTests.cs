@@ -53,6 +53,44 @@ namespace MelbeTiaGames.Tests.Tools
         }
 
         /// <summary>
+        /// The misc menu hides the hero (its sprites and colliders off, out of the player's team) and its
+        /// companion's sprites, and shows them again (the lights, off in a lit room, as they were); the HUD cheat hides the HUD and closes the menu.
+        /// </summary>
+        [Fact]
+        public void MiscMenuHidesHeroAndHud()
+        {
+            Hero hero = Arena.Level(Arena.Hero(), Arena.Companion()).LastSpawnedHero;
+            DebugMenu menu = this.Open();
+            Click(menu, "mainMenuResources", "Misc");
+            SpriteRenderer[] sprites = hero.GetComponentsInChildren<SpriteRenderer>(true).Concat(hero.Companion.GetComponentsInChildren<SpriteRenderer>(true)).ToArray();
+            Collider2D[] colliders = hero.GetComponentsInChildren<Collider2D>(true);
+            bool[] shown = sprites.Select(sprite => sprite.enabled).ToArray();
+
+            Click(menu, "miscMenuResources", "HideHero");
+            Assert.All(sprites, sprite => Assert.False(sprite.enabled));
+            Assert.All(colliders, collider => Assert.False(collider.enabled));
+            Assert.Equal(Team.Environment, hero.GetComponent<TeamUser>().Team);
+            Click(menu, "miscMenuResources", "ShowHero");
+            Assert.Equal(shown, sprites.Select(sprite => sprite.enabled));
+            Assert.Contains(true, shown);
+            Assert.All(colliders, collider => Assert.True(collider.enabled));
+            Assert.Equal(Team.Player, hero.GetComponent<TeamUser>().Team);
+
+            try
+            {
+                Click(menu, "miscMenuResources", "ToggleHUD");
+                Assert.True(SparkliteDebug.IsHUDHidden);
+                RunUntil(() => menu == null, 120);
+            }
+            finally
+            {
+                SparkliteDebug.IsHUDHidden = false;
+            }
+
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        /// <summary>
         /// Cancel steps back from a menu to the main menu, and closes the debug menu from there; the currency
         /// cheat gives the hero 1000 scrap and none of the other currencies.
         /// </summary>
