@@ -98,5 +98,55 @@ namespace MelbeTiaGames.Tests.Tools
                 Assert.Equal(isSet ? decibels : 0f, value, 3);
             }
         }
+
+        /// <summary>
+        /// A clip set plays as its mode says (two 0.4 s clips): one after the other on two sources, both at
+        /// once, or a random one repeated a fixed two more times; the sound lasts that long.
+        /// </summary>
+        [Theory]
+        [InlineData(AudioClipSet.PlayBackMode.Sequential, 0, 2, 0.8f)]
+        [InlineData(AudioClipSet.PlayBackMode.All, 0, 2, 0.4f)]
+        [InlineData(AudioClipSet.PlayBackMode.Random, 2, 1, 1.2f)]
+        public void ClipSetPlaysAsItsModeSays(AudioClipSet.PlayBackMode mode, int repeats, int sources, float seconds)
+        {
+            ToolsTest.Singletons();
+            SoundEffect effect = ToolsTest.Effect("Steps", mode, ToolsTest.Clip("Step1", 0.4f), ToolsTest.Clip("Step2", 0.4f));
+            effect.AudioClipSets[0].Set("repeat", repeats > 0).Set("finiteRepeats", true).Set("randomRepeatRange", new IntBounds(repeats, repeats));
+
+            SoundInstance sound = SoundManager.Instance.PlaySound2D(effect);
+            EngineLoop.RunFrame();
+            Assert.Equal(sources, sound.GetComponentsInChildren<AudioSource>().Length);
+            Assert.Equal(mode == AudioClipSet.PlayBackMode.All ? 2 : 1, sound.GetComponentsInChildren<AudioSource>().Count(s => s.time > 0f));
+
+            ToolsTest.RunSeconds(seconds - 0.1f);
+            Assert.True(sound != null);
+            ToolsTest.RunSeconds(0.2f);
+            Assert.True(sound == null);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        /// <summary>
+        /// While the game is paused, a sound set to play in real time (a menu's) ends on time, and one in game
+        /// time waits for the game to run again.
+        /// </summary>
+        [Fact]
+        public void RealTimeSoundsPlayThroughThePause()
+        {
+            ToolsTest.Singletons();
+            SoundEffect menuSound = ToolsTest.Effect("Confirm", AudioClipSet.PlayBackMode.Random, ToolsTest.Clip("Confirm", 0.5f)).Set("playInRealTime", true);
+            SoundEffect gameSound = ToolsTest.Effect("Swing", AudioClipSet.PlayBackMode.Random, ToolsTest.Clip("Swing", 0.5f));
+            TimeManager.Instance.RequestPause();
+
+            SoundInstance menu = SoundManager.Instance.PlaySound2D(menuSound);
+            SoundInstance game = SoundManager.Instance.PlaySound2D(gameSound);
+            ToolsTest.RunSeconds(1f);
+            Assert.True(menu == null);
+            Assert.True(game != null);
+
+            TimeManager.Instance.RequestUnpause();
+            ToolsTest.RunSeconds(0.6f);
+            Assert.True(game == null);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
     }
 }

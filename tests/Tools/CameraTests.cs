@@ -124,6 +124,35 @@ namespace MelbeTiaGames.Tests.Tools
         }
 
         /// <summary>
+        /// A white bloom flash (as cinematics play it) blooms a copy of the camera's profile up over its in
+        /// time, holds it, fades it back, then gives the camera its own, unchanged profile back before telling
+        /// the caller it is over.
+        /// </summary>
+        [Fact]
+        public void WhiteBloomFlashRestoresTheProfile()
+        {
+            ToolsTest.Singletons();
+            PostProcessingBehaviour post = CameraManager.Instance.Camera.GetComponent<PostProcessingBehaviour>();
+            PostProcessingProfile profile = post.profile = Objects.Asset<PostProcessingProfile>("GameProfile");
+            PostProcessingProfile seenAtEnd = null;
+
+            CameraManager.Instance.PerformGenericWhiteBloomFlash(0.5f, 0.5f, 0.5f, () => seenAtEnd = post.profile);
+            ToolsTest.RunSeconds(0.6f);
+            Assert.NotSame(profile, post.profile);
+            Assert.Equal(200f, post.profile.bloom.settings.bloom.intensity, 3);
+            Assert.Equal(7f, post.profile.bloom.settings.bloom.radius, 3);
+            ToolsTest.RunSeconds(0.3f);
+            Assert.Equal(200f, post.profile.bloom.settings.bloom.intensity, 3);
+            Assert.Null(seenAtEnd);
+
+            ToolsTest.RunSeconds(0.7f);
+            Assert.Same(profile, seenAtEnd);
+            Assert.Same(profile, post.profile);
+            Assert.Equal(0.5f, profile.bloom.settings.bloom.intensity);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        /// <summary>
         /// A scaled screenshot is written as a PNG of the scaled screen size under the data folder's
         /// Screenshots folder.
         /// </summary>
