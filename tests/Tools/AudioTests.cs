@@ -100,6 +100,31 @@ namespace MelbeTiaGames.Tests.Tools
         }
 
         /// <summary>
+        /// At start the sound manager sets the mixer from the primary player's saved volumes, 0.8 for those
+        /// not saved; with no player it leaves the mixer as it is.
+        /// </summary>
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void SavedVolumesSetTheMixerAtStart(bool hasPlayer)
+        {
+            if (hasPlayer)
+            {
+                Player.CreateDefault().User.Profile.SetFloat("audio.music_volume", 0.5f);
+            }
+
+            ToolsTest.Singletons();
+            EngineLoop.RunFrame();
+
+            AudioMixer mixer = SoundManager.Instance.Get<AudioMixer>("audioMixer");
+            Assert.Equal(hasPlayer, mixer.GetFloat("user.volume.music", out float music));
+            Assert.Equal(hasPlayer, mixer.GetFloat("user.volume.ui", out float ui));
+            Assert.Equal(hasPlayer ? -20f : 0f, music, 3);
+            Assert.Equal(hasPlayer ? -3.2f : 0f, ui, 3);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        /// <summary>
         /// A clip set plays as its mode says (two 0.4 s clips): one after the other on two sources, both at
         /// once, or a random one repeated a fixed two more times; the sound lasts that long.
         /// </summary>
