@@ -77,30 +77,8 @@ namespace MelbeTiaGames.Tests.Tools
         }
 
         /// <summary>
-        /// A user volume slider sets its mixer levels in decibels (-80 at 0, -20 at 0.5, 0 at 1); the
-        /// effects slider sets the ambience and voice levels with it.
-        /// </summary>
-        [Theory]
-        [InlineData(SoundManager.ExposedUserMixerVolume.UserMusicVolume, 0f, -80f, "user.volume.music")]
-        [InlineData(SoundManager.ExposedUserMixerVolume.UserMasterVolume, 0.5f, -20f, "user.volume.master")]
-        [InlineData(SoundManager.ExposedUserMixerVolume.UserFXVolume, 1f, 0f, "user.volume.fx user.volume.ambience user.volume.vo")]
-        public void VolumeSliderSetsItsMixerLevels(SoundManager.ExposedUserMixerVolume volume, float level, float decibels, string parameters)
-        {
-            ToolsTest.Singletons();
-            AudioMixer mixer = SoundManager.Instance.Get<AudioMixer>("audioMixer");
-
-            SoundManager.Instance.SetMixerVolume(volume, level);
-
-            foreach (string name in new[] { "user.volume.master", "user.volume.music", "user.volume.fx", "user.volume.ambience", "user.volume.vo", "user.volume.ui" })
-            {
-                bool isSet = mixer.GetFloat(name, out float value);
-                Assert.Equal(parameters.Split(' ').Contains(name), isSet);
-                Assert.Equal(isSet ? decibels : 0f, value, 3);
-            }
-        }
-
-        /// <summary>
-        /// At start the sound manager sets the mixer from the primary player's saved volumes, 0.8 for those
+        /// At start the sound manager sets the mixer from the primary player's saved volumes in decibels (0.5
+        /// gives -20, 0 gives -80, and the effects volume sets the ambience and voice levels too), 0.8 for those
         /// not saved; with no player it leaves the mixer as it is.
         /// </summary>
         [Theory]
@@ -111,16 +89,20 @@ namespace MelbeTiaGames.Tests.Tools
             if (hasPlayer)
             {
                 Player.CreateDefault().User.Profile.SetFloat("audio.music_volume", 0.5f);
+                Player.Primary.User.Profile.SetFloat("audio.sfx_volume", 0f);
             }
 
             ToolsTest.Singletons();
-            EngineLoop.RunFrame();
 
             AudioMixer mixer = SoundManager.Instance.Get<AudioMixer>("audioMixer");
-            Assert.Equal(hasPlayer, mixer.GetFloat("user.volume.music", out float music));
-            Assert.Equal(hasPlayer, mixer.GetFloat("user.volume.ui", out float ui));
-            Assert.Equal(hasPlayer ? -20f : 0f, music, 3);
-            Assert.Equal(hasPlayer ? -3.2f : 0f, ui, 3);
+            string[] names = { "master", "music", "fx", "ambience", "vo", "ui" };
+            float[] decibels = { -3.2f, -20f, -80f, -80f, -80f, -3.2f };
+            for (int i = 0; i < names.Length; i++)
+            {
+                Assert.Equal(hasPlayer, mixer.GetFloat("user.volume." + names[i], out float value));
+                Assert.Equal(hasPlayer ? decibels[i] : 0f, value, 3);
+            }
+
             Assert.Empty(EngineLoop.Exceptions);
         }
 

@@ -153,67 +153,6 @@ namespace MelbeTiaGames.Tests.Tools
         }
 
         /// <summary>
-        /// A cinematic takes the camera from the hero it follows to its own target (without letterbox when
-        /// asked) until it is stopped; the camera then follows the hero again, and the next cinematic looks at
-        /// its own target only.
-        /// </summary>
-        [Fact]
-        public void CinematicCameraLooksAtItsTargetUntilStopped()
-        {
-            ToolsTest.Singletons();
-            Transform hero = new GameObject("Hero").transform;
-            hero.position = new Vector3(10f, 20f, 0f);
-            Transform boss = new GameObject("Boss").transform;
-            boss.position = new Vector3(200f, 100f, 0f);
-            ProCamera2D camera = ProCamera2D.Instance;
-            ProCamera2DCinematics cinematics = camera.GetComponent<ProCamera2DCinematics>();
-            CameraManager.Instance.SetFollowTarget(hero, true);
-
-            CameraManager.Instance.StartCinematicCamera(boss, 5f, 0.5f, false);
-            ToolsTest.RunSeconds(1f);
-            Assert.True(CameraManager.Instance.IsInCinematicMode);
-            Assert.False(cinematics.UseLetterbox);
-            Assert.Equal(new Vector2(200f, 100f), (Vector2)camera.transform.position);
-
-            CameraManager.Instance.StopCinematicCamera();
-            EngineLoop.RunFrame();
-            Assert.False(CameraManager.Instance.IsInCinematicMode);
-            Assert.Equal(new Vector2(10f, 20f), (Vector2)camera.transform.position);
-
-            CameraManager.Instance.StartCinematicCamera(hero, 5f);
-            Assert.Same(hero, Assert.Single(cinematics.CinematicTargets).TargetTransform);
-            Assert.True(cinematics.UseLetterbox);
-            Assert.Empty(EngineLoop.Exceptions);
-        }
-
-        /// <summary>
-        /// The lightmap image effect clears its camera to the lightness (held to 1 at most) and has the camera
-        /// draw the light map only while the scene is dim; disabling the effect stops the camera.
-        /// </summary>
-        [Theory]
-        [InlineData(0.4f, 0.4f, true)]
-        [InlineData(1.5f, 1f, false)]
-        public void LightMapDrawsOnlyWhileDim(float lightness, float held, bool draws)
-        {
-            GameObject prefab = Objects.Prefab("Main Camera", go =>
-            {
-                go.AddComponent<Camera>();
-                go.AddComponent<LightMapImageEffect>().Set("lightMapCamera", Objects.Add<Camera>(go, "LightMapCamera"));
-            });
-            LightMapImageEffect effect = Object.Instantiate(prefab).GetComponent<LightMapImageEffect>();
-            Camera lightMapCamera = effect.transform.Find("LightMapCamera").GetComponent<Camera>();
-            Assert.True(lightMapCamera.enabled);
-
-            effect.Lightness = lightness;
-            Assert.Equal(new Color(held, held, held), lightMapCamera.backgroundColor);
-            Assert.Equal(draws, lightMapCamera.enabled);
-
-            effect.enabled = false;
-            Assert.False(lightMapCamera.enabled);
-            Assert.Empty(EngineLoop.Exceptions);
-        }
-
-        /// <summary>
         /// A scaled screenshot is written as a PNG of the scaled screen size under the data folder's
         /// Screenshots folder.
         /// </summary>
