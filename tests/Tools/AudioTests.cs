@@ -40,7 +40,7 @@ namespace MelbeTiaGames.Tests.Tools
         }
 
         /// <summary>
-        /// A music track plays each layer's intro (half a second after it is asked for), then its loop from the intro's end; asking for the track
+        /// Stopping the music while none plays does nothing; a music track plays each layer's intro (half a second after it is asked for), then its loop from the intro's end; asking for the track
         /// already playing leaves it as it is; stopping fades it to silence over the given time.
         /// </summary>
         [Fact]
@@ -50,6 +50,7 @@ namespace MelbeTiaGames.Tests.Tools
             MusicTrack track = Objects.Asset<MusicTrack>("TownMusic").Set("volumeScale", 0.8f);
             track.TrackLayers[MusicTrack.LayerID.Base] = new MusicTrack.Layer { IntroClip = ToolsTest.Clip("Intro", 2f), LoopClip = ToolsTest.Clip("Loop", 4f) };
 
+            MusicManager.Instance.StopMusic();
             MusicManager.Instance.PlayMusic(track);
             ToolsTest.RunSeconds(1f);
             MusicManager.Instance.PlayMusic(track);

@@ -153,6 +153,29 @@ namespace MelbeTiaGames.Tests.Tools
         }
 
         /// <summary>
+        /// The lightmap image effect clears its camera to the lightness (held to 1 at most) and has it draw
+        /// the light map only while the scene is dim; disabling the effect stops the camera.
+        /// </summary>
+        [Fact]
+        public void LightMapDrawsOnlyWhileDim()
+        {
+            GameObject prefab = Objects.Prefab("Main Camera", go => go.AddComponent<LightMapImageEffect>().Set("lightMapCamera", Objects.Add<Camera>(go, "LightMapCamera")));
+            LightMapImageEffect effect = Object.Instantiate(prefab).GetComponent<LightMapImageEffect>();
+            Camera camera = effect.Get<Camera>("lightMapCamera");
+
+            effect.Lightness = 0.4f;
+            Assert.True(camera.enabled);
+            Assert.Equal(new Color(0.4f, 0.4f, 0.4f), camera.backgroundColor);
+            effect.Lightness = 1.5f;
+            Assert.False(camera.enabled);
+            Assert.Equal(Color.white, camera.backgroundColor);
+            effect.Lightness = 0f;
+            effect.enabled = false;
+            Assert.False(camera.enabled);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        /// <summary>
         /// A scaled screenshot is written as a PNG of the scaled screen size under the data folder's
         /// Screenshots folder.
         /// </summary>
@@ -180,8 +203,8 @@ namespace MelbeTiaGames.Tests.Tools
         [Fact]
         public void FxDemoSpawnsPicksAndClearsEffects()
         {
-            FX spark = LivingFx("Spark");
-            FX smoke = LivingFx("Smoke");
+            FX spark = CameraTests.LivingFx("Spark");
+            FX smoke = CameraTests.LivingFx("Smoke");
             RoomPreviewer previewer = null;
             global::Room foothills = null;
             Objects.RegisterScene("FXDemo", () =>

@@ -33,20 +33,20 @@ namespace MelbeTiaGames.Tests.Tools
             ApplicationManager.Instance.CurrentSaveGameData.SavedHealthPoints.Current = 6;
             DebugMenu menu = this.Open();
 
-            Assert.True(Find(menu, "mainMenuResources").activeSelf);
-            Assert.False(Find(menu, "heroMenuResources").activeSelf);
+            Assert.True(DebugMenuTests.Find(menu, "mainMenuResources").activeSelf);
+            Assert.False(DebugMenuTests.Find(menu, "heroMenuResources").activeSelf);
             Assert.Equal("LoadScenes", EventSystem.current.currentSelectedGameObject.name);
-            Assert.Equal("Turn Invulnerability ON", Find(menu, "heroMenuResources", "ToggleInvincibility").GetComponentInChildren<Text>(true).text);
+            Assert.Equal("Turn Invulnerability ON", DebugMenuTests.Find(menu, "heroMenuResources", "ToggleInvincibility").GetComponentInChildren<Text>(true).text);
 
-            Click(menu, "mainMenuResources", "Hero");
-            Assert.True(Find(menu, "heroMenuResources").activeSelf);
-            Assert.False(Find(menu, "mainMenuResources", "Misc").GetComponent<Button>().interactable);
+            DebugMenuTests.Click(menu, "mainMenuResources", "Hero");
+            Assert.True(DebugMenuTests.Find(menu, "heroMenuResources").activeSelf);
+            Assert.False(DebugMenuTests.Find(menu, "mainMenuResources", "Misc").GetComponent<Button>().interactable);
             Assert.Equal("ToggleInvincibility", EventSystem.current.currentSelectedGameObject.name);
-            Click(menu, "mainMenuResources", "Misc");
-            Assert.False(Find(menu, "miscMenuResources").activeSelf);
+            DebugMenuTests.Click(menu, "mainMenuResources", "Misc");
+            Assert.False(DebugMenuTests.Find(menu, "miscMenuResources").activeSelf);
 
             Assert.Equal(6, hero.HealthUser.Health.CurrentHealth);
-            Click(menu, "heroMenuResources", "FullHealth");
+            DebugMenuTests.Click(menu, "heroMenuResources", "FullHealth");
             Assert.Equal(10, hero.HealthUser.Health.CurrentHealth);
             RunUntil(() => menu == null, 120);
             Assert.Empty(EngineLoop.Exceptions);
@@ -61,16 +61,16 @@ namespace MelbeTiaGames.Tests.Tools
         {
             Hero hero = Arena.Level(Arena.Hero(), Arena.Companion()).LastSpawnedHero;
             DebugMenu menu = this.Open();
-            Click(menu, "mainMenuResources", "Misc");
+            DebugMenuTests.Click(menu, "mainMenuResources", "Misc");
             SpriteRenderer[] sprites = hero.GetComponentsInChildren<SpriteRenderer>(true).Concat(hero.Companion.GetComponentsInChildren<SpriteRenderer>(true)).ToArray();
             Collider2D[] colliders = hero.GetComponentsInChildren<Collider2D>(true);
             bool[] shown = sprites.Select(sprite => sprite.enabled).ToArray();
 
-            Click(menu, "miscMenuResources", "HideHero");
+            DebugMenuTests.Click(menu, "miscMenuResources", "HideHero");
             Assert.All(sprites, sprite => Assert.False(sprite.enabled));
             Assert.All(colliders, collider => Assert.False(collider.enabled));
             Assert.Equal(Team.Environment, hero.GetComponent<TeamUser>().Team);
-            Click(menu, "miscMenuResources", "ShowHero");
+            DebugMenuTests.Click(menu, "miscMenuResources", "ShowHero");
             Assert.Equal(shown, sprites.Select(sprite => sprite.enabled));
             Assert.Contains(true, shown);
             Assert.All(colliders, collider => Assert.True(collider.enabled));
@@ -78,7 +78,7 @@ namespace MelbeTiaGames.Tests.Tools
 
             try
             {
-                Click(menu, "miscMenuResources", "ToggleHUD");
+                DebugMenuTests.Click(menu, "miscMenuResources", "ToggleHUD");
                 Assert.True(SparkliteDebug.IsHUDHidden);
                 RunUntil(() => menu == null, 120);
             }
@@ -105,16 +105,16 @@ namespace MelbeTiaGames.Tests.Tools
             }
 
             DebugMenu menu = this.Open();
-            Click(menu, "mainMenuResources", "GiveCurrency");
-            Press(RewiredConsts.Action.UI_Cancel);
-            Assert.False(Find(menu, "giveCurrencyMenuResources").activeSelf);
-            Assert.True(Find(menu, "mainMenuResources", "GiveCurrency").GetComponent<Button>().interactable);
-            Press(RewiredConsts.Action.UI_Cancel);
+            DebugMenuTests.Click(menu, "mainMenuResources", "GiveCurrency");
+            DebugMenuTests.Press(RewiredConsts.Action.UI_Cancel);
+            Assert.False(DebugMenuTests.Find(menu, "giveCurrencyMenuResources").activeSelf);
+            Assert.True(DebugMenuTests.Find(menu, "mainMenuResources", "GiveCurrency").GetComponent<Button>().interactable);
+            DebugMenuTests.Press(RewiredConsts.Action.UI_Cancel);
             RunUntil(() => menu == null, 120);
 
             menu = this.Open();
-            Click(menu, "mainMenuResources", "GiveCurrency");
-            Click(menu, "giveCurrencyMenuResources", "Currencies");
+            DebugMenuTests.Click(menu, "mainMenuResources", "GiveCurrency");
+            DebugMenuTests.Click(menu, "giveCurrencyMenuResources", "Currencies");
             Assert.Equal(1000, hero.Inventory.GetAmountOfCurrency(ItemLibrary.Instance.Currencies.Scrap));
             Assert.Equal(0, hero.Inventory.GetAmountOfCurrency(ItemLibrary.Instance.Currencies.ShinyPiece));
             RunUntil(() => menu == null, 120);
@@ -131,9 +131,9 @@ namespace MelbeTiaGames.Tests.Tools
             Arena.Level(Arena.Hero());
             ApplicationManager.Instance.CurrentSaveGameData.SetQuestProgress(this.racerQuest, QuestInstance.QuestStatus.Completed);
             DebugMenu menu = this.Open();
-            Click(menu, "mainMenuResources", "Quests");
-            Toggle twin = Find(menu, "questsMenuResources", "TwinToggle").GetComponent<Toggle>();
-            Toggle racer = Find(menu, "questsMenuResources", "RacerToggle").GetComponent<Toggle>();
+            DebugMenuTests.Click(menu, "mainMenuResources", "Quests");
+            Toggle twin = DebugMenuTests.Find(menu, "questsMenuResources", "TwinToggle").GetComponent<Toggle>();
+            Toggle racer = DebugMenuTests.Find(menu, "questsMenuResources", "RacerToggle").GetComponent<Toggle>();
             Assert.True(racer.isOn);
             Assert.False(twin.isOn);
 
@@ -155,14 +155,14 @@ namespace MelbeTiaGames.Tests.Tools
             Arena.Level(Arena.Hero());
             StartScenes.Register();
             DebugMenu menu = this.Open();
-            Click(menu, "mainMenuResources", "LoadScenes");
+            DebugMenuTests.Click(menu, "mainMenuResources", "LoadScenes");
 
-            Click(menu, "loadScenesMenuResources", "Digsite");
+            DebugMenuTests.Click(menu, "loadScenesMenuResources", "Digsite");
             EngineLoop.RunFrames(60);
             Assert.True(menu != null && menu.Alpha > 0f);
             Assert.True(SceneManager.GetSceneByName("Arena").isLoaded);
 
-            Click(menu, "loadScenesMenuResources", "Town");
+            DebugMenuTests.Click(menu, "loadScenesMenuResources", "Town");
             RunUntil(() => SceneManager.GetSceneByName("Town").isLoaded && menu == null);
             Assert.False(SceneManager.GetSceneByName("Arena").isLoaded);
             Assert.Empty(EngineLoop.Exceptions);
@@ -181,7 +181,7 @@ namespace MelbeTiaGames.Tests.Tools
 
         private static void Click(DebugMenu menu, string resources, string button)
         {
-            Find(menu, resources, button).GetComponent<Button>().OnPointerClick(new PointerEventData(EventSystem.current));
+            DebugMenuTests.Find(menu, resources, button).GetComponent<Button>().OnPointerClick(new PointerEventData(EventSystem.current));
             EngineLoop.RunFrame();
         }
 

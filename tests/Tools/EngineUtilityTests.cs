@@ -33,8 +33,8 @@ namespace MelbeTiaGames.Tests.Tools
             GameObject prefab = Objects.Prefab("Character", go =>
             {
                 go.AddComponent<Node>();
-                pivot = Child(go, NodeID.Attach0, new Vector3(10f, 0f, 0f)).Set("parentIsPivot", true);
-                plain = Child(go, NodeID.FX0, new Vector3(0f, -5f, 0f));
+                pivot = EngineUtilityTests.Child(go, NodeID.Attach0, new Vector3(10f, 0f, 0f)).Set("parentIsPivot", true);
+                plain = EngineUtilityTests.Child(go, NodeID.FX0, new Vector3(0f, -5f, 0f));
                 go.AddComponent<NodeTester>().Set("faceHeading", 90f).Set("nodeToFind", NodeID.Attach0);
             });
 
