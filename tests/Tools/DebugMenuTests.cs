@@ -54,7 +54,8 @@ namespace MelbeTiaGames.Tests.Tools
 
         /// <summary>
         /// The misc menu hides the hero (its sprites and colliders off, out of the player's team) and its
-        /// companion's sprites, and shows them again (the lights, off in a lit room, as they were); the HUD cheat hides the HUD and closes the menu.
+        /// companion's sprites, and shows them again (the lights, off in a lit room, as they were); the HUD
+        /// cheat hides the HUD and closes the menu.
         /// </summary>
         [Fact]
         public void MiscMenuHidesHeroAndHud()
