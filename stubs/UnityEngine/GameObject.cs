@@ -12,6 +12,8 @@ namespace UnityEngine
     {
         private readonly List<Component> components = new List<Component>();
 
+        private readonly List<Type> typesBeingAdded = new List<Type>();
+
         private bool isActiveSelf = true;
 
         private SceneData sceneData;
@@ -158,19 +160,22 @@ namespace UnityEngine
             return (T)this.AddComponent(typeof(T));
         }
 
-        /// <summary>Adds a component of the given type, after the missing ones its [RequireComponent] names (not abstract ones).</summary>
+        /// <summary>Adds a component of the given type, after the missing ones its [RequireComponent] names (not abstract ones, nor those being added already: two components may require each other).</summary>
         public Component AddComponent(Type componentType)
         {
+            this.typesBeingAdded.Add(componentType);
             foreach (RequireComponent required in componentType.GetCustomAttributes(typeof(RequireComponent), true))
             {
                 foreach (Type requiredType in required.Types)
                 {
-                    if (!requiredType.IsAbstract && this.GetComponent(requiredType) == null)
+                    if (!requiredType.IsAbstract && this.GetComponent(requiredType) == null && !this.typesBeingAdded.Contains(requiredType))
                     {
                         this.AddComponent(requiredType);
                     }
                 }
             }
+
+            this.typesBeingAdded.Remove(componentType);
 
             Component component = (Component)Activator.CreateInstance(componentType, true);
             if (component is Transform newTransform)
