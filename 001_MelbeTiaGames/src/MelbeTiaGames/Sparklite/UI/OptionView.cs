@@ -191,10 +191,8 @@ namespace MelbeTiaGames.Sparklite.UI
 
 			// Setup the Value Text or Meter
 			{
-				// Each object is activated from the opposite flag, so the meter object is active
-				// only when text mode is in use, and the reverse.
-				this.valueMeter.gameObject.SetActive(!this.useMeter);
-				this.valueText.gameObject.SetActive(this.useMeter);
+				this.valueMeter.gameObject.SetActive(this.useMeter);
+				this.valueText.gameObject.SetActive(!this.useMeter);
 			}
 
 			// Tween arrows back and forth
