@@ -1,0 +1,107 @@
+using MelbeTiaGames.Sparklite.UI;
+using MelbeTiaGames.Tests.Combat;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+
+namespace MelbeTiaGames.Tests.Menus
+{
+    /// <summary>
+    /// Job 38: pause and options: the pause menu a level opens, its options menu and pages, binding a second player.
+    /// </summary>
+    public class PauseTests : ArenaTest
+    {
+        private static UserProfile Profile
+        {
+            get { return Player.Primary.User.Profile; }
+        }
+
+        /// <summary>
+        /// Pausing in a level opens the pause menu and stops game time. Its options open the game page, where the
+        /// stick turns vibration off in the user's profile, and the audio page, whose volume rows show a meter of
+        /// ticks (not a value text) that the stick lowers; Cancel closes a page, Back the options, and Resume the
+        /// menu, letting time run again.
+        /// </summary>
+        [Fact]
+        public void PauseOpensTheOptionsWhosePagesChangeTheProfile()
+        {
+            Screens.Arena();
+            Screens.Press(RewiredConsts.Action.Misc_PauseScene);
+            PauseMenu pause = Object.FindObjectOfType<PauseMenu>();
+            Assert.NotNull(pause);
+            Assert.Equal(0f, Time.timeScale);
+            Assert.Equal("Resume", EventSystem.current.currentSelectedGameObject.name);
+
+            Submit(pause, "Options");
+            Submit(pause, "OptionsMenu/gameOptionsButton");
+            Assert.Equal("Language", EventSystem.current.currentSelectedGameObject.name);
+            OptionView vibration = Row(pause, "GameOptions/Vibration");
+            Assert.Equal("On", Screens.TextOf(vibration));
+            Steer(vibration, 1f);
+            Assert.False(Profile.GetBool("game.vibration", true));
+            Assert.Equal("Off", Screens.TextOf(vibration));
+            Screens.Press(RewiredConsts.Action.UI_Cancel);
+            Screens.Wait(0.5f);
+            Assert.Equal("gameOptionsButton", EventSystem.current.currentSelectedGameObject.name);
+
+            Submit(pause, "OptionsMenu/audioOptionsButton");
+            OptionView master = Row(pause, "AudioOptions/masterVolumeView");
+            Assert.True(master.transform.Find("Meter").gameObject.activeSelf);
+            Assert.False(master.transform.Find("Value").gameObject.activeSelf);
+            Assert.Equal(8, master.CurrentValue);
+            Steer(master, -1f);
+            Assert.Equal(0.7f, Profile.GetFloat("audio.master_volume", 0.8f), 3);
+            Assert.Equal(7, CountShown(master));
+            Screens.Press(RewiredConsts.Action.UI_Cancel);
+            Screens.Wait(0.5f);
+
+            Submit(pause, "OptionsMenu/Back");
+            Screens.Wait(0.5f);
+            Assert.Equal("Resume", EventSystem.current.currentSelectedGameObject.name);
+            Screens.Press(RewiredConsts.Action.UI_Submit);
+            Screens.Wait(0.5f);
+            Assert.True(pause == null);
+            Assert.Equal(1f, Time.timeScale);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        private static int CountShown(OptionView meter)
+        {
+            int shown = 0;
+            for (int i = 0; i < 10; i++)
+            {
+                shown += meter.transform.Find("Meter/Tick" + i).GetComponent<ShowableGraphic>().IsShown ? 1 : 0;
+            }
+
+            return shown;
+        }
+
+        private static OptionView Row(Component menu, string path)
+        {
+            return menu.transform.Find(path).GetComponent<OptionView>();
+        }
+
+        /// <summary>
+        /// Selects <paramref name="row"/> and pushes the stick one way and back.
+        /// </summary>
+        private static void Steer(OptionView row, float direction)
+        {
+            row.GetComponent<Selectable>().Select();
+            Player.Primary.Input.SetAxis(RewiredConsts.Action.UI_Horizontal, direction);
+            EngineLoop.RunFrame();
+            Player.Primary.Input.SetAxis(RewiredConsts.Action.UI_Horizontal, 0f);
+            Screens.Wait(0.5f);
+        }
+
+        /// <summary>
+        /// Selects the button at <paramref name="path"/> and submits it.
+        /// </summary>
+        private static void Submit(Component menu, string path)
+        {
+            menu.transform.Find(path).GetComponent<Selectable>().Select();
+            Screens.Press(RewiredConsts.Action.UI_Submit);
+            Screens.Wait(0.5f);
+        }
+    }
+}
