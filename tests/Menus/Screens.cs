@@ -215,7 +215,7 @@ namespace MelbeTiaGames.Tests.Menus
             return menu.AddComponent<T>();
         }
 
-        private static UIWidget Widget(GameObject parent, string name)
+        public static UIWidget Widget(GameObject parent, string name)
         {
             return Screens.UI(parent, name).AddComponent<UIWidget>();
         }
@@ -223,19 +223,19 @@ namespace MelbeTiaGames.Tests.Menus
         /// <summary>
         /// A button with its label.
         /// </summary>
-        private static UIWidget Button(GameObject parent, string name)
+        public static UIWidget Button(GameObject parent, string name)
         {
             GameObject button = Screens.Text(parent, name).gameObject;
             button.AddComponent<ButtonWithSelectCallbacks>();
             return button.AddComponent<UIWidget>();
         }
 
-        private static ShowableGraphic Graphic(GameObject parent, string name)
+        public static ShowableGraphic Graphic(GameObject parent, string name)
         {
             return Screens.Graphic(Screens.Image(parent, name).gameObject);
         }
 
-        private static ShowableGraphic Graphic(GameObject graphic)
+        public static ShowableGraphic Graphic(GameObject graphic)
         {
             return graphic.AddComponent<ShowableGraphic>();
         }
@@ -246,18 +246,18 @@ namespace MelbeTiaGames.Tests.Menus
             return Screens.Graphic(graphic);
         }
 
-        private static Image Image(GameObject parent, string name)
+        public static Image Image(GameObject parent, string name)
         {
             return Screens.UI(parent, name, typeof(Image)).GetComponent<Image>();
         }
 
-        private static PatternedText Text(GameObject parent, string name)
+        public static PatternedText Text(GameObject parent, string name)
         {
             FontPattern pattern = Objects.Asset<FontPattern>("Font").Set("english", new[] { new FontPattern.FontLayer() });
             return Screens.UI(parent, name, typeof(TextMeshProUGUI)).AddComponent<PatternedText>().Set("pattern", pattern);
         }
 
-        private static GameObject UI(GameObject parent, string name, params Type[] components)
+        public static GameObject UI(GameObject parent, string name, params Type[] components)
         {
             GameObject child = Objects.Child(parent, name, typeof(RectTransform));
             foreach (Type component in components)

@@ -1,0 +1,130 @@
+using System.Collections.Generic;
+using MelbeTiaGames.Host;
+using MelbeTiaGames.Sparklite.UI;
+using MelbeTiaGames.Tests.Economy;
+using MelbeTiaGames.Tools.Fungus;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace MelbeTiaGames.Tests.Menus
+{
+    /// <summary>
+    /// Job 37: the HUD a level spawns for the primary player's hero, and the reward and purchase dialogs it shows.
+    /// </summary>
+    public class HudTests : EconomyTest
+    {
+        private HUD Hud
+        {
+            get { return (HUD)LevelManager.Instance.SpawnedHUD; }
+        }
+
+        /// <summary>
+        /// The HUD follows the hero: a health bar of one segment a point of maximum health, filled as the hero's health; the energy
+        /// bar only once an item uses energy (here a gun); the scrap count always shown, the sparklite count only
+        /// briefly after a change.
+        /// </summary>
+        [Fact]
+        public void TheHudFollowsTheHerosHealthCurrenciesAndEquipment()
+        {
+            this.Gun.Get<EnergyCost>("energyCost").Set("baseCost", 1);
+            this.Start();
+            SegmentedFillBar health = this.Hud.Get<SegmentedFillBar>("healthBar");
+            SegmentedFillBar energy = this.Hud.Get<SegmentedFillBar>("energyBar");
+            List<CurrencyView> currencies = this.Hud.Get<List<CurrencyView>>("currencyViews");
+            EngineLoop.RunFrame();
+            Assert.Equal(10, health.TotalSubdivisions);
+            Assert.Equal(1f, health.FillPercentage);
+            Assert.False(energy.gameObject.activeSelf);
+            Assert.True(currencies[0].gameObject.activeSelf);
+            Assert.False(currencies[1].gameObject.activeSelf);
+
+            this.Hero.PatchBoard.EquipPatch(this.HealthPatch, 0);
+            this.Inventory.AddCurrencyAmount(new CurrencyAmount(this.Scrap, 25));
+            this.Inventory.AddCurrencyAmount(new CurrencyAmount(this.Sparklite, 3));
+            this.Inventory.AddReward(this.Gun);
+            EngineLoop.RunFrame();
+            Assert.Equal(12, health.TotalSubdivisions);
+            Assert.Equal(10f / 12f, health.FillPercentage, 3);
+            Assert.True(energy.gameObject.activeSelf);
+            Assert.Equal(5, energy.TotalSubdivisions);
+            Assert.Equal(25, currencies[0].Value);
+            Assert.Equal(3, currencies[1].Value);
+            Assert.True(currencies[1].gameObject.activeSelf);
+            RunUntil(() => !currencies[1].gameObject.activeSelf, 40);
+            Assert.True(currencies[0].gameObject.activeSelf);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        /// <inheritdoc/>
+        protected override GameLevelManager BuildLevel()
+        {
+            return base.BuildLevel().Set("hudPrefab", this.HudPrefab());
+        }
+
+        private UIDialog HudPrefab()
+        {
+            return Objects.Prefab(
+                "HUD",
+                go =>
+                {
+                    go.AddComponent<RectTransform>();
+                    go.AddComponent<Canvas>();
+                    GameObject energyBar = Screens.UI(go, "EnergyBar");
+                    Screens.UI(energyBar, "Segments", typeof(GridLayoutGroup));
+                    GameObject widgetDisplay = Screens.UI(go, "WidgetDisplay");
+                    Screens.UI(widgetDisplay, "Text", typeof(TextMeshProUGUI));
+                    GameObject boss = Screens.UI(go, "Boss");
+                    Screens.UI(boss, "Health", typeof(Slider));
+                    GameObject dialog = Screens.UI(go, "PurchaseDialog");
+                    PurchaseDialog purchase = dialog.AddComponent<PurchaseDialog>().Set("purchasePromptText", Screens.Text(dialog, "Prompt")).Set("descriptionText", Screens.Text(dialog, "Description"));
+                    go.AddComponent<HUD>()
+                        .Set("mainCanvasGroup", go.AddComponent<CanvasGroup>())
+                        .Set("healthBar", Screens.UI(go, "HealthBar").AddComponent<SegmentedFillBar>().Set("fillImage", Screens.Image(go, "HealthFill")))
+                        .Set("energyBar", energyBar.AddComponent<SegmentedFillBar>())
+                        .Set("currencyViews", new List<CurrencyView> { this.CurrencyView(go, this.Scrap, 0f), this.CurrencyView(go, this.Sparklite, 1f) })
+                        .Set("energyHPContainer", Screens.UI(go, "EnergyHP").transform)
+                        .Set("titleImage", Screens.Image(go, "Title"))
+                        .Set("heroEquipsHUD", Screens.Widget(go, "HeroEquips"))
+                        .Set("gadgetDisplay", Screens.UI(go, "GadgetDisplay").transform)
+                        .Set("gadgetIconImage", Screens.Image(go, "GadgetIcon"))
+                        .Set("gunDisplay", Screens.UI(go, "GunDisplay").transform)
+                        .Set("gunIconImage", Screens.Image(go, "GunIcon"))
+                        .Set("widgetDisplay", widgetDisplay.transform)
+                        .Set("widgetIconImage", Screens.Image(go, "WidgetIcon"))
+                        .Set("useCompanionDisplay", Screens.UI(go, "UseCompanion").transform)
+                        .Set("robotEquipsHUD", Screens.Widget(go, "RobotEquips"))
+                        .Set("clawfisherDisplay", Screens.UI(go, "Clawfisher").transform)
+                        .Set("muckvacDisplay", Screens.UI(go, "Muckvac").transform)
+                        .Set("sparklightDisplay", Screens.UI(go, "Sparklight").transform)
+                        .Set("widgetUseView", Screens.UI(go, "WidgetUse").AddComponent<WidgetUseView>().Set("widgetIcon", Screens.Image(go, "UseIcon")).Set("circleImage", Screens.Image(go, "UseCircle")))
+                        .Set("bossDisplay", boss.AddComponent<BossDisplay>())
+                        .Set("pressStartText", Screens.UI(go, "PressStart", typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>())
+                        .Set("introCinematicText", Screens.UI(go, "Intro", typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>())
+                        .Set("rewardDialog", Screens.UI(go, "RewardDialog").AddComponent<RewardDialog>().Set("titleText", Screens.Text(go, "RewardTitle")).Set("descriptionText", Screens.Text(go, "RewardText")))
+                        .Set("interactView", Screens.UI(go, "InteractView").AddComponent<InteractView>()
+                            .Set("interactableDisplay", Screens.Widget(go, "Display"))
+                            .Set("interactButton", Screens.Widget(go, "InteractButton"))
+                            .Set("nameText", Screens.Text(go, "Name"))
+                            .Set("promptText", Screens.Text(go, "Prompt"))
+                            .Set("costView", this.CurrencyView(go, this.Scrap, 0f))
+                            .Set("purchaseDialog", purchase))
+                        .Set("purchaseDialog", purchase)
+                        .Set("debugToastText", Screens.UI(go, "Toast", typeof(Text)).GetComponent<Text>())
+                        .Set("debugInfoContainer", Screens.UI(go, "DebugInfo"))
+                        .Set("debugRoomText", Screens.UI(go, "Room", typeof(Text)).GetComponent<Text>());
+                }).GetComponent<UIDialog>();
+        }
+
+        private CurrencyView CurrencyView(GameObject parent, Currency currency, float displayTime)
+        {
+            GameObject view = Screens.UI(parent, currency.name, typeof(CanvasGroup));
+            return view.AddComponent<CurrencyView>()
+                .Set("currencyCategory", currency)
+                .Set("displayTime", displayTime)
+                .Set("countText", Screens.Text(view, "Count").Set("gameString", Screens.String("0")))
+                .Set("icon", Screens.Image(view, "Icon"));
+        }
+    }
+}
