@@ -57,6 +57,53 @@ namespace MelbeTiaGames.Tests.Menus
             Assert.Empty(EngineLoop.Exceptions);
         }
 
+        /// <summary>
+        /// A reward's dialog names it and types what it does; Submit first finishes the typing, then closes the
+        /// dialog and calls back. A shop item's purchase dialog shows its prompt and description; Submit does nothing
+        /// while the hero cannot pay and Cancel closes it; with the money, Submit charges the cost and calls back.
+        /// </summary>
+        [Fact]
+        public void RewardAndPurchaseDialogsWaitForThePlayersChoice()
+        {
+            this.Cog.Set("displayName", Screens.String("Cog")).Set("textWhenAcquired", Screens.String("Used to invent gadgets."));
+            this.GoldCard.Set("descriptionText", Screens.String("Shines."));
+            this.Start();
+            int calls = 0;
+            this.Hud.ShowRewardDialog(this.Cog, () => calls++);
+            Screens.Wait(0.3f);
+            RewardDialog reward = this.Hud.Get<RewardDialog>("rewardDialog");
+            Assert.Equal("Cog", Screens.TextOf(reward.transform.Find("Title")));
+            Assert.NotEqual("Used to invent gadgets.", Screens.TextOf(reward.transform.Find("Text")));
+            Screens.Press(RewiredConsts.Action.UI_Submit);
+            Assert.Equal("Used to invent gadgets.", Screens.TextOf(reward.transform.Find("Text")));
+            Assert.True(reward.IsShown);
+            Screens.Press(RewiredConsts.Action.UI_Submit);
+            Assert.False(reward.IsShown);
+            Assert.Equal(1, calls);
+
+            int purchases = 0;
+            ShopItemInteractable shop = Object.Instantiate(Objects.Prefab("Shop", go => go.AddComponent<ShopItemInteractable>().Set("rewardToGive", this.GoldCard).Set("interactPrompt", Screens.String("Buy")))).GetComponent<ShopItemInteractable>();
+            shop.InteractCost = new CurrencyAmount(this.Scrap, 30);
+            this.Hud.ShowPurchaseDialog(shop, this.Hero.GetComponent<InteractableUser>(), () => purchases++);
+            PurchaseDialog purchase = this.Hud.Get<PurchaseDialog>("purchaseDialog");
+            Screens.Wait(0.3f);
+            Assert.Equal("Buy", Screens.TextOf(purchase.transform.Find("Prompt")));
+            Assert.Equal("Shines.", Screens.TextOf(purchase.transform.Find("Description")));
+            Screens.Press(RewiredConsts.Action.UI_Submit);
+            Assert.True(purchase.IsShown);
+            Screens.Press(RewiredConsts.Action.UI_Cancel);
+            Assert.False(purchase.IsShown);
+
+            this.Inventory.AddCurrencyAmount(new CurrencyAmount(this.Scrap, 40));
+            this.Hud.ShowPurchaseDialog(shop, this.Hero.GetComponent<InteractableUser>(), () => purchases++);
+            Screens.Wait(0.3f);
+            Screens.Press(RewiredConsts.Action.UI_Submit);
+            Assert.False(purchase.IsShown);
+            Assert.Equal(1, purchases);
+            Assert.Equal(10, this.Inventory.GetAmountOfCurrency(this.Scrap));
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
         /// <inheritdoc/>
         protected override GameLevelManager BuildLevel()
         {
@@ -77,6 +124,8 @@ namespace MelbeTiaGames.Tests.Menus
                     Screens.UI(widgetDisplay, "Text", typeof(TextMeshProUGUI));
                     GameObject boss = Screens.UI(go, "Boss");
                     Screens.UI(boss, "Health", typeof(Slider));
+                    GameObject reward = Screens.UI(go, "RewardDialog");
+                    reward.SetActive(false);
                     GameObject dialog = Screens.UI(go, "PurchaseDialog");
                     PurchaseDialog purchase = dialog.AddComponent<PurchaseDialog>().Set("purchasePromptText", Screens.Text(dialog, "Prompt")).Set("descriptionText", Screens.Text(dialog, "Description"));
                     go.AddComponent<HUD>()
@@ -102,7 +151,7 @@ namespace MelbeTiaGames.Tests.Menus
                         .Set("bossDisplay", boss.AddComponent<BossDisplay>())
                         .Set("pressStartText", Screens.UI(go, "PressStart", typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>())
                         .Set("introCinematicText", Screens.UI(go, "Intro", typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>())
-                        .Set("rewardDialog", Screens.UI(go, "RewardDialog").AddComponent<RewardDialog>().Set("titleText", Screens.Text(go, "RewardTitle")).Set("descriptionText", Screens.Text(go, "RewardText")))
+                        .Set("rewardDialog", reward.AddComponent<RewardDialog>().Set("titleText", Screens.Text(reward, "Title")).Set("descriptionText", Screens.Text(reward, "Text")))
                         .Set("interactView", Screens.UI(go, "InteractView").AddComponent<InteractView>()
                             .Set("interactableDisplay", Screens.Widget(go, "Display"))
                             .Set("interactButton", Screens.Widget(go, "InteractButton"))
