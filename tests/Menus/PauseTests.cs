@@ -1,3 +1,4 @@
+using MelbeTiaGames.Host;
 using MelbeTiaGames.Sparklite.UI;
 using MelbeTiaGames.Tests.Combat;
 using UnityEngine;
@@ -63,6 +64,40 @@ namespace MelbeTiaGames.Tests.Menus
             Screens.Wait(0.5f);
             Assert.True(pause == null);
             Assert.Equal(1f, Time.timeScale);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        /// <summary>
+        /// With the companion unlocked, Co-op opens the binding menu; a press on a second, free gamepad makes the
+        /// second player, who takes over the companion, and the menu closes back to the pause menu, whose Co-op
+        /// button now offers single player; pressing it lets the second player go.
+        /// </summary>
+        [Fact]
+        public void CoOpBindsASecondGamepadToTheCompanion()
+        {
+            Hero hero = Screens.Arena(Arena.Companion());
+            ApplicationManager.Instance.CurrentSaveGameData.HasUnlockedCompanion = true;
+            Screens.Press(RewiredConsts.Action.Misc_PauseScene);
+            PauseMenu pause = Object.FindObjectOfType<PauseMenu>();
+            Assert.Equal("coopString", Screens.TextOf(pause.transform.Find("CoOp")));
+
+            Submit(pause, "CoOp");
+            Assert.True(pause.Get<BindSecondPlayerMenu>("bindSecondPlayerMenu").IsShown);
+            Assert.False(pause.transform.Find("Resume").GetComponent<UIWidget>().IsShown);
+            Rewired.Joystick pad = Rewired.ReInput.controllers.AddJoystick("SecondPad");
+            pad.SetButton(0, true);
+            Screens.Wait(0.5f);
+            Assert.NotNull(Player.Secondary);
+            Assert.Same(hero.Companion.gameObject, Player.Secondary.PlayerObject);
+            Assert.True(ApplicationManager.Instance.IsCoOpEnabled);
+            Assert.False(pause.Get<BindSecondPlayerMenu>("bindSecondPlayerMenu").IsShown);
+            Assert.Equal("Resume", EventSystem.current.currentSelectedGameObject.name);
+            Assert.Equal("singlePlayerString", Screens.TextOf(pause.transform.Find("CoOp")));
+
+            Submit(pause, "CoOp");
+            Assert.Null(Player.Secondary);
+            Assert.False(ApplicationManager.Instance.IsCoOpEnabled);
+            Assert.Equal("coopString", Screens.TextOf(pause.transform.Find("CoOp")));
             Assert.Empty(EngineLoop.Exceptions);
         }
 
