@@ -10,7 +10,7 @@ using Xunit;
 namespace MelbeTiaGames.Tests.Menus
 {
     /// <summary>
-    /// Job 37: in-game dialogs: the system message dialog the pause menu asks through.
+    /// Job 37: in-game dialogs: the system message dialog the pause menu asks through, the game over dialog.
     /// </summary>
     public class DialogTests : ArenaTest
     {
@@ -55,6 +55,60 @@ namespace MelbeTiaGames.Tests.Menus
             RunUntil(() => SceneManager.GetSceneByName("Title").isLoaded);
             Assert.Equal(1f, Time.timeScale);
             Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        /// <summary>
+        /// When the hero dies the level shows the game over dialog, which pauses the game while the crane comes
+        /// down for the hero and carries them off, then reloads the level (not a production level) with the hero's
+        /// health restored and time running.
+        /// </summary>
+        [Fact]
+        public void GameOverCarriesTheHeroOffAndReloadsTheLevel()
+        {
+            Hero hero = Screens.Arena(null, Arena.Hero(prefab => prefab.Set("landingFXPrefab", Arena.Fx("LandingFX"))));
+            LevelManager.Instance.Set("gameOverUIDialogPrefab", GameOverPrefab());
+            StartScenes.Register();
+            hero.HealthUser.Health.TakeDamage(new Damage(Arena.Damage(20f), hero.Root.TopDownPosition));
+            RunUntil(() => Object.FindObjectOfType<GameOver>() != null);
+            GameOver gameOver = Object.FindObjectOfType<GameOver>();
+            Assert.True(TimeManager.Instance.IsPaused);
+            Assert.False(gameOver.transform.Find("Black").gameObject.activeSelf);
+            Assert.True(gameOver.transform.Find("Crane/Sky").gameObject.activeSelf);
+            RunUntil(() => !hero.gameObject.activeSelf);
+            Assert.True(gameOver.transform.Find("Crane/Crane").gameObject.activeSelf);
+
+            RunUntil(() => LevelManager.Instance != null && LevelManager.Instance.HasStartedRunning && ((GameLevelManager)LevelManager.Instance).LastSpawnedHero != hero);
+            Assert.Equal(10, ApplicationManager.Instance.CurrentSaveGameData.SavedHealthPoints.Current);
+            Assert.False(TimeManager.Instance.IsPaused);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        private static UIDialog GameOverPrefab()
+        {
+            return Objects.Prefab(
+                "GameOver",
+                go =>
+                {
+                    go.AddComponent<Canvas>();
+                    GameObject crane = Screens.UI(go, "Crane");
+                    GameObject founders = Screens.UI(go, "Founders");
+                    go.AddComponent<GameOver>()
+                        .Set("blackBackground", Screens.Image(go, "Black"))
+                        .Set("whiteForeground", Screens.Image(go, "White"))
+                        .Set("craneSequence", crane.AddComponent<GameOverSequenceCrane>()
+                            .Set("gameOverSpotlightPrefab", Objects.Prefab("Spotlight", spotlight => spotlight.AddComponent<SpriteRenderer>()))
+                            .Set("skyBackground", Screens.Image(crane, "Sky"))
+                            .Set("heroCorpse", Screens.Image(crane, "Corpse"))
+                            .Set("crane", Screens.Image(crane, "Crane"))
+                            .Set("clouds", Screens.UI(crane, "Clouds").transform)
+                            .Set("spotlightOnSFX", Objects.Asset<SoundEffect>("SpotlightOn"))
+                            .Set("craneLowerSFX", Objects.Asset<SoundEffect>("CraneLower"))
+                            .Set("craneCloseSFX", Objects.Asset<SoundEffect>("CraneClose"))
+                            .Set("craneRiseSFX", Objects.Asset<SoundEffect>("CraneRise")))
+                        .Set("foundersSequence", founders.AddComponent<GameOverSequenceFounders>()
+                            .Set("retryButton", Screens.Button(founders, "Retry"))
+                            .Set("quitButton", Screens.Button(founders, "Quit")));
+                }).GetComponent<UIDialog>();
         }
 
         private static bool Held(int action)

@@ -21,10 +21,10 @@ namespace MelbeTiaGames.Tests.Menus
         /// Loads the arena with the hero (and the companion, when given) and the "Singletons" scene; the application manager holds the pause menu
         /// and system message prefabs and the event system its input module, as the scene file holds them.
         /// </summary>
-        public static Hero Arena(Companion companion = null)
+        public static Hero Arena(Companion companion = null, Hero heroPrefab = null)
         {
             EngineLoop.FrameDeltaTime = 0.05f;
-            Hero hero = Combat.Arena.Level(Combat.Arena.Hero(), companion).LastSpawnedHero;
+            Hero hero = Combat.Arena.Level(heroPrefab ?? Combat.Arena.Hero(), companion).LastSpawnedHero;
             EventSystem.current.gameObject.AddComponent<RewiredStandaloneInputModule>();
             ApplicationManager.Instance.Set("pauseMenuPrefab", Screens.PauseMenu()).Set("systemMessageMenuPrefab", Screens.SystemMessage());
             return hero;
