@@ -101,6 +101,41 @@ namespace MelbeTiaGames.Tests.Menus
             Assert.Empty(EngineLoop.Exceptions);
         }
 
+        /// <summary>
+        /// On the video page a new resolution offers to be applied; applying it asks to confirm, and with no answer
+        /// the screen goes back to the saved resolution after ten seconds; confirming keeps and saves it.
+        /// </summary>
+        [Fact]
+        public void ANewResolutionIsKeptOnlyWhenConfirmed()
+        {
+            Screens.Arena();
+            Screens.Press(RewiredConsts.Action.Misc_PauseScene);
+            PauseMenu pause = Object.FindObjectOfType<PauseMenu>();
+            Submit(pause, "Options");
+            Submit(pause, "OptionsMenu/videoOptionsButton");
+            OptionView resolution = Row(pause, "VideoOptions/Resolution");
+            Assert.Equal("1280x720", Screens.TextOf(resolution));
+
+            Steer(resolution, 1f);
+            Assert.Equal("1600x900", Screens.TextOf(resolution));
+            Assert.True(pause.transform.Find("VideoOptions/ApplyPrompt").GetComponent<ShowableGraphic>().IsShown);
+            Screens.Press(RewiredConsts.Action.UI_Submit);
+            Assert.Equal(1600, Screen.width);
+            Assert.Equal("Yes", EventSystem.current.currentSelectedGameObject.name);
+            Screens.Wait(10.5f);
+            Assert.Equal(1280, Screen.width);
+            Assert.Equal("1280x720", Screens.TextOf(resolution));
+            Assert.False(pause.transform.Find("ConfirmResolution").GetComponent<UIWidget>().IsShown);
+
+            Steer(resolution, 1f);
+            Screens.Press(RewiredConsts.Action.UI_Submit);
+            Screens.Press(RewiredConsts.Action.UI_Submit);
+            Screens.Wait(10.5f);
+            Assert.Equal(1600, Screen.width);
+            Assert.Equal(1, Profile.GetInt("video.resolution", 0));
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
         private static int CountShown(OptionView meter)
         {
             int shown = 0;

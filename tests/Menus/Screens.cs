@@ -121,10 +121,10 @@ namespace MelbeTiaGames.Tests.Menus
                 .Set("resolutionApplyButton", Screens.Button(video, "Apply"))
                 .Set("brightnessView", Screens.Option(video, "Brightness"))
                 .Set("bloomView", Screens.Option(video, "Bloom"))
-                .Set("confirmScreen", Screens.Widget(video, "Confirm"))
-                .Set("confirmPrompt", Screens.Text(video, "ConfirmPrompt"))
-                .Set("confirmYesButton", Screens.Button(video, "Yes"))
-                .Set("confirmNoButton", Screens.Button(video, "No"));
+                .Set("confirmScreen", Screens.Widget(parent, "ConfirmResolution"))
+                .Set("confirmPrompt", Screens.Text(parent, "ConfirmPrompt"))
+                .Set("confirmYesButton", Screens.Button(parent, "Yes"))
+                .Set("confirmNoButton", Screens.Button(parent, "No"));
             GameObject controls = Screens.Page<ControlsOptionsMenu>(parent, "ControlsOptions", out ControlsOptionsMenu controlsOptions);
             PatternedText controllerName = Screens.Text(controls, "ControllerName");
             controllerName.gameObject.AddComponent<UIWidget>();
