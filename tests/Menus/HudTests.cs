@@ -128,29 +128,14 @@ namespace MelbeTiaGames.Tests.Menus
                     reward.SetActive(false);
                     GameObject dialog = Screens.UI(go, "PurchaseDialog");
                     PurchaseDialog purchase = dialog.AddComponent<PurchaseDialog>().Set("purchasePromptText", Screens.Text(dialog, "Prompt")).Set("descriptionText", Screens.Text(dialog, "Description"));
-                    go.AddComponent<HUD>()
+                    HUD hud = go.AddComponent<HUD>()
                         .Set("mainCanvasGroup", go.AddComponent<CanvasGroup>())
                         .Set("healthBar", Screens.UI(go, "HealthBar").AddComponent<SegmentedFillBar>().Set("fillImage", Screens.Image(go, "HealthFill")))
                         .Set("energyBar", energyBar.AddComponent<SegmentedFillBar>())
                         .Set("currencyViews", new List<CurrencyView> { this.CurrencyView(go, this.Scrap, 0f), this.CurrencyView(go, this.Sparklite, 1f) })
-                        .Set("energyHPContainer", Screens.UI(go, "EnergyHP").transform)
-                        .Set("titleImage", Screens.Image(go, "Title"))
-                        .Set("heroEquipsHUD", Screens.Widget(go, "HeroEquips"))
-                        .Set("gadgetDisplay", Screens.UI(go, "GadgetDisplay").transform)
-                        .Set("gadgetIconImage", Screens.Image(go, "GadgetIcon"))
-                        .Set("gunDisplay", Screens.UI(go, "GunDisplay").transform)
-                        .Set("gunIconImage", Screens.Image(go, "GunIcon"))
                         .Set("widgetDisplay", widgetDisplay.transform)
-                        .Set("widgetIconImage", Screens.Image(go, "WidgetIcon"))
-                        .Set("useCompanionDisplay", Screens.UI(go, "UseCompanion").transform)
-                        .Set("robotEquipsHUD", Screens.Widget(go, "RobotEquips"))
-                        .Set("clawfisherDisplay", Screens.UI(go, "Clawfisher").transform)
-                        .Set("muckvacDisplay", Screens.UI(go, "Muckvac").transform)
-                        .Set("sparklightDisplay", Screens.UI(go, "Sparklight").transform)
                         .Set("widgetUseView", Screens.UI(go, "WidgetUse").AddComponent<WidgetUseView>().Set("widgetIcon", Screens.Image(go, "UseIcon")).Set("circleImage", Screens.Image(go, "UseCircle")))
                         .Set("bossDisplay", boss.AddComponent<BossDisplay>())
-                        .Set("pressStartText", Screens.UI(go, "PressStart", typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>())
-                        .Set("introCinematicText", Screens.UI(go, "Intro", typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>())
                         .Set("rewardDialog", reward.AddComponent<RewardDialog>().Set("titleText", Screens.Text(reward, "Title")).Set("descriptionText", Screens.Text(reward, "Text")))
                         .Set("interactView", Screens.UI(go, "InteractView").AddComponent<InteractView>()
                             .Set("interactableDisplay", Screens.Widget(go, "Display"))
@@ -160,9 +145,31 @@ namespace MelbeTiaGames.Tests.Menus
                             .Set("costView", this.CurrencyView(go, this.Scrap, 0f))
                             .Set("purchaseDialog", purchase))
                         .Set("purchaseDialog", purchase)
-                        .Set("debugToastText", Screens.UI(go, "Toast", typeof(Text)).GetComponent<Text>())
-                        .Set("debugInfoContainer", Screens.UI(go, "DebugInfo"))
-                        .Set("debugRoomText", Screens.UI(go, "Room", typeof(Text)).GetComponent<Text>());
+                        .Set("debugInfoContainer", Screens.UI(go, "DebugInfo"));
+                    foreach (string field in new[] { "energyHPContainer", "gadgetDisplay", "gunDisplay", "useCompanionDisplay", "clawfisherDisplay", "muckvacDisplay", "sparklightDisplay" })
+                    {
+                        hud.Set(field, Screens.UI(go, field).transform);
+                    }
+
+                    foreach (string field in new[] { "titleImage", "gadgetIconImage", "gunIconImage", "widgetIconImage" })
+                    {
+                        hud.Set(field, Screens.Image(go, field));
+                    }
+
+                    foreach (string field in new[] { "heroEquipsHUD", "robotEquipsHUD" })
+                    {
+                        hud.Set(field, Screens.Widget(go, field));
+                    }
+
+                    foreach (string field in new[] { "pressStartText", "introCinematicText" })
+                    {
+                        hud.Set(field, Screens.UI(go, field, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>());
+                    }
+
+                    foreach (string field in new[] { "debugToastText", "debugRoomText" })
+                    {
+                        hud.Set(field, Screens.UI(go, field, typeof(Text)).GetComponent<Text>());
+                    }
                 }).GetComponent<UIDialog>();
         }
 

@@ -215,6 +215,9 @@ namespace MelbeTiaGames.Tests.Menus
             return menu.AddComponent<T>();
         }
 
+        /// <summary>
+        /// A child widget that shows and hides as a whole.
+        /// </summary>
         public static UIWidget Widget(GameObject parent, string name)
         {
             return Screens.UI(parent, name).AddComponent<UIWidget>();
@@ -230,11 +233,17 @@ namespace MelbeTiaGames.Tests.Menus
             return button.AddComponent<UIWidget>();
         }
 
+        /// <summary>
+        /// A child image that shows and hides.
+        /// </summary>
         public static ShowableGraphic Graphic(GameObject parent, string name)
         {
             return Screens.Graphic(Screens.Image(parent, name).gameObject);
         }
 
+        /// <summary>
+        /// Lets the graphic on <paramref name="graphic"/> show and hide.
+        /// </summary>
         public static ShowableGraphic Graphic(GameObject graphic)
         {
             return graphic.AddComponent<ShowableGraphic>();
@@ -246,17 +255,26 @@ namespace MelbeTiaGames.Tests.Menus
             return Screens.Graphic(graphic);
         }
 
+        /// <summary>
+        /// A child image without art.
+        /// </summary>
         public static Image Image(GameObject parent, string name)
         {
             return Screens.UI(parent, name, typeof(Image)).GetComponent<Image>();
         }
 
+        /// <summary>
+        /// A child text in the game's one-layer font pattern.
+        /// </summary>
         public static PatternedText Text(GameObject parent, string name)
         {
             FontPattern pattern = Objects.Asset<FontPattern>("Font").Set("english", new[] { new FontPattern.FontLayer() });
             return Screens.UI(parent, name, typeof(TextMeshProUGUI)).AddComponent<PatternedText>().Set("pattern", pattern);
         }
 
+        /// <summary>
+        /// A child interface object holding <paramref name="components"/>.
+        /// </summary>
         public static GameObject UI(GameObject parent, string name, params Type[] components)
         {
             GameObject child = Objects.Child(parent, name, typeof(RectTransform));
