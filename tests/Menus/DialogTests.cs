@@ -16,8 +16,8 @@ namespace MelbeTiaGames.Tests.Menus
     {
         /// <summary>
         /// Co-op before the companion joins tells so in a message closed with OK; quitting asks first: while asked,
-        /// the pause menu's buttons take no input and the game's actions are off; the cancel choice returns to the
-        /// menu's Quit button, the confirm choice loads the title screen.
+        /// the pause menu's buttons take no input and the game's actions are off; Cancel takes the cancel choice and
+        /// returns to the menu's Quit button, the confirm choice loads the title screen.
         /// </summary>
         [Fact]
         public void SystemMessagesTellAndAskWhileTheMenuBehindWaits()
@@ -42,7 +42,7 @@ namespace MelbeTiaGames.Tests.Menus
             Assert.Equal("quitConfirmDescription", Screens.TextOf(message.transform.Find("Description")));
             Assert.Equal("quitCancelButtonLabel", Screens.TextOf(Selected().transform));
             Assert.False(Held(RewiredConsts.Action.Misc_PauseScene));
-            Screens.Press(RewiredConsts.Action.UI_Submit);
+            Screens.Press(RewiredConsts.Action.Menu_Cancel);
             Screens.Wait(0.5f);
             Assert.Equal("Quit", Selected().name);
             Assert.True(pause != null);

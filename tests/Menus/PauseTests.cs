@@ -68,9 +68,9 @@ namespace MelbeTiaGames.Tests.Menus
         }
 
         /// <summary>
-        /// With the companion unlocked, Co-op opens the binding menu; a press on a second, free gamepad makes the
-        /// second player, who takes over the companion, and the menu closes back to the pause menu, whose Co-op
-        /// button now offers single player; pressing it lets the second player go.
+        /// With the companion unlocked, Co-op opens the binding menu, which Cancel closes; a press on a second, free
+        /// gamepad makes the second player, who takes over the companion, and the menu closes back to the pause
+        /// menu, whose Co-op button now offers single player; pressing it lets the second player go.
         /// </summary>
         [Fact]
         public void CoOpBindsASecondGamepadToTheCompanion()
@@ -81,6 +81,10 @@ namespace MelbeTiaGames.Tests.Menus
             PauseMenu pause = Object.FindObjectOfType<PauseMenu>();
             Assert.Equal("coopString", Screens.TextOf(pause.transform.Find("CoOp")));
 
+            Submit(pause, "CoOp");
+            Screens.Press(RewiredConsts.Action.UI_Cancel);
+            Assert.False(pause.Get<BindSecondPlayerMenu>("bindSecondPlayerMenu").IsShown);
+            Assert.Null(Player.Secondary);
             Submit(pause, "CoOp");
             Assert.True(pause.Get<BindSecondPlayerMenu>("bindSecondPlayerMenu").IsShown);
             Assert.False(pause.transform.Find("Resume").GetComponent<UIWidget>().IsShown);
