@@ -5,7 +5,7 @@ namespace MelbeTiaGames.Sparklite.UI
 
     /// <summary>
     /// A piece of interface that fades in when shown and out when hidden. Show activates its
-    /// GameObject; Hide leaves it active at alpha 0. Both return the sequence playing the fade, on
+    /// GameObject; Hide deactivates it once the fade ends, so a hidden piece no longer updates. Both return the sequence playing the fade, on
     /// unscaled time, so callers can chain tweens and callbacks on it.
     /// </summary>
     public abstract class UIShowable : RBMonoBehaviour
@@ -118,6 +118,11 @@ namespace MelbeTiaGames.Sparklite.UI
             Sequence sequence = DOTween.Sequence().SetUpdate(true);
             sequence.Append(DOTween.To(() => this.Alpha, a => this.Alpha = a, show ? 1.0f : 0.0f, this.transitionTime));
             sequence.onComplete += () => this.EndTransition(sequence);
+            if (!show)
+            {
+                sequence.onComplete += () => this.gameObject.SetActive(false);
+            }
+
             sequence.OnKill(() => this.EndTransition(sequence));
             this.currentTransition = sequence;
             return sequence;
