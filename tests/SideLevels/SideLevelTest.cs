@@ -64,21 +64,22 @@ namespace MelbeTiaGames.Tests.SideLevels
             });
             ApplicationManager.Instance.LoadScene(scene, variant, -1);
             RunUntil(() => this.Level != null && this.Level.HasStartedRunning, 300);
+            EngineLoop.RunFrames(2);
             Assert.Empty(EngineLoop.Exceptions);
             return this.Level;
         }
 
         /// <summary>
-        /// A door of <paramref name="room"/> at <paramref name="x"/>, <paramref name="y"/>: a portal to another
-        /// portal that the hero walks through, with its snap point.
+        /// A door of <paramref name="room"/> at <paramref name="x"/>, <paramref name="y"/> in it: a portal to another
+        /// portal that the hero walks through, with its snap point and walk points.
         /// </summary>
         protected static DoorInteractable Door(Room room, string name, float x = 240f, float y = 135f)
         {
             GameObject door = Objects.Child(room.gameObject, name, typeof(Node), typeof(Door), typeof(PortalToPortal));
-            door.transform.position = new Vector3(x, y, 0f);
+            door.transform.localPosition = new Vector3(x, y, 0f);
             Node snap = Arena.Node(door, NodeID.Snap);
             door.GetComponent<PortalToPortal>().EntrySnapPoint = snap;
-            return door.AddComponent<DoorInteractable>();
+            return door.AddComponent<DoorInteractable>().Set("enterWalkPoint", Arena.Node(door, NodeID.Attach0)).Set("exitWalkPoint", Arena.Node(door, NodeID.Attach1));
         }
 
         /// <summary>
