@@ -88,7 +88,7 @@ namespace MelbeTiaGames.Tests.SideLevels
             return Serialized.New(typeof(MineLevelManager), "roomGroups", "difficulty", difficulty, "rooms", new List<Room>(rooms));
         }
 
-        private static GameObject ChestPrefab()
+        internal static GameObject ChestPrefab()
         {
             return Objects.Prefab("Chest", chest =>
             {
