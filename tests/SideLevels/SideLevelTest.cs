@@ -40,11 +40,7 @@ namespace MelbeTiaGames.Tests.SideLevels
         /// </summary>
         protected T Load(string scene, int variant, int rooms, Action<T> furnish = null, Character hero = null)
         {
-            Objects.RegisterScene("Singletons", this.BuildSingletons);
-            SceneManager.LoadScene("Singletons");
-            EngineLoop.RunFrame();
-            LevelManager.IsSingletonSceneLoaded = true;
-            SaveGameManager.Instance.SetCurrentGameIndex(0);
+            this.LoadSingletons();
             Character heroPrefab = hero ?? Arena.Hero();
             Objects.RegisterScene(scene, () =>
             {
@@ -67,6 +63,18 @@ namespace MelbeTiaGames.Tests.SideLevels
             EngineLoop.RunFrames(2);
             Assert.Empty(EngineLoop.Exceptions);
             return this.Level;
+        }
+
+        /// <summary>
+        /// Loads the "Singletons" scene as the game does at start and picks save slot 0.
+        /// </summary>
+        protected void LoadSingletons()
+        {
+            Objects.RegisterScene("Singletons", this.BuildSingletons);
+            SceneManager.LoadScene("Singletons");
+            EngineLoop.RunFrame();
+            LevelManager.IsSingletonSceneLoaded = true;
+            SaveGameManager.Instance.SetCurrentGameIndex(0);
         }
 
         /// <summary>
