@@ -58,4 +58,106 @@ namespace MelbeTiaGames.Tests.SideLevels
             Assert.Empty(EngineLoop.Exceptions);
         }
     }
+
+    /// <summary>
+    /// Job 11: the credits.
+    /// </summary>
+    public class CreditsTests : SideLevelTest<GameLevelManager>
+    {
+        /// <summary>
+        /// The credits scene, where the hero runs around: its credits scroll from top to bottom (twice as fast
+        /// when asked), then the thanks show and hide, the screen fades out while the hero cheers and the title
+        /// loads.
+        /// </summary>
+        [Fact]
+        public void CreditsScrollThenThankThePlayerAndGoToTheTitle()
+        {
+            EngineLoop.FrameDeltaTime = 0.1f;
+            bool title = false;
+            Objects.RegisterScene("Title", () => title = true);
+            CreditsDialog credits = null;
+            UIWidget thanks = null;
+            ScrollRect scroll = null;
+            this.Load("Credits", 0, 1, level =>
+            {
+                GameObject canvas = Objects.Child(null, "CreditsCanvas", typeof(Canvas));
+                scroll = Objects.Add<ScrollRect>(canvas, "CreditsScroll");
+                thanks = Objects.Add<UIWidget>(canvas, "ThanksForPlaying");
+                credits = canvas.AddComponent<CreditsDialog>().Set("totalTimeForCredits", 10f).Set("creditsScrollPanel", scroll).Set("thanksForPlayingShowable", thanks);
+            });
+
+            scroll.verticalNormalizedPosition = 0.3f;
+            credits.Show();
+            credits.SetTimeScale(2f);
+            Assert.Equal(1f, scroll.verticalNormalizedPosition);
+            Assert.False(thanks.gameObject.activeSelf);
+            EngineLoop.RunFrames(30);
+            Assert.InRange(scroll.verticalNormalizedPosition, 0.4f, 0.6f);
+
+            RunUntil(() => thanks.gameObject.activeSelf, 40);
+            Assert.True(scroll.verticalNormalizedPosition <= 0f);
+            EngineLoop.RunFrames(20);
+            Assert.True(thanks.IsShown);
+            RunUntil(() => title && SceneManager.GetActiveScene().name == "Title", 200);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+    }
+
+    /// <summary>
+    /// Job 11: the thanks for playing at the end of the demo.
+    /// </summary>
+    public class ThanksForPlayingTests : SideLevelTest<GameLevelManager>
+    {
+        /// <summary>
+        /// The "EndDemo" scene's dialog fades its black background in, then types its thanks a character at a
+        /// time with a click each, the hero picture cheers to a chime, and the title loads five seconds later.
+        /// </summary>
+        [Fact]
+        public void ThanksForPlayingTypesItsThanksCheersAndGoesToTheTitle()
+        {
+            EngineLoop.FrameDeltaTime = 0.1f;
+            bool title = false;
+            Objects.RegisterScene("Title", () => title = true);
+            ThanksForPlayingDialog dialog = null;
+            TMPro.TextMeshProUGUI text = null;
+            Animator hero = null;
+            SoundEffect chime = Objects.Asset<SoundEffect>("Chime");
+            SoundEffect click = Objects.Asset<SoundEffect>("TextChar");
+            Objects.RegisterScene("EndDemo", () =>
+            {
+                GameObject canvas = Objects.Child(null, "ThanksCanvas", typeof(Canvas), typeof(CanvasGroup));
+                GameObject textObject = Objects.Child(canvas, "Thanks", typeof(TMPro.TextMeshProUGUI), typeof(UIWidget), typeof(MelbeTiaGames.Tools.TextTyper.TextTyper));
+                text = textObject.GetComponent<TMPro.TextMeshProUGUI>();
+                text.text = "Thanks!";
+                textObject.SetActive(false);
+                LoadingIcon icon = Objects.Child(canvas, "HeroCheer", typeof(Animator), typeof(SpriteRenderer)).AddComponent<LoadingIcon>()
+                    .Set("animTemplate", Arena.Anims((Hero.AnimID.EmoteCheerStart, 0.48f, false), (Hero.AnimID.EmoteCheerLoop, 1f, true)))
+                    .Set("animToPlay", (EnumerationEntry)Hero.AnimID.EmoteCheerStart);
+                hero = icon.GetComponent<Animator>();
+                dialog = canvas.AddComponent<ThanksForPlayingDialog>()
+                    .Set("particlesBlast", Objects.Child(canvas, "Particles", typeof(ParticleSystem)))
+                    .Set("textCharSFX", click)
+                    .Set("chimeSFX", chime)
+                    .Set("backgroundAlphaGroup", Objects.Add<CanvasGroup>(canvas, "Background"))
+                    .Set("textAlphaGroup", Objects.Add<CanvasGroup>(canvas, "TextGroup"))
+                    .Set("heroSpriteRenderer", Objects.Add<SpriteRenderer>(canvas, "HeroSprite"));
+            });
+            this.LoadSingletons();
+            SceneLoader.LoadScene("EndDemo", null, false);
+            RunUntil(() => dialog != null && SceneManager.GetActiveScene().name == "EndDemo", 100);
+
+            RunUntil(() => dialog.Get<CanvasGroup>("backgroundAlphaGroup").alpha >= 1f, 20);
+            Assert.False(text.gameObject.activeSelf);
+            RunUntil(() => text.gameObject.activeSelf && text.text == "Th", 20);
+            Assert.Contains(Object.FindObjectsOfType<SoundInstance>(), s => s.SoundEffect == click);
+            RunUntil(() => text.text == "Thanks!", 30);
+            Assert.Equal(1f, dialog.Get<CanvasGroup>("textAlphaGroup").alpha);
+            RunUntil(() => hero.GetCurrentAnimatorStateInfo(0).shortNameHash == Animator.StringToHash("EmoteCheerLoop"), 20);
+            Assert.Contains(Object.FindObjectsOfType<SoundInstance>(), s => s.SoundEffect == chime);
+            EngineLoop.RunFrames(45);
+            Assert.False(title);
+            RunUntil(() => title && SceneManager.GetActiveScene().name == "Title", 100);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+    }
 }
