@@ -160,4 +160,60 @@ namespace MelbeTiaGames.Tests.SideLevels
             Assert.Empty(EngineLoop.Exceptions);
         }
     }
+
+    /// <summary>
+    /// Job 11: the end cinematic at the Sparklite core.
+    /// </summary>
+    public class CoreEndCinematicTests : SideLevelTest<GameLevelManager>
+    {
+        /// <summary>
+        /// The core's end cinematic, for a player who has watched it before: the hero faces the core, the seal
+        /// fires its beam up after a second and at three seconds the hero's health is refilled and the town (or
+        /// the baron's dig site, where the cinematic leads there) loads.
+        /// </summary>
+        [Theory]
+        [InlineData(false, "Town")]
+        [InlineData(true, "DigsiteBaron")]
+        public void CoreEndCinematicRefillsHealthAndLeavesForItsNextScene(bool toBaron, string next)
+        {
+            EngineLoop.FrameDeltaTime = 0.1f;
+            bool loaded = false;
+            Objects.RegisterScene(next, () => loaded = true);
+            SaveGameKey watched = SaveGameKey.Create("HasWatchedCoreEnd");
+            SparkliteCoreEndCinematic cinematic = null;
+            GameObject laser = null;
+            this.Load("SparkliteCore", 0, 1, level =>
+            {
+                GameObject room = this.Rooms[0].gameObject;
+                GameObject seal = Objects.Child(room, "Seal", typeof(Node), typeof(Animator));
+                seal.AddComponent<BiomeAnimTemplateSet>().SetItems("animTemplates", Serialized.New(typeof(BiomeAnimTemplateSet), "animTemplates", "AnimTemplate", Arena.Anims()));
+                seal.transform.position = new Vector3(240f, 135f, 0f);
+                laser = Objects.Child(seal, "Laser", typeof(Node), typeof(LineRenderer));
+                VaultSealLaserFX beam = laser.AddComponent<VaultSealLaserFX>().Set("laserTarget", Arena.Node(laser, NodeID.Attach0));
+                cinematic = Objects.Add<SparkliteCoreEndCinematic>(room, "CoreEndCinematic")
+                    .Set("coreAndHeroCameraTarget", Objects.Child(room, "CoreAndHeroTarget").transform)
+                    .Set("coreCameraTarget", Objects.Child(room, "CoreTarget").transform)
+                    .Set("sealTransform", seal.transform)
+                    .Set("coreSealFX", seal.AddComponent<VaultSeal>().Set("laser", beam))
+                    .Set("coreBeamSFX", Objects.Asset<SoundEffect>("CoreBeam"))
+                    .Set("coreFoundersLoopSFX", Objects.Asset<SoundEffect>("FoundersLoop"))
+                    .Set("goToBaronFightOnComplete", toBaron)
+                    .Set("hasWatchedSequenceKey", watched);
+            });
+            Save.GenericProgression.SetBool(watched, true);
+            Save.SavedHealthPoints.Current = 3;
+            Assert.False(laser.activeSelf);
+
+            cinematic.SetupCinematicForBiome(BiomeID.Mountains);
+            cinematic.StartCinematic();
+            EngineLoop.RunFrames(15);
+            Assert.True(laser.activeSelf);
+            Assert.Equal(Vector2.down, this.Level.LastSpawnedHero.WantsTo.FaceDirection);
+            Assert.Equal(3, Save.SavedHealthPoints.Current);
+
+            RunUntil(() => loaded && SceneManager.GetActiveScene().name == next, 200);
+            Assert.Equal(Save.SavedHealthPoints.Max, Save.SavedHealthPoints.Current);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+    }
 }
