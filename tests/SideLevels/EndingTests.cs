@@ -67,10 +67,12 @@ namespace MelbeTiaGames.Tests.SideLevels
         /// <summary>
         /// The credits scene, where the hero runs around: its credits scroll from top to bottom (twice as fast
         /// when asked), then the thanks show and hide, the screen fades out while the hero cheers and the title
-        /// loads.
+        /// loads. Without a hero the title loads with no fade.
         /// </summary>
-        [Fact]
-        public void CreditsScrollThenThankThePlayerAndGoToTheTitle()
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void CreditsScrollThenThankThePlayerAndGoToTheTitle(bool hero)
         {
             EngineLoop.FrameDeltaTime = 0.1f;
             bool title = false;
@@ -86,6 +88,11 @@ namespace MelbeTiaGames.Tests.SideLevels
                 credits = canvas.AddComponent<CreditsDialog>().Set("totalTimeForCredits", 10f).Set("creditsScrollPanel", scroll).Set("thanksForPlayingShowable", thanks);
             });
 
+            if (!hero)
+            {
+                Player.Primary.PlayerObject = null;
+            }
+
             scroll.verticalNormalizedPosition = 0.3f;
             credits.Show();
             credits.SetTimeScale(2f);
@@ -99,6 +106,7 @@ namespace MelbeTiaGames.Tests.SideLevels
             EngineLoop.RunFrames(20);
             Assert.True(thanks.IsShown);
             RunUntil(() => title && SceneManager.GetActiveScene().name == "Title", 200);
+            Assert.Equal(hero ? 1f : 0f, GearFade.Instance.Coverage);
             Assert.Empty(EngineLoop.Exceptions);
         }
     }
