@@ -14,7 +14,8 @@ namespace MelbeTiaGames.Tests.SideLevels
     public class PerformanceAdhocLevelTests : SideLevelTest<PerformanceAdhocLevelManager>
     {
         /// <summary>
-        /// In the performance level, P plays the test sound on the hero.
+        /// In the performance level, P plays the test sound on the hero; S times a million state checks sent to
+        /// the hero and logs how long they took.
         /// </summary>
         [Fact]
         public void PerformanceLevelPlaysItsTestSoundOnTheHero()
@@ -25,6 +26,19 @@ namespace MelbeTiaGames.Tests.SideLevels
 
             Press(KeyCode.P);
             Assert.Same(sound, this.Level.LastSpawnedHero.GetComponentInChildren<SoundInstance>().SoundEffect);
+            System.IO.TextWriter console = System.Console.Out;
+            System.IO.StringWriter log = new System.IO.StringWriter();
+            System.Console.SetOut(log);
+            try
+            {
+                Press(KeyCode.S);
+            }
+            finally
+            {
+                System.Console.SetOut(console);
+            }
+
+            Assert.Contains("Time elapsed for [1000000] messages", log.ToString());
             Assert.Empty(EngineLoop.Exceptions);
         }
 
