@@ -15,8 +15,9 @@ namespace MelbeTiaGames.Tests.SideLevels
         /// <summary>
         /// A mine loaded for layout 1 (a very easy room 1, then medium room 0 of two medium groups) links the
         /// foyer's exit to the first room's entrance, each room's exit to the next one's entrance and the last
-        /// into the reward room, both ways, and turns on its radio moments. Its chest holds the furnace's reward
-        /// source while unclaimed, else the fallback loot; opening it marks the furnace completed.
+        /// into the reward room, both ways (the hero walks from the foyer into room 1), and turns on its radio
+        /// moments. Its chest holds the furnace's reward source while unclaimed, else the fallback loot; opening it
+        /// marks the furnace completed.
         /// </summary>
         [Theory]
         [InlineData(false)]
@@ -70,6 +71,8 @@ namespace MelbeTiaGames.Tests.SideLevels
             Assert.Equal(claimed ? ApplicationManager.Instance.Sparklite50Reward : null, chest.Reward);
 
             Assert.False(Save.IsFurnaceCompletedThisRun(1));
+            this.Level.LastSpawnedHero.GetComponent<InteractableUser>().StartUsingInteractableWhenAble(Portal(this.Rooms[0], "Exit").GetComponent<DoorInteractable>());
+            RunUntil(() => this.Level.CurrentRoom == this.Rooms[1], 300);
             this.MoveHeroTo(5);
             chest.Unlock();
             RunUntil(() => chest.IsOpen, 10);
