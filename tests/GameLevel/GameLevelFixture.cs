@@ -1,0 +1,89 @@
+using System.Collections.Generic;
+using System.Linq;
+using MelbeTiaGames.Host;
+using MelbeTiaGames.Sparklite.UI;
+using MelbeTiaGames.Tests.Combat;
+using UnityEngine;
+using UnityEngine.PostProcessing;
+
+namespace MelbeTiaGames.Tests.GameLevel
+{
+    /// <summary>
+    /// Base of the gameplay level tests: the "Singletons" scene of the combat tests, with the achievement data a
+    /// level awards from, scrap known to the item library and the camera's post-processing profile, the primary player's achievements cleared; no
+    /// player before or after each test.
+    /// </summary>
+    public abstract class GameLevelTest : ArenaTest
+    {
+        protected readonly Currency Scrap = Objects.Asset<Currency>("Scrap");
+        protected readonly UserStat DefeatStat = Objects.Asset<UserStat>("DefeatAnEnemy");
+        protected readonly UserAchievement HammerAchievement = Objects.Asset<UserAchievement>("HammerEnemies");
+
+        protected GameLevelTest()
+        {
+            StartScenes.Register();
+            Arena.Singletons();
+            LevelManager.IsSingletonSceneLoaded = true;
+            ApplicationManager.Instance.Set(
+                "globalAchievementData",
+                new GlobalAchievementData().Filled()
+                    .Set("defeatAnEnemyStat", this.DefeatStat)
+                    .Set("hammerEnemiesConsecutivelyAchievement", this.HammerAchievement)
+                    .Set("requiredConsecutiveHammerHits", 2));
+            ItemLibrary.Instance.Currencies.Scrap = this.Scrap;
+            Camera.main.GetComponent<PostProcessingBehaviour>().profile = Objects.Asset<PostProcessingProfile>("CameraProfile");
+            PlatformUserService.ResetAll();
+        }
+
+        protected static SaveGameData Save
+        {
+            get { return ApplicationManager.Instance.CurrentSaveGameData; }
+        }
+
+        /// <summary>
+        /// Loads, as the game loads a level, the scene "GameLevel": a GameLevelManager whose zone holds
+        /// <paramref name="roomCount"/> rooms side by side (480 x 270 each, the first at the origin), its spawn point
+        /// in the first room's middle, and a game-over dialog; runs it until the level is running.
+        /// </summary>
+        protected static GameLevelManager Level(Hero hero, Companion companion, int roomCount = 2)
+        {
+            GameLevelManager manager = null;
+            Objects.RegisterScene(
+                "GameLevel",
+                () =>
+                {
+                    GameObject levelObject = new GameObject("LevelManager");
+                    Zone zone = levelObject.AddComponent<Zone>();
+                    Room[] rooms = Enumerable.Range(0, roomCount).Select(i => new GameObject("Room" + i).AddComponent<Room>()).ToArray();
+                    for (int i = 0; i < rooms.Length; i++)
+                    {
+                        rooms[i].transform.position = new Vector3(480f * i, 0f, 0f);
+                    }
+
+                    zone.SetUpInEditor(rooms, rooms.Select(r => new CompiledHeightMarkupMap(Room.StandardSize)).ToList(), WeatherID.None, null);
+                    GameObject spawn = new GameObject("Spawn", typeof(Node));
+                    spawn.transform.position = new Vector3(240f, 135f, 0f);
+                    manager = levelObject.AddComponent<GameLevelManager>()
+                        .Set("heroPrefab", hero)
+                        .Set("companionPrefab", companion)
+                        .Set("alwaysSpawnCompanion", companion != null)
+                        .Set("zone", zone)
+                        .Set("spawnPoint", spawn.GetComponent<Node>())
+                        .Set("gameOverUIDialogPrefab", Objects.Prefab("GameOverDialog", go => go.AddComponent<Canvas>().gameObject.AddComponent<UIDialog>()).GetComponent<UIDialog>());
+                });
+            ApplicationManager.Instance.LoadScene("GameLevel", 0, -1);
+            EngineTest.RunUntil(() => manager != null && manager.HasStartedRunning, 300);
+            return manager;
+        }
+
+        /// <summary>
+        /// Kills <paramref name="victim"/> with a hit of <paramref name="source"/> by <paramref name="attacker"/>.
+        /// </summary>
+        protected static void Kill(WorldObject victim, WorldObject attacker, DamageInfo.DamageSource source = DamageInfo.DamageSource.None)
+        {
+            DamageInfo info = Arena.Damage(100f);
+            info.Source = source;
+            victim.GetComponent<HealthUser>().Health.TakeDamage(new Damage(info, victim.Root.TopDownPosition, default, new DamageOwner(attacker)));
+        }
+    }
+}

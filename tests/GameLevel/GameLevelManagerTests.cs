@@ -1,0 +1,67 @@
+using System.Linq;
+using Com.LuisPedroFonseca.ProCamera2D;
+using MelbeTiaGames.Host;
+using MelbeTiaGames.Tests.Combat;
+using UnityEngine;
+using Xunit;
+
+namespace MelbeTiaGames.Tests.GameLevel
+{
+    /// <summary>
+    /// Job 4: the gameplay level, GameLevelManager.
+    /// </summary>
+    public class GameLevelManagerTests : GameLevelTest
+    {
+        /// <summary>
+        /// A level loaded through the scene loader spawns the hero at its spawn point for the primary player, with
+        /// the companion beside it and the save's inventory, and enters the room holding it (the other one
+        /// disabled); walking into the next room enters and enables that one; the hero's kills are counted in the
+        /// save, those of badguys in the stats too, two hammer kills of badguys in a row earning their achievement; leaving writes the inventory
+        /// back to the save.
+        /// </summary>
+        [Fact]
+        public void LevelSpawnsTheHeroWithItsInventoryEntersRoomsCountsKillsAndSavesOnLeaving()
+        {
+            Inventory saved = new Inventory();
+            saved.AddCurrencyAmount(new CurrencyAmount(this.Scrap, 30));
+            Save.SaveInventory(saved);
+
+            GameLevelManager level = Level(Arena.Hero(), Arena.Companion());
+            Hero hero = level.LastSpawnedHero;
+            Room[] rooms = level.Zone.AllRooms.ToArray();
+            Assert.Equal(hero.gameObject, Player.Primary.PlayerObject);
+            Assert.Equal(new Vector2(240f, 135f), (Vector2)hero.transform.position);
+            Assert.Equal(hero, hero.Companion.Hero);
+            Assert.Equal(30, hero.Inventory.GetAmountOfCurrency(this.Scrap));
+            Assert.Equal(rooms[0], level.CurrentRoom);
+            Assert.Equal(rooms[0], level.StartingRoom);
+            Assert.Equal(new[] { true, false }, rooms.Select(r => r.IsEnabled));
+            Assert.Contains(ProCamera2D.Instance.CameraTargets, t => t.TargetTransform == CameraManager.Instance.Get<Transform>("targetMarker"));
+
+            hero.GetComponent<BaseController2D>().SnapToPosition(new TopDown2DVector(new Vector2(720f, 135f), 0f));
+            EngineLoop.RunFrames(2);
+            Assert.Equal(rooms[1], level.CurrentRoom);
+            Assert.True(rooms[1].IsEnabled);
+
+            Grunt gruntPrefab = Arena.Grunt("Grunt", Team.Badguys, 3);
+            Grunt[] victims = { Arena.Spawn(gruntPrefab, 700f, 100f), Arena.Spawn(gruntPrefab, 700f, 100f), Arena.Spawn(Arena.Grunt("Critter", Team.Neutral, 3), 700f, 100f), Arena.Spawn(gruntPrefab, 700f, 100f), Arena.Spawn(gruntPrefab, 700f, 100f) };
+            EngineLoop.RunFrames(2);
+            Kill(victims[0], hero, DamageInfo.DamageSource.Hammer);
+            Kill(victims[1], hero);
+            Kill(victims[2], hero);
+            Kill(victims[3], hero, DamageInfo.DamageSource.Hammer);
+            Assert.False(Player.Primary.User.Achievements.HasAwarded(this.HammerAchievement));
+            Kill(victims[4], hero, DamageInfo.DamageSource.Hammer);
+            Assert.Equal(4, Save.GetKillsAgainstEnemy("Grunt"));
+            Assert.Equal(1, Save.GetKillsAgainstEnemy("Critter"));
+            Assert.Equal(4, PlatformUserService.GetStat(this.DefeatStat.name));
+            Assert.True(Player.Primary.User.Achievements.HasAwarded(this.HammerAchievement));
+
+            hero.Inventory.AddCurrencyAmount(new CurrencyAmount(this.Scrap, 5));
+            ApplicationManager.Instance.LoadScene("Elsewhere", 0, -1);
+            RunUntil(() => level == null, 300);
+            Assert.Equal(35, Save.GetSavedInventory().GetAmountOfCurrency(this.Scrap));
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+    }
+}
