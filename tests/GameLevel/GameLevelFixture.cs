@@ -10,7 +10,7 @@ namespace MelbeTiaGames.Tests.GameLevel
 {
     /// <summary>
     /// Base of the gameplay level tests: the "Singletons" scene of the combat tests, with the achievement data a
-    /// level awards from, scrap known to the item library and the camera's post-processing profile, the primary player's achievements cleared; no
+    /// level awards from, the slow motion of a death, scrap known to the item library and the camera's post-processing profile, the primary player's achievements cleared; no
     /// player before or after each test.
     /// </summary>
     public abstract class GameLevelTest : ArenaTest
@@ -29,7 +29,8 @@ namespace MelbeTiaGames.Tests.GameLevel
                 new GlobalAchievementData().Filled()
                     .Set("defeatAnEnemyStat", this.DefeatStat)
                     .Set("hammerEnemiesConsecutivelyAchievement", this.HammerAchievement)
-                    .Set("requiredConsecutiveHammerHits", 2));
+                    .Set("requiredConsecutiveHammerHits", 2))
+                .Set("deathSlowMoCurve", Curve.CreateCurve(new Keyframe(0f, 0.2f), new Keyframe(1f, 1f)));
             ItemLibrary.Instance.Currencies.Scrap = this.Scrap;
             Camera.main.GetComponent<PostProcessingBehaviour>().profile = Objects.Asset<PostProcessingProfile>("CameraProfile");
             PlatformUserService.ResetAll();
@@ -43,9 +44,10 @@ namespace MelbeTiaGames.Tests.GameLevel
         /// <summary>
         /// Loads, as the game loads a level, the scene "GameLevel": a GameLevelManager whose zone holds
         /// <paramref name="roomCount"/> rooms side by side (480 x 270 each, the first at the origin), its spawn point
-        /// in the first room's middle, and a game-over dialog; runs it until the level is running.
+        /// in the first room's middle, and a game-over dialog; the companion spawned always or only once the save has
+        /// it; runs it until the level is running.
         /// </summary>
-        protected static GameLevelManager Level(Hero hero, Companion companion, int roomCount = 2)
+        protected static GameLevelManager Level(Hero hero, Companion companion, bool alwaysSpawnCompanion = true, int roomCount = 2)
         {
             GameLevelManager manager = null;
             Objects.RegisterScene(
@@ -66,7 +68,7 @@ namespace MelbeTiaGames.Tests.GameLevel
                     manager = levelObject.AddComponent<GameLevelManager>()
                         .Set("heroPrefab", hero)
                         .Set("companionPrefab", companion)
-                        .Set("alwaysSpawnCompanion", companion != null)
+                        .Set("alwaysSpawnCompanion", alwaysSpawnCompanion)
                         .Set("zone", zone)
                         .Set("spawnPoint", spawn.GetComponent<Node>())
                         .Set("gameOverUIDialogPrefab", Objects.Prefab("GameOverDialog", go => go.AddComponent<Canvas>().gameObject.AddComponent<UIDialog>()).GetComponent<UIDialog>());

@@ -1,6 +1,7 @@
 using System.Linq;
 using Com.LuisPedroFonseca.ProCamera2D;
 using MelbeTiaGames.Host;
+using MelbeTiaGames.Sparklite.UI;
 using MelbeTiaGames.Tests.Combat;
 using UnityEngine;
 using Xunit;
@@ -61,6 +62,35 @@ namespace MelbeTiaGames.Tests.GameLevel
             ApplicationManager.Instance.LoadScene("Elsewhere", 0, -1);
             RunUntil(() => level == null, 300);
             Assert.Equal(35, Save.GetSavedInventory().GetAmountOfCurrency(this.Scrap));
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        /// <summary>
+        /// The companion not yet unlocked stays away. A lethal hit on the hero ends the game: the level turns to GameOver, the save records a death, time
+        /// slows, the music stops, the hero is drawn above the lighting, and after the gear fade the game-over
+        /// dialog shows.
+        /// </summary>
+        [Fact]
+        public void LethalHitOnTheHeroRunsGameOverToItsDialog()
+        {
+            GameLevelManager level = Level(Arena.Hero(h => h.Set("landingFXPrefab", Arena.Fx("Dust"))), Arena.Companion(), false, 1);
+            Hero hero = level.LastSpawnedHero;
+            MusicTrack theme = Objects.Asset<MusicTrack>("Theme");
+            MusicManager.Instance.PlayMusic(theme);
+            EngineLoop.RunFrame();
+            Assert.Null(hero.Companion);
+
+            hero.HealthUser.Health.TakeDamage(new Damage(Arena.Damage(20f), hero.Root.TopDownPosition));
+            Assert.EndsWith("GameOver", Arena.State(level));
+            Assert.Equal(GameEndScenario.Death, Save.GameEndScenario);
+            EngineLoop.RunFrames(2);
+            Assert.True(Time.timeScale < 1f);
+            Assert.False(MusicManager.Instance.IsPlayingTrack(theme));
+
+            UIDialog dialog = null;
+            RunUntil(() => (dialog = Object.FindObjectOfType<UIDialog>()) != null, 600);
+            Assert.Equal("GameOverDialog(Clone)", dialog.name);
+            Assert.Equal(-1018693681, hero.GetBodySpriteRenderer().sortingLayerID);
             Assert.Empty(EngineLoop.Exceptions);
         }
     }
