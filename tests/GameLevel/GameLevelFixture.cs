@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Linq;
 using MelbeTiaGames.Host;
 using MelbeTiaGames.Sparklite.UI;
