@@ -43,10 +43,7 @@ namespace MelbeTiaGames.Tests.GameLevel
         [Fact]
         public void LauncherLoadBuildsTheBiomeAndStartsTheHeroAtTheLandingZoneDoor()
         {
-            LauncherScenes.SetLaunchTarget(BiomeID.Foothills, RoomInfo.Category.LandingZone);
-            SceneManager.LoadScene(LauncherScenes.SceneName);
-            GameLevelManager level = null;
-            RunUntil(() => (level = Object.FindObjectOfType<GameLevelManager>()) != null && level.HasStartedRunning, 600);
+            GameLevelManager level = GeneratedBiomeTests.Launch();
 
             WorldBlueprint world = ApplicationManager.Instance.CurrentSaveGameData.CurrentWorldBlueprint;
             RoomGridBlueprint grid = world.GetRoomGridForBiome(BiomeID.Foothills);
@@ -83,6 +80,49 @@ namespace MelbeTiaGames.Tests.GameLevel
             Assert.True(door.GetComponent<Door>().IsOpen);
             Assert.Equal(new Vector2(0f, -60f), level.LastSpawnedHero.GetComponent<Rigidbody2D>().velocity);
             Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        /// <summary>
+        /// Each cave hole the blueprint asks for gets its door from the spawner of its room, filed with the door in
+        /// its cave's ceiling, each leading to the other; a hero using a hole door comes out of the cave's ceiling
+        /// door, the cave becoming the current room. (A hole door starts working once its room is entered, the hero
+        /// brought there first.)
+        /// </summary>
+        [Fact]
+        public void CaveHoleDoorsSpawnedInTheirRoomsLeadToTheirCavesAndBack()
+        {
+            GameLevelManager level = GeneratedBiomeTests.Launch();
+            Hero hero = level.LastSpawnedHero;
+            Room[] caves = level.Zone.AllRooms.Where(r => r.SourceInfo.PrimaryCategory == RoomInfo.Category.CaveHoleEntrance).ToArray();
+            PortalToPortal[] holes = level.Zone.AllRooms.Where(r => r.SourceInfo.HasCaveDoor).SelectMany(r => r.GetComponentsInChildren<PortalToPortal>(true)).ToArray();
+            Assert.Equal(caves.Length, holes.Length);
+            Assert.Equal(caves.Length, level.Zone.GetComponentsInChildren<DoorSpawner>(true).Length);
+            foreach (PortalToPortal hole in holes)
+            {
+                Assert.Equal(Portal.ConnectionDirection.TwoWay, hole.Connectedness);
+                Assert.Equal(hole, level.Zone.PortalDirectory.GetPortalByID(hole.PortalID));
+                Assert.Contains(hole.DestinationRoom, caves);
+            }
+
+            InteractableUser user = hero.GetComponent<InteractableUser>();
+            RunUntil(() => !user.IsInteracting, 600);
+            hero.GetComponent<BaseController2D>().SnapToPosition(holes[0].GetComponent<Node>().TopDownPosition + new TopDown2DVector(new Vector2(0f, -30f), 0f));
+            RunUntil(() => level.CurrentRoom == holes[0].SourceRoom, 60);
+            EngineLoop.RunFrames(30);
+            user.StartUsingInteractableWhenAble(holes[0].GetComponent<DoorInteractable>());
+            RunUntil(() => level.CurrentRoom == holes[0].DestinationRoom, 300);
+            Assert.True(level.CurrentRoom.IsEnabled);
+            Assert.Equal(holes[0].DestinationPortal.EntrySnapPoint.transform.position, hero.transform.position);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        private static GameLevelManager Launch()
+        {
+            LauncherScenes.SetLaunchTarget(BiomeID.Foothills, RoomInfo.Category.LandingZone);
+            SceneManager.LoadScene(LauncherScenes.SceneName);
+            GameLevelManager level = null;
+            RunUntil(() => (level = Object.FindObjectOfType<GameLevelManager>()) != null && level.HasStartedRunning, 600);
+            return level;
         }
 
         private void BuildSingletons()
@@ -123,8 +163,9 @@ namespace MelbeTiaGames.Tests.GameLevel
         }
 
         /// <summary>
-        /// The room prefab for <paramref name="info"/>, built by the room editor; a landing zone holds its
-        /// interior door, a portal to another scene.
+        /// The room prefab for <paramref name="info"/>, built by the room editor. A landing zone holds its interior
+        /// door, a portal to another scene; a room with a cave hole, a spawner of the hole's door; a cave, the door
+        /// in its ceiling.
         /// </summary>
         private Room RoomPrefab(RoomCreator creator, RoomInfo info)
         {
@@ -134,14 +175,18 @@ namespace MelbeTiaGames.Tests.GameLevel
                 room = creator.BuildRoom(info.name, RoomExits.Layouts.Any);
                 if (info.PrimaryCategory == RoomInfo.Category.LandingZone)
                 {
-                    GameObject doorObject = Objects.Child(room.gameObject, "InteriorDoor", typeof(Node));
-                    doorObject.transform.localPosition = new Vector3(240f, 200f, 0f);
-                    Door door = doorObject.AddComponent<Door>();
-                    Node exitPoint = Objects.Add<Node>(doorObject, "ExitWalkPoint");
-                    exitPoint.transform.localPosition = new Vector3(0f, -40f, 0f);
-                    doorObject.AddComponent<DoorInteractable>().Set("enterWalkPoint", Objects.Add<Node>(doorObject, "EnterWalkPoint")).Set("exitWalkPoint", exitPoint);
-                    doorObject.AddComponent<PortalToScene>().EntrySnapPoint = doorObject.GetComponent<Node>();
-                    room.SetItems("doorMappings", Activator.CreateInstance(typeof(Room).GetNestedType("RelativeDoorMapping", BindingFlags.NonPublic), RoomDoorBindings.RelativeKey.InteriorDoor, door));
+                    GeneratedBiomeTests.MapDoor(room, RoomDoorBindings.RelativeKey.InteriorDoor, GeneratedBiomeTests.Door<PortalToScene>(room.gameObject, "InteriorDoor"));
+                }
+                else if (info.PrimaryCategory == RoomInfo.Category.CaveHoleEntrance)
+                {
+                    GeneratedBiomeTests.MapDoor(room, RoomDoorBindings.RelativeKey.Ceiling, GeneratedBiomeTests.Door<PortalToPortal>(room.gameObject, "CeilingDoor"));
+                }
+                else if (info.HasCaveDoor)
+                {
+                    Node spawnNode = Objects.Add<Node>(room.gameObject, "CaveHoleNode");
+                    spawnNode.transform.localPosition = new Vector3(240f, 136f, 0f);
+                    Door holeDoor = Objects.Prefab("CaveHoleDoor", door => GeneratedBiomeTests.Door<PortalToPortal>(door, null)).GetComponent<Door>();
+                    Objects.Add<DoorSpawner>(room.gameObject, "CaveHoleSpawner").Set("spawnNode", spawnNode).Set("doorToSpawn", holeDoor);
                 }
 
                 foreach (MonoBehaviour script in room.GetComponentsInChildren<MonoBehaviour>(true))
@@ -150,6 +195,30 @@ namespace MelbeTiaGames.Tests.GameLevel
                 }
             });
             return room;
+        }
+
+        /// <summary>
+        /// A door (child <paramref name="name"/> of <paramref name="parent"/>, or <paramref name="parent"/> itself
+        /// when no name is given) at the top middle of a room, its user coming out 40 units below it through a
+        /// portal <typeparamref name="T"/>.
+        /// </summary>
+        private static Door Door<T>(GameObject parent, string name)
+            where T : Portal
+        {
+            GameObject doorObject = name == null ? parent : Objects.Child(parent, name);
+            Node snap = doorObject.AddComponent<Node>();
+            doorObject.transform.localPosition = name == null ? Vector3.zero : new Vector3(240f, 200f, 0f);
+            Node exitPoint = Objects.Add<Node>(doorObject, "ExitWalkPoint");
+            exitPoint.transform.localPosition = new Vector3(0f, -40f, 0f);
+            Door door = doorObject.AddComponent<Door>();
+            doorObject.AddComponent<DoorInteractable>().Set("enterWalkPoint", Objects.Add<Node>(doorObject, "EnterWalkPoint")).Set("exitWalkPoint", exitPoint);
+            doorObject.AddComponent<T>().EntrySnapPoint = snap;
+            return door;
+        }
+
+        private static void MapDoor(Room room, RoomDoorBindings.RelativeKey key, Door door)
+        {
+            room.SetItems("doorMappings", Activator.CreateInstance(typeof(Room).GetNestedType("RelativeDoorMapping", BindingFlags.NonPublic), key, door));
         }
     }
 }
