@@ -38,7 +38,8 @@ namespace MelbeTiaGames.Tests.GameLevel
         /// manager, whose zone instantiates a room prefab for each room of the biome's blueprint at its cell, lays
         /// the zone's tiles with their collision and decorations, hands the height map to the world physics and
         /// files the portals and plays the biome's music; the hero starts at the landing zone's interior door, in
-        /// that room, the only one enabled, and the opened door walks it out towards its exit point.
+        /// that room, the only one enabled and the only one whose enemy spawner has spawned, and the opened door walks
+        /// it out towards its exit point.
         /// </summary>
         [Fact]
         public void LauncherLoadBuildsTheBiomeAndStartsTheHeroAtTheLandingZoneDoor()
@@ -79,6 +80,8 @@ namespace MelbeTiaGames.Tests.GameLevel
             EngineLoop.RunFrames(60);
             Assert.True(door.GetComponent<Door>().IsOpen);
             Assert.Equal(new Vector2(0f, -60f), level.LastSpawnedHero.GetComponent<Rigidbody2D>().velocity);
+            Assert.Equal(landing.Enemies, Object.FindObjectsOfType<Grunt>());
+            Assert.Equal(landing.Position + new Vector3(300f, 100f, 0f), landing.Enemies[0].transform.position);
             Assert.Empty(EngineLoop.Exceptions);
         }
 
@@ -145,7 +148,8 @@ namespace MelbeTiaGames.Tests.GameLevel
                 Serialized.New(typeof(BiomeInfoLibrary), "biomes", "biomeID", BiomeID.Caves, "biomeInfo", this.biome));
             new GameObject("RoomPrefabLibrary").AddComponent<RoomPrefabLibrary>();
             var creator = new RoomCreator(this.biome, Objects.Asset<HeightMarkupGroundTile>("GroundMarkup"));
-            Room[] roomPrefabs = Object.FindObjectOfType<MelbeTiaGames.Sparklite.WorldGen.RoomInfoLibrary>().AllRooms.Select(info => this.RoomPrefab(creator, info)).ToArray();
+            Grunt grunt = Arena.Grunt("Grunt", Team.Badguys, 3);
+            Room[] roomPrefabs = Object.FindObjectOfType<MelbeTiaGames.Sparklite.WorldGen.RoomInfoLibrary>().AllRooms.Select(info => GeneratedBiomeTests.RoomPrefab(creator, info, grunt)).ToArray();
             new GameObject("RoomPrefabs").AddComponent<RoomPrefabLibraryShard>().Editor_AddRoomsToShard(roomPrefabs);
 
             Enum move = Arena.Id(typeof(Fighter), "AnimID", "Move");
@@ -165,14 +169,18 @@ namespace MelbeTiaGames.Tests.GameLevel
         /// <summary>
         /// The room prefab for <paramref name="info"/>, built by the room editor. A landing zone holds its interior
         /// door, a portal to another scene; a room with a cave hole, a spawner of the hole's door; a cave, the door
-        /// in its ceiling.
+        /// in its ceiling. Each holds an enemy spawner of <paramref name="enemy"/>.
         /// </summary>
-        private Room RoomPrefab(RoomCreator creator, RoomInfo info)
+        private static Room RoomPrefab(RoomCreator creator, RoomInfo info, Character enemy)
         {
             Room room = null;
             Objects.Prefab(info.name + "Builder", go =>
             {
                 room = creator.BuildRoom(info.name, RoomExits.Layouts.Any);
+                GameObject spawnPoint = Objects.Child(room.gameObject, "EnemySpawner", typeof(SpriteRenderer), typeof(Node));
+                spawnPoint.transform.localPosition = new Vector3(300f, 100f, 0f);
+                spawnPoint.AddComponent<EnemySpawner>().Filled().Set("pickMethod", 2)
+                    .AddCharacterToPool(new EnemySpawner.CharacterAtDifficulty { Character = enemy, Difficulties = EnemySpawner.Difficulties.Easy });
                 if (info.PrimaryCategory == RoomInfo.Category.LandingZone)
                 {
                     GeneratedBiomeTests.MapDoor(room, RoomDoorBindings.RelativeKey.InteriorDoor, GeneratedBiomeTests.Door<PortalToScene>(room.gameObject, "InteriorDoor"));
