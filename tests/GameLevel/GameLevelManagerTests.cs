@@ -16,7 +16,7 @@ namespace MelbeTiaGames.Tests.GameLevel
         /// <summary>
         /// A level loaded through the scene loader spawns the hero at its spawn point for the primary player, with
         /// the companion beside it and the save's inventory, and enters the room holding it (the other one
-        /// disabled); walking into the next room enters and enables that one; the hero's kills are counted in the
+        /// disabled); walking into the next room enters and enables that one, the game paused while the camera moves; the hero's kills are counted in the
         /// save, those of badguys in the stats too, two hammer kills of badguys in a row earning their achievement; leaving writes the inventory
         /// back to the save.
         /// </summary>
@@ -43,6 +43,8 @@ namespace MelbeTiaGames.Tests.GameLevel
             EngineLoop.RunFrames(2);
             Assert.Equal(rooms[1], level.CurrentRoom);
             Assert.True(rooms[1].IsEnabled);
+            Assert.True(TimeManager.Instance.IsPaused);
+            RunUntil(() => !TimeManager.Instance.IsPaused, 30);
 
             Grunt gruntPrefab = Arena.Grunt("Grunt", Team.Badguys, 3);
             Grunt[] victims = { Arena.Spawn(gruntPrefab, 700f, 100f), Arena.Spawn(gruntPrefab, 700f, 100f), Arena.Spawn(Arena.Grunt("Critter", Team.Neutral, 3), 700f, 100f), Arena.Spawn(gruntPrefab, 700f, 100f), Arena.Spawn(gruntPrefab, 700f, 100f) };
@@ -62,6 +64,25 @@ namespace MelbeTiaGames.Tests.GameLevel
             ApplicationManager.Instance.LoadScene("Elsewhere", 0, -1);
             RunUntil(() => level == null, 300);
             Assert.Equal(35, Save.GetSavedInventory().GetAmountOfCurrency(this.Scrap));
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        /// <summary>
+        /// Walking through seven rooms in a row enters each in turn; at most five stay enabled, the ones entered
+        /// longest ago disabled first.
+        /// </summary>
+        [Fact]
+        public void WalkingThroughRoomsKeepsTheFiveLastEnabled()
+        {
+            GameLevelManager level = Level(Arena.Hero(), Arena.Companion(), true, 7);
+            Room[] rooms = level.Zone.AllRooms.ToArray();
+            for (int i = 1; i < rooms.Length; i++)
+            {
+                level.LastSpawnedHero.GetComponent<BaseController2D>().SnapToPosition(new TopDown2DVector(new Vector2(480f * i + 240f, 135f), 0f));
+                RunUntil(() => level.CurrentRoom == rooms[i] && !TimeManager.Instance.IsPaused, 30);
+            }
+
+            Assert.Equal(new[] { false, false, true, true, true, true, true }, rooms.Select(r => r.IsEnabled));
             Assert.Empty(EngineLoop.Exceptions);
         }
 
