@@ -44,9 +44,9 @@ namespace MelbeTiaGames.Tests.GameLevel
         /// Loads, as the game loads a level, the scene "GameLevel": a GameLevelManager whose zone holds
         /// <paramref name="roomCount"/> rooms side by side (480 x 270 each, the first at the origin), its spawn point
         /// in the first room's middle, and a game-over dialog; the companion spawned always or only once the save has
-        /// it; runs it until the level is running.
+        /// it; <paramref name="setUp"/> adds to the scene; runs it until the level is running.
         /// </summary>
-        protected static GameLevelManager Level(Hero hero, Companion companion, bool alwaysSpawnCompanion = true, int roomCount = 2)
+        protected static GameLevelManager Level(Hero hero, Companion companion, bool alwaysSpawnCompanion = true, int roomCount = 2, System.Action<GameLevelManager> setUp = null)
         {
             GameLevelManager manager = null;
             Objects.RegisterScene(
@@ -71,6 +71,7 @@ namespace MelbeTiaGames.Tests.GameLevel
                         .Set("zone", zone)
                         .Set("spawnPoint", spawn.GetComponent<Node>())
                         .Set("gameOverUIDialogPrefab", Objects.Prefab("GameOverDialog", go => go.AddComponent<Canvas>().gameObject.AddComponent<UIDialog>()).GetComponent<UIDialog>());
+                    setUp?.Invoke(manager);
                 });
             ApplicationManager.Instance.LoadScene("GameLevel", 0, -1);
             EngineTest.RunUntil(() => manager != null && manager.HasStartedRunning, 300);

@@ -87,6 +87,34 @@ namespace MelbeTiaGames.Tests.GameLevel
         }
 
         /// <summary>
+        /// A level asked during its setup to start at checkpoint 1 spawns the hero at that checkpoint's spawn point
+        /// in its spawn mode, a door left on the checkpoint ignored, enters the room there, and sets the next start
+        /// back to checkpoint 0.
+        /// </summary>
+        [Fact]
+        public void CheckpointPicksTheHerosSpawnPointAndModeOnce()
+        {
+            GameLevelManager level = Level(Arena.Hero(), Arena.Companion(), true, 2, manager =>
+            {
+                GameObject checkpoint = Objects.Child(null, "Checkpoint", typeof(Node));
+                checkpoint.transform.position = new Vector3(600f, 100f, 0f);
+                manager.SetItems(
+                    "checkpoints",
+                    Serialized.New(typeof(GameLevelManager), "checkpoints"),
+                    Serialized.New(typeof(GameLevelManager), "checkpoints", "startLocation", GameLevelManager.StartLocation.Room, "spawnPoint", checkpoint.GetComponent<Node>(),
+                        "heroSpawnMode", Hero.SpawnMode.TeleportIn, "startingDoor", Objects.Child(null, "StaleDoor").AddComponent<DoorInteractable>()));
+                ApplicationManager.Instance.DesiredCheckpointIndex = 1;
+            });
+
+            Assert.Equal(new Vector2(600f, 100f), (Vector2)level.LastSpawnedHero.transform.position);
+            Assert.Equal(Hero.SpawnMode.TeleportIn, level.LastSpawnedHero.DesiredSpawnMode);
+            Assert.Equal(level.Zone.AllRooms[1], level.StartingRoom);
+            Assert.Equal(level.Zone.AllRooms[1], level.CurrentRoom);
+            Assert.Equal(0, ApplicationManager.Instance.DesiredCheckpointIndex);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        /// <summary>
         /// The companion not yet unlocked stays away. A lethal hit on the hero ends the game: the level turns to GameOver, the save records a death, time
         /// slows, the music stops, the hero is drawn above the lighting, and after the gear fade the game-over
         /// dialog shows.
