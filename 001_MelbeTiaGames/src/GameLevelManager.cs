@@ -306,6 +306,7 @@ public class GameLevelManager : LevelManager
         }
 
         this.LastSpawnedHero.Inventory = saveGame.GetSavedInventory();
+        this.LastSpawnedHero.Inventory.NotificationListeners.AddListener(this);
         this.LastSpawnedHero.OffseniveBonusEnemyHealthUserID = saveGame.FavoredEnemyOffenseID;
 
         // Set up camera
