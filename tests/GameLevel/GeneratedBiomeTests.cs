@@ -23,6 +23,7 @@ namespace MelbeTiaGames.Tests.GameLevel
     public class GeneratedBiomeTests : ArenaTest
     {
         private readonly BiomeInfo biome;
+        private readonly Part rutNut = Objects.Asset<Part>("RutNut");
 
         public GeneratedBiomeTests()
         {
@@ -39,7 +40,7 @@ namespace MelbeTiaGames.Tests.GameLevel
         /// the zone's tiles with their collision and decorations, hands the height map to the world physics and
         /// files the portals and plays the biome's music; the hero starts at the landing zone's interior door, in
         /// that room, the only one enabled and the only one whose enemy spawner has spawned, and the opened door walks
-        /// it out towards its exit point.
+        /// it out towards its exit point. A RutNut the hero gets is marked found in the room, another part is not.
         /// </summary>
         [Fact]
         public void LauncherLoadBuildsTheBiomeAndStartsTheHeroAtTheLandingZoneDoor()
@@ -82,6 +83,12 @@ namespace MelbeTiaGames.Tests.GameLevel
             Assert.Equal(new Vector2(0f, -60f), level.LastSpawnedHero.GetComponent<Rigidbody2D>().velocity);
             Assert.Equal(landing.Enemies, Object.FindObjectsOfType<Grunt>());
             Assert.Equal(landing.Position + new Vector3(300f, 100f, 0f), landing.Enemies[0].transform.position);
+
+            SaveGameData save = ApplicationManager.Instance.CurrentSaveGameData;
+            level.LastSpawnedHero.Inventory.AddReward(Objects.Asset<Part>("Cog"));
+            Assert.False(save.IsRutNutFoundForRoom(landing));
+            level.LastSpawnedHero.Inventory.AddReward(this.rutNut);
+            Assert.True(save.IsRutNutFoundForRoom(landing));
             Assert.Empty(EngineLoop.Exceptions);
         }
 
@@ -137,7 +144,8 @@ namespace MelbeTiaGames.Tests.GameLevel
                 surfaces.Get<EnumKeyedList<SurfaceManager.SurfaceData>>("surfaceData")[id] = new SurfaceManager.SurfaceData();
             }
 
-            new GameObject("ItemLibrary").AddComponent<ItemLibrary>().Set("emptyPatch", Objects.Asset<Patch>("EmptyPatch"));
+            ItemLibrary items = new GameObject("ItemLibrary").AddComponent<ItemLibrary>().Set("emptyPatch", Objects.Asset<Patch>("EmptyPatch"));
+            items.Get<Part.EnumKeyedListPart>("parts")[PartID.RutNut] = this.rutNut;
             Object.FindObjectOfType<SaveGameManager>().InitialSaveGame.Set("equippedItems", new SaveableGUID[2])
                 .Set("savedHealthPoints", new ClampedValue(10, 10)).Set("savedEnergyPoints", new ClampedValue(10, 10));
             Camera.main.GetComponent<PostProcessingBehaviour>().profile = Objects.Asset<PostProcessingProfile>("CameraProfile");
