@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Reflection;
+using Com.LuisPedroFonseca.ProCamera2D;
 using MelbeTiaGames.Host;
 using MelbeTiaGames.Sparklite.RoomEditor;
 using MelbeTiaGames.Tests.Combat;
@@ -39,7 +40,7 @@ namespace MelbeTiaGames.Tests.GameLevel
         /// manager, whose zone instantiates a room prefab for each room of the biome's blueprint at its cell, lays
         /// the zone's tiles with their collision and decorations, hands the height map to the world physics and
         /// files the portals and plays the biome's music; the hero starts at the landing zone's interior door, in
-        /// that room, the only one enabled and the only one whose enemy spawner has spawned, and the opened door walks
+        /// that room, the only one enabled, the camera kept to it and the only one whose enemy spawner has spawned, and the opened door walks
         /// it out towards its exit point. A RutNut the hero gets is marked found in the room, another part is not.
         /// </summary>
         [Fact]
@@ -74,6 +75,7 @@ namespace MelbeTiaGames.Tests.GameLevel
             Assert.Equal(RoomInfo.Category.LandingZone, landing.SourceInfo.PrimaryCategory);
             Assert.Equal(landing, level.StartingRoom);
             Assert.Equal(new[] { landing }, rooms.Where(r => r.IsEnabled));
+            Assert.Equal(landing.GetLinkedBounds(), ProCamera2D.Instance.GetComponent<ProCamera2DNumericBoundaries>().Get<Rect?>("Area"));
             Portal door = level.Zone.PortalDirectory.GetPortalByID(ApplicationManager.Instance.DesiredPortalID);
             Assert.Equal(landing, door.SourceRoom);
             Assert.Equal("Town", ((PortalToScene)door).SceneToLoad);
