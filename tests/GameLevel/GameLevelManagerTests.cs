@@ -3,6 +3,7 @@ using Com.LuisPedroFonseca.ProCamera2D;
 using MelbeTiaGames.Host;
 using MelbeTiaGames.Sparklite.UI;
 using MelbeTiaGames.Tests.Combat;
+using Rewired;
 using UnityEngine;
 using Xunit;
 
@@ -111,6 +112,27 @@ namespace MelbeTiaGames.Tests.GameLevel
             Assert.Equal(level.Zone.AllRooms[1], level.StartingRoom);
             Assert.Equal(level.Zone.AllRooms[1], level.CurrentRoom);
             Assert.Equal(0, ApplicationManager.Instance.DesiredCheckpointIndex);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        /// <summary>
+        /// A second player joining with their own pad takes over the companion; the next level spawns its companion
+        /// for that player, no longer driven by its AI.
+        /// </summary>
+        [Fact]
+        public void CompanionOfALevelLoadedInCoOpObeysTheSecondPlayer()
+        {
+            Level(Arena.Hero(), Arena.Companion());
+            Joystick pad = ReInput.controllers.AddJoystick("SecondPad");
+            pad.SetButton(0, true);
+            Player second = Player.CreateIfButtonPressed();
+            ApplicationManager.Instance.SwitchToCoOp(second);
+
+            GameLevelManager level = Level(Arena.Hero(), Arena.Companion());
+            Companion companion = level.LastSpawnedHero.Companion;
+            Assert.Same(second, Player.Secondary);
+            Assert.Equal(companion.gameObject, second.PlayerObject);
+            RunUntil(() => !companion.IsAIControlled, 10);
             Assert.Empty(EngineLoop.Exceptions);
         }
 
