@@ -25,6 +25,8 @@ namespace MelbeTiaGames.Tests.GameLevel
     {
         private readonly BiomeInfo biome;
         private readonly Part rutNut = Objects.Asset<Part>("RutNut");
+        private Hero heroPrefab;
+        private Companion companionPrefab;
 
         public GeneratedBiomeTests()
         {
@@ -128,6 +130,33 @@ namespace MelbeTiaGames.Tests.GameLevel
             Assert.Empty(EngineLoop.Exceptions);
         }
 
+        /// <summary>
+        /// Leaving through the landing zone's door loads the scene it names, the biome's height maps going with the
+        /// level; coming back through the portal last used rebuilds the biome with the hero at that door again.
+        /// </summary>
+        [Fact]
+        public void LeavingByTheLandingDoorAndComingBackStartsTheHeroAtThatDoor()
+        {
+            Objects.RegisterScene("Town", this.BuildTown);
+            GameLevelManager level = GeneratedBiomeTests.Launch();
+            int doorID = ApplicationManager.Instance.DesiredPortalID;
+            InteractableUser user = level.LastSpawnedHero.GetComponent<InteractableUser>();
+            RunUntil(() => !user.IsInteracting, 600);
+            user.StartUsingInteractableWhenAble(level.Zone.PortalDirectory.GetPortalByID(doorID).GetComponent<DoorInteractable>());
+            GameLevelManager town = null;
+            RunUntil(() => (town = Object.FindObjectOfType<GameLevelManager>()) != level && town != null && town.HasStartedRunning, 600);
+            Assert.False(SceneManager.GetSceneByName("GeneratedZone").isLoaded);
+            Assert.Single(WorldPhysics.HeightMaps);
+
+            ApplicationManager.Instance.LoadIntoPreviouslyUsedPortal(0);
+            RunUntil(() => (level = Object.FindObjectOfType<GameLevelManager>()) != town && level != null && level.HasStartedRunning, 600);
+            Portal door = level.Zone.PortalDirectory.GetPortalByID(doorID);
+            Assert.Equal((BiomeID.Foothills, doorID), (ApplicationManager.Instance.DesiredBiomeID, ApplicationManager.Instance.DesiredPortalID));
+            Assert.Equal(door.SourceRoom, level.CurrentRoom);
+            Assert.Equal(door.EntrySnapPoint.transform.position, level.LastSpawnedHero.transform.position);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
         private static GameLevelManager Launch()
         {
             LauncherScenes.SetLaunchTarget(BiomeID.Foothills, RoomInfo.Category.LandingZone);
@@ -165,15 +194,28 @@ namespace MelbeTiaGames.Tests.GameLevel
             Enum move = Arena.Id(typeof(Fighter), "AnimID", "Move");
             AnimTemplate anims = Arena.Anims((move, 1f, true));
             anims.GetAnimFromEnum(move).Set("motionCurve", Curve.CreateCurve(new Keyframe(0f, 1f), new Keyframe(1f, 1f)));
+            this.heroPrefab = Arena.Hero(h => h.Set("landingFXPrefab", Arena.Fx("Dust")).Set("currentAnimTemplate", anims));
+            this.companionPrefab = Arena.Companion();
             GameObject levelPrefab = Objects.Prefab("GeneratedLevel", go =>
             {
                 Zone zone = go.AddComponent<Zone>();
-                go.AddComponent<GameLevelManager>()
-                    .Set("heroPrefab", Arena.Hero(h => h.Set("landingFXPrefab", Arena.Fx("Dust")).Set("currentAnimTemplate", anims)))
-                    .Set("companionPrefab", Arena.Companion())
-                    .Set("zone", zone);
+                go.AddComponent<GameLevelManager>().Set("heroPrefab", this.heroPrefab).Set("companionPrefab", this.companionPrefab).Set("zone", zone);
             });
             Object.FindObjectOfType<SceneCreator>().SetItems("defaultPrefabsInScene", levelPrefab);
+        }
+
+        /// <summary>
+        /// The town: a level of one room, the hero spawned in its middle.
+        /// </summary>
+        private void BuildTown()
+        {
+            GameObject town = new GameObject("TownLevel");
+            Zone zone = town.AddComponent<Zone>();
+            Room square = new GameObject("Square").AddComponent<Room>();
+            zone.SetUpInEditor(new[] { square }, new System.Collections.Generic.List<CompiledHeightMarkupMap> { new CompiledHeightMarkupMap(Room.StandardSize) }, WeatherID.None, null);
+            Node spawn = Objects.Add<Node>(null, "Spawn");
+            spawn.transform.position = new Vector3(240f, 135f, 0f);
+            town.AddComponent<GameLevelManager>().Set("heroPrefab", this.heroPrefab).Set("companionPrefab", this.companionPrefab).Set("zone", zone).Set("spawnPoint", spawn);
         }
 
         /// <summary>
