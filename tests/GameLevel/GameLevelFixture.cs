@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using MelbeTiaGames.Host;
 using MelbeTiaGames.Sparklite.UI;
@@ -46,7 +47,7 @@ namespace MelbeTiaGames.Tests.GameLevel
         /// in the first room's middle, and a game-over dialog; the companion spawned always or only once the save has
         /// it; <paramref name="setUp"/> adds to the scene; runs it until the level is running.
         /// </summary>
-        protected static GameLevelManager Level(Hero hero, Companion companion, bool alwaysSpawnCompanion = true, int roomCount = 2, System.Action<GameLevelManager> setUp = null)
+        protected static GameLevelManager Level(Hero hero, Companion companion, bool alwaysSpawnCompanion = true, int roomCount = 2, Action<GameLevelManager> setUp = null)
         {
             GameLevelManager manager = null;
             Objects.RegisterScene(

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Com.LuisPedroFonseca.ProCamera2D;
@@ -38,12 +39,13 @@ namespace MelbeTiaGames.Tests.GameLevel
         }
 
         /// <summary>
-        /// The launcher's load into the Foothills builds the generated level: SceneCreator places the level
-        /// manager, whose zone instantiates a room prefab for each room of the biome's blueprint at its cell, lays
-        /// the zone's tiles with their collision and decorations, hands the height map to the world physics and
-        /// files the portals and plays the biome's music; the hero starts at the landing zone's interior door, in
-        /// that room, the only one enabled, the camera kept to it and the only one whose enemy spawner has spawned, and the opened door walks
-        /// it out towards its exit point. A RutNut the hero gets is marked found in the room, another part is not.
+        /// The launcher's load into the Foothills builds the generated level: SceneCreator places the level manager,
+        /// whose zone instantiates a room prefab for each room of the biome's blueprint at its cell (and one for each
+        /// cave), lays the zone's tiles with their collision and decorations, hands the height maps to the world
+        /// physics, files the portals and plays the biome's music. The hero starts at the landing zone's interior
+        /// door, in that room: the only one enabled, the one the camera is kept to, the only one whose enemy spawner
+        /// has spawned; the opened door walks the hero out towards its exit point. A RutNut the hero gets is marked
+        /// found in that room, another part is not.
         /// </summary>
         [Fact]
         public void LauncherLoadBuildsTheBiomeAndStartsTheHeroAtTheLandingZoneDoor()
@@ -67,7 +69,6 @@ namespace MelbeTiaGames.Tests.GameLevel
             MasterTilemaps[] tiles = level.Zone.GetComponentsInChildren<MasterTilemaps>();
             Assert.Equal(new[] { "Tiles_GeneratedRooms" }.Concat(Enumerable.Range(0, caves).Select(i => "Tiles_Caves" + i)), tiles.Select(t => t.name));
             Tilemap ground = tiles[0].GetTilemapLayer(MasterTilemaps.LayerID.AllTiles);
-            Assert.Equal("groundTiles0", ground.GetTile(new Vector3Int(30 * 6 + 15, 17 * 4 + 8, 0)).name);
             Assert.NotNull(ground.GetComponent<TilemapCollider2D>());
             Assert.NotEmpty(level.Zone.transform.Find("RoomDecorator GeneratedRooms").GetImmediateChildren());
             Assert.Equal(1 + caves, WorldPhysics.HeightMaps.Count);
@@ -76,6 +77,7 @@ namespace MelbeTiaGames.Tests.GameLevel
             Room landing = level.CurrentRoom;
             Assert.Equal(RoomInfo.Category.LandingZone, landing.SourceInfo.PrimaryCategory);
             Assert.Equal(landing, level.StartingRoom);
+            Assert.Equal("groundTiles0", ground.GetTile(Vector3Int.FloorToInt(landing.Position / 16f) + new Vector3Int(15, 8, 0)).name);
             Assert.Equal(new[] { landing }, rooms.Where(r => r.IsEnabled));
             Assert.Equal(landing.GetLinkedBounds(), ProCamera2D.Instance.GetComponent<ProCamera2DNumericBoundaries>().Get<Rect?>("Area"));
             Portal door = level.Zone.PortalDirectory.GetPortalByID(ApplicationManager.Instance.DesiredPortalID);
@@ -212,7 +214,7 @@ namespace MelbeTiaGames.Tests.GameLevel
             GameObject town = new GameObject("TownLevel");
             Zone zone = town.AddComponent<Zone>();
             Room square = new GameObject("Square").AddComponent<Room>();
-            zone.SetUpInEditor(new[] { square }, new System.Collections.Generic.List<CompiledHeightMarkupMap> { new CompiledHeightMarkupMap(Room.StandardSize) }, WeatherID.None, null);
+            zone.SetUpInEditor(new[] { square }, new List<CompiledHeightMarkupMap> { new CompiledHeightMarkupMap(Room.StandardSize) }, WeatherID.None, null);
             Node spawn = Objects.Add<Node>(null, "Spawn");
             spawn.transform.position = new Vector3(240f, 135f, 0f);
             town.AddComponent<GameLevelManager>().Set("heroPrefab", this.heroPrefab).Set("companionPrefab", this.companionPrefab).Set("zone", zone).Set("spawnPoint", spawn);
