@@ -17,9 +17,9 @@ namespace MelbeTiaGames.Tests.GameLevel
         /// <summary>
         /// A level loaded through the scene loader spawns the hero at its spawn point for the primary player, with
         /// the companion beside it and the save's inventory, and enters the room holding it (the other one
-        /// disabled); walking into the next room enters and enables that one, the game paused while the camera moves; the hero's kills are counted in the
-        /// save, those of badguys in the stats too, two hammer kills of badguys in a row earning their achievement; leaving writes the inventory
-        /// back to the save.
+        /// disabled); walking into the next room enters and enables that one, the game paused while the camera
+        /// moves. The hero's kills are counted in the save, those of badguys in the stats too, two hammer kills of
+        /// badguys in a row earning their achievement. Leaving writes the inventory back to the save.
         /// </summary>
         [Fact]
         public void LevelSpawnsTheHeroWithItsInventoryEntersRoomsCountsKillsAndSavesOnLeaving()
