@@ -1,0 +1,63 @@
+using MelbeTiaGames.Host;
+using UnityEngine;
+using Xunit;
+
+namespace MelbeTiaGames.Tests.Town
+{
+    /// <summary>
+    /// Job 6: the town hub, TownLevelManager, TownUpgrade and the town's interactables.
+    /// </summary>
+    public class TownTests : TownTest
+    {
+        /// <summary>
+        /// Coming back to town after a death spawns the hero in the med bay, resets the run (health, run scrap, the
+        /// twins' countdown) and saves it with the tutorial marked done, builds the town to its saved upgrade levels,
+        /// stocks each med bay shelf from its saved tier (in stock, out of stock until a higher tier is unlocked, sold
+        /// out past the table), keeps the locked item shop's stands hidden and generates a new world.
+        /// </summary>
+        [Fact]
+        public void ReturningAfterDeathResetsTheRunAndRebuildsTheTownFromTheSave()
+        {
+            try { this.Start(); } finally { DebugDump.Dump(); }
+            SaveGameData save = this.Save;
+            int firstSeed = save.LastWorldSeed;
+            save.GameEndScenario = GameEndScenario.Death;
+            save.SavedHealthPoints.Current = 3;
+            save.ScrapAcquiredThisRun = 40;
+            save.NumDeathsUntilTwinsExplore = 1;
+            save.SetQuestProgress(this.TwinIntro, QuestInstance.QuestStatus.Completed);
+            save.TownUpgradeLevels[TownUpgrade.ID.MedicalBay] = 2;
+            save.SetNextPatchToPutInShopIndex(1, 2);
+            save.SetNextPatchToPutInShopIndex(2, 1);
+            this.LoadLevel();
+
+            Assert.Equal(this.Props["MedBay"].transform.position.x, this.Hero.transform.position.x);
+            Assert.Equal((10, 0), (save.SavedHealthPoints.Current, save.ScrapAcquiredThisRun));
+            Assert.Equal((false, true), (this.Props["Twins"].activeSelf, this.Props["TwinsAway"].activeSelf));
+            Assert.True(save.TutorialProgress.GetBool(SaveGameKeyLibrary.Instance.HasCompletedTutorial));
+            Assert.Equal(
+                (false, true, true, false, false),
+                (this.Props["Rubble"].activeSelf, this.Props["MedBay"].activeSelf, this.Props["MedBayWing"].activeSelf, this.Props["BackpackRack"].activeSelf, this.Props["ItemShop"].activeSelf));
+
+            ShopItemInteractable shelf = this.Prop<ShopItemInteractable>("MedBayShelf0");
+            Assert.True(shelf.gameObject.activeSelf);
+            Assert.Equal((this.HealthPatch, this.Scrap, 10), (shelf.RewardToGive, shelf.InteractCost.Currency, shelf.InteractCost.Amount));
+            Assert.Equal((false, this.OutOfStock), this.SoldOutSign("MedBayShelf1"));
+            Assert.Equal((false, this.SoldOut), this.SoldOutSign("MedBayShelf2"));
+            Assert.False(this.Props["WidgetStand0"].activeInHierarchy);
+
+            Assert.NotEqual(firstSeed, save.LastWorldSeed);
+            Assert.NotNull(save.CurrentWorldBlueprint);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        /// <summary>
+        /// Whether the shelf <paramref name="shelf"/> shows, and what its sold-out sign says.
+        /// </summary>
+        private (bool, DialogueNode) SoldOutSign(string shelf)
+        {
+            Doodad sign = this.Prop<ShopItemInteractable>(shelf).Get<Doodad>("soldOutSign");
+            return (this.Props[shelf].activeSelf, sign.GetComponent<TalkInteractable>().Get<DialogueNode>("rootDialogueNode"));
+        }
+    }
+}
