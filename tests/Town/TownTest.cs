@@ -93,6 +93,14 @@ namespace MelbeTiaGames.Tests.Town
             return this.Town;
         }
 
+        /// <summary>
+        /// Fills the scene of a level other than the town, which the hero can leave the town for.
+        /// </summary>
+        protected GameLevelManager BuildOtherLevel()
+        {
+            return base.BuildLevel();
+        }
+
         private static object Item(Reward reward, int cost)
         {
             return new ShopLootTable.ShopItem { Reward = reward, Cost = cost };

@@ -1,4 +1,6 @@
 using MelbeTiaGames.Host;
+using System.IO;
+using System.Text.Json.Nodes;
 using UnityEngine;
 using Xunit;
 
@@ -49,6 +51,44 @@ namespace MelbeTiaGames.Tests.Town
             Assert.NotEqual(firstSeed, save.LastWorldSeed);
             Assert.NotNull(save.CurrentWorldBlueprint);
             Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        /// <summary>
+        /// Paying sparklite to the med bay raises its level in the save, widens the hero's patch board at level 3 and
+        /// plays the building's cinematic; the town saves on leaving, and its socket, then maxed out, is no longer
+        /// usable. The saloon's socket cannot be bought in the demo.
+        /// </summary>
+        [Fact]
+        public void PayingSparkliteUpgradesTheBuildingWhichTheTownSavesOnLeaving()
+        {
+            this.Start();
+            this.Save.TownUpgradeLevels[TownUpgrade.ID.MedicalBay] = 2;
+            this.LoadLevel();
+            TownBuildingSparkliteInteractable socket = this.Prop<TownBuildingSparkliteInteractable>("MedBaySocket");
+            Assert.True(socket.IsUsable());
+            Assert.Equal((this.Sparklite, 50, "Upgrade"), (socket.InteractCost.Currency, socket.InteractCost.Amount, socket.InteractPrompt.name));
+            Assert.True(this.Prop<TownBuildingSparkliteInteractable>("SaloonSocket").Get<bool>("isUnpurchasable"));
+            int boardSize = this.Hero.PatchBoard.Size;
+
+            this.Town.OnSparklitePaidToTown(TownUpgrade.ID.MedicalBay);
+            Assert.Equal(3, this.Save.TownUpgradeLevels[TownUpgrade.ID.MedicalBay]);
+            Assert.True(this.Hero.PatchBoard.Size > boardSize);
+            RunUntil(() => this.Prop<CinematicManager>("UnlockTownBuilding").IsRunning, 2);
+            Assert.Equal(2, SavedMedBayLevel());
+            Objects.RegisterScene("Elsewhere", () => this.BuildOtherLevel());
+            this.App.LoadScene("Elsewhere", 0, -1);
+            RunUntil(() => LevelManager.Instance is GameLevelManager level && level.HasStartedRunning && !(level is TownLevelManager));
+            Assert.Equal(3, SavedMedBayLevel());
+
+            this.LoadLevel();
+            Assert.True(this.Props["BackpackRack"].activeSelf);
+            Assert.False(this.Prop<TownBuildingSparkliteInteractable>("MedBaySocket").IsUsable());
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        private static int SavedMedBayLevel()
+        {
+            return (int)JsonNode.Parse(File.ReadAllText(SlotFile))["townUpgradeLevels"]["list"][(int)TownUpgrade.ID.MedicalBay];
         }
 
         /// <summary>
