@@ -20,7 +20,7 @@ namespace MelbeTiaGames.Tests.Town
         [Fact]
         public void ReturningAfterDeathResetsTheRunAndRebuildsTheTownFromTheSave()
         {
-            try { this.Start(); } finally { DebugDump.Dump(); }
+            this.Start();
             SaveGameData save = this.Save;
             int firstSeed = save.LastWorldSeed;
             save.GameEndScenario = GameEndScenario.Death;
