@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using MelbeTiaGames.Host;
 using MelbeTiaGames.Tests.Combat;
 using UnityEngine;
@@ -100,6 +101,54 @@ namespace MelbeTiaGames.Tests.Town
             gyro.Get<OnOffSwitch>("nailToEndHammerShout").SendMsg(new OnOffSwitch.Messages.TurnOn());
             EngineLoop.RunFrames(250);
             Assert.False(save.GenericProgression.GetBool(this.hammerHinted));
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        /// <summary>
+        /// The dash hint repeats from the nail's shout until the hero crosses the dash check, which then turns off;
+        /// abandoning ship begins once however often it is asked for, and its end waits for that cinematic and for the
+        /// hatch button to be off, then shakes harder; the hero leaves the airship healed and without cheats.
+        /// </summary>
+        [Fact]
+        public void DashHintAbandoningShipAndLeavingTheAirship()
+        {
+            EngineLoop.FrameDeltaTime = 0.1f;
+            GyroTutorialManager gyro = this.LoadGyro(out _);
+            SaveGameData save = ApplicationManager.Instance.CurrentSaveGameData;
+            MelbeTiaGames.Tools.Trigger dashCheck = gyro.Get<MelbeTiaGames.Tools.Trigger>("dashCheckTrigger");
+            gyro.Get<OnOffSwitch>("nailToStartDashShout").SendMsg(new OnOffSwitch.Messages.TurnOn());
+            Assert.True(dashCheck.gameObject.activeSelf);
+            RunUntil(() => save.GenericProgression.GetBool(this.dashHinted), 60);
+            Collider2D heroBody = gyro.LastSpawnedHero.GetComponentInChildren<Collider2D>();
+            typeof(MelbeTiaGames.Tools.Trigger).GetMethod("OnTriggerEnter2D", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(dashCheck, new object[] { heroBody });
+            Assert.False(dashCheck.gameObject.activeSelf);
+            save.GenericProgression.SetBool(this.dashHinted, false);
+            EngineLoop.RunFrames(150);
+            Assert.False(save.GenericProgression.GetBool(this.dashHinted));
+
+            OnOffSwitch hatch = gyro.Get<OnOffSwitch>("hatchButton");
+            hatch.SendMsg(new OnOffSwitch.Messages.TurnOn());
+            gyro.StartAbandonShipBeginCinematic();
+            RunUntil(() => !Cinematic(gyro, "abandonBeginCinematic").IsRunning, 20);
+            gyro.StartAbandonShipBeginCinematic();
+            Assert.False(Cinematic(gyro, "abandonBeginCinematic").IsRunning);
+            EngineLoop.RunFrames(10);
+            Assert.False(Cinematic(gyro, "abandonEndCinematic").IsRunning);
+            hatch.SendMsg(new OnOffSwitch.Messages.TurnOff());
+            EngineLoop.RunFrames(3);
+            Assert.False(Cinematic(gyro, "abandonEndCinematic").IsRunning);
+            RunUntil(() => Cinematic(gyro, "abandonEndCinematic").IsRunning, 5);
+            RunUntil(() => !Cinematic(gyro, "abandonEndCinematic").IsRunning, 20);
+            Assert.Equal(new Vector2(3f, 3f), gyro.Get<RumbleSource>("rumbleLoopSource").Info.RumbleSettings.ScreenShake.Strength);
+
+            Health health = gyro.LastSpawnedHero.HealthUser.Health;
+            Energy energy = gyro.LastSpawnedHero.GetComponent<EnergyUser>().Energy;
+            save.SavedHealthPoints.Current = 2;
+            Assert.Equal(2, health.CurrentHealth);
+            Objects.RegisterScene("Tutorial", () => new GameObject("CrashSite"));
+            ApplicationManager.Instance.LoadScene("Tutorial", 0, -1);
+            RunUntil(() => SceneManager.GetSceneByName("Tutorial").isLoaded);
+            Assert.Equal((10, false, false), (health.CurrentHealth, health.IsInvincible, energy.Cheats.InfiniteEnergy));
             Assert.Empty(EngineLoop.Exceptions);
         }
 
