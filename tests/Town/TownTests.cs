@@ -1,5 +1,6 @@
 using MelbeTiaGames.Host;
 using System.IO;
+using System.Linq;
 using System.Text.Json.Nodes;
 using UnityEngine;
 using Xunit;
@@ -84,6 +85,61 @@ namespace MelbeTiaGames.Tests.Town
             Assert.True(this.Props["BackpackRack"].activeSelf);
             Assert.False(this.Prop<TownBuildingSparkliteInteractable>("MedBaySocket").IsUsable());
             Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        /// <summary>
+        /// Buying a med bay patch moves its shelf on a tier: out of stock until the next visit while the shelf has
+        /// tiers left, sold out after its last; the next visit restocks it at its next tier.
+        /// </summary>
+        [Fact]
+        public void BuyingAMedBayPatchMovesItsShelfToTheNextTier()
+        {
+            this.Start();
+            this.Buy("MedBayShelf0");
+            this.Buy("MedBayShelf2");
+            Assert.Equal(new[] { this.HealthPatch, this.BigPatch }, this.Inventory.Patches);
+            Assert.Equal((1, 1), (this.Save.GetNextPatchToPutInShop(0), this.Save.GetNextPatchToPutInShop(2)));
+            Assert.Equal((false, this.OutOfStock), this.SoldOutSign("MedBayShelf0"));
+            Assert.Equal((false, this.SoldOut), this.SoldOutSign("MedBayShelf2"));
+
+            this.LoadLevel();
+            ShopItemInteractable shelf = this.Prop<ShopItemInteractable>("MedBayShelf0");
+            Assert.Equal((true, this.WidePatch, 20), (shelf.gameObject.activeSelf, shelf.RewardToGive, shelf.InteractCost.Amount));
+            Assert.Equal((false, this.SoldOut), this.SoldOutSign("MedBayShelf2"));
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        /// <summary>
+        /// The unlocked item shop puts a widget on each stand while widgets last and hides the rest; buying one clears
+        /// every stand and awards the widget purchase achievement.
+        /// </summary>
+        [Fact]
+        public void ItemShopSellsOneWidgetAVisit()
+        {
+            UserAchievement purchased = Objects.Asset<UserAchievement>("PurchaseWidget");
+            this.Start();
+            this.App.GlobalAchievementData.Set("purchaseWidgetAchievement", purchased);
+            this.Save.TownUpgradeLevels[TownUpgrade.ID.ItemShop] = 1;
+            this.LoadLevel();
+            Assert.True(this.Props["ItemShop"].activeSelf);
+            Assert.Equal((true, this.Bomb), (this.Props["WidgetStand0"].activeSelf, this.Prop<ShopItemInteractable>("WidgetStand0").RewardToGive));
+            Assert.False(this.Props["WidgetStand1"].activeSelf);
+            this.Buy("WidgetStand0");
+            EngineLoop.RunFrame();
+            Assert.Equal(this.Bomb, this.Inventory.Widgets.Single(widget => widget != null).Data);
+            Assert.True(this.Props["WidgetStand0"] == null && this.Props["WidgetStand1"] == null);
+            Assert.True(this.Achievements.HasAwarded(purchased));
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        /// <summary>
+        /// The hero takes the item on the shelf <paramref name="shelf"/>: its shelves are taken at once, without the HUD's
+        /// purchase dialog, which this fixture does not build.
+        /// </summary>
+        private void Buy(string shelf)
+        {
+            this.Hero.GetComponent<InteractableUser>().StartUsingInteractableWhenAble(this.Prop<ShopItemInteractable>(shelf));
+            RunUntil(() => this.Props[shelf] == null || !this.Props[shelf].activeSelf, 50);
         }
 
         private static int SavedMedBayLevel()
