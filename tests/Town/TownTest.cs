@@ -19,6 +19,9 @@ namespace MelbeTiaGames.Tests.Town
         protected readonly TwinExplorersQuest TwinIntro = Objects.Asset<TwinExplorersQuest>("TwinIntro");
         protected readonly DialogueNode OutOfStock = Objects.Asset<SpeechDialogueNode>("OutOfStock");
         protected readonly DialogueNode SoldOut = Objects.Asset<SpeechDialogueNode>("SoldOut");
+        protected readonly MusicTrack VictoryMusic = Objects.Asset<MusicTrack>("TownBossVictory");
+        protected readonly SaveGameKey SpokenIntro = SaveGameKey.Create("HasSpokenMedBayIntro");
+        protected readonly SaveGameKey OptoCinematicPlayed = SaveGameKey.Create("HasPlayedOptoCinematic");
 
         /// <summary>The town level manager of the scene loaded last.</summary>
         protected TownLevelManager Town { get; private set; }
@@ -63,17 +66,21 @@ namespace MelbeTiaGames.Tests.Town
                 .Set("heroPrefab", hero)
                 .Set("companionPrefab", companion)
                 .Set("zone", zone)
-                .Set("spawnPointOutside", this.Spot("Outside", 60f))
-                .Set("spawnPointMedBay", this.Spot("MedBay", 120f))
-                .Set("spawnPointCrowsNest", this.Spot("CrowsNest", 180f))
-                .Set("spawnPointViaCruz", this.Spot("ViaCruz", 240f))
+                .Set("spawnPointOutside", this.Spot("SpawnOutside", 60f))
+                .Set("spawnPointMedBay", this.Spot("SpawnMedBay", 120f))
+                .Set("spawnPointCrowsNest", this.Spot("SpawnCrowsNest", 180f))
+                .Set("spawnPointViaCruz", this.Spot("SpawnViaCruz", 240f))
+                .Set("townMusicBossVictory", this.VictoryMusic)
+                .Set("townRoomToUseBossVictoryMusic", zone.Get<System.Collections.IList>("roomSets")[0].Get<List<Room>>("rooms")[0])
+                .Set("hasSpokenIntroKey", this.SpokenIntro)
+                .Set("hasPlayedOptoCinematicKey", this.OptoCinematicPlayed)
                 .Set("medBayEncounter", this.Thing("MedBayEncounter").AddComponent<CinematicEncounter>())
                 .Set("introToMedBayCinematic", this.Cinematic("IntroToMedBay"))
                 .Set("returnToMedBayCinematic", this.Cinematic("ReturnToMedBay"))
                 .Set("medTechCinematicInteract", this.Thing("MedTech").AddComponent<CinematicInteractable>())
                 .Set("medbayOpto", this.Thing("MedBayOpto"))
                 .Set("crowsNestOpto", this.Thing("CrowsNestOpto"))
-                .Set("doorToCrowsNest", this.Thing("DoorToCrowsNest", typeof(BoxCollider2D)).AddComponent<Door>())
+                .Set("doorToCrowsNest", this.Thing("DoorToCrowsNest", typeof(BoxCollider2D)).AddComponent<Door>().Set("startingState", Door.StartState.Closed).Set("startingLock", 2))
                 .Set("optoCinematicTrigger", this.Thing("OptoTrigger", typeof(BoxCollider2D)).AddComponent<MelbeTiaGames.Tools.Trigger>())
                 .Set("beatsConcertCinematic", this.Thing("BeatsConcert").AddComponent<BeatsConcertCinematic>())
                 .Set("beatsInStands", this.Thing("BandStand").AddComponent<BandStandBeats>())

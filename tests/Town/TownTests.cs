@@ -34,7 +34,7 @@ namespace MelbeTiaGames.Tests.Town
             save.SetNextPatchToPutInShopIndex(2, 1);
             this.LoadLevel();
 
-            Assert.Equal(this.Props["MedBay"].transform.position.x, this.Hero.transform.position.x);
+            Assert.Equal(this.Props["SpawnMedBay"].transform.position.x, this.Hero.transform.position.x);
             Assert.Equal((10, 0), (save.SavedHealthPoints.Current, save.ScrapAcquiredThisRun));
             Assert.Equal((false, true), (this.Props["Twins"].activeSelf, this.Props["TwinsAway"].activeSelf));
             Assert.True(save.TutorialProgress.GetBool(SaveGameKeyLibrary.Instance.HasCompletedTutorial));
@@ -51,6 +51,67 @@ namespace MelbeTiaGames.Tests.Town
 
             Assert.NotEqual(firstSeed, save.LastWorldSeed);
             Assert.NotNull(save.CurrentWorldBlueprint);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        /// <summary>
+        /// How the last run ended picks where the hero appears in town: outside after loading a save, beside Cruz
+        /// after coming back with him, in the med bay for any other ending.
+        /// </summary>
+        [Theory]
+        [InlineData(GameEndScenario.SaveLoaded, "SpawnOutside")]
+        [InlineData(GameEndScenario.ReturnViaCruz, "SpawnViaCruz")]
+        [InlineData((GameEndScenario)9, "SpawnMedBay")]
+        public void TheLastRunsEndingPicksWhereTheHeroAppears(GameEndScenario ending, string spawnPoint)
+        {
+            this.Start();
+            this.Save.GameEndScenario = ending;
+            this.LoadLevel();
+            Assert.Equal(this.Props[spawnPoint].transform.position.x, this.Hero.transform.position.x);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        /// <summary>
+        /// Coming back after beating the foothills boss puts the hero in the crow's nest to the boss victory music,
+        /// with its door unlocked and open and Opto moved there from the med bay; Opto's cinematic, once played, is
+        /// no longer triggered.
+        /// </summary>
+        [Fact]
+        public void BeatingTheFoothillsBossOpensTheCrowsNest()
+        {
+            this.Start();
+            Assert.Equal((false, true), (this.Prop<Door>("DoorToCrowsNest").IsOpen, this.Prop<Door>("DoorToCrowsNest").IsLocked));
+            Assert.Equal((true, false), (this.Props["MedBayOpto"].activeSelf, this.Props["CrowsNestOpto"].activeSelf));
+            this.Save.GameEndScenario = GameEndScenario.BossKilled;
+            this.Save.SetBossDefeatedForBiome(BiomeID.Foothills);
+            this.Save.GenericProgression.SetBool(this.OptoCinematicPlayed, true);
+            this.LoadLevel();
+
+            Assert.Equal(this.Props["SpawnCrowsNest"].transform.position.x, this.Hero.transform.position.x);
+            Assert.True(MusicManager.Instance.IsPlayingTrack(this.VictoryMusic));
+            Assert.Equal((true, false), (this.Prop<Door>("DoorToCrowsNest").IsOpen, this.Prop<Door>("DoorToCrowsNest").IsLocked));
+            Assert.Equal((false, true), (this.Props["MedBayOpto"].activeSelf, this.Props["CrowsNestOpto"].activeSelf));
+            Assert.False(this.Prop<Collider2D>("OptoTrigger").enabled);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        /// <summary>
+        /// The med bay's encounter plays the intro cinematic (and its med tech offers it) until the intro has been
+        /// heard, the return cinematic after the first run, and nothing after that.
+        /// </summary>
+        [Theory]
+        [InlineData(false, 0, "IntroToMedBay")]
+        [InlineData(true, 1, "ReturnToMedBay")]
+        [InlineData(true, 2, null)]
+        public void MedBayEncounterPlaysTheIntroThenTheReturnThenNothing(bool heardIntro, int runs, string cinematic)
+        {
+            this.Start();
+            this.Save.GenericProgression.SetBool(this.SpokenIntro, heardIntro);
+            this.Save.NumRuns = runs;
+            this.LoadLevel();
+            Encounter encounter = this.Prop<Encounter>("MedBayEncounter");
+            Assert.Equal(cinematic == null ? null : this.Prop<CinematicManager>(cinematic), encounter.CinematicOnBegin);
+            Assert.Equal((cinematic != null, !heardIntro), (encounter.enabled, this.Prop<CinematicInteractable>("MedTech").enabled));
             Assert.Empty(EngineLoop.Exceptions);
         }
 
