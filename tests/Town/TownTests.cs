@@ -16,14 +16,13 @@ namespace MelbeTiaGames.Tests.Town
         /// Coming back to town after a death spawns the hero in the med bay, resets the run (health, run scrap, the
         /// twins' countdown) and saves it with the tutorial marked done, builds the town to its saved upgrade levels,
         /// stocks each med bay shelf from its saved tier (in stock, out of stock until a higher tier is unlocked, sold
-        /// out past the table), keeps the locked item shop's stands hidden and generates a new world.
+        /// out past the table) and keeps the locked item shop's stands hidden.
         /// </summary>
         [Fact]
         public void ReturningAfterDeathResetsTheRunAndRebuildsTheTownFromTheSave()
         {
             this.Start();
             SaveGameData save = this.Save;
-            int firstSeed = save.LastWorldSeed;
             save.GameEndScenario = GameEndScenario.Death;
             save.SavedHealthPoints.Current = 3;
             save.ScrapAcquiredThisRun = 40;
@@ -48,9 +47,26 @@ namespace MelbeTiaGames.Tests.Town
             Assert.Equal((false, this.OutOfStock), this.SoldOutSign("MedBayShelf1"));
             Assert.Equal((false, this.SoldOut), this.SoldOutSign("MedBayShelf2"));
             Assert.False(this.Props["WidgetStand0"].activeInHierarchy);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
 
-            Assert.NotEqual(firstSeed, save.LastWorldSeed);
-            Assert.NotNull(save.CurrentWorldBlueprint);
+        /// <summary>
+        /// Each visit generates the world again: from a new seed, the world map's progress reset, unless the next
+        /// generation is to be skipped, when the last seed is used again and the progress kept.
+        /// </summary>
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void TheNextWorldIsANewOneUnlessItsGenerationIsSkipped(bool skip)
+        {
+            this.Start();
+            SaveGameData save = this.Save;
+            (int seed, WorldBlueprint world) = (save.LastWorldSeed, save.CurrentWorldBlueprint);
+            save.ShouldSkipNextWorldGen = skip;
+            save.HasRevealedStickers = true;
+            this.LoadLevel();
+            Assert.NotSame(world, save.CurrentWorldBlueprint);
+            Assert.Equal((skip, skip), (seed == save.LastWorldSeed, save.HasRevealedStickers));
             Assert.Empty(EngineLoop.Exceptions);
         }
 
