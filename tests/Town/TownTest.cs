@@ -60,6 +60,9 @@ namespace MelbeTiaGames.Tests.Town
             });
             this.Socket("MedBaySocket", TownUpgrade.ID.MedicalBay);
             this.Socket("SaloonSocket", TownUpgrade.ID.Saloon);
+            GameObject hawk = this.Thing("Hawk", typeof(Node), typeof(Talker), typeof(BoxCollider2D));
+            hawk.AddComponent<UpgradeableBuildingNPCTalkInteractable>().Set("upgradeIDForNPC", TownUpgrade.ID.ItemShop).Set("interactTrigger", hawk.GetComponent<Collider2D>())
+                .Set("introDialogueBeforeQuest", Line("HawkBefore")).Set("introDialogueDuringQuest", Line("HawkDuring")).Set("introDialogueAfterQuest", Line("HawkAfter"));
 
             level.AddComponent<WorldGeneratorTrigger>().Set("crewCard", Objects.Asset<GenericReward>("CrewCard"));
             this.Town = level.AddComponent<TownLevelManager>()
@@ -106,6 +109,16 @@ namespace MelbeTiaGames.Tests.Town
         protected GameLevelManager BuildOtherLevel()
         {
             return base.BuildLevel();
+        }
+
+        /// <summary>
+        /// A line that, spoken, marks the save key of its name.
+        /// </summary>
+        private static SpeechDialogueNode Line(string name)
+        {
+            SpeechDialogueNode line = Objects.Asset<SpeechDialogueNode>(name).Set("stringToSpeak", Objects.Asset<GameStringInfo>(name));
+            line.TalkEvents.Add(Objects.Asset<SetSaveGameBoolTalkEvent>(name).Set("saveGameKey", SaveGameKey.Create(name)));
+            return line;
         }
 
         private static object Item(Reward reward, int cost)

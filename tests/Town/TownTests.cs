@@ -5,6 +5,8 @@ using System.Text.Json.Nodes;
 using UnityEngine;
 using Xunit;
 
+using Npc = SaveGameData.NPCProgression.UpgradeableBuildingNPC;
+
 namespace MelbeTiaGames.Tests.Town
 {
     /// <summary>
@@ -128,6 +130,28 @@ namespace MelbeTiaGames.Tests.Town
             Encounter encounter = this.Prop<Encounter>("MedBayEncounter");
             Assert.Equal(cinematic == null ? null : this.Prop<CinematicManager>(cinematic), encounter.CinematicOnBegin);
             Assert.Equal((cinematic != null, !heardIntro), (encounter.enabled, this.Prop<CinematicInteractable>("MedTech").enabled));
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        /// <summary>
+        /// The item shop's keeper greets the hero by how far they have got: the first talk before the shop is built
+        /// and the later ones until it is, or, once it is, the talk after building it.
+        /// </summary>
+        [Theory]
+        [InlineData(Npc.NotTalkedTo, 0, Npc.TalkedToButNotPurchased, "HawkBefore")]
+        [InlineData(Npc.NotTalkedTo, 1, Npc.BuildingPurchased, "HawkAfter")]
+        [InlineData(Npc.TalkedToButNotPurchased, 0, Npc.TalkedToButNotPurchased, "HawkDuring")]
+        [InlineData(Npc.TalkedToButNotPurchased, 1, Npc.BuildingPurchased, "HawkAfter")]
+        [InlineData(Npc.BuildingPurchased, 0, Npc.BuildingPurchased, "HawkAfter")]
+        public void ShopKeeperGreetsTheHeroByTheirProgress(Npc progress, int shopLevel, Npc after, string line)
+        {
+            this.Start();
+            this.Save.GenericProgression.HawkProgression = progress;
+            this.Save.TownUpgradeLevels[TownUpgrade.ID.ItemShop] = shopLevel;
+            this.LoadLevel();
+            this.Hero.GetComponent<InteractableUser>().StartUsingInteractableWhenAble(this.Prop<Interactable>("Hawk"));
+            RunUntil(() => this.Save.GenericProgression.GetBool(SaveGameKey.Create(line)), 30);
+            Assert.Equal(after, this.Save.GenericProgression.HawkProgression);
             Assert.Empty(EngineLoop.Exceptions);
         }
 
