@@ -114,7 +114,7 @@ namespace MelbeTiaGames.Tests.Town
         /// <summary>
         /// A line that, spoken, marks the save key of its name.
         /// </summary>
-        private static SpeechDialogueNode Line(string name)
+        internal static SpeechDialogueNode Line(string name)
         {
             SpeechDialogueNode line = Objects.Asset<SpeechDialogueNode>(name).Set("stringToSpeak", Objects.Asset<GameStringInfo>(name));
             line.TalkEvents.Add(Objects.Asset<SetSaveGameBoolTalkEvent>(name).Set("saveGameKey", SaveGameKey.Create(name)));

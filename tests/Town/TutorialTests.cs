@@ -17,9 +17,9 @@ namespace MelbeTiaGames.Tests.Town
     /// </summary>
     public class TutorialTests : ArenaTest
     {
-        private readonly SaveGameKey maydayHeard = SaveGameKey.Create("MaydayHeard");
-        private readonly SaveGameKey hammerHinted = SaveGameKey.Create("HammerHinted");
-        private readonly SaveGameKey dashHinted = SaveGameKey.Create("DashHinted");
+        private readonly SaveGameKey maydayHeard = SaveGameKey.Create("Mayday");
+        private readonly SaveGameKey hammerHinted = SaveGameKey.Create("HammerHint");
+        private readonly SaveGameKey dashHinted = SaveGameKey.Create("DashHint");
         private readonly RumbleInfo rumbleLoop = Objects.Asset<RumbleInfo>("EngineRumble");
 
         /// <summary>
@@ -181,8 +181,8 @@ namespace MelbeTiaGames.Tests.Town
                     .Set("nailCinematic", Timed("Nail", 1f))
                     .Set("abandonBeginCinematic", Timed("AbandonShipBegin", 1f))
                     .Set("abandonEndCinematic", Timed("AbandonShipEnd", 1f))
-                    .Set("hintForHammer", this.Spoken("HammerHint", this.hammerHinted))
-                    .Set("hintForDash", this.Spoken("DashHint", this.dashHinted))
+                    .Set("hintForHammer", TownTest.Line("HammerHint"))
+                    .Set("hintForDash", TownTest.Line("DashHint"))
                     .Set("nailToEndHammerShout", Switch("NailToEndHammerShout"))
                     .Set("nailToStartDashShout", Switch("NailToStartDashShout"))
                     .Set("hatchButton", Switch("HatchButton"))
@@ -228,22 +228,12 @@ namespace MelbeTiaGames.Tests.Town
                 Node checkpoint = new GameObject("PastVault", typeof(Node)).GetComponent<Node>();
                 checkpoint.transform.position = new Vector3(300f, 100f);
                 GameObject wreck = new GameObject("Wreck", typeof(Talker));
-                wreck.AddComponent<PeriodicShouter>().SetItems("dialogueNodes", this.Spoken("Mayday", this.maydayHeard));
+                wreck.AddComponent<PeriodicShouter>().SetItems("dialogueNodes", TownTest.Line("Mayday"));
                 tutorial.Set("crashWreckage", wreck.AddComponent<CrashWreckage>().Set("radio", wreck.GetComponent<PeriodicShouter>()))
                     .SetItems("checkpoints", Serialized.New(typeof(GameLevelManager), "checkpoints"), Serialized.New(typeof(GameLevelManager), "checkpoints", "spawnPoint", checkpoint))
                     .Set("vaultExitExteriorDoor", Door("VaultExit", "Tutorial"))
                     .Set("digsiteExteriorDoor", Door("DigsiteDoor", "DigsiteFoothills"));
             });
-        }
-
-        /// <summary>
-        /// A line that marks <paramref name="heard"/> in the save when spoken.
-        /// </summary>
-        private SpeechDialogueNode Spoken(string name, SaveGameKey heard)
-        {
-            SpeechDialogueNode line = Objects.Asset<SpeechDialogueNode>(name).Set("stringToSpeak", Objects.Asset<GameStringInfo>(name));
-            line.TalkEvents.Add(Objects.Asset<SetSaveGameBoolTalkEvent>(name + "Heard").Set("saveGameKey", heard));
-            return line;
         }
 
         private static DoorInteractable Door(string name, string scene)
