@@ -217,14 +217,11 @@ public class TownLevelManager : GameLevelManager
     public override void SendMsg<T>(T msg)
     {
         // Dispatch returns true when this class handled the message; the base class gets it only
-        // when that returns false. The base also receives it again on the next line, so an
-        // unhandled message reaches the base twice.
+        // when that returns false.
         if (!dispatcher.Dispatch(this, msg))
         {
             base.SendMsg(msg);
         }
-
-        base.SendMsg<T>(msg);
     }
 
     public void OnSparklitePaidToTown(TownUpgrade.ID townUpgradeID)
