@@ -1,8 +1,10 @@
 using MelbeTiaGames.Host;
+using MelbeTiaGames.Tests.Combat;
 using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
 using UnityEngine;
+using Object = UnityEngine.Object;
 using Xunit;
 
 using Npc = SaveGameData.NPCProgression.UpgradeableBuildingNPC;
@@ -152,6 +154,22 @@ namespace MelbeTiaGames.Tests.Town
             this.Hero.GetComponent<InteractableUser>().StartUsingInteractableWhenAble(this.Prop<Interactable>("Hawk"));
             RunUntil(() => this.Save.GenericProgression.GetBool(SaveGameKey.Create(line)), 30);
             Assert.Equal(after, this.Save.GenericProgression.HawkProgression);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        /// <summary>
+        /// An enemy the hero kills in town counts once, in the save's kills of its kind and in the player's stat.
+        /// </summary>
+        [Fact]
+        public void AKillInTownCountsOnce()
+        {
+            UserStat defeated = Objects.Asset<UserStat>("DefeatAnEnemy");
+            this.Start();
+            this.App.GlobalAchievementData.Set("defeatAnEnemyStat", defeated).Set("hammerEnemiesConsecutivelyAchievement", Objects.Asset<UserAchievement>("HammerStreak"));
+            Grunt critter = Object.Instantiate(Arena.Grunt("Critter", Team.Badguys, 1));
+            critter.gameObject.SetActive(false);
+            this.Hero.NotificationListeners.SendMessageToAll(new Fighter.Notify.KilledSomething { Victim = critter, Damage = new Damage(Arena.Damage(1f), default), VictimHealthUserID = "Critter" });
+            Assert.Equal((1, 1), (this.Save.GetKillsAgainstEnemy("Critter"), PlatformUserService.GetStat(defeated.name)));
             Assert.Empty(EngineLoop.Exceptions);
         }
 
