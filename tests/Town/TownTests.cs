@@ -1,11 +1,11 @@
-using MelbeTiaGames.Host;
-using MelbeTiaGames.Tests.Combat;
 using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
+using MelbeTiaGames.Host;
+using MelbeTiaGames.Tests.Combat;
 using UnityEngine;
-using Object = UnityEngine.Object;
 using Xunit;
+using Object = UnityEngine.Object;
 
 using Npc = SaveGameData.NPCProgression.UpgradeableBuildingNPC;
 
@@ -39,6 +39,7 @@ namespace MelbeTiaGames.Tests.Town
 
             Assert.Equal(this.Props["SpawnMedBay"].transform.position.x, this.Hero.transform.position.x);
             Assert.Equal((10, 0), (save.SavedHealthPoints.Current, save.ScrapAcquiredThisRun));
+            Assert.Equal(10, (int)SavedGame()["savedHealthPoints"]["current"]);
             Assert.Equal((false, true), (this.Props["Twins"].activeSelf, this.Props["TwinsAway"].activeSelf));
             Assert.True(save.TutorialProgress.GetBool(SaveGameKeyLibrary.Instance.HasCompletedTutorial));
             Assert.Equal(
@@ -263,7 +264,12 @@ namespace MelbeTiaGames.Tests.Town
 
         private static int SavedMedBayLevel()
         {
-            return (int)JsonNode.Parse(File.ReadAllText(SlotFile))["townUpgradeLevels"]["list"][(int)TownUpgrade.ID.MedicalBay];
+            return (int)SavedGame()["townUpgradeLevels"]["list"][(int)TownUpgrade.ID.MedicalBay];
+        }
+
+        private static JsonNode SavedGame()
+        {
+            return JsonNode.Parse(File.ReadAllText(SlotFile));
         }
 
         /// <summary>
