@@ -84,6 +84,7 @@ namespace MelbeTiaGames.Host
                 typeof(ProCamera2DCinematics),
                 typeof(ProCamera2DTransitionsFX));
             mainCamera.tag = "MainCamera";
+            mainCamera.GetComponent<PostProcessingBehaviour>().profile = Objects.Asset<PostProcessingProfile>("MainCameraProfile");
             cameraManager.AddComponent<CameraManager>()
                 .Set("lightmapCamera", Objects.Add<Camera>(cameraManager, "LightmapCamera"))
                 .Set("darknessOverlay", Objects.Child(cameraManager, "DarknessOverlay"));
