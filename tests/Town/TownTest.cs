@@ -12,7 +12,7 @@ namespace MelbeTiaGames.Tests.Town
     /// inventory) whose "Town" scene holds TownLevelManager as its scene file would: four spawn points, the med bay
     /// upgrade (rubble cleared at level 1, a wing at 2, a backpack rack at 3), the item shop upgrade with one tier of
     /// widget stands, three med bay patch displays, a sparklite socket for each of the med bay and the saloon, and
-    /// the med bay, opto, twins, jetpack and monster hunter props.
+    /// the med bay, opto, twins, jetpack and monster hunter props, the item shop's keeper, two beat rocks and the band stand.
     /// </summary>
     public abstract class TownTest : EconomyTest
     {
@@ -64,6 +64,12 @@ namespace MelbeTiaGames.Tests.Town
             hawk.AddComponent<UpgradeableBuildingNPCTalkInteractable>().Set("upgradeIDForNPC", TownUpgrade.ID.ItemShop).Set("interactTrigger", hawk.GetComponent<Collider2D>())
                 .Set("introDialogueBeforeQuest", Line("HawkBefore")).Set("introDialogueDuringQuest", Line("HawkDuring")).Set("introDialogueAfterQuest", Line("HawkAfter"));
 
+            BandStandBeats bandStand = this.Thing("BandStand").AddComponent<BandStandBeats>().Set("drumBeats", this.Things("Drum0", "Drum1", "Drum2", "Drum3"));
+            foreach (GameObject drum in bandStand.Get<GameObject[]>("drumBeats"))
+            {
+                drum.SetActive(false);
+            }
+
             level.AddComponent<WorldGeneratorTrigger>().Set("crewCard", Objects.Asset<GenericReward>("CrewCard"));
             this.Town = level.AddComponent<TownLevelManager>()
                 .Set("heroPrefab", hero)
@@ -86,7 +92,11 @@ namespace MelbeTiaGames.Tests.Town
                 .Set("doorToCrowsNest", this.Thing("DoorToCrowsNest", typeof(BoxCollider2D)).AddComponent<Door>().Set("startingState", Door.StartState.Closed).Set("startingLock", 2))
                 .Set("optoCinematicTrigger", this.Thing("OptoTrigger", typeof(BoxCollider2D)).AddComponent<MelbeTiaGames.Tools.Trigger>())
                 .Set("beatsConcertCinematic", this.Thing("BeatsConcert").AddComponent<BeatsConcertCinematic>())
-                .Set("beatsInStands", this.Thing("BandStand").AddComponent<BandStandBeats>())
+                .Set("beatsInStands", bandStand)
+                .Set("beatsIntroCinematic", this.Thing("BeatsIntro").AddComponent<BeatsIntroCinematic>().Set("bandStand", bandStand)
+                    .Set("bandLeader", this.Thing("BandLeader", typeof(Talker)).GetComponent<Talker>()).Set("bandLeaderNode", Line("BandLeaderIntro")))
+                .Set("hasPickedUpBeatKey", SaveGameKey.Create("HasPickedUpBeat"))
+                .SetItems("beatSources", this.Beat("BeatRock1", 1, true), this.Beat("BeatRock3", 3, false))
                 .Set("unlockTownBuildingCinematic", this.Cinematic("UnlockTownBuilding"))
                 .Set("objectToEnableWithTwins", this.Thing("Twins"))
                 .Set("objectToEnableWhenTwinsExplore", this.Thing("TwinsAway"))
@@ -119,6 +129,14 @@ namespace MelbeTiaGames.Tests.Town
             SpeechDialogueNode line = Objects.Asset<SpeechDialogueNode>(name).Set("stringToSpeak", Objects.Asset<GameStringInfo>(name));
             line.TalkEvents.Add(Objects.Asset<SetSaveGameBoolTalkEvent>(name).Set("saveGameKey", SaveGameKey.Create(name)));
             return line;
+        }
+
+        /// <summary>
+        /// A rock dropping the beat <paramref name="id"/>, removed with its beat when <paramref name="kill"/>.
+        /// </summary>
+        private object Beat(string name, int id, bool kill)
+        {
+            return Serialized.New(typeof(TownLevelManager), "beatSources", "BeatDropper", this.Thing(name, typeof(Node)).AddComponent<LootDropper>(), "BeatID", id, "SaveGameKey", SaveGameKey.Create(name), "KillGameObject", kill);
         }
 
         private static object Item(Reward reward, int cost)

@@ -175,6 +175,31 @@ namespace MelbeTiaGames.Tests.Town
         }
 
         /// <summary>
+        /// The first beat picked up in town plays the beats' intro, which shows it on the band stand; a later one shows
+        /// there two seconds after it drops. On the next visit their rocks are gone, whole or just their loot, and the
+        /// stand shows both.
+        /// </summary>
+        [Fact]
+        public void BeatsFoundInTownShowOnTheBandStand()
+        {
+            this.Start();
+            this.Prop<LootDropper>("BeatRock1").DropLoot(null);
+            BeatsIntroCinematic intro = this.Prop<BeatsIntroCinematic>("BeatsIntro");
+            Assert.Equal((true, 1), (intro.IsRunning, intro.CollectedBeatID));
+            RunUntil(() => this.Props["Drum0"].activeSelf, 60);
+            this.Prop<LootDropper>("BeatRock3").DropLoot(null);
+            EngineLoop.RunFrames(15);
+            Assert.False(this.Props["Drum2"].activeSelf);
+            RunUntil(() => this.Props["Drum2"].activeSelf, 10);
+
+            this.LoadLevel();
+            Assert.True(this.Props["BeatRock1"] == null);
+            Assert.True(this.Props["BeatRock3"] != null && this.Prop<LootDropper>("BeatRock3") == null);
+            Assert.Equal((true, false, true), (this.Props["Drum0"].activeSelf, this.Props["Drum1"].activeSelf, this.Props["Drum2"].activeSelf));
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        /// <summary>
         /// Paying sparklite to the med bay raises its level in the save, widens the hero's patch board at level 3 and
         /// plays the building's cinematic; the town saves on leaving, and its socket, then maxed out, is no longer
         /// usable. The saloon's socket cannot be bought in the demo.
