@@ -11,8 +11,9 @@ namespace MelbeTiaGames.Tests.Town
     /// Base of the town tests: the economy tests' game (singletons, save slot 0, the hero spawned with the saved
     /// inventory) whose "Town" scene holds TownLevelManager as its scene file would: four spawn points, the med bay
     /// upgrade (rubble cleared at level 1, a wing at 2, a backpack rack at 3), the item shop upgrade with one tier of
-    /// widget stands, three med bay patch displays, a sparklite socket for each of the med bay and the saloon, and
-    /// the med bay, opto, twins, jetpack and monster hunter props, the item shop's keeper, two beat rocks and the band stand.
+    /// widget stands, three med bay patch displays, a sparklite socket for each of the med bay and the saloon, two
+    /// workbenches, the item shop's keeper, two beat rocks, the band stand and the med bay, opto, twins, jetpack and
+    /// monster hunter props.
     /// </summary>
     public abstract class TownTest : EconomyTest
     {
@@ -29,6 +30,7 @@ namespace MelbeTiaGames.Tests.Town
         /// <summary>The scene's objects by name.</summary>
         protected Dictionary<string, GameObject> Props { get; } = new Dictionary<string, GameObject>();
 
+        /// <summary>The component <typeparamref name="T"/> of the scene's object <paramref name="name"/>.</summary>
         protected T Prop<T>(string name)
             where T : Component
         {
@@ -105,6 +107,7 @@ namespace MelbeTiaGames.Tests.Town
                 .Set("twinIntro", this.TwinIntro)
                 .Set("medBayConfiguration", medBay)
                 .SetItems("shopItemInteractablesPerTier", itemShopTier)
+                .SetItems("inventionWorkbenches", this.Workbench("Workbench0"), this.Workbench("Workbench1"))
                 .SetItems(
                     "townUpgrades",
                     this.Upgrade(TownUpgrade.ID.MedicalBay, new[] { "Rubble" }, new[] { "MedBay", "MedBayWing", "BackpackRack" }, ("MedBay", "Rubble"), ("MedBayWing", null), ("BackpackRack", null)),
@@ -137,6 +140,12 @@ namespace MelbeTiaGames.Tests.Town
         private object Beat(string name, int id, bool kill)
         {
             return Serialized.New(typeof(TownLevelManager), "beatSources", "BeatDropper", this.Thing(name, typeof(Node)).AddComponent<LootDropper>(), "BeatID", id, "SaveGameKey", SaveGameKey.Create(name), "KillGameObject", kill);
+        }
+
+        private InventionMachineInteractable Workbench(string name)
+        {
+            GameObject bench = this.Thing(name, typeof(Node), typeof(BoxCollider2D));
+            return bench.AddComponent<InventionMachineInteractable>().Set("itemSpriteRenderer", Objects.Add<SpriteRenderer>(bench, "Item")).Set("interactTrigger", bench.GetComponent<Collider2D>());
         }
 
         private static object Item(Reward reward, int cost)

@@ -20,7 +20,8 @@ namespace MelbeTiaGames.Tests.Town
         /// Coming back to town after a death spawns the hero in the med bay, resets the run (health, run scrap, the
         /// twins' countdown) and saves it with the tutorial marked done, builds the town to its saved upgrade levels,
         /// stocks each med bay shelf from its saved tier (in stock, out of stock until a higher tier is unlocked, sold
-        /// out past the table) and keeps the locked item shop's stands hidden.
+        /// out past the table), keeps the locked item shop's stands hidden and shows each
+        /// workbench's saved invention.
         /// </summary>
         [Fact]
         public void ReturningAfterDeathResetsTheRunAndRebuildsTheTownFromTheSave()
@@ -35,6 +36,7 @@ namespace MelbeTiaGames.Tests.Town
             save.TownUpgradeLevels[TownUpgrade.ID.MedicalBay] = 2;
             save.SetNextPatchToPutInShopIndex(1, 2);
             save.SetNextPatchToPutInShopIndex(2, 1);
+            save.SetWorkbenchRewardAt(this.Gun, 1);
             this.LoadLevel();
 
             Assert.Equal(this.Props["SpawnMedBay"].transform.position.x, this.Hero.transform.position.x);
@@ -52,6 +54,8 @@ namespace MelbeTiaGames.Tests.Town
             Assert.Equal((false, this.OutOfStock), this.SoldOutSign("MedBayShelf1"));
             Assert.Equal((false, this.SoldOut), this.SoldOutSign("MedBayShelf2"));
             Assert.False(this.Props["WidgetStand0"].activeInHierarchy);
+            InventionMachineInteractable bench = this.Prop<InventionMachineInteractable>("Workbench1");
+            Assert.Equal((1, this.Gun, null), (bench.SaveGameWorkbenchIndex, bench.AssignedReward, this.Prop<InventionMachineInteractable>("Workbench0").AssignedReward));
             Assert.Empty(EngineLoop.Exceptions);
         }
 
