@@ -18,7 +18,7 @@ namespace MelbeTiaGames.Tests.Town
     {
         /// <summary>
         /// Coming back to town after a death spawns the hero in the med bay, resets the run (health, run scrap, the
-        /// twins' countdown) and saves it with the tutorial marked done, builds the town to its saved upgrade levels,
+        /// twins' countdown, the prototype the hero carried) and saves it with the tutorial marked done, builds the town to its saved upgrade levels,
         /// stocks each med bay shelf from its saved tier (in stock, out of stock until a higher tier is unlocked, sold
         /// out past the table), keeps the locked item shop's stands hidden and shows each
         /// workbench's saved invention.
@@ -37,10 +37,12 @@ namespace MelbeTiaGames.Tests.Town
             save.SetNextPatchToPutInShopIndex(1, 2);
             save.SetNextPatchToPutInShopIndex(2, 1);
             save.SetWorkbenchRewardAt(this.Gun, 1);
+            this.Inventory.AddInvention(this.Gun);
             this.LoadLevel();
 
             Assert.Equal(this.Props["SpawnMedBay"].transform.position.x, this.Hero.transform.position.x);
             Assert.Equal((10, 0), (save.SavedHealthPoints.Current, save.ScrapAcquiredThisRun));
+            Assert.Equal(Invention.Progress.Schematic, this.Inventory.GetInventionProgress(this.Gun));
             Assert.Equal(10, (int)SavedGame()["savedHealthPoints"]["current"]);
             Assert.Equal((false, true), (this.Props["Twins"].activeSelf, this.Props["TwinsAway"].activeSelf));
             Assert.True(save.TutorialProgress.GetBool(SaveGameKeyLibrary.Instance.HasCompletedTutorial));
