@@ -30,6 +30,12 @@ namespace MelbeTiaGames.Tests.Town
         /// <summary>The scene's objects by name.</summary>
         protected Dictionary<string, GameObject> Props { get; } = new Dictionary<string, GameObject>();
 
+        /// <summary>Whether the scene's object <paramref name="name"/> is active.</summary>
+        protected bool On(string name)
+        {
+            return this.Props[name].activeSelf;
+        }
+
         /// <summary>The component <typeparamref name="T"/> of the scene's object <paramref name="name"/>.</summary>
         protected T Prop<T>(string name)
             where T : Component

@@ -44,11 +44,11 @@ namespace MelbeTiaGames.Tests.Town
             Assert.Equal((10, 0), (save.SavedHealthPoints.Current, save.ScrapAcquiredThisRun));
             Assert.Equal(Invention.Progress.Schematic, this.Inventory.GetInventionProgress(this.Gun));
             Assert.Equal(10, (int)SavedGame()["savedHealthPoints"]["current"]);
-            Assert.Equal((false, true), (this.Props["Twins"].activeSelf, this.Props["TwinsAway"].activeSelf));
+            Assert.Equal((false, true), (this.On("Twins"), this.On("TwinsAway")));
             Assert.True(save.TutorialProgress.GetBool(SaveGameKeyLibrary.Instance.HasCompletedTutorial));
             Assert.Equal(
                 (false, true, true, false, false),
-                (this.Props["Rubble"].activeSelf, this.Props["MedBay"].activeSelf, this.Props["MedBayWing"].activeSelf, this.Props["BackpackRack"].activeSelf, this.Props["ItemShop"].activeSelf));
+                (this.On("Rubble"), this.On("MedBay"), this.On("MedBayWing"), this.On("BackpackRack"), this.On("ItemShop")));
 
             ShopItemInteractable shelf = this.Prop<ShopItemInteractable>("MedBayShelf0");
             Assert.True(shelf.gameObject.activeSelf);
@@ -108,7 +108,7 @@ namespace MelbeTiaGames.Tests.Town
         {
             this.Start();
             Assert.Equal((false, true), (this.Prop<Door>("DoorToCrowsNest").IsOpen, this.Prop<Door>("DoorToCrowsNest").IsLocked));
-            Assert.Equal((true, false), (this.Props["MedBayOpto"].activeSelf, this.Props["CrowsNestOpto"].activeSelf));
+            Assert.Equal((true, false), (this.On("MedBayOpto"), this.On("CrowsNestOpto")));
             this.Save.GameEndScenario = GameEndScenario.BossKilled;
             this.Save.SetBossDefeatedForBiome(BiomeID.Foothills);
             this.Save.GenericProgression.SetBool(this.OptoCinematicPlayed, true);
@@ -117,7 +117,7 @@ namespace MelbeTiaGames.Tests.Town
             Assert.Equal(this.Props["SpawnCrowsNest"].transform.position.x, this.Hero.transform.position.x);
             Assert.True(MusicManager.Instance.IsPlayingTrack(this.VictoryMusic));
             Assert.Equal((true, false), (this.Prop<Door>("DoorToCrowsNest").IsOpen, this.Prop<Door>("DoorToCrowsNest").IsLocked));
-            Assert.Equal((false, true), (this.Props["MedBayOpto"].activeSelf, this.Props["CrowsNestOpto"].activeSelf));
+            Assert.Equal((false, true), (this.On("MedBayOpto"), this.On("CrowsNestOpto")));
             Assert.False(this.Prop<Collider2D>("OptoTrigger").enabled);
             Assert.Empty(EngineLoop.Exceptions);
         }
@@ -192,16 +192,16 @@ namespace MelbeTiaGames.Tests.Town
             this.Prop<LootDropper>("BeatRock1").DropLoot(null);
             BeatsIntroCinematic intro = this.Prop<BeatsIntroCinematic>("BeatsIntro");
             Assert.Equal((true, 1), (intro.IsRunning, intro.CollectedBeatID));
-            RunUntil(() => this.Props["Drum0"].activeSelf, 60);
+            RunUntil(() => this.On("Drum0"), 60);
             this.Prop<LootDropper>("BeatRock3").DropLoot(null);
             EngineLoop.RunFrames(15);
-            Assert.False(this.Props["Drum2"].activeSelf);
-            RunUntil(() => this.Props["Drum2"].activeSelf, 10);
+            Assert.False(this.On("Drum2"));
+            RunUntil(() => this.On("Drum2"), 10);
 
             this.LoadLevel();
             Assert.True(this.Props["BeatRock1"] == null);
             Assert.True(this.Props["BeatRock3"] != null && this.Prop<LootDropper>("BeatRock3") == null);
-            Assert.Equal((true, false, true), (this.Props["Drum0"].activeSelf, this.Props["Drum1"].activeSelf, this.Props["Drum2"].activeSelf));
+            Assert.Equal((true, false, true), (this.On("Drum0"), this.On("Drum1"), this.On("Drum2")));
             Assert.Empty(EngineLoop.Exceptions);
         }
 
@@ -233,7 +233,7 @@ namespace MelbeTiaGames.Tests.Town
             Assert.Equal(3, SavedMedBayLevel());
 
             this.LoadLevel();
-            Assert.True(this.Props["BackpackRack"].activeSelf);
+            Assert.True(this.On("BackpackRack"));
             Assert.False(this.Prop<TownBuildingSparkliteInteractable>("MedBaySocket").IsUsable());
             Assert.Empty(EngineLoop.Exceptions);
         }
@@ -272,9 +272,9 @@ namespace MelbeTiaGames.Tests.Town
             this.App.GlobalAchievementData.Set("purchaseWidgetAchievement", purchased);
             this.Save.TownUpgradeLevels[TownUpgrade.ID.ItemShop] = 1;
             this.LoadLevel();
-            Assert.True(this.Props["ItemShop"].activeSelf);
-            Assert.Equal((true, this.Bomb), (this.Props["WidgetStand0"].activeSelf, this.Prop<ShopItemInteractable>("WidgetStand0").RewardToGive));
-            Assert.False(this.Props["WidgetStand1"].activeSelf);
+            Assert.True(this.On("ItemShop"));
+            Assert.Equal((true, this.Bomb), (this.On("WidgetStand0"), this.Prop<ShopItemInteractable>("WidgetStand0").RewardToGive));
+            Assert.False(this.On("WidgetStand1"));
             this.Buy("WidgetStand0");
             EngineLoop.RunFrame();
             Assert.Equal(this.Bomb, this.Inventory.Widgets.Single(widget => widget != null).Data);

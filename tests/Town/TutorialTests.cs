@@ -76,9 +76,7 @@ namespace MelbeTiaGames.Tests.Town
             GyroTutorialManager gyro = this.LoadGyro(out Grunt[] sludges);
             Hero hero = gyro.LastSpawnedHero;
             SaveGameData save = ApplicationManager.Instance.CurrentSaveGameData;
-            Assert.True(Cinematic(gyro, "introCinematic").IsRunning);
-            Assert.True(hero.HealthUser.Health.IsInvincible);
-            Assert.True(hero.GetComponent<EnergyUser>().Energy.Cheats.InfiniteEnergy);
+            Assert.Equal((true, true, true), (Cinematic(gyro, "introCinematic").IsRunning, hero.HealthUser.Health.IsInvincible, hero.GetComponent<EnergyUser>().Energy.Cheats.InfiniteEnergy));
 
             Kill(sludges[0]);
             RunUntil(() => !Cinematic(gyro, "introCinematic").IsRunning, 30);
