@@ -230,16 +230,6 @@ public class TalkInteractable : Interactable
         var interactableUser = this.CurrentUser;
         this.StopUsing();
 
-        // The final spoken node gets its per-node callbacks here, since closing does not pass
-        // through HandleNodeAdvanced for it.
-        foreach (var dialogNodeToFunc in this.onNodeSpokenEvents)
-        {
-            if (dialogNodeToFunc.Node == spokenNode && dialogNodeToFunc.Callback != null)
-            {
-                dialogNodeToFunc.Callback.Invoke();
-            }
-        }
-
         foreach (var dialogNodeToFunc in this.onDialgoueTreeFinishedEvents)
         {
             if (dialogNodeToFunc.Node == spokenNode && dialogNodeToFunc.Callback != null)

@@ -101,7 +101,7 @@ namespace MelbeTiaGames.Tests.Narrative
         }
 
         /// <summary>
-        /// A guard's talk runs its callbacks for the lines spoken and the talk finished; ending on the line that
+        /// A guard's talk runs its callbacks for the lines spoken, once each, and the talk finished; ending on the line that
         /// sends the hero on, it hands him straight to the captain, who starts from the chained line.
         /// </summary>
         [Fact]
@@ -116,7 +116,7 @@ namespace MelbeTiaGames.Tests.Narrative
             var guard = Object.Instantiate(Objects.Prefab("Guard", go =>
             {
                 go.AddComponent<TalkInteractable>().Set("rootDialogueNode", halt)
-                    .SetItems("onNodeSpokenEvents", NodeEvent("onNodeSpokenEvents", halt, heard, "halt"))
+                    .SetItems("onNodeSpokenEvents", NodeEvent("onNodeSpokenEvents", halt, heard, "halt"), NodeEvent("onNodeSpokenEvents", send, heard, "send"))
                     .SetItems("onDialgoueTreeFinishedEvents", NodeEvent("onDialgoueTreeFinishedEvents", halt, heard, "ended on halt"), NodeEvent("onDialgoueTreeFinishedEvents", send, heard, "ended on send"));
                 go.AddComponent<ChainTalkInteractions>().Set("finishedRootNode", send).Set("chainedTalker", captain).Set("nextNode", Line("At ease."));
             })).GetComponent<TalkInteractable>();
@@ -131,7 +131,7 @@ namespace MelbeTiaGames.Tests.Narrative
             this.WaitForBubble("At ease.");
             Assert.True(guard.IsAvailable);
             Assert.False(captain.IsAvailable);
-            Assert.Equal(new[] { "halt", "complete", "ended on send" }, heard);
+            Assert.Equal(new[] { "halt", "send", "complete", "ended on send" }, heard);
             Submit();
             RunUntil(() => captain.IsAvailable);
             Assert.Empty(EngineLoop.Exceptions);
