@@ -82,7 +82,8 @@ namespace MelbeTiaGames.Host
                 typeof(ProCamera2DNumericBoundaries),
                 typeof(ProCamera2DRooms),
                 typeof(ProCamera2DCinematics),
-                typeof(ProCamera2DTransitionsFX));
+                typeof(ProCamera2DTransitionsFX),
+                typeof(ProCamera2DShake));
             mainCamera.tag = "MainCamera";
             mainCamera.GetComponent<PostProcessingBehaviour>().profile = Objects.Asset<PostProcessingProfile>("MainCameraProfile");
             cameraManager.AddComponent<CameraManager>()

@@ -1,3 +1,4 @@
+using Com.LuisPedroFonseca.ProCamera2D;
 using MelbeTiaGames.Host;
 using MelbeTiaGames.Tests.Combat;
 using UnityEngine;
@@ -36,6 +37,29 @@ namespace MelbeTiaGames.Tests.Menus
             Object.Destroy(second.gameObject);
             EngineLoop.RunFrame();
             Assert.Empty(Object.FindObjectsOfType<RumbleSource>());
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        /// <summary>
+        /// A rumble's screen shake shakes the camera by its strength at the hero's distance, with its vibrato, while the
+        /// profile's screen shake option is on.
+        /// </summary>
+        [Fact]
+        public void RumblesShakeTheCameraWhileScreenShakeIsOn()
+        {
+            Hero hero = Screens.Arena();
+            new GameObject("RumbleManager").AddComponent<RumbleManager>();
+            RumbleInfo quake = Objects.Asset<RumbleInfo>("Quake").Set("duration", 0f).Set("radius", 100f);
+            quake.RumbleSettings.ScreenShake = new ScreenShakeIntensities(new Vector2(2f, 4f), 3);
+            RumbleManager.Instance.StartRumble(hero.transform.position + new Vector3(50f, 0f), quake);
+            EngineLoop.RunFrame();
+            ProCamera2DShake shake = ProCamera2DShake.Instance;
+            Assert.Equal((new Vector2(1f, 2f), 3), (shake.Get<Vector2>("strength"), shake.Get<int>("vibrato")));
+            Assert.True(shake.Get<float>("timeLeft") > 0f);
+
+            Player.Primary.User.Profile.SetBool("game.screen_shake", false);
+            EngineLoop.RunFrames(2);
+            Assert.Equal(0f, shake.Get<float>("timeLeft"));
             Assert.Empty(EngineLoop.Exceptions);
         }
     }
