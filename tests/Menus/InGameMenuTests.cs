@@ -48,6 +48,21 @@ namespace MelbeTiaGames.Tests.Menus
             Assert.Empty(EngineLoop.Exceptions);
         }
 
+        /// <summary>
+        /// Of the pages shown side by side, only the current one takes pointer clicks, as it alone is interactable.
+        /// </summary>
+        [Fact]
+        public void OnlyTheCurrentPageTakesPointerClicks()
+        {
+            this.Start();
+            ApplicationManager.Instance.Set("inGameMenuPrefab", Economy.Menus.InGameMenu());
+            Screens.Press(RewiredConsts.Action.Misc_InventoryScene);
+            Screens.Press(29);
+            InGameMenuPage[] pages = Object.FindObjectOfType<InGameMenu>().Get<InGameMenuPage[]>("pages");
+            Assert.Same(Assert.Single(pages, p => p.Interactable), Assert.Single(pages, p => p.CanvasGroup.blocksRaycasts));
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
         private static string Title(InGameMenu menu)
         {
             return menu.Get<PatternedText>("titleText").GameString.name;

@@ -27,6 +27,11 @@ namespace UnityEngine
         /// Whether the selectables of the subtree can be used.
         /// </summary>
         public bool interactable { get; set; } = true;
+
+        /// <summary>
+        /// Whether the subtree takes pointer clicks.
+        /// </summary>
+        public bool blocksRaycasts { get; set; } = true;
     }
 
     /// <summary>

@@ -15,8 +15,6 @@ namespace MelbeTiaGames.Sparklite.UI
 
         private CanvasGroup canvasGroup;
 
-        private bool raycastable = true;
-
         /// <summary>
         /// Gets the CanvasGroup that carries this widget's alpha and interactability.
         /// </summary>
@@ -60,8 +58,8 @@ namespace MelbeTiaGames.Sparklite.UI
         /// </summary>
         public override bool Raycastable
         {
-            get { return this.raycastable; }
-            set { this.raycastable = value; }
+            get { return this.CanvasGroup.blocksRaycasts; }
+            set { this.CanvasGroup.blocksRaycasts = value; }
         }
 
         /// <summary>
