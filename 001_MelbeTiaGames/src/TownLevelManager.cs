@@ -610,6 +610,7 @@ public class TownLevelManager : GameLevelManager
         // Waiting one frame lets the upgrade and patch board changes settle before the cinematic
         // starts.
         yield return null;
+        this.UpdateTownUpgradesDuringCinematic();
         this.unlockTownBuildingCinematic.StartCinematic();
     }
 

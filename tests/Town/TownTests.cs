@@ -239,6 +239,22 @@ namespace MelbeTiaGames.Tests.Town
         }
 
         /// <summary>
+        /// The building paid for shows its new level while its cinematic plays.
+        /// </summary>
+        [Fact]
+        public void TheUpgradedBuildingShowsDuringItsCinematic()
+        {
+            this.Start();
+            this.Save.TownUpgradeLevels[TownUpgrade.ID.MedicalBay] = 2;
+            this.LoadLevel();
+            Assert.False(this.On("BackpackRack"));
+            this.Town.OnSparklitePaidToTown(TownUpgrade.ID.MedicalBay);
+            RunUntil(() => this.Prop<CinematicManager>("UnlockTownBuilding").IsRunning, 2);
+            Assert.True(this.On("BackpackRack"));
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        /// <summary>
         /// Buying a med bay patch moves its shelf on a tier: out of stock until the next visit while the shelf has
         /// tiers left, sold out after its last; the next visit restocks it at its next tier.
         /// </summary>
