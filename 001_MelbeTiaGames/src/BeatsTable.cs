@@ -126,6 +126,31 @@ public class BeatsTable
     }
 
     /// <summary>
+    /// Awards the beat achievements that the beats found have earned: finding one, half of them
+    /// and all of them.
+    /// </summary>
+    public void AwardBeatAchievements()
+    {
+        BeatsAchievementData data = ApplicationManager.Instance.GlobalAchievementData.BeatsAchievementData;
+        UserAchievements achievements = Player.Primary.User.Achievements;
+        int found = this.beats.FindAll(beat => beat.Found).Count;
+        if (found > 0)
+        {
+            achievements.Award(data.FindBeatInWorldAchievement);
+        }
+
+        if (found * 2 >= this.beats.Count)
+        {
+            achievements.Award(data.FindHalfBeatsAchievement);
+        }
+
+        if (found == this.beats.Count)
+        {
+            achievements.Award(data.FindAllBeatsAchievement);
+        }
+    }
+
+    /// <summary>
     /// The IDs of the biome's found beats, in ID order.
     /// </summary>
     public List<int> GetBeatIDsFoundForBiome(BiomeID biome)

@@ -185,6 +185,7 @@ public class LootDropper : RBMonoBehaviour
         if (this.BeatID > 0)
         {
             ApplicationManager.Instance.CurrentSaveGameData.MetaLootTable.BeatsTable.SetBeatFoundByID(this.BeatID, false);
+            ApplicationManager.Instance.CurrentSaveGameData.MetaLootTable.BeatsTable.AwardBeatAchievements();
         }
 
         this.LootDropped?.Invoke(this);

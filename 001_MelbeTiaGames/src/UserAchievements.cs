@@ -1,3 +1,4 @@
+using System;
 using UnityEngine;
 
 /// <summary>
@@ -6,11 +7,17 @@ using UnityEngine;
 public class UserAchievements
 {
     /// <summary>
-    /// Awards the achievement (once; awarding it again changes nothing).
+    /// Awards the achievement (once; awarding it again changes nothing), and the earn-all
+    /// achievement once every achievement qualifying for it has been awarded.
     /// </summary>
     public void Award(UserAchievement achievement)
     {
         PlatformUserService.UnlockAchievement(achievement.name);
+        EarnAllAchievementData earnAll = ApplicationManager.Instance.GlobalAchievementData.EarnAllAchievementData;
+        if (Array.IndexOf(earnAll.QualifyingAchievements, achievement) >= 0 && Array.TrueForAll(earnAll.QualifyingAchievements, this.HasAwarded))
+        {
+            this.Award(earnAll.EarnAllAchievement);
+        }
     }
 
     /// <summary>

@@ -70,6 +70,32 @@ namespace MelbeTiaGames.Tests.Economy
             Assert.False(this.Save.IsFurnaceCompletedThisRun(0));
         }
 
+        /// <summary>
+        /// Each beat found awards finding one, half of them found and all of them found award the others; the earn-all
+        /// achievement comes once every achievement qualifying for it has been awarded.
+        /// </summary>
+        [Fact]
+        public void BeatsFoundAndEveryQualifyingAchievementAward()
+        {
+            this.Start();
+            BeatsAchievementData beats = this.App.GlobalAchievementData.BeatsAchievementData;
+            var earnAll = Objects.Asset<UserAchievement>("EarnAll");
+            this.App.GlobalAchievementData.Set("earnAllAchievementData", new EarnAllAchievementData().Set("earnAllAchievement", earnAll).Set("qualifyingAchievements", new[] { beats.FindAllBeatsAchievement, this.GoldCardAchievement }));
+            int count = this.Save.MetaLootTable.BeatsTable.Get<System.Collections.IList>("beats").Count;
+            for (int id = 1; id <= count; id++)
+            {
+                var dropper = new GameObject("Beat", typeof(Node)).AddComponent<LootDropper>();
+                dropper.BeatID = id;
+                dropper.DropLoot(null);
+                Assert.Equal((true, id * 2 >= count, id == count), (this.Achievements.HasAwarded(beats.FindBeatInWorldAchievement), this.Achievements.HasAwarded(beats.FindHalfBeatsAchievement), this.Achievements.HasAwarded(beats.FindAllBeatsAchievement)));
+            }
+
+            Assert.False(this.Achievements.HasAwarded(earnAll));
+            this.Inventory.AddReward(this.GoldCard);
+            Assert.True(this.Achievements.HasAwarded(earnAll));
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
         private static void Press(Joystick pad, int button)
         {
             pad.SetButton(button, true);

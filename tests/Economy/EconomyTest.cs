@@ -235,7 +235,11 @@ namespace MelbeTiaGames.Tests.Economy
                     .Set("getALotOfScrapInRunAchievementThreshold", 100))
                 .Set("montyAchievementData", new MontyAchievementData()
                     .Set("goldCardAchievement", this.GoldCardAchievement)
-                    .Set("qualifyingGoldCardGear", this.GoldCard));
+                    .Set("qualifyingGoldCardGear", this.GoldCard))
+                .Set("beatsAchievementData", new BeatsAchievementData()
+                    .Set("findBeatInWorldAchievement", Objects.Asset<UserAchievement>("FindBeat"))
+                    .Set("findHalfBeatsAchievement", Objects.Asset<UserAchievement>("FindHalfBeats"))
+                    .Set("findAllBeatsAchievement", Objects.Asset<UserAchievement>("FindAllBeats")));
             Singleton<ApplicationManager>()
                 .Set("globalAchievementData", achievements)
                 .Set("inventionMenuPrefab", Menus.InventionMenu())
