@@ -4029,6 +4029,7 @@ public partial class Hero : Fighter
         Item spawnedItem = WorldObject.Spawn2D<Item>(itemPrefab, spawnNode.TopDownPosition);
         spawnedItem.AttachTo(spawnNode, false);
         spawnedItem.SetNewOwner(this);
+        this.HealthUser.Health.NotificationListeners.AddListener(spawnedItem);
 
         return spawnedItem;
     }

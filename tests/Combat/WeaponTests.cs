@@ -76,6 +76,36 @@ namespace MelbeTiaGames.Tests.Combat
         }
 
         /// <summary>
+        /// A plasma bolt released at the first charge level has a third of its strength: the equipped gun scales the
+        /// damage it sends, so a bolt of 6 takes 2 health.
+        /// </summary>
+        [Fact]
+        public void PlasmaBoltDamageScalesWithItsCharge()
+        {
+            GunData data = Objects.Asset<GunData>("PlasmaGun").Set("isEquippable", true);
+            GameObject prefab = Objects.Prefab("PlasmaGun", go => go.AddComponent<Node>());
+            RotatingSprite sprite = Arena.Node(prefab, NodeID.Root).gameObject.AddComponent<RotatingSprite>();
+            data.Set("prefab", prefab.AddComponent<PlasmaGun>().Filled().Set("data", data).Set("rotatingSprite", sprite).Set("fullChargeTime", 3f)
+                .Set("projectile", Arena.Projectile<PlasmaGunProjectile>("Bolt", 6f))
+                .Set("chargeLoopSFX", Objects.Asset<SoundEffect>("ChargeLoop")).Set("chargeEndSFX", Objects.Asset<SoundEffect>("ChargeEnd")));
+            data.Prefab.Get<Item.UseConfig>("useConfig").Set("hasWarmUpStage", true).Set("forceUserRecovery", true).Set("warmUpStageConfig", new Item.PairedStageConfig
+            {
+                ControllingObject = Item.PairedStageConfig.ControllingObjectType.User,
+                ControlMethod = Item.PairedStageConfig.ControlMethodType.Manual,
+                UserConfig = new Item.UserStageConfig { UserAnim = PlasmaGun.UserAnimID.PlasmaAimLoop },
+            });
+            Joystick pad = ReInput.controllers.AddJoystick("Pad");
+            Hero hero = Arena.Level(Arena.Hero()).LastSpawnedHero;
+            Grunt target = Arena.Spawn(Arena.Grunt("Grunt", Team.Badguys, 10), 240f, 60f);
+            hero.EquipItem(data, 0);
+            Arena.Fire(pad);
+
+            WeaponTests.Hit(Object.FindObjectOfType<PlasmaGunProjectile>(), target);
+            Assert.Equal(8, target.HealthUser.Health.CurrentHealth);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        /// <summary>
         /// What the projectile controller's cast along its path reports when it meets <paramref name="victim"/>'s body.
         /// </summary>
         private static void Hit(Projectile shot, WorldObject victim)
