@@ -8,7 +8,7 @@ using System.Text.Json;
 using UnityEngine;
 
 /// <summary>
-/// The platform's user service as the game's <see cref="User"/> classes use it: the signed-in
+/// The platform's user service as the game's User classes use it: the signed-in
 /// user, their stored files, and the achievements and stats recorded for them (kept in
 /// "UserAchievements.json").
 /// </summary>
