@@ -3,6 +3,7 @@ using MelbeTiaGames.Sparklite.WorldGen;
 using MelbeTiaGames.Tools;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -102,9 +103,46 @@ public class WorldGenReporter : RBMonoBehaviour
 
 	[SerializeField] private BiomeID biomeToAnalyze;
 
+	/// <summary>
+	/// Generates numWorlds worlds with the WorldGeneratorTrigger beside this component, for the
+	/// current save game and random seeds, and logs per world the average and maximum count of each
+	/// exit layout in biomeToAnalyze and of each room allowed there.
+	/// </summary>
 	[Button]
 	public void RunReport()
 	{
+		var generator = this.GetExpectedComponent<WorldGeneratorTrigger>();
+		var saveGame = ApplicationManager.Instance.CurrentSaveGameData;
+		var biomeRooms = RoomInfoLibrary.Instance.AllRooms.Where(r => (r.AllowedBiomes & this.biomeToAnalyze) != 0).ToList();
+		var layoutTotals = new Dictionary<RoomWalls, int>();
+		var layoutMaximums = new Dictionary<RoomWalls, int>();
+		var roomTotals = new Dictionary<string, WorldAnalyzer.RoomOccurances>();
+		var roomMaximums = new Dictionary<string, WorldAnalyzer.RoomOccurances>();
+		for (int i = 0; i < this.numWorlds; i++)
+		{
+			var analyzer = new WorldAnalyzer(generator.GenerateWorld(Random.Range(-100000, 100000), saveGame));
+			var layouts = analyzer.GetAllLayoutCountsForBiome(this.biomeToAnalyze);
+			var rooms = analyzer.GetRoomInfoOccurances(biomeRooms);
+			layoutTotals = AddIntDictionaries(layoutTotals, layouts);
+			layoutMaximums = CompareDictionariesForMaximumValues(layoutMaximums, layouts);
+			roomTotals = AddRoomOccuranceDictionaries(roomTotals, rooms);
+			roomMaximums = CompareRoomOccuranceDictionariesForMaximumValues(roomMaximums, rooms);
+		}
+
+		var report = new StringBuilder();
+		report.AppendLine(string.Format("World gen report: {0} over {1} worlds", this.biomeToAnalyze, this.numWorlds));
+		foreach (var pair in layoutTotals)
+		{
+			report.AppendLine(string.Format("Layout {0}: average {1:0.00}, max {2}", pair.Key, (float)pair.Value / this.numWorlds, layoutMaximums[pair.Key]));
+		}
+
+		foreach (var pair in roomTotals.Where(p => biomeRooms.Any(r => r.name == p.Key)))
+		{
+			report.AppendLine(string.Format("Room {0}: average {1:0.00} ({2:0.00} suboptimal), max {3}",
+				pair.Key, pair.Value.NumOccurances / this.numWorlds, pair.Value.NumSubOptimalOccurances / this.numWorlds, roomMaximums[pair.Key].NumOccurances));
+		}
+
+		Debug.Log(report.ToString());
 	}
 
 	/// <summary>

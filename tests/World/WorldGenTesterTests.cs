@@ -138,5 +138,32 @@ namespace MelbeTiaGames.Tests.World
             Assert.Equal(new BoundsInt(-1, -1, 0, 19, 12, 1), tilemap.cellBounds);
             Assert.Empty(EngineLoop.Exceptions);
         }
+
+        [Fact]
+        public void WorldGenReporterLogsAveragesAndMaximaOverTheWorldsItGenerates()
+        {
+            WorldGenReporter reporter = WorldFixture.Singletons().gameObject.AddComponent<WorldGenReporter>().Set("numWorlds", 3).Set("biomeToAnalyze", BiomeID.Foothills);
+            System.IO.TextWriter console = System.Console.Out;
+            var log = new System.IO.StringWriter();
+            System.Console.SetOut(log);
+            try
+            {
+                reporter.RunReport();
+            }
+            finally
+            {
+                System.Console.SetOut(console);
+            }
+
+            // Each world has one landing zone and a digsite in each of its five biomes; the foothills
+            // hold a fifth or so of the 170 rooms, counted per exit layout.
+            string[] lines = log.ToString().Split('\n').Select(l => l.Trim()).ToArray();
+            Assert.Equal("World gen report: Foothills over 3 worlds", lines[0]);
+            Assert.Contains(lines, l => l.StartsWith("Room LandingZone: average 1.00 (") && l.EndsWith(", max 1"));
+            Assert.Contains(lines, l => l.StartsWith("Room Digsite: average 5.00 (") && l.EndsWith(", max 5"));
+            var layouts = lines.Where(l => l.StartsWith("Layout ")).Select(l => float.Parse(l.Split("average ")[1].Split(',')[0], System.Globalization.CultureInfo.InvariantCulture)).ToList();
+            Assert.Equal(RoomWallsUtilities.Layouts.AllLayouts.Count, layouts.Count);
+            Assert.InRange(layouts.Sum(), 0.15f * 170, 0.3f * 170);
+        }
     }
 }
