@@ -77,6 +77,32 @@ namespace MelbeTiaGames.Tests.World
         }
 
         [Fact]
+        public void PreviewerCreatesSavesAndLoadsRoomsThroughItsSaveLoader()
+        {
+            var previewer = new GameObject("RoomPreviewer").AddComponent<RoomPreviewer>()
+                .Set("roomSaveLoader", new GameObject("SaveLoader").AddComponent<RoomSaveLoader>().Set("groundMarkupTile", Objects.Asset<HeightMarkupGroundTile>("GroundMarkup")));
+            previewer.transform.position = new Vector3(100f, 50f, 0f);
+            previewer.SetBiome(WorldFixture.Biome());
+
+            // A new room is built with ground and border walls, synced under the previewer where asked.
+            Room created = previewer.CreateNewRoom("NewRoom", new Vector3(10f, 20f, 0f), RoomExits.Layouts.Any).Filled();
+            Assert.Equal((created, previewer.transform, new Vector3(10f, 20f, 0f)), (previewer.SyncedRoom, created.transform.parent, created.transform.position));
+            Assert.Equal("22" + new string('0', 26) + "22", RoomEditorTests.Row(created.CompiledMarkupMapGroup.GetCompiledHeightMarkupForExit(RoomWalls.None), 3));
+
+            // Saved, it becomes an inactive copy named after it.
+            GameObject prefab = previewer.SaveRoomAsPrefab();
+            Assert.Equal(("NewRoom", false), (prefab.name, prefab.activeSelf));
+            Assert.Equal(created.CompiledMarkupMapGroup.GetCompiledHeightMarkupForExit(RoomWalls.None).Size, prefab.GetComponent<Room>().CompiledMarkupMapGroup.GetCompiledHeightMarkupForExit(RoomWalls.None).Size);
+
+            // A room info loads its room prefab from the library at the previewer, at the latest version.
+            new GameObject("RoomPrefabLibrary").AddComponent<RoomPrefabLibrary>().AddRoom(Objects.Prefab("Cave", go => go.AddComponent<Room>().Version = 5).GetComponent<Room>());
+            Room loaded = previewer.LoadRoomInfo(WorldFixture.Room("Cave", RoomInfo.Category.Null));
+            Assert.Equal((loaded, "Cave", 6), (previewer.SyncedRoom, loaded.name, loaded.Version));
+            Assert.Equal((previewer.transform, previewer.transform.position), (loaded.transform.parent, loaded.transform.position));
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        [Fact]
         public void UpgradeTakesOldRoomsUpTheirVersionsAndLeavesUnknownOnesAlone()
         {
             // A version 1 room: no path markup, doodads in their own tilemap, enemies, mottling and

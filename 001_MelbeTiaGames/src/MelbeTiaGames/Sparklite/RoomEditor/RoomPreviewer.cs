@@ -176,19 +176,36 @@ namespace MelbeTiaGames.Sparklite.RoomEditor
         }
 
         /// <summary>
-        /// Always returns null; callers must handle a null room.
+        /// Builds a new room for the biome with the RoomCreator, its ground filled with the save
+        /// loader's ground markup tile when a save loader is assigned, and syncs it under this
+        /// previewer at the given position.
         /// </summary>
         public Room CreateNewRoom(string roomName, Vector3 roomPosition, RoomExits roomExits)
         {
-            return null;
+            Room room = new RoomCreator(this.Biome, this.CanSaveAndLoad ? this.roomSaveLoader.GroundMarkupTile : null).BuildRoom(roomName, roomExits);
+            room.transform.position = roomPosition;
+            room.transform.SetParent(this.transform, true);
+            this.SyncedRoom = room;
+            this.MarkupTileGroup = room.OriginalMarkupMap;
+            return room;
         }
 
         /// <summary>
-        /// Always returns null; callers must handle a null room.
+        /// Instantiates the room of the RoomInfo at this previewer's position, brought to the latest
+        /// version, and syncs it under this previewer. Returns null when no save loader is assigned.
         /// </summary>
         public Room LoadRoomInfo(RoomInfo roomInfo)
         {
-            return null;
+            if (!this.CanSaveAndLoad)
+            {
+                return null;
+            }
+
+            Room room = this.roomSaveLoader.InstantiatePrefabForRoomInfo(roomInfo, this.transform.position);
+            room.transform.SetParent(this.transform, true);
+            this.SyncedRoom = room;
+            this.MarkupTileGroup = room.OriginalMarkupMap;
+            return room;
         }
 
         /// <summary>

@@ -32,25 +32,40 @@ namespace MelbeTiaGames.Sparklite.RoomEditor
         private CompiledSurfaceMarkupMapUtilities.SurfaceTiles surfaceTiles;
 
         /// <summary>
-        /// Instantiates a Prefab for a RoomInfo
+        /// The ground markup tile that new rooms are filled with.
+        /// </summary>
+        public TileBase GroundMarkupTile
+        {
+            get { return this.groundMarkupTile; }
+        }
+
+        /// <summary>
+        /// Instantiates a Prefab for a RoomInfo: the room prefab of the same name in the
+        /// RoomPrefabLibrary, keeping that name and brought to the latest room version.
         /// </summary>
         /// <returns>The prefab for room info.</returns>
         /// <param name="roomInfo">Room info.</param>
         /// <param name="position">Position.</param>
         public Room InstantiatePrefabForRoomInfo(RoomInfo roomInfo, Vector3 position)
         {
-            // Always returns null; callers must handle a null room.
-            return null;
+            Room roomPrefab = Singleton<RoomPrefabLibrary>.Instance.FindRoomForRoomInfo(roomInfo);
+            Room room = roomPrefab.gameObject.InstantiateAsPrefabEditorSafe(position).GetExpectedComponent<Room>();
+            room.name = roomPrefab.name;
+            RoomCreator.UpgradeRoomToLatestVersion(room);
+            return room;
         }
 
         /// <summary>
-        /// Builds a Prefab from the current Previewed Room.
+        /// Builds a Prefab from the current Previewed Room: an inactive copy named after it. Writing
+        /// it as an asset under PathToRoomAssets is left to the editor.
         /// </summary>
         /// <returns>GameObject reference to the saved prefab.</returns>
         public GameObject SavePreviewedRoom(RoomPreviewer roomPreviewer)
         {
-            // Always returns null, so SaveRoomAsPrefab also returns null.
-            return null;
+            GameObject prefab = Object.Instantiate(roomPreviewer.SyncedRoom.gameObject);
+            prefab.SetActive(false);
+            prefab.name = roomPreviewer.SyncedRoom.name;
+            return prefab;
         }
 
         /// <summary>
