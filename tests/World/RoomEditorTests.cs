@@ -105,8 +105,8 @@ namespace MelbeTiaGames.Tests.World
         [Fact]
         public void UpgradeTakesOldRoomsUpTheirVersionsAndLeavesUnknownOnesAlone()
         {
-            // A version 1 room: no path markup, doodads in their own tilemap, enemies, mottling and
-            // decals beside the gameplay grid.
+            // A version 1 room (no path markup, doodads in their own tilemap, enemies, mottling and
+            // decals beside the gameplay grid) is taken to the current version once.
             var old = new GameObject("OldRoom");
             Room room = old.AddComponent<Room>().Filled();
             room.OriginalMarkupMap = RoomCreator.AddMarkupMapGroupToRoom(old.transform);
@@ -132,6 +132,8 @@ namespace MelbeTiaGames.Tests.World
             Child("Decals");
 
             Assert.True(RoomCreator.UpgradeRoomToLatestVersion(room));
+            Assert.Equal(6, room.Version);
+            Assert.False(RoomCreator.UpgradeRoomToLatestVersion(room));
             Assert.All(RoomWallsUtilities.AllDirections, w => Assert.NotNull(room.OriginalMarkupMap.GetPathMarkupMapForExit(w)));
             Assert.Equal("GameplayGrid", room.GameplayGrid.name);
             Assert.Equal(new[] { "Bush", "Slime", "Stone" }, room.GridGameObjectsTilemap.transform.GetImmediateChildren().Select(t => t.name).OrderBy(n => n));

@@ -10,10 +10,13 @@ namespace MelbeTiaGames.Sparklite.RoomEditor
     public static class RoomUpgraderNestedPrefabs
     {
         /// <summary>
-        /// Does nothing as written; rooms pass through unchanged.
+        /// Brings a version 3 room to version 4, whose objects are nested prefabs. Relinking each
+        /// object to its prefab (GameObjectWithPrefab) needs the editor's prefab links, which a
+        /// played game and the engine stand-in do not keep: only the version changes.
         /// </summary>
         public static void UpgradeToVersion4(Room room)
         {
+            room.Version = 4;
         }
 
         private class GameObjectWithPrefab
