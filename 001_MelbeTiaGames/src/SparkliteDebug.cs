@@ -110,16 +110,14 @@ public static class SparkliteDebug
         }
     }
 
-    /// <summary>
-    /// The body is empty, so the value is not stored and every setter leaves the flags unchanged.
-    /// </summary>
     private static void SetAndSaveBool(string profileValueID, bool value)
     {
+        Player.Primary.User.Profile.SetBool(profileValueID, value);
+        Player.Primary.User.SaveProfileToStorage();
     }
 
     private static bool GetSavedBool(string profileValueID, bool defaultValue = false)
     {
-        // The default is always returned, so every saved flag reads false.
-        return defaultValue;
+        return Player.Primary?.User?.Profile.GetBool(profileValueID, defaultValue) ?? defaultValue;
     }
 }

@@ -92,6 +92,22 @@ namespace MelbeTiaGames.Tests.Tools
         }
 
         /// <summary>
+        /// The world map cheat reveals the world map and is kept in the primary user's stored profile, so a
+        /// user signing in later finds it on.
+        /// </summary>
+        [Fact]
+        public void WorldMapCheatIsStoredInProfile()
+        {
+            Arena.Level(Arena.Hero());
+            DebugMenu menu = this.Open();
+            DebugMenuTests.Click(menu, "mainMenuResources", "Misc");
+            DebugMenuTests.Click(menu, "miscMenuResources", "ToggleWorldMapVisibility");
+            Assert.True(SparkliteDebug.IsWorldMapVisible);
+            Assert.True(new User(null, false).Profile.GetBool("DEBUG_IsWorldMapVisible", false));
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        /// <summary>
         /// Cancel steps back from a menu to the main menu, and closes the debug menu from there; the currency
         /// cheat gives the hero 1000 scrap and none of the other currencies.
         /// </summary>
