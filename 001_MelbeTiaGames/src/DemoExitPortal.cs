@@ -16,9 +16,7 @@ public class DemoExitPortal : RBMonoBehaviour
 
     protected override void Initialize()
     {
-        // The local is always false and the serialized forceDemoExit is never read, so only demo
-        // mode swaps the portal.
-        bool forceExit = false;
+        bool forceExit = this.forceDemoExit;
 
         if (ApplicationManager.IsInDemoMode || forceExit)
         {

@@ -57,6 +57,24 @@ namespace MelbeTiaGames.Tests.SideLevels
 
             Assert.Empty(EngineLoop.Exceptions);
         }
+
+        /// <summary>
+        /// A demo exit door set to force the exit leads to the "EndDemo" scene outside demo mode too.
+        /// </summary>
+        [Fact]
+        public void ForcedDemoExitDoorLeadsToTheEndOfTheDemo()
+        {
+            DoorInteractable exit = null;
+            this.Load("Digsite", 0, 1, level =>
+            {
+                exit = Door(this.Rooms[0], "ExitDoor", 300f);
+                exit.gameObject.AddComponent<DemoExitPortal>().Set("forceDemoExit", true);
+            });
+
+            Assert.Null(exit.GetComponent<PortalToPortal>());
+            Assert.Equal("EndDemo", exit.GetComponent<PortalToScene>().SceneToLoad);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
     }
 
     /// <summary>
