@@ -3,8 +3,7 @@ using UnityEngine;
 using UnityEngine.Events;
 
 /// <summary>
-/// At LateInitialize, this fires the event once when the save bool is true. invokeWhenBoolIs is not
-/// consulted.
+/// At LateInitialize, this fires the event once when the save bool equals invokeWhenBoolIs.
 /// </summary>
 public class BoolBasedEvent : RBMonoBehaviour
 {
@@ -21,7 +20,7 @@ public class BoolBasedEvent : RBMonoBehaviour
     {
         base.LateInitialize();
 
-        bool shouldInvoke = Singleton<ApplicationManager>.Instance.CurrentSaveGameData.GenericProgression.GetBool(this.saveGameBoolToCheck);
+        bool shouldInvoke = Singleton<ApplicationManager>.Instance.CurrentSaveGameData.GenericProgression.GetBool(this.saveGameBoolToCheck) == this.invokeWhenBoolIs;
         if (shouldInvoke)
         {
             this.eventToInvoke.Invoke();

@@ -4,6 +4,7 @@ using System.Text.Json.Nodes;
 using MelbeTiaGames.Host;
 using MelbeTiaGames.Tools.SaveGame;
 using UnityEngine;
+using UnityEngine.Events;
 using Xunit;
 
 namespace MelbeTiaGames.Tests.Economy
@@ -145,6 +146,22 @@ namespace MelbeTiaGames.Tests.Economy
             this.Save.ResetForPlayerDeath();
             Assert.Same(no, talkedToday.GetNextNodeForResponse(null));
             Assert.Same(yes, metCaptainNode.GetNextNodeForResponse(null));
+        }
+
+        /// <summary>
+        /// A save-bool event fires once started when the save's bool equals the value it waits for: one waiting
+        /// for the captain not met yet fires on a fresh save.
+        /// </summary>
+        [Fact]
+        public void BoolBasedEventFiresWhenTheSaveBoolMatches()
+        {
+            this.Start();
+            int fired = 0;
+            var notMetYet = new UnityEvent();
+            notMetYet.AddListener(() => fired++);
+            new GameObject("NotMetYet").AddComponent<BoolBasedEvent>().Set("saveGameBoolToCheck", this.metCaptain).Set("eventToInvoke", notMetYet);
+            EngineLoop.RunFrame();
+            Assert.Equal(1, fired);
         }
 
         private static JsonObject Guid(Reward reward)
