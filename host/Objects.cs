@@ -77,7 +77,7 @@ namespace MelbeTiaGames.Host
         {
             T asset = ScriptableObject.CreateInstance<T>();
             asset.name = name;
-            return asset.Filled();
+            return asset;
         }
 
         /// <summary>

@@ -1,4 +1,5 @@
-// Stand-in for the Unity engine's Instantiate: clones GameObject hierarchies and assets, copying their state.
+// Stand-in for the Unity engine's Instantiate: clones GameObject hierarchies and assets, copying their state
+// and filling their serialized fields as the engine's serializer does (also for new assets).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -13,6 +14,7 @@ namespace UnityEngine
     /// [NonSerialized] nor readonly, of a type the serializer takes), the engine's own components all their
     /// fields but [NonSerialized] ones. References to objects inside the cloned hierarchy are pointed at the
     /// clones; arrays, lists, dictionaries, hash sets, structs and [Serializable] classes are copied deeply.
+    /// A clone (like a new asset) then has its serialized fields left null filled, as deserializing fills them.
     /// </summary>
     internal static class ObjectCloner
     {
@@ -84,6 +86,52 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>
+        /// Gives every serialized field of script or asset <paramref name="target"/> left null (strings, arrays,
+        /// lists, [Serializable] classes, and those inside them and inside its structs and elements) an empty
+        /// value, as the engine's serializer does when it deserializes a script or asset, or creates an asset.
+        /// </summary>
+        internal static void Fill(object target, int depth = 0)
+        {
+            foreach (FieldInfo field in ObjectCloner.FieldsToCopy(target.GetType()))
+            {
+                if (!ObjectCloner.IsEngineSide(field.DeclaringType) && ObjectCloner.IsFilled(field.FieldType))
+                {
+                    field.SetValue(target, ObjectCloner.Filled(field.GetValue(target), field.FieldType, depth + 1));
+                }
+            }
+        }
+
+        private static object Filled(object value, Type type, int depth)
+        {
+            if (depth > ObjectCloner.MaxDepth)
+            {
+                return value;
+            }
+
+            value = value ?? (type == typeof(string) ? string.Empty : type.IsArray ? Array.CreateInstance(type.GetElementType(), 0) : ObjectCloner.NewInstance(type));
+            Type elementType = type.IsArray ? type.GetElementType() : type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) ? type.GetGenericArguments()[0] : null;
+            if (elementType != null && ObjectCloner.IsFilled(elementType))
+            {
+                IList items = (IList)value;
+                for (int index = 0; index < items.Count; index++)
+                {
+                    items[index] = ObjectCloner.Filled(items[index], elementType, depth + 1);
+                }
+            }
+            else if (elementType == null && type != typeof(string) && !ObjectCloner.IsEngineSide(type))
+            {
+                ObjectCloner.Fill(value, depth);
+            }
+
+            return value;
+        }
+
+        private static bool IsFilled(Type type)
+        {
+            return !type.IsPrimitive && !type.IsEnum && !typeof(Object).IsAssignableFrom(type) && !(type.IsValueType && ObjectCloner.IsEngineSide(type));
+        }
+
         private static GameObject CloneHierarchy(GameObject source, Transform parent, Dictionary<object, object> map)
         {
             GameObject clone = new GameObject(source.name, source.transform.GetType(), false);
@@ -143,6 +191,8 @@ namespace UnityEngine
             {
                 field.SetValue(clone, ObjectCloner.CopyValue(field.GetValue(source), map, depth + 1));
             }
+
+            ObjectCloner.Fill(clone, depth);
 
             if (clone is ISerializationCallbackReceiver cloneReceiver)
             {

@@ -8,10 +8,12 @@ namespace UnityEngine
     /// </summary>
     public class ScriptableObject : Object
     {
-        /// <summary>Creates an instance of the asset type T.</summary>
+        /// <summary>Creates an instance of the asset type T, its serialized fields filled.</summary>
         public static T CreateInstance<T>() where T : ScriptableObject
         {
-            return (T)Activator.CreateInstance(typeof(T), true);
+            T asset = (T)Activator.CreateInstance(typeof(T), true);
+            ObjectCloner.Fill(asset);
+            return asset;
         }
     }
 }

@@ -77,7 +77,7 @@ namespace MelbeTiaGames.Tests.Combat
         /// </summary>
         public static FX Fx(string name)
         {
-            return Objects.Prefab(name, go => go.AddComponent<Node>()).AddComponent<FX>().Filled();
+            return Objects.Prefab(name, go => go.AddComponent<Node>()).AddComponent<FX>();
         }
 
         /// <summary>
@@ -228,7 +228,7 @@ namespace MelbeTiaGames.Tests.Combat
         {
             Enum swing = Arena.Id(typeof(Fighter), "AttackAnimIDBasic", "Attack");
             GameObject collision = Objects.Prefab("SwordCollision", go => go.AddComponent<CircleCollider2D>());
-            collision.AddComponent<AttackCollision>().Filled();
+            collision.AddComponent<AttackCollision>();
             AttackWindow[] windows = new AttackWindow[Enum.GetValues(typeof(Attack.WindowAction)).Length];
             for (int i = 0; i < windows.Length; i++)
             {
@@ -253,7 +253,7 @@ namespace MelbeTiaGames.Tests.Combat
         public static T Brain<T>(string name, Action<T> setUp = null)
             where T : Brain
         {
-            T brain = Objects.Prefab(name, go => { }).AddComponent<T>().Filled();
+            T brain = Objects.Prefab(name, go => { }).AddComponent<T>();
             setUp?.Invoke(brain);
             return brain;
         }
@@ -367,7 +367,7 @@ namespace MelbeTiaGames.Tests.Combat
 
         private static LightMapLight Light()
         {
-            return Objects.Prefab("Light", go => go.AddComponent<SpriteRenderer>()).AddComponent<LightMapLight>().Filled();
+            return Objects.Prefab("Light", go => go.AddComponent<SpriteRenderer>()).AddComponent<LightMapLight>();
         }
 
         /// <summary>

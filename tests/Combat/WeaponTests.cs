@@ -49,12 +49,12 @@ namespace MelbeTiaGames.Tests.Combat
         [Fact]
         public void GadgetDropsAMineThatBlowsUpIntoTheHerosAreaOfEffect()
         {
-            AOE blast = Objects.Prefab("Blast", go => go.AddComponent<Node>()).AddComponent<AOE>().Filled().Set("damageInfo", Arena.Damage(3f));
+            AOE blast = Objects.Prefab("Blast", go => go.AddComponent<Node>()).AddComponent<AOE>().Set("damageInfo", Arena.Damage(3f));
             Mine minePrefab = Objects.Prefab("Mine", go => go.AddComponent<Node>()).AddComponent<Mine>().Filled()
                 .Set("triggeredByTime", true).Set("triggerTime", 0.2f).Set("fuseTime", 0.3f);
             minePrefab.Get<object>("chainedFX").Set("dying", blast);
             GadgetData data = Objects.Asset<GadgetData>("MineDispenser").Set("isEquippable", true);
-            data.Set("prefab", Objects.Prefab("MineDispenser", go => go.AddComponent<Node>()).AddComponent<MineDispenser>().Filled().Set("data", data).Set("doodadPrefab", minePrefab));
+            data.Set("prefab", Objects.Prefab("MineDispenser", go => go.AddComponent<Node>()).AddComponent<MineDispenser>().Set("data", data).Set("doodadPrefab", minePrefab));
             Joystick pad = ReInput.controllers.AddJoystick("Pad");
             Hero hero = Arena.Level(Arena.Hero()).LastSpawnedHero;
             hero.EquipItem(data, 1);

@@ -250,11 +250,6 @@ namespace MelbeTiaGames.Tests.GameLevel
                     Door holeDoor = Objects.Prefab("CaveHoleDoor", door => GeneratedBiomeTests.Door<PortalToPortal>(door, null)).GetComponent<Door>();
                     Objects.Add<DoorSpawner>(room.gameObject, "CaveHoleSpawner").Set("spawnNode", spawnNode).Set("doorToSpawn", holeDoor);
                 }
-
-                foreach (MonoBehaviour script in room.GetComponentsInChildren<MonoBehaviour>(true))
-                {
-                    script.Filled();
-                }
             });
             return room;
         }

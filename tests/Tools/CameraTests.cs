@@ -254,7 +254,7 @@ namespace MelbeTiaGames.Tests.Tools
 
         private static FX LivingFx(string name)
         {
-            return Objects.Prefab(name, go => go.AddComponent<Node>()).AddComponent<FX>().Filled().Set("lifetimeOverride", 10f);
+            return Objects.Prefab(name, go => go.AddComponent<Node>()).AddComponent<FX>().Set("lifetimeOverride", 10f);
         }
     }
 }

@@ -132,5 +132,18 @@ namespace MelbeTiaGames.Tests.World
             Assert.False(RoomCreator.UpgradeRoomToLatestVersion(newer));
             Assert.Empty(EngineLoop.Exceptions);
         }
+
+        /// <summary>
+        /// A room the room creator built, instantiated as a level instantiates a room prefab, gets its serialized
+        /// arrays filled, so disabling it (which silences its sounds) throws nothing.
+        /// </summary>
+        [Fact]
+        public void RoomBuiltByTheCreatorCanBeInstantiatedAndDisabled()
+        {
+            var creator = new RoomCreator(WorldFixture.Biome(), Objects.Asset<HeightMarkupGroundTile>("GroundMarkup"));
+            Room room = UnityEngine.Object.Instantiate(creator.BuildRoom("Room", RoomExits.Layouts.Any));
+            room.gameObject.SetActive(false);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
     }
 }
