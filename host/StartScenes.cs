@@ -50,8 +50,10 @@ namespace MelbeTiaGames.Host
         }
 
         /// <summary>
-        /// "Singletons": the application, camera, sound, music, time, save and data managers, the
-        /// event system and the scene creator.
+        /// "Singletons": the application manager, the item library, the save and data managers, the
+        /// world generator's data, the surface, camera, sound, music, time, localization and rumble
+        /// managers, the loot banker, the libraries levels fill, the event system, the scene creator
+        /// and the gear fade.
         /// </summary>
         public static void BuildSingletons()
         {
@@ -59,6 +61,7 @@ namespace MelbeTiaGames.Host
                 .Set("overlayFadeDialogPrefab", StartScenes.OverlayFadeDialogPrefab())
                 .Set("globalRewardTable", Objects.Asset<RewardTable>("GlobalRewardTable"))
                 .Set("sparklite50Reward", Objects.Asset<CurrencyAmountReward>("Sparklite50"));
+            SingletonAssets.BuildItemLibrary();
 
             Objects.Child(null, "SaveGameManager").AddComponent<SaveGameManager>()
                 .Set("initialSaveGame", StartScenes.InitialSaveGame());
@@ -69,6 +72,8 @@ namespace MelbeTiaGames.Host
                 .Set("hasEnteredDigsiteInTutorial", SaveGameKey.Create("HasEnteredDigsiteInTutorial"))
                 .Set("hasCompletedTutorial", SaveGameKey.Create("HasCompletedTutorial"));
             WorldAssets.BuildSingletons();
+            SingletonAssets.BuildSurfaceManager();
+            SingletonAssets.BuildManagers();
 
             GameObject cameraManager = Objects.Child(null, "CameraManager");
             GameObject mainCamera = Objects.Child(

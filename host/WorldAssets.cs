@@ -8,12 +8,12 @@ namespace MelbeTiaGames.Host
     /// <summary>
     /// The world generator's data in the "Singletons" scene: the room library (a room of every
     /// category, fitting every biome and opening, and a passthrough with a cave hole), the loot
-    /// distributor and the quest distributor with a quest of each kind.
+    /// distributor, the quest distributor with a quest of each kind and the quest library holding them.
     /// </summary>
     public static class WorldAssets
     {
         /// <summary>
-        /// Creates the room library, loot distributor and quest distributor singletons.
+        /// Creates the room library, loot distributor, quest distributor and quest library singletons.
         /// </summary>
         public static void BuildSingletons()
         {
@@ -30,11 +30,19 @@ namespace MelbeTiaGames.Host
                 .Set("fallbackSmallChestLoot", Objects.Asset<LootInfo>("SmallChestLoot"));
 
             Type distributor = typeof(QuestRequirementDistributor);
+            Quest[] quests =
+            {
+                Objects.Asset<TwinExplorersQuest>("TwinExplorers").Set("anchorBiome", BiomeID.Foothills).Set("destinationBiome", BiomeID.Forest),
+                Objects.Asset<RacerQuest>("Racer").Set("anchorBiome", BiomeID.Foothills).SetItems("validCategories", RoomInfo.Category.Empty, RoomInfo.Category.Passthrough),
+                Objects.Asset<BioLabQuest>("BioLab"),
+                Objects.Asset<CagedEvacueeQuest>("MonsterHunter").Set("biomeRequirement", BiomeID.Forest).Set("questCategory", RoomInfo.Category.CagedEvacuee),
+            };
             Objects.Child(null, "QuestRequirementDistributor").AddComponent<QuestRequirementDistributor>()
-                .Set("twinQuestLine", Serialized.New(distributor, "twinQuestLine", "introQuest", Objects.Asset<TwinExplorersQuest>("TwinExplorers").Set("anchorBiome", BiomeID.Foothills).Set("destinationBiome", BiomeID.Forest)))
-                .Set("racerQuestLine", Serialized.New(distributor, "racerQuestLine", "introQuest", Objects.Asset<RacerQuest>("Racer").Set("anchorBiome", BiomeID.Foothills).SetItems("validCategories", RoomInfo.Category.Empty, RoomInfo.Category.Passthrough)))
-                .Set("bioLabQuest", Objects.Asset<BioLabQuest>("BioLab"))
-                .Set("monsterHunterQuest", Objects.Asset<CagedEvacueeQuest>("MonsterHunter").Set("biomeRequirement", BiomeID.Forest).Set("questCategory", RoomInfo.Category.CagedEvacuee));
+                .Set("twinQuestLine", Serialized.New(distributor, "twinQuestLine", "introQuest", quests[0]))
+                .Set("racerQuestLine", Serialized.New(distributor, "racerQuestLine", "introQuest", quests[1]))
+                .Set("bioLabQuest", quests[2])
+                .Set("monsterHunterQuest", quests[3]);
+            Objects.Child(null, "QuestLibrary").AddComponent<QuestLibrary>().Set("allQuests", new List<Quest>(quests));
         }
 
         private static RoomInfo Room(string name, RoomInfo.Category category, bool hasCaveDoor)

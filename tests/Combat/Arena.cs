@@ -4,7 +4,6 @@ using System.Linq;
 using System.Reflection;
 using MelbeTiaGames.Host;
 using MelbeTiaGames.StateMachine;
-using MelbeTiaGames.Tools;
 using MelbeTiaGames.Tools.SaveGame;
 using Rewired;
 using UnityEngine;
@@ -31,19 +30,11 @@ namespace MelbeTiaGames.Tests.Combat
         }
 
         /// <summary>
-        /// The "Singletons" scene as the host builds it, with what combat adds to it: the surface manager (the data
-        /// of every surface), the item library and a new game whose hero has 10 health and 10 energy.
+        /// The "Singletons" scene as the host builds it, with a new game whose hero has 10 health and 10 energy.
         /// </summary>
         private static void BuildSingletons()
         {
             StartScenes.BuildSingletons();
-            SurfaceManager surfaces = new GameObject("SurfaceManager").AddComponent<SurfaceManager>().Filled();
-            foreach (SurfaceID id in Enum.GetValues(typeof(SurfaceID)))
-            {
-                surfaces.Get<EnumKeyedList<SurfaceManager.SurfaceData>>("surfaceData")[id] = new SurfaceManager.SurfaceData();
-            }
-
-            new GameObject("ItemLibrary").AddComponent<ItemLibrary>().Set("emptyPatch", Objects.Asset<Patch>("EmptyPatch"));
             Object.FindObjectOfType<SaveGameManager>().InitialSaveGame.Set("equippedItems", new SaveableGUID[2])
                 .Set("savedHealthPoints", new ClampedValue(10, 10)).Set("savedEnergyPoints", new ClampedValue(10, 10));
         }

@@ -108,8 +108,7 @@ namespace MelbeTiaGames.Tests.Economy
         public void BankerMakesChangeThatPickupsPayIntoTheInventory()
         {
             this.Start();
-            var banker = new UnityEngine.GameObject("LootBanker").AddComponent<LootBanker>()
-                .Set("currenciesBigToSmall", new List<CurrencyPickupInfo> { this.ScrapPickup(10), this.ScrapPickup(5), this.ScrapPickup(1) });
+            var banker = LootBanker.Instance.Set("currenciesBigToSmall", new List<CurrencyPickupInfo> { this.ScrapPickup(10), this.ScrapPickup(5), this.ScrapPickup(1) });
 
             List<CurrencyPickupInfo> change = banker.MakeChange(28);
             foreach (CurrencyPickupInfo pickup in change)

@@ -15,8 +15,7 @@ namespace MelbeTiaGames.Tests.Economy
         public void LootPickupsThatLandGoToTheHero()
         {
             this.Start();
-            new GameObject("LootBanker").AddComponent<LootBanker>()
-                .Set("currenciesBigToSmall", new List<CurrencyPickupInfo> { this.ScrapPickup(10), this.ScrapPickup(5), this.ScrapPickup(1) });
+            LootBanker.Instance.Set("currenciesBigToSmall", new List<CurrencyPickupInfo> { this.ScrapPickup(10), this.ScrapPickup(5), this.ScrapPickup(1) });
             var cog = PickupOf<RewardPickupInfo>("CogPickup").Set("reward", this.Cog);
             var key = PickupOf<RewardPickupInfo>("KeyPickup").Set("reward", this.Key);
             var energy = PickupOf<EnergyPickupInfo>("EnergyPickup").Set("value", 1);

@@ -4,18 +4,16 @@ using MelbeTiaGames.Host;
 using MelbeTiaGames.Sparklite.UI;
 using MelbeTiaGames.Tests.Combat;
 using UnityEngine;
-using UnityEngine.PostProcessing;
 
 namespace MelbeTiaGames.Tests.GameLevel
 {
     /// <summary>
     /// Base of the gameplay level tests: the "Singletons" scene of the combat tests, with the achievement data a
-    /// level awards from, the slow motion of a death, scrap known to the item library and the camera's post-processing profile, the primary player's achievements cleared; no
-    /// player before or after each test.
+    /// level awards from and the slow motion of a death, the primary player's achievements cleared; no player before
+    /// or after each test.
     /// </summary>
     public abstract class GameLevelTest : ArenaTest
     {
-        protected readonly Currency Scrap = Objects.Asset<Currency>("Scrap");
         protected readonly UserStat DefeatStat = Objects.Asset<UserStat>("DefeatAnEnemy");
         protected readonly UserAchievement HammerAchievement = Objects.Asset<UserAchievement>("HammerEnemies");
 
@@ -31,9 +29,12 @@ namespace MelbeTiaGames.Tests.GameLevel
                     .Set("hammerEnemiesConsecutivelyAchievement", this.HammerAchievement)
                     .Set("requiredConsecutiveHammerHits", 2))
                 .Set("deathSlowMoCurve", Curve.CreateCurve(new Keyframe(0f, 0.2f), new Keyframe(1f, 1f)));
-            ItemLibrary.Instance.Currencies.Scrap = this.Scrap;
-            Camera.main.GetComponent<PostProcessingBehaviour>().profile = Objects.Asset<PostProcessingProfile>("CameraProfile");
             PlatformUserService.ResetAll();
+        }
+
+        protected Currency Scrap
+        {
+            get { return ItemLibrary.Instance.Currencies.Scrap; }
         }
 
         protected static SaveGameData Save

@@ -10,7 +10,6 @@ using MelbeTiaGames.Tests.World;
 using MelbeTiaGames.Tools;
 using MelbeTiaGames.Tools.SaveGame;
 using UnityEngine;
-using UnityEngine.PostProcessing;
 using UnityEngine.SceneManagement;
 using UnityEngine.Tilemaps;
 using Xunit;
@@ -171,23 +170,13 @@ namespace MelbeTiaGames.Tests.GameLevel
         private void BuildSingletons()
         {
             StartScenes.BuildSingletons();
-            SurfaceManager surfaces = new GameObject("SurfaceManager").AddComponent<SurfaceManager>().Filled();
-            foreach (SurfaceID id in Enum.GetValues(typeof(SurfaceID)))
-            {
-                surfaces.Get<EnumKeyedList<SurfaceManager.SurfaceData>>("surfaceData")[id] = new SurfaceManager.SurfaceData();
-            }
-
-            ItemLibrary items = new GameObject("ItemLibrary").AddComponent<ItemLibrary>().Set("emptyPatch", Objects.Asset<Patch>("EmptyPatch"));
-            items.Get<Part.EnumKeyedListPart>("parts")[PartID.RutNut] = this.rutNut;
+            Object.FindObjectOfType<ItemLibrary>().Get<Part.EnumKeyedListPart>("parts")[PartID.RutNut] = this.rutNut;
             Object.FindObjectOfType<SaveGameManager>().InitialSaveGame.Set("equippedItems", new SaveableGUID[2])
                 .Set("savedHealthPoints", new ClampedValue(10, 10)).Set("savedEnergyPoints", new ClampedValue(10, 10));
-            Camera.main.GetComponent<PostProcessingBehaviour>().profile = Objects.Asset<PostProcessingProfile>("CameraProfile");
-
-            new GameObject("BiomeInfoLibrary").AddComponent<BiomeInfoLibrary>().SetItems(
+            Object.FindObjectOfType<BiomeInfoLibrary>().SetItems(
                 "biomes",
                 Serialized.New(typeof(BiomeInfoLibrary), "biomes", "biomeID", BiomeID.Foothills, "biomeInfo", this.biome),
                 Serialized.New(typeof(BiomeInfoLibrary), "biomes", "biomeID", BiomeID.Caves, "biomeInfo", this.biome));
-            new GameObject("RoomPrefabLibrary").AddComponent<RoomPrefabLibrary>();
             var creator = new RoomCreator(this.biome, Objects.Asset<HeightMarkupGroundTile>("GroundMarkup"));
             Grunt grunt = Arena.Grunt("Grunt", Team.Badguys, 3);
             Room[] roomPrefabs = Object.FindObjectOfType<MelbeTiaGames.Sparklite.WorldGen.RoomInfoLibrary>().AllRooms.Select(info => GeneratedBiomeTests.RoomPrefab(creator, info, grunt)).ToArray();

@@ -18,7 +18,6 @@ namespace MelbeTiaGames.Tests.Menus
         public void RumblesPlayForTheirDurationOrUntilStopped()
         {
             Hero hero = Screens.Arena();
-            new GameObject("RumbleManager").AddComponent<RumbleManager>();
             RumbleInfo shake = Objects.Asset<RumbleInfo>("Shake").Set("duration", 0.5f);
             RumbleInfo loop = Objects.Asset<RumbleInfo>("Loop").Set("duration", 0f).Set("radius", 100f);
             shake.RumbleSettings.ForceFeedback = new ForceFeedbackIntensities(1f, 0.5f);

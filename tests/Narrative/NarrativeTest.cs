@@ -1,9 +1,7 @@
-using System;
 using System.Linq;
 using MelbeTiaGames.Host;
 using MelbeTiaGames.Sparklite.UI;
 using MelbeTiaGames.Tests.Economy;
-using MelbeTiaGames.Tools;
 using MelbeTiaGames.Tools.Fungus;
 using MelbeTiaGames.Tools.TextTyper;
 using TMPro;
@@ -107,7 +105,7 @@ namespace MelbeTiaGames.Tests.Narrative
 
         /// <summary>
         /// The economy's level with the HUD prefab, and its hero given buffs and a radio: a talker and the
-        /// radio emote's animations; the talking companion, and the surfaces it walks on, when asked for.
+        /// radio emote's animations; the talking companion when asked for.
         /// </summary>
         protected override GameLevelManager BuildLevel()
         {
@@ -125,11 +123,6 @@ namespace MelbeTiaGames.Tests.Narrative
             if (this.WithCompanion)
             {
                 level.Set("companionPrefab", Combat.Arena.Companion()).Set("alwaysSpawnCompanion", true);
-                SurfaceManager surfaces = new GameObject("SurfaceManager").AddComponent<SurfaceManager>().Filled();
-                foreach (SurfaceID id in Enum.GetValues(typeof(SurfaceID)))
-                {
-                    surfaces.Get<EnumKeyedList<SurfaceManager.SurfaceData>>("surfaceData")[id] = new SurfaceManager.SurfaceData();
-                }
             }
 
             return level.Set("hudPrefab", HudPrefab());

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Reflection;
 using MelbeTiaGames.Host;
 using MelbeTiaGames.Tests.Combat;
-using MelbeTiaGames.Tools;
 using MelbeTiaGames.Tools.SaveGame;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -117,15 +116,7 @@ namespace MelbeTiaGames.Tests.SideLevels
         private void BuildSingletons()
         {
             StartScenes.BuildSingletons();
-            Object.FindObjectOfType<UnityEngine.PostProcessing.PostProcessingBehaviour>().profile = Objects.Asset<UnityEngine.PostProcessing.PostProcessingProfile>("CameraProfile");
             Object.FindObjectOfType<ApplicationManager>().Set("furnaceRewardIDs", this.FurnaceRewards);
-            SurfaceManager surfaces = new GameObject("SurfaceManager").AddComponent<SurfaceManager>().Filled();
-            foreach (SurfaceID id in Enum.GetValues(typeof(SurfaceID)))
-            {
-                surfaces.Get<EnumKeyedList<SurfaceManager.SurfaceData>>("surfaceData")[id] = new SurfaceManager.SurfaceData();
-            }
-
-            new GameObject("ItemLibrary").AddComponent<ItemLibrary>().Set("emptyPatch", Objects.Asset<Patch>("EmptyPatch"));
             Object.FindObjectOfType<SaveGameManager>().InitialSaveGame.Set("equippedItems", new SaveableGUID[2])
                 .Set("savedHealthPoints", new ClampedValue(10, 10)).Set("savedEnergyPoints", new ClampedValue(10, 10));
         }

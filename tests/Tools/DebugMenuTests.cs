@@ -99,12 +99,6 @@ namespace MelbeTiaGames.Tests.Tools
         public void CancelStepsBackAndCurrencyCheatGivesScrap()
         {
             Hero hero = Arena.Level(Arena.Hero()).LastSpawnedHero;
-            object currencies = ItemLibrary.Instance.Currencies;
-            foreach (FieldInfo field in currencies.GetType().GetFields())
-            {
-                field.SetValue(currencies, Objects.Asset<Currency>(field.Name));
-            }
-
             DebugMenu menu = this.Open();
             DebugMenuTests.Click(menu, "mainMenuResources", "GiveCurrency");
             DebugMenuTests.Press(RewiredConsts.Action.UI_Cancel);

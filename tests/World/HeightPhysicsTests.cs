@@ -18,7 +18,7 @@ namespace MelbeTiaGames.Tests.World
             var heights = new CompiledHeightMarkupMap(new Vector2Int(10, 8));
             compiled.FlattenHeightMarkupForExits(ref heights, RoomWalls.None, Vector3Int.zero);
             WorldPhysics.AddHeightMap(new CompiledHeightMarkupMapBasedHeightmap(Vector3.zero, heights));
-            new GameObject("SurfaceManager").AddComponent<SurfaceManager>();
+            SingletonAssets.BuildSurfaceManager();
         }
 
         public override void Dispose()
