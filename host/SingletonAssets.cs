@@ -5,10 +5,28 @@ using UnityEngine;
 namespace MelbeTiaGames.Host
 {
     /// <summary>
-    /// The application-wide managers and libraries of the "Singletons" scene that every level reads.
+    /// The application-wide managers and libraries of the "Singletons" scene that every level reads, and the
+    /// application manager holding the menu prefabs.
     /// </summary>
     public static class SingletonAssets
     {
+        /// <summary>
+        /// Creates the application manager, holding the menu prefabs.
+        /// </summary>
+        public static ApplicationManager BuildApplicationManager()
+        {
+            return Objects.Child(null, "ApplicationManager").AddComponent<ApplicationManager>()
+                .Set("inGameMenuPrefab", MenuPrefabs.InGameMenu())
+                .Set("pauseMenuPrefab", MenuPrefabs.PauseMenu())
+                .Set("systemMessageMenuPrefab", MenuPrefabs.SystemMessage())
+                .Set("overlayFadeDialogPrefab", MenuPrefabs.OverlayFadeDialog())
+                .Set("inventionMenuPrefab", MenuPrefabs.InventionMenu())
+                .Set("partsDialogPrefab", MenuPrefabs.PartsDialog())
+                .Set("watermarkPrefab", MenuPrefabs.Watermark())
+                .Set("globalRewardTable", Objects.Asset<RewardTable>("GlobalRewardTable"))
+                .Set("sparklite50Reward", Objects.Asset<CurrencyAmountReward>("Sparklite50"));
+        }
+
         /// <summary>
         /// Creates the item library: a currency of each name, the gold card gear and the empty patch (0 by 0).
         /// </summary>

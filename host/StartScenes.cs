@@ -2,6 +2,7 @@ using Com.LuisPedroFonseca.ProCamera2D;
 using MelbeTiaGames.Sparklite.UI;
 using MelbeTiaGames.Tools;
 using MelbeTiaGames.Tools.SaveGame;
+using Rewired.Integration.UnityUI;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.PostProcessing;
@@ -52,15 +53,12 @@ namespace MelbeTiaGames.Host
         /// <summary>
         /// "Singletons": the application manager, the item library, the save and data managers, the
         /// world generator's data, the surface, camera, sound, music, time, localization and rumble
-        /// managers, the loot banker, the libraries levels fill, the event system, the scene creator
-        /// and the gear fade.
+        /// managers, the loot banker, the libraries levels fill, the event system with its input
+        /// module, the scene creator and the gear fade.
         /// </summary>
         public static void BuildSingletons()
         {
-            Objects.Child(null, "ApplicationManager").AddComponent<ApplicationManager>()
-                .Set("overlayFadeDialogPrefab", StartScenes.OverlayFadeDialogPrefab())
-                .Set("globalRewardTable", Objects.Asset<RewardTable>("GlobalRewardTable"))
-                .Set("sparklite50Reward", Objects.Asset<CurrencyAmountReward>("Sparklite50"));
+            SingletonAssets.BuildApplicationManager();
             SingletonAssets.BuildItemLibrary();
 
             Objects.Child(null, "SaveGameManager").AddComponent<SaveGameManager>()
@@ -100,7 +98,7 @@ namespace MelbeTiaGames.Host
             Objects.Child(null, "MusicManager").AddComponent<MusicManager>();
             Objects.Child(null, "TimeManager").AddComponent<TimeManager>();
             Objects.Child(null, "LocalizationManager").AddComponent<LocalizationManager>();
-            Objects.Child(null, "EventSystem").AddComponent<EventSystem>();
+            Objects.Child(null, "EventSystem", typeof(EventSystem)).AddComponent<RewiredStandaloneInputModule>();
             Objects.Child(null, "SceneCreator").AddComponent<SceneCreator>();
 
             GameObject gearFade = Objects.Child(null, "GearFade", typeof(Canvas));
@@ -142,19 +140,6 @@ namespace MelbeTiaGames.Host
             SaveGameData save = Objects.Asset<SaveGameData>("InitialSaveGame");
             save.Get<EnumKeyedListInt>("townUpgradeLevels")[System.Enum.GetValues(typeof(TownUpgrade.ID)).Length - 1] = 0;
             return save;
-        }
-
-        private static UIDialog OverlayFadeDialogPrefab()
-        {
-            return Objects.Prefab(
-                "OverlayFadeDialog",
-                go =>
-                {
-                    go.AddComponent<Canvas>();
-                    OverlayFadeDialog dialog = go.AddComponent<OverlayFadeDialog>();
-                    Image color = Objects.Image(go, "Color");
-                    dialog.Set("colorFadeCanvasGroup", color.gameObject.AddComponent<CanvasGroup>());
-                }).GetComponent<UIDialog>();
         }
 
         private static UIDialog TitleScreenDialogPrefab()

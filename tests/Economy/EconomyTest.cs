@@ -238,8 +238,6 @@ namespace MelbeTiaGames.Tests.Economy
                     .Set("qualifyingGoldCardGear", this.GoldCard));
             Singleton<ApplicationManager>()
                 .Set("globalAchievementData", achievements)
-                .Set("inventionMenuPrefab", Menus.InventionMenu())
-                .Set("partsDialogPrefab", Menus.PartsDialog())
                 .Get<RewardTable>("globalRewardTable").Set("entries", this.RewardEntries);
             Singleton<SaveGameManager>().Get<SaveGameData>("initialSaveGame")
                 .Set("equippedItems", new SaveableGUID[2])

@@ -89,7 +89,7 @@ namespace MelbeTiaGames.Tests.Economy
             RunUntil(() => machine.IsAvailable);
             Assert.Equal(this.HealthPatch.SaveableGUID, this.Save.SavedPatchBoardData.EquippedPatches[0]);
 
-            ((UIDialog)Menus.InGameMenu()).ShowOnCamera(null, Player.Primary);
+            this.App.InGameMenuPrefab.ShowOnCamera(null, Player.Primary);
             Object.FindObjectOfType<InGameMenu>().ShowPage(InGameMenu.PageIndex.Patches);
             menu = OpenedPatchMenu();
             Assert.False(menu.CanChangePatches);
@@ -137,7 +137,7 @@ namespace MelbeTiaGames.Tests.Economy
         {
             RunUntil(() => !this.Hero.WantsToHero.PlayEmote && !this.Hero.IsEmoting);
             machine = Object.Instantiate(Objects.Prefab("PatchMachine", go => go.AddComponent<PatchMachineInteractable>()
-                .Set("dialogPrefab", Menus.InGameMenu()).Set("isInGameMenu", true).Set("inGameMenuPage", InGameMenu.PageIndex.Patches))).GetComponent<Interactable>();
+                .Set("dialogPrefab", this.App.InGameMenuPrefab).Set("isInGameMenu", true).Set("inGameMenuPage", InGameMenu.PageIndex.Patches))).GetComponent<Interactable>();
             EngineLoop.RunFrame();
             this.Hero.GetComponent<InteractableUser>().StartUsingInteractableWhenAble(machine);
             return OpenedPatchMenu();

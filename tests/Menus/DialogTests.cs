@@ -90,24 +90,24 @@ namespace MelbeTiaGames.Tests.Menus
                 go =>
                 {
                     go.AddComponent<Canvas>();
-                    GameObject crane = Screens.UI(go, "Crane");
-                    GameObject founders = Screens.UI(go, "Founders");
+                    GameObject crane = MenuPrefabs.UI(go, "Crane");
+                    GameObject founders = MenuPrefabs.UI(go, "Founders");
                     go.AddComponent<GameOver>()
-                        .Set("blackBackground", Screens.Image(go, "Black"))
-                        .Set("whiteForeground", Screens.Image(go, "White"))
+                        .Set("blackBackground", MenuPrefabs.Image(go, "Black"))
+                        .Set("whiteForeground", MenuPrefabs.Image(go, "White"))
                         .Set("craneSequence", crane.AddComponent<GameOverSequenceCrane>()
                             .Set("gameOverSpotlightPrefab", Objects.Prefab("Spotlight", spotlight => spotlight.AddComponent<SpriteRenderer>()))
-                            .Set("skyBackground", Screens.Image(crane, "Sky"))
-                            .Set("heroCorpse", Screens.Image(crane, "Corpse"))
-                            .Set("crane", Screens.Image(crane, "Crane"))
-                            .Set("clouds", Screens.UI(crane, "Clouds").transform)
+                            .Set("skyBackground", MenuPrefabs.Image(crane, "Sky"))
+                            .Set("heroCorpse", MenuPrefabs.Image(crane, "Corpse"))
+                            .Set("crane", MenuPrefabs.Image(crane, "Crane"))
+                            .Set("clouds", MenuPrefabs.UI(crane, "Clouds").transform)
                             .Set("spotlightOnSFX", Objects.Asset<SoundEffect>("SpotlightOn"))
                             .Set("craneLowerSFX", Objects.Asset<SoundEffect>("CraneLower"))
                             .Set("craneCloseSFX", Objects.Asset<SoundEffect>("CraneClose"))
                             .Set("craneRiseSFX", Objects.Asset<SoundEffect>("CraneRise")))
                         .Set("foundersSequence", founders.AddComponent<GameOverSequenceFounders>()
-                            .Set("retryButton", Screens.Button(founders, "Retry"))
-                            .Set("quitButton", Screens.Button(founders, "Quit")));
+                            .Set("retryButton", MenuPrefabs.Button(founders, "Retry"))
+                            .Set("quitButton", MenuPrefabs.Button(founders, "Quit")));
                 }).GetComponent<UIDialog>();
         }
 

@@ -65,8 +65,8 @@ namespace MelbeTiaGames.Tests.Menus
         [Fact]
         public void RewardAndPurchaseDialogsWaitForThePlayersChoice()
         {
-            this.Cog.Set("displayName", Screens.String("Cog")).Set("textWhenAcquired", Screens.String("Used to invent gadgets."));
-            this.GoldCard.Set("descriptionText", Screens.String("Shines."));
+            this.Cog.Set("displayName", MenuPrefabs.String("Cog")).Set("textWhenAcquired", MenuPrefabs.String("Used to invent gadgets."));
+            this.GoldCard.Set("descriptionText", MenuPrefabs.String("Shines."));
             this.Start();
             int calls = 0;
             this.Hud.ShowRewardDialog(this.Cog, () => calls++);
@@ -82,7 +82,7 @@ namespace MelbeTiaGames.Tests.Menus
             Assert.Equal(1, calls);
 
             int purchases = 0;
-            ShopItemInteractable shop = Object.Instantiate(Objects.Prefab("Shop", go => go.AddComponent<ShopItemInteractable>().Set("rewardToGive", this.GoldCard).Set("interactPrompt", Screens.String("Buy")))).GetComponent<ShopItemInteractable>();
+            ShopItemInteractable shop = Object.Instantiate(Objects.Prefab("Shop", go => go.AddComponent<ShopItemInteractable>().Set("rewardToGive", this.GoldCard).Set("interactPrompt", MenuPrefabs.String("Buy")))).GetComponent<ShopItemInteractable>();
             shop.InteractCost = new CurrencyAmount(this.Scrap, 30);
             this.Hud.ShowPurchaseDialog(shop, this.Hero.GetComponent<InteractableUser>(), () => purchases++);
             PurchaseDialog purchase = this.Hud.Get<PurchaseDialog>("purchaseDialog");
@@ -118,69 +118,69 @@ namespace MelbeTiaGames.Tests.Menus
                 {
                     go.AddComponent<RectTransform>();
                     go.AddComponent<Canvas>();
-                    GameObject energyBar = Screens.UI(go, "EnergyBar");
-                    Screens.UI(energyBar, "Segments", typeof(GridLayoutGroup));
-                    GameObject widgetDisplay = Screens.UI(go, "WidgetDisplay");
-                    Screens.UI(widgetDisplay, "Text", typeof(TextMeshProUGUI));
-                    GameObject boss = Screens.UI(go, "Boss");
-                    Screens.UI(boss, "Health", typeof(Slider));
-                    GameObject reward = Screens.UI(go, "RewardDialog");
+                    GameObject energyBar = MenuPrefabs.UI(go, "EnergyBar");
+                    MenuPrefabs.UI(energyBar, "Segments", typeof(GridLayoutGroup));
+                    GameObject widgetDisplay = MenuPrefabs.UI(go, "WidgetDisplay");
+                    MenuPrefabs.UI(widgetDisplay, "Text", typeof(TextMeshProUGUI));
+                    GameObject boss = MenuPrefabs.UI(go, "Boss");
+                    MenuPrefabs.UI(boss, "Health", typeof(Slider));
+                    GameObject reward = MenuPrefabs.UI(go, "RewardDialog");
                     reward.SetActive(false);
-                    GameObject dialog = Screens.UI(go, "PurchaseDialog");
-                    PurchaseDialog purchase = dialog.AddComponent<PurchaseDialog>().Set("purchasePromptText", Screens.Text(dialog, "Prompt")).Set("descriptionText", Screens.Text(dialog, "Description"));
+                    GameObject dialog = MenuPrefabs.UI(go, "PurchaseDialog");
+                    PurchaseDialog purchase = dialog.AddComponent<PurchaseDialog>().Set("purchasePromptText", MenuPrefabs.Text(dialog, "Prompt")).Set("descriptionText", MenuPrefabs.Text(dialog, "Description"));
                     HUD hud = go.AddComponent<HUD>()
                         .Set("mainCanvasGroup", go.AddComponent<CanvasGroup>())
-                        .Set("healthBar", Screens.UI(go, "HealthBar").AddComponent<SegmentedFillBar>().Set("fillImage", Screens.Image(go, "HealthFill")))
+                        .Set("healthBar", MenuPrefabs.UI(go, "HealthBar").AddComponent<SegmentedFillBar>().Set("fillImage", MenuPrefabs.Image(go, "HealthFill")))
                         .Set("energyBar", energyBar.AddComponent<SegmentedFillBar>())
                         .Set("currencyViews", new List<CurrencyView> { this.CurrencyView(go, this.Scrap, 0f), this.CurrencyView(go, this.Sparklite, 1f) })
                         .Set("widgetDisplay", widgetDisplay.transform)
-                        .Set("widgetUseView", Screens.UI(go, "WidgetUse").AddComponent<WidgetUseView>().Set("widgetIcon", Screens.Image(go, "UseIcon")).Set("circleImage", Screens.Image(go, "UseCircle")))
+                        .Set("widgetUseView", MenuPrefabs.UI(go, "WidgetUse").AddComponent<WidgetUseView>().Set("widgetIcon", MenuPrefabs.Image(go, "UseIcon")).Set("circleImage", MenuPrefabs.Image(go, "UseCircle")))
                         .Set("bossDisplay", boss.AddComponent<BossDisplay>())
-                        .Set("rewardDialog", reward.AddComponent<RewardDialog>().Set("titleText", Screens.Text(reward, "Title")).Set("descriptionText", Screens.Text(reward, "Text")))
-                        .Set("interactView", Screens.UI(go, "InteractView").AddComponent<InteractView>()
-                            .Set("interactableDisplay", Screens.Widget(go, "Display"))
-                            .Set("interactButton", Screens.Widget(go, "InteractButton"))
-                            .Set("nameText", Screens.Text(go, "Name"))
-                            .Set("promptText", Screens.Text(go, "Prompt"))
+                        .Set("rewardDialog", reward.AddComponent<RewardDialog>().Set("titleText", MenuPrefabs.Text(reward, "Title")).Set("descriptionText", MenuPrefabs.Text(reward, "Text")))
+                        .Set("interactView", MenuPrefabs.UI(go, "InteractView").AddComponent<InteractView>()
+                            .Set("interactableDisplay", MenuPrefabs.Widget(go, "Display"))
+                            .Set("interactButton", MenuPrefabs.Widget(go, "InteractButton"))
+                            .Set("nameText", MenuPrefabs.Text(go, "Name"))
+                            .Set("promptText", MenuPrefabs.Text(go, "Prompt"))
                             .Set("costView", this.CurrencyView(go, this.Scrap, 0f))
                             .Set("purchaseDialog", purchase))
                         .Set("purchaseDialog", purchase)
-                        .Set("debugInfoContainer", Screens.UI(go, "DebugInfo"));
+                        .Set("debugInfoContainer", MenuPrefabs.UI(go, "DebugInfo"));
                     foreach (string field in new[] { "energyHPContainer", "gadgetDisplay", "gunDisplay", "useCompanionDisplay", "clawfisherDisplay", "muckvacDisplay", "sparklightDisplay" })
                     {
-                        hud.Set(field, Screens.UI(go, field).transform);
+                        hud.Set(field, MenuPrefabs.UI(go, field).transform);
                     }
 
                     foreach (string field in new[] { "titleImage", "gadgetIconImage", "gunIconImage", "widgetIconImage" })
                     {
-                        hud.Set(field, Screens.Image(go, field));
+                        hud.Set(field, MenuPrefabs.Image(go, field));
                     }
 
                     foreach (string field in new[] { "heroEquipsHUD", "robotEquipsHUD" })
                     {
-                        hud.Set(field, Screens.Widget(go, field));
+                        hud.Set(field, MenuPrefabs.Widget(go, field));
                     }
 
                     foreach (string field in new[] { "pressStartText", "introCinematicText" })
                     {
-                        hud.Set(field, Screens.UI(go, field, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>());
+                        hud.Set(field, MenuPrefabs.UI(go, field, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>());
                     }
 
                     foreach (string field in new[] { "debugToastText", "debugRoomText" })
                     {
-                        hud.Set(field, Screens.UI(go, field, typeof(Text)).GetComponent<Text>());
+                        hud.Set(field, MenuPrefabs.UI(go, field, typeof(Text)).GetComponent<Text>());
                     }
                 }).GetComponent<UIDialog>();
         }
 
         private CurrencyView CurrencyView(GameObject parent, Currency currency, float displayTime)
         {
-            GameObject view = Screens.UI(parent, currency.name, typeof(CanvasGroup));
+            GameObject view = MenuPrefabs.UI(parent, currency.name, typeof(CanvasGroup));
             return view.AddComponent<CurrencyView>()
                 .Set("currencyCategory", currency)
                 .Set("displayTime", displayTime)
-                .Set("countText", Screens.Text(view, "Count").Set("gameString", Screens.String("0")))
-                .Set("icon", Screens.Image(view, "Icon"));
+                .Set("countText", MenuPrefabs.Text(view, "Count").Set("gameString", MenuPrefabs.String("0")))
+                .Set("icon", MenuPrefabs.Image(view, "Icon"));
         }
     }
 }

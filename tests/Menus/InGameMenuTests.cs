@@ -20,7 +20,6 @@ namespace MelbeTiaGames.Tests.Menus
         public void TheMenuButtonsOpenTurnAndCloseThePages()
         {
             this.Start();
-            ApplicationManager.Instance.Set("inGameMenuPrefab", Economy.Menus.InGameMenu());
             Screens.Press(RewiredConsts.Action.Misc_InventoryScene);
             InGameMenu menu = Object.FindObjectOfType<InGameMenu>();
             Assert.Equal("Inventory", Title(menu));

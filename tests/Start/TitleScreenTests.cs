@@ -3,6 +3,7 @@ using MelbeTiaGames.Host;
 using MelbeTiaGames.Sparklite.UI;
 using MelbeTiaGames.Tools.SaveGame;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -41,6 +42,29 @@ namespace MelbeTiaGames.Tests.Start
             Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "SaveGame0.json")));
             Assert.False(IsLoaded("Title"));
             Assert.False(IsLoaded("Town"));
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        /// <summary>
+        /// A saved slot's delete button asks through the system message, No picked first; Yes deletes the save's
+        /// file and shows the slot empty.
+        /// </summary>
+        [Fact]
+        public void DeleteButtonAsksThenDeletesTheSave()
+        {
+            OpenTitle();
+            SaveGameInSlot(1);
+            SaveSlotView slot = OpenSaveSlots().GetComponentsInChildren<SaveSlotView>()[1];
+            Click(slot.Get<Button>("deleteButton"));
+            SystemMessageDialog prompt = null;
+            RunUntil(() => (prompt = Object.FindObjectOfType<SystemMessageDialog>()) != null && prompt.IsShown);
+            Assert.Equal("ButtonB", EventSystem.current.currentSelectedGameObject.name);
+            Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "SaveGame1.json")));
+
+            Click(prompt.transform.Find("ButtonA"));
+            RunUntil(() => prompt == null);
+            Assert.False(File.Exists(Path.Combine(Application.persistentDataPath, "SaveGame1.json")));
+            Assert.True(slot.Get<GameObject>("emptySlotView").activeSelf);
             Assert.Empty(EngineLoop.Exceptions);
         }
 
