@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using MelbeTiaGames.Tools;
 using UnityEngine;
 
@@ -6,15 +7,18 @@ namespace MelbeTiaGames.Host
 {
     /// <summary>
     /// The application-wide managers and libraries of the "Singletons" scene that every level reads, and the
-    /// application manager holding the menu prefabs.
+    /// data the application manager holds: the menu prefabs, the achievements and stats the game awards, the
+    /// buffs and shot patterns it applies and the reward of a missing one.
     /// </summary>
     public static class SingletonAssets
     {
         /// <summary>
-        /// Creates the application manager, holding the menu prefabs.
+        /// Creates the application manager, holding the menu prefabs and the application's data;
+        /// <paramref name="items"/> names the currencies.
         /// </summary>
-        public static ApplicationManager BuildApplicationManager()
+        public static ApplicationManager BuildApplicationManager(ItemLibrary items)
         {
+            Currency scrap = items.Currencies.Scrap;
             return Objects.Child(null, "ApplicationManager").AddComponent<ApplicationManager>()
                 .Set("inGameMenuPrefab", MenuPrefabs.InGameMenu())
                 .Set("pauseMenuPrefab", MenuPrefabs.PauseMenu())
@@ -23,8 +27,21 @@ namespace MelbeTiaGames.Host
                 .Set("inventionMenuPrefab", MenuPrefabs.InventionMenu())
                 .Set("partsDialogPrefab", MenuPrefabs.PartsDialog())
                 .Set("watermarkPrefab", MenuPrefabs.Watermark())
+                .Set("globalAchievementData", SingletonAssets.AchievementData(scrap, items.AllGearDatas[0]))
                 .Set("globalRewardTable", Objects.Asset<RewardTable>("GlobalRewardTable"))
-                .Set("sparklite50Reward", Objects.Asset<CurrencyAmountReward>("Sparklite50"));
+                .Set("sparklite50Reward", Objects.Asset<CurrencyAmountReward>("Sparklite50").Set("currencyAmount", new CurrencyAmount(scrap, 50)))
+                .Set("buffTemplates", new ApplicationManager.BuffTemplateSet
+                {
+                    HitInvulnerability = Objects.Asset<BuffTemplate>("HitInvulnerability").Set("duration", 0.5f),
+                    Confusion = Objects.Asset<BuffTemplate>("Confusion"),
+                })
+                .Set("headingPatterns", new ApplicationManager.HeadingPatternSet
+                {
+                    Straight = HeadingPattern.CreateInstance("Straight", 0f),
+                    RandomRadial = RandomInArcPattern.CreateInstance("RandomRadial", 360f),
+                })
+                .Set("smallWinFanfare", Objects.Asset<SoundEffect>("SmallWinFanfare"))
+                .Set("deathSlowMoCurve", Curve.CreateCurve(new Keyframe(0f, 0.2f), new Keyframe(1f, 1f)));
         }
 
         /// <summary>
@@ -72,6 +89,49 @@ namespace MelbeTiaGames.Host
             Objects.Child(null, "LootBanker").AddComponent<LootBanker>();
             Objects.Child(null, "BiomeInfoLibrary").AddComponent<BiomeInfoLibrary>();
             Objects.Child(null, "RoomPrefabLibrary").AddComponent<RoomPrefabLibrary>();
+        }
+
+        /// <summary>
+        /// The achievements and stats the game awards, with their thresholds: collecting
+        /// <paramref name="scrap"/> counts, getting <paramref name="goldCard"/> awards; earning all the others
+        /// awards the last.
+        /// </summary>
+        private static GlobalAchievementData AchievementData(Currency scrap, Gear goldCard)
+        {
+            List<UserAchievement> all = new List<UserAchievement>();
+            UserAchievement Achievement(string name)
+            {
+                all.Add(Objects.Asset<UserAchievement>(name));
+                return all[all.Count - 1];
+            }
+
+            return new GlobalAchievementData()
+                .Set("defeatAnEnemyStat", Objects.Asset<UserStat>("DefeatAnEnemy"))
+                .Set("completeAllFurnacesAchievement", Achievement("CompleteAllFurnaces"))
+                .Set("requiredRCBlimpMultiHits", 3)
+                .Set("requiredAccumulatedJumpDownTiles", 3)
+                .Set("purchaseWidgetAchievement", Achievement("PurchaseWidget"))
+                .Set("hammerEnemiesConsecutivelyAchievement", Achievement("HammerEnemiesConsecutively"))
+                .Set("requiredConsecutiveHammerHits", 3)
+                .Set("inventionAchievementData", new InventionAchievementData()
+                    .Set("inventAnInventionAchievement", Achievement("InventAnInvention"))
+                    .Set("inventAllInventionsAchievement", Achievement("InventAllInventions"))
+                    .Set("qualifyingInventions", new InventionData[0]))
+                .Set("currencyCollectionAchievementData", new CurrencyCollectionAchievementData()
+                    .Set("qualifyingSparkliteCurrency", scrap)
+                    .Set("collectSparkliteStat", Objects.Asset<UserStat>("CollectSparklite"))
+                    .Set("getALotOfScrapInRunAchievement", Achievement("GetALotOfScrapInRun"))
+                    .Set("getALotOfScrapInRunAchievementThreshold", 500))
+                .Set("montyAchievementData", new MontyAchievementData()
+                    .Set("goldCardAchievement", Achievement("GoldCard"))
+                    .Set("qualifyingGoldCardGear", goldCard))
+                .Set("beatsAchievementData", new BeatsAchievementData()
+                    .Set("findBeatInWorldAchievement", Achievement("FindBeatInWorld"))
+                    .Set("findHalfBeatsAchievement", Achievement("FindHalfBeats"))
+                    .Set("findAllBeatsAchievement", Achievement("FindAllBeats")))
+                .Set("earnAllAchievementData", new EarnAllAchievementData()
+                    .Set("qualifyingAchievements", all.ToArray())
+                    .Set("earnAllAchievement", Objects.Asset<UserAchievement>("EarnAll")));
         }
     }
 }

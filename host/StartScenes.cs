@@ -58,8 +58,7 @@ namespace MelbeTiaGames.Host
         /// </summary>
         public static void BuildSingletons()
         {
-            SingletonAssets.BuildApplicationManager();
-            SingletonAssets.BuildItemLibrary();
+            SingletonAssets.BuildApplicationManager(SingletonAssets.BuildItemLibrary());
 
             Objects.Child(null, "SaveGameManager").AddComponent<SaveGameManager>()
                 .Set("initialSaveGame", StartScenes.InitialSaveGame());

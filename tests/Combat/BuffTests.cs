@@ -24,8 +24,7 @@ namespace MelbeTiaGames.Tests.Combat
                 .Set("statModifier", BuffTests.Modifier(StatType.MoveSpeed, StatModifier.ModifyMode.Scale, 0.5f));
             Joystick pad = ReInput.controllers.AddJoystick("Pad");
             Hero hero = Arena.Level(Arena.Hero(), zoneBuff: slow).LastSpawnedHero;
-            BuffTemplate invulnerable = Objects.Asset<BuffTemplate>("HitInvulnerability").Set("duration", 0.5f);
-            ApplicationManager.Instance.BuffTemplates.HitInvulnerability = invulnerable;
+            BuffTemplate invulnerable = ApplicationManager.Instance.BuffTemplates.HitInvulnerability;
             Grunt grunt = Arena.Spawn(Arena.Grunt("Grunt", Team.Badguys, 5), 100f, 100f);
             EngineLoop.RunFrames(2);
             Assert.True(hero.BuffUser.HasBuffOfTemplate(slow));

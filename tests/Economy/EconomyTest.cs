@@ -9,8 +9,8 @@ using UnityEngine.SceneManagement;
 namespace MelbeTiaGames.Tests.Economy
 {
     /// <summary>
-    /// Base of the economy tests: the reward assets of a small game, the host's "Singletons" scene holding
-    /// also the item and quest libraries and the achievements data, the primary player with their user,
+    /// Base of the economy tests: the reward assets of a small game, put into the item and quest libraries and
+    /// the achievements data of the host's "Singletons" scene, the primary player with their user,
     /// and the hero spawned with the current save's inventory, as a level spawns it.
     /// </summary>
     public abstract class EconomyTest : EngineTest
@@ -223,28 +223,27 @@ namespace MelbeTiaGames.Tests.Economy
         private void BuildSingletons()
         {
             StartScenes.BuildSingletons();
-            var achievements = new GlobalAchievementData()
-                .Set("inventionAchievementData", new InventionAchievementData()
-                    .Set("inventAnInventionAchievement", this.InventOneAchievement)
-                    .Set("inventAllInventionsAchievement", this.InventAllAchievement)
-                    .Set("qualifyingInventions", new InventionData[] { this.GoldCard, this.Gun }))
-                .Set("currencyCollectionAchievementData", new CurrencyCollectionAchievementData()
-                    .Set("qualifyingSparkliteCurrency", this.Scrap)
-                    .Set("collectSparkliteStat", this.SparkliteStat)
-                    .Set("getALotOfScrapInRunAchievement", this.LotOfScrapAchievement)
-                    .Set("getALotOfScrapInRunAchievementThreshold", 100))
-                .Set("montyAchievementData", new MontyAchievementData()
-                    .Set("goldCardAchievement", this.GoldCardAchievement)
-                    .Set("qualifyingGoldCardGear", this.GoldCard));
-            Singleton<ApplicationManager>()
-                .Set("globalAchievementData", achievements)
-                .Get<RewardTable>("globalRewardTable").Set("entries", this.RewardEntries);
-            Singleton<SaveGameManager>().Get<SaveGameData>("initialSaveGame")
+            ApplicationManager app = UnityEngine.Object.FindObjectOfType<ApplicationManager>();
+            GlobalAchievementData achievements = app.GlobalAchievementData;
+            achievements.InventionAchievementData
+                .Set("inventAnInventionAchievement", this.InventOneAchievement)
+                .Set("inventAllInventionsAchievement", this.InventAllAchievement)
+                .Set("qualifyingInventions", new InventionData[] { this.GoldCard, this.Gun });
+            achievements.CurrencyCollectionAchievementData
+                .Set("qualifyingSparkliteCurrency", this.Scrap)
+                .Set("collectSparkliteStat", this.SparkliteStat)
+                .Set("getALotOfScrapInRunAchievement", this.LotOfScrapAchievement)
+                .Set("getALotOfScrapInRunAchievementThreshold", 100);
+            achievements.MontyAchievementData
+                .Set("goldCardAchievement", this.GoldCardAchievement)
+                .Set("qualifyingGoldCardGear", this.GoldCard);
+            app.GlobalRewardTable.Set("entries", this.RewardEntries);
+            UnityEngine.Object.FindObjectOfType<SaveGameManager>().InitialSaveGame
                 .Set("equippedItems", new SaveableGUID[2])
                 .Set("savedHealthPoints", new ClampedValue(10, 10))
                 .Set("savedEnergyPoints", new ClampedValue(5, 5));
 
-            ItemLibrary library = Singleton<ItemLibrary>();
+            ItemLibrary library = UnityEngine.Object.FindObjectOfType<ItemLibrary>();
             library.Currencies.Scrap = this.Scrap;
             library.Currencies.SparkliteChunk = this.Sparklite;
             library.Currencies.ShinyPiece = this.Shiny;
@@ -253,17 +252,7 @@ namespace MelbeTiaGames.Tests.Economy
                 .Set("gearDatas", new[] { this.GoldCard })
                 .Set("widgets", new[] { this.Bomb })
                 .Set("otherRewards", new Reward[] { this.Gun, this.Cog, this.Key });
-            Singleton<QuestLibrary>().Set("allQuests", this.Quests);
-        }
-
-        /// <summary>
-        /// The scene's object of type <typeparamref name="T"/>, made when the scene has none.
-        /// </summary>
-        private static T Singleton<T>()
-            where T : Component
-        {
-            T found = UnityEngine.Object.FindObjectOfType<T>();
-            return found != null ? found : new GameObject(typeof(T).Name).AddComponent<T>();
+            UnityEngine.Object.FindObjectOfType<QuestLibrary>().Set("allQuests", this.Quests);
         }
 
         /// <summary>

@@ -9,8 +9,8 @@ namespace MelbeTiaGames.Tests.GameLevel
 {
     /// <summary>
     /// Base of the gameplay level tests: the "Singletons" scene of the combat tests, with the achievement data a
-    /// level awards from and the slow motion of a death, the primary player's achievements cleared; no player before
-    /// or after each test.
+    /// level awards from set to the tests' own, the primary player's achievements cleared; no player before or
+    /// after each test.
     /// </summary>
     public abstract class GameLevelTest : ArenaTest
     {
@@ -22,13 +22,10 @@ namespace MelbeTiaGames.Tests.GameLevel
             StartScenes.Register();
             Arena.Singletons();
             LevelManager.IsSingletonSceneLoaded = true;
-            ApplicationManager.Instance.Set(
-                "globalAchievementData",
-                new GlobalAchievementData().Filled()
-                    .Set("defeatAnEnemyStat", this.DefeatStat)
-                    .Set("hammerEnemiesConsecutivelyAchievement", this.HammerAchievement)
-                    .Set("requiredConsecutiveHammerHits", 2))
-                .Set("deathSlowMoCurve", Curve.CreateCurve(new Keyframe(0f, 0.2f), new Keyframe(1f, 1f)));
+            ApplicationManager.Instance.GlobalAchievementData
+                .Set("defeatAnEnemyStat", this.DefeatStat)
+                .Set("hammerEnemiesConsecutivelyAchievement", this.HammerAchievement)
+                .Set("requiredConsecutiveHammerHits", 2);
             PlatformUserService.ResetAll();
         }
 

@@ -20,7 +20,6 @@ namespace MelbeTiaGames.Tests.SideLevels
         {
             SoundEffect sound = Objects.Asset<SoundEffect>("TestSound");
             this.Load("Seldador", 0, 1, level => level.Set("testSFX", sound), Arena.Hero(h => h.Set("landingFXPrefab", Arena.Fx("Dust"))));
-            ApplicationManager.Instance.BuffTemplates.HitInvulnerability = Objects.Asset<BuffTemplate>("HitInvulnerability").Set("duration", 0.5f);
             Hero hero = this.Level.LastSpawnedHero;
             hero.HealthUser.Health.TakeDamage(new Damage(Arena.Damage(50f), hero.Root.TopDownPosition));
             EngineLoop.RunFrames(30);
