@@ -47,7 +47,6 @@ namespace MelbeTiaGames.Tests.Menus
         public void RumblesShakeTheCameraWhileScreenShakeIsOn()
         {
             Hero hero = Screens.Arena();
-            new GameObject("RumbleManager").AddComponent<RumbleManager>();
             RumbleInfo quake = Objects.Asset<RumbleInfo>("Quake").Set("duration", 0f).Set("radius", 100f);
             quake.RumbleSettings.ScreenShake = new ScreenShakeIntensities(new Vector2(2f, 4f), 3);
             RumbleManager.Instance.StartRumble(hero.transform.position + new Vector3(50f, 0f), quake);
