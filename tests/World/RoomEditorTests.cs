@@ -85,7 +85,7 @@ namespace MelbeTiaGames.Tests.World
             previewer.SetBiome(WorldFixture.Biome());
 
             // A new room is built with ground and border walls, synced under the previewer where asked.
-            Room created = previewer.CreateNewRoom("NewRoom", new Vector3(10f, 20f, 0f), RoomExits.Layouts.Any).Filled();
+            Room created = previewer.CreateNewRoom("NewRoom", new Vector3(10f, 20f, 0f), RoomExits.Layouts.Any);
             Assert.Equal((created, previewer.transform, new Vector3(10f, 20f, 0f)), (previewer.SyncedRoom, created.transform.parent, created.transform.position));
             Assert.Equal("22" + new string('0', 26) + "22", RoomEditorTests.Row(created.CompiledMarkupMapGroup.GetCompiledHeightMarkupForExit(RoomWalls.None), 3));
 
