@@ -80,21 +80,44 @@ namespace MelbeTiaGames.Host
         }
 
         /// <summary>
-        /// Creates the rumble manager, the loot banker and the libraries of biome infos and room prefabs that
-        /// levels fill.
+        /// Creates the rumble manager, the loot banker, making change in pickups of 10, 5 and 1
+        /// <paramref name="scrap"/>, and the libraries of biome infos and room prefabs that levels fill.
         /// </summary>
-        public static void BuildManagers()
+        public static void BuildManagers(Currency scrap)
         {
             Objects.Child(null, "RumbleManager").AddComponent<RumbleManager>();
-            Objects.Child(null, "LootBanker").AddComponent<LootBanker>();
+            Objects.Child(null, "LootBanker").AddComponent<LootBanker>().Set(
+                "currenciesBigToSmall",
+                new List<CurrencyPickupInfo> { SingletonAssets.ScrapPickup(scrap, 10), SingletonAssets.ScrapPickup(scrap, 5), SingletonAssets.ScrapPickup(scrap, 1) });
             Objects.Child(null, "BiomeInfoLibrary").AddComponent<BiomeInfoLibrary>();
             Objects.Child(null, "RoomPrefabLibrary").AddComponent<RoomPrefabLibrary>();
         }
 
         /// <summary>
+        /// A pickup of <paramref name="amount"/> <paramref name="scrap"/> that goes to the hero once it lands,
+        /// thrown in a projectile that falls to the ground.
+        /// </summary>
+        private static CurrencyPickupInfo ScrapPickup(Currency scrap, int amount)
+        {
+            PickupProjectile projectile = Objects.Prefab("Scrap" + amount + "Projectile", go =>
+            {
+                go.AddComponent<Node>();
+                object config = default(BaseController2D.Configuration);
+                config.Set("updateEveryFrame", true).Set("gravityScale", 1f).Set("mass", 1f);
+                go.AddComponent<ProjectileController2D>().Set("physicsTransform", go.transform).Set("configBase2d", config);
+                go.AddComponent<PickupProjectile>();
+            }).GetComponent<PickupProjectile>();
+            return Objects.Asset<CurrencyPickupInfo>("Scrap" + amount)
+                .Set("currencyAmount", new CurrencyAmount(scrap, amount))
+                .Set("autoAcquire", true)
+                .Set("animTemplate", Objects.Asset<AnimTemplate>("ScrapAnims"))
+                .Set("projPrefab", projectile);
+        }
+
+        /// <summary>
         /// The achievements and stats the game awards, with their thresholds: collecting
-        /// <paramref name="scrap"/> counts, getting <paramref name="goldCard"/> awards; earning all the others
-        /// awards the last.
+        /// <paramref name="scrap"/> counts, getting <paramref name="goldCard"/> awards and inventing it, the item
+        /// library's one invention, qualifies; earning all the others awards the last.
         /// </summary>
         private static GlobalAchievementData AchievementData(Currency scrap, Gear goldCard)
         {
@@ -116,7 +139,7 @@ namespace MelbeTiaGames.Host
                 .Set("inventionAchievementData", new InventionAchievementData()
                     .Set("inventAnInventionAchievement", Achievement("InventAnInvention"))
                     .Set("inventAllInventionsAchievement", Achievement("InventAllInventions"))
-                    .Set("qualifyingInventions", new InventionData[0]))
+                    .Set("qualifyingInventions", new InventionData[] { goldCard }))
                 .Set("currencyCollectionAchievementData", new CurrencyCollectionAchievementData()
                     .Set("qualifyingSparkliteCurrency", scrap)
                     .Set("collectSparkliteStat", Objects.Asset<UserStat>("CollectSparklite"))

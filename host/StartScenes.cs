@@ -58,7 +58,8 @@ namespace MelbeTiaGames.Host
         /// </summary>
         public static void BuildSingletons()
         {
-            SingletonAssets.BuildApplicationManager(SingletonAssets.BuildItemLibrary());
+            ItemLibrary items = SingletonAssets.BuildItemLibrary();
+            SingletonAssets.BuildApplicationManager(items);
 
             Objects.Child(null, "SaveGameManager").AddComponent<SaveGameManager>()
                 .Set("initialSaveGame", StartScenes.InitialSaveGame());
@@ -70,7 +71,7 @@ namespace MelbeTiaGames.Host
                 .Set("hasCompletedTutorial", SaveGameKey.Create("HasCompletedTutorial"));
             WorldAssets.BuildSingletons();
             SingletonAssets.BuildSurfaceManager();
-            SingletonAssets.BuildManagers();
+            SingletonAssets.BuildManagers(items.Currencies.Scrap);
 
             GameObject cameraManager = Objects.Child(null, "CameraManager");
             GameObject mainCamera = Objects.Child(
@@ -136,8 +137,10 @@ namespace MelbeTiaGames.Host
 
         private static SaveGameData InitialSaveGame()
         {
-            // The asset holds a level, zero, for every town upgrade.
-            SaveGameData save = Objects.Asset<SaveGameData>("InitialSaveGame");
+            // The asset holds a level, zero, for every town upgrade, an empty entry for each of the hero's two
+            // item slots and his health and energy, 10 of 10.
+            SaveGameData save = Objects.Asset<SaveGameData>("InitialSaveGame").Set("equippedItems", new SaveableGUID[2])
+                .Set("savedHealthPoints", new ClampedValue(10, 10)).Set("savedEnergyPoints", new ClampedValue(10, 10));
             save.Get<EnumKeyedListInt>("townUpgradeLevels")[System.Enum.GetValues(typeof(TownUpgrade.ID)).Length - 1] = 0;
             return save;
         }

@@ -62,25 +62,17 @@ public class WorldGenReporter : RBMonoBehaviour
 				var roomBlueprint = cell.Item2.Room;
 
 				// Update the occurance count for this room
-				if (roomInfoOccurances.ContainsKey(roomBlueprint.RoomInfo.name))
+				RoomOccurances entry;
+				roomInfoOccurances.TryGetValue(roomBlueprint.RoomInfo.name, out entry);
+				++entry.NumOccurances;
+				// Check if this is a suboptimal fit and if so, update the suboptimal count
+				int roomExitScore = ZoneRoomFitter.GetRoomExitScore(roomBlueprint.RoomInfo, this.world.WorldGrid.GetBlueprintByLocalCoordinate(cell.Item1).ExitsForReal);
+				if (roomExitScore > 0)
 				{
-					var entry = roomInfoOccurances[roomBlueprint.RoomInfo.name];
-					++entry.NumOccurances;
-					roomInfoOccurances[roomBlueprint.RoomInfo.name] = entry;
+					++entry.NumSubOptimalOccurances;
 				}
-				else
-				{
-					RoomOccurances newOccurance = new RoomOccurances();
-					newOccurance.NumOccurances = 1;
-					// Check if this is a suboptimal fit and if so, update the suboptimal count
-					int roomExitScore = ZoneRoomFitter.GetRoomExitScore(roomBlueprint.RoomInfo, this.world.WorldGrid.GetBlueprintByLocalCoordinate(cell.Item1).ExitsForReal);
-					if (roomExitScore > 0)
-					{
-						++newOccurance.NumSubOptimalOccurances;
-					}
 
-					roomInfoOccurances.Add(roomBlueprint.RoomInfo.name, newOccurance);
-				}
+				roomInfoOccurances[roomBlueprint.RoomInfo.name] = entry;
 			}
 
 			// Rooms that can fit but never appeared are added with zero counts; rooms flagged

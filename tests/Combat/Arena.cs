@@ -24,19 +24,9 @@ namespace MelbeTiaGames.Tests.Combat
         /// </summary>
         public static void Singletons()
         {
-            Objects.RegisterScene("Singletons", Arena.BuildSingletons);
+            Objects.RegisterScene("Singletons", StartScenes.BuildSingletons);
             SceneManager.LoadScene("Singletons");
             EngineLoop.RunFrame();
-        }
-
-        /// <summary>
-        /// The "Singletons" scene as the host builds it, with a new game whose hero has 10 health and 10 energy.
-        /// </summary>
-        private static void BuildSingletons()
-        {
-            StartScenes.BuildSingletons();
-            Object.FindObjectOfType<SaveGameManager>().InitialSaveGame.Set("equippedItems", new SaveableGUID[2])
-                .Set("savedHealthPoints", new ClampedValue(10, 10)).Set("savedEnergyPoints", new ClampedValue(10, 10));
         }
 
         /// <summary>
@@ -276,7 +266,7 @@ namespace MelbeTiaGames.Tests.Combat
         /// </summary>
         public static GameLevelManager Level(Hero hero, Companion companion = null, Action<Room> furnish = null, BuffTemplate zoneBuff = null)
         {
-            Objects.RegisterScene("Singletons", Arena.BuildSingletons);
+            Objects.RegisterScene("Singletons", StartScenes.BuildSingletons);
             GameLevelManager manager = null;
             Objects.RegisterScene(
                 "Arena",

@@ -25,17 +25,17 @@ namespace MelbeTiaGames.Tests.Economy
             Press(pad, 1);
             Press(pad, 1);
             Press(pad, 2);
-            this.Inventory.AddCurrencyAmount(new CurrencyAmount(this.Scrap, 60));
-            this.Inventory.AddCurrencyAmount(new CurrencyAmount(this.Shiny, 60));
+            this.Inventory.AddCurrencyAmount(new CurrencyAmount(this.Scrap, 300));
+            this.Inventory.AddCurrencyAmount(new CurrencyAmount(this.Shiny, 300));
             Assert.False(this.Achievements.HasAwarded(this.LotOfScrapAchievement));
-            this.Inventory.AddCurrencyAmount(new CurrencyAmount(this.Scrap, 40));
-            this.Inventory.AddReward(this.GoldCard);
-            Assert.False(this.Achievements.HasAwarded(this.InventAllAchievement));
+            this.Inventory.AddCurrencyAmount(new CurrencyAmount(this.Scrap, 200));
             this.Inventory.AddReward(this.Gun);
+            Assert.False(this.Achievements.HasAwarded(this.InventAllAchievement));
+            this.Inventory.AddReward(this.GoldCard);
 
             Assert.Equal(2, PlatformUserService.GetStat(presses.name));
-            Assert.Equal(100, PlatformUserService.GetStat(this.SparkliteStat.name));
-            Assert.Equal(100, this.Save.ScrapAcquiredThisRun);
+            Assert.Equal(500, PlatformUserService.GetStat(this.SparkliteStat.name));
+            Assert.Equal(500, this.Save.ScrapAcquiredThisRun);
             foreach (UserAchievement achievement in new[] { pressed, this.LotOfScrapAchievement, this.GoldCardAchievement, this.InventAllAchievement })
             {
                 Assert.True(this.Achievements.HasAwarded(achievement), achievement.name);

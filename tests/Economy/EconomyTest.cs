@@ -9,40 +9,77 @@ using UnityEngine.SceneManagement;
 namespace MelbeTiaGames.Tests.Economy
 {
     /// <summary>
-    /// Base of the economy tests: the reward assets of a small game, put into the item and quest libraries and
-    /// the achievements data of the host's "Singletons" scene, the primary player with their user,
-    /// and the hero spawned with the current save's inventory, as a level spawns it.
+    /// Base of the economy tests: the reward assets of a small game, put into the item, reward and quest libraries
+    /// of the host's "Singletons" scene beside its currencies, gold card and achievements, the primary player with
+    /// their user, and the hero spawned with the current save's inventory, as a level spawns it.
     /// </summary>
     public abstract class EconomyTest : EngineTest
     {
-        protected readonly Currency Scrap = Objects.Asset<Currency>("Scrap");
-        protected readonly Currency Sparklite = Objects.Asset<Currency>("SparkliteChunk");
-        protected readonly Currency Shiny = Objects.Asset<Currency>("ShinyPiece");
-        protected readonly Patch EmptyPatch = Objects.Asset<Patch>("EmptyPatch").Set("patchSize", Vector2Int.zero);
         protected readonly Patch HealthPatch = Objects.Asset<Patch>("MaxHealthPatch").Set("healthToAdd", 2);
         protected readonly Patch WidePatch = Objects.Asset<Patch>("WidePatch").Set("patchSize", new Vector2Int(2, 1));
         protected readonly Patch BigPatch = Objects.Asset<Patch>("BigPatch").Set("patchSize", new Vector2Int(2, 2));
-        protected readonly Gear GoldCard = Objects.Asset<Gear>("GoldCard");
         protected readonly GunData Gun = Objects.Asset<GunData>("Crossbow");
         protected readonly Part Cog = Objects.Asset<Part>("Cog");
         protected readonly DungeonKey Key = Objects.Asset<DungeonKey>("VaultKey");
         protected readonly WidgetData Bomb = Objects.Asset<WidgetData>("Bomb").Set("initialNumUses", 3);
         protected readonly RewardSourceID ChestSource = Objects.Asset<RewardSourceID>("ChestSource");
-        protected readonly UserAchievement GoldCardAchievement = Objects.Asset<UserAchievement>("GoldCardAchievement");
-        protected readonly UserAchievement InventAllAchievement = Objects.Asset<UserAchievement>("InventAllAchievement");
-        protected readonly UserAchievement InventOneAchievement = Objects.Asset<UserAchievement>("InventOneAchievement");
-        protected readonly UserAchievement LotOfScrapAchievement = Objects.Asset<UserAchievement>("LotOfScrapAchievement");
-        protected readonly UserStat SparkliteStat = Objects.Asset<UserStat>("SparkliteStat");
         protected readonly List<Quest> Quests = new List<Quest>();
         protected readonly List<Patch> Patches = new List<Patch>();
         protected readonly List<RewardTable.RewardEntry> RewardEntries = new List<RewardTable.RewardEntry>();
 
         protected EconomyTest()
         {
-            this.Gun.Set("prototypeCost", new List<CurrencyAmount> { new CurrencyAmount(this.Scrap, 10) })
-                .Set("inventPartCost", new List<Part> { this.Cog })
-                .Set("inventCurrencyCost", new List<CurrencyAmount> { new CurrencyAmount(this.Shiny, 10) });
             this.Patches.AddRange(new[] { this.HealthPatch, this.WidePatch, this.BigPatch });
+        }
+
+        protected Currency Scrap
+        {
+            get { return ItemLibrary.Instance.Currencies.Scrap; }
+        }
+
+        protected Currency Sparklite
+        {
+            get { return ItemLibrary.Instance.Currencies.SparkliteChunk; }
+        }
+
+        protected Currency Shiny
+        {
+            get { return ItemLibrary.Instance.Currencies.ShinyPiece; }
+        }
+
+        protected Patch EmptyPatch
+        {
+            get { return ItemLibrary.Instance.EmptyPatch; }
+        }
+
+        protected Gear GoldCard
+        {
+            get { return ItemLibrary.Instance.AllGearDatas[0]; }
+        }
+
+        protected UserAchievement GoldCardAchievement
+        {
+            get { return this.App.GlobalAchievementData.MontyAchievementData.GoldCardAchievement; }
+        }
+
+        protected UserAchievement InventAllAchievement
+        {
+            get { return this.App.GlobalAchievementData.InventionAchievementData.InventAllInventionsAchievement; }
+        }
+
+        protected UserAchievement InventOneAchievement
+        {
+            get { return this.App.GlobalAchievementData.InventionAchievementData.InventAnInventionAchievement; }
+        }
+
+        protected UserAchievement LotOfScrapAchievement
+        {
+            get { return this.App.GlobalAchievementData.CurrencyCollectionAchievementData.GetALotOfScrapInRunAchievement; }
+        }
+
+        protected UserStat SparkliteStat
+        {
+            get { return this.App.GlobalAchievementData.CurrencyCollectionAchievementData.CollectSparkliteStat; }
         }
 
         protected ApplicationManager App
@@ -95,11 +132,6 @@ namespace MelbeTiaGames.Tests.Economy
         {
             this.RewardEntries.Add(new RewardTable.RewardEntry { SourceID = source, Reward = reward });
             return source;
-        }
-
-        protected CurrencyPickupInfo ScrapPickup(int amount)
-        {
-            return PickupOf<CurrencyPickupInfo>("Scrap" + amount).Set("currencyAmount", new CurrencyAmount(this.Scrap, amount));
         }
 
         /// <summary>
@@ -223,33 +255,12 @@ namespace MelbeTiaGames.Tests.Economy
         private void BuildSingletons()
         {
             StartScenes.BuildSingletons();
-            ApplicationManager app = UnityEngine.Object.FindObjectOfType<ApplicationManager>();
-            GlobalAchievementData achievements = app.GlobalAchievementData;
-            achievements.InventionAchievementData
-                .Set("inventAnInventionAchievement", this.InventOneAchievement)
-                .Set("inventAllInventionsAchievement", this.InventAllAchievement)
-                .Set("qualifyingInventions", new InventionData[] { this.GoldCard, this.Gun });
-            achievements.CurrencyCollectionAchievementData
-                .Set("qualifyingSparkliteCurrency", this.Scrap)
-                .Set("collectSparkliteStat", this.SparkliteStat)
-                .Set("getALotOfScrapInRunAchievement", this.LotOfScrapAchievement)
-                .Set("getALotOfScrapInRunAchievementThreshold", 100);
-            achievements.MontyAchievementData
-                .Set("goldCardAchievement", this.GoldCardAchievement)
-                .Set("qualifyingGoldCardGear", this.GoldCard);
-            app.GlobalRewardTable.Set("entries", this.RewardEntries);
-            UnityEngine.Object.FindObjectOfType<SaveGameManager>().InitialSaveGame
-                .Set("equippedItems", new SaveableGUID[2])
-                .Set("savedHealthPoints", new ClampedValue(10, 10))
-                .Set("savedEnergyPoints", new ClampedValue(5, 5));
-
             ItemLibrary library = UnityEngine.Object.FindObjectOfType<ItemLibrary>();
-            library.Currencies.Scrap = this.Scrap;
-            library.Currencies.SparkliteChunk = this.Sparklite;
-            library.Currencies.ShinyPiece = this.Shiny;
-            library.Set("emptyPatch", this.EmptyPatch)
-                .Set("patches", this.Patches.ToArray())
-                .Set("gearDatas", new[] { this.GoldCard })
+            this.Gun.Set("prototypeCost", new List<CurrencyAmount> { new CurrencyAmount(library.Currencies.Scrap, 10) })
+                .Set("inventPartCost", new List<Part> { this.Cog })
+                .Set("inventCurrencyCost", new List<CurrencyAmount> { new CurrencyAmount(library.Currencies.ShinyPiece, 10) });
+            UnityEngine.Object.FindObjectOfType<ApplicationManager>().GlobalRewardTable.Set("entries", this.RewardEntries);
+            library.Set("patches", this.Patches.ToArray())
                 .Set("widgets", new[] { this.Bomb })
                 .Set("otherRewards", new Reward[] { this.Gun, this.Cog, this.Key });
             UnityEngine.Object.FindObjectOfType<QuestLibrary>().Set("allQuests", this.Quests);

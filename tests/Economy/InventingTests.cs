@@ -11,12 +11,14 @@ namespace MelbeTiaGames.Tests.Economy
         [Fact]
         public void SchematicInventedAtTheMachineSpendsItsCostAndGivesThePrototype()
         {
-            var crossbowPlans = Objects.Asset<Schematic>("CrossbowSchematic").Set("inventionData", this.Gun);
-            var cardPlans = Objects.Asset<Schematic>("GoldCardSchematic").Set("inventionData", this.GoldCard.Set("inventCurrencyCost", new System.Collections.Generic.List<CurrencyAmount> { new CurrencyAmount(this.Shiny, 30) }));
             this.Start();
+            var crossbowPlans = Objects.Asset<Schematic>("CrossbowSchematic").Set("inventionData", this.Gun);
+            // The gold card, the host's qualifying invention, takes the crossbow's costs; the crossbow costs more than the hero holds.
+            var cardPlans = Objects.Asset<Schematic>("GoldCardSchematic").Set("inventionData", this.GoldCard.Set("inventCurrencyCost", this.Gun.InventCurrencyCost).Set("inventPartCost", this.Gun.InventPartCost).Set("prototypeCost", this.Gun.PrototypeCost));
+            this.Gun.Set("inventCurrencyCost", new System.Collections.Generic.List<CurrencyAmount> { new CurrencyAmount(this.Shiny, 30) });
             ItemLibrary.Instance.Set("schematics", new[] { crossbowPlans, cardPlans });
-            this.Inventory.AddReward(cardPlans);
             this.Inventory.AddReward(crossbowPlans);
+            this.Inventory.AddReward(cardPlans);
             this.Inventory.AddCurrencyAmount(new CurrencyAmount(this.Shiny, 15));
             var machine = Object.Instantiate(Objects.Prefab("InventionMachine", go =>
                 go.AddComponent<InventionMachineInteractable>().Set("itemSpriteRenderer", Objects.Add<SpriteRenderer>(go, "Item"))));
@@ -39,17 +41,17 @@ namespace MelbeTiaGames.Tests.Economy
             RunUntil(() => menu == null);
             EngineLoop.RunFrame();
 
-            Assert.Equal(Invention.Progress.Prototyped, this.Inventory.GetInventionProgress(this.Gun));
+            Assert.Equal(Invention.Progress.Prototyped, this.Inventory.GetInventionProgress(this.GoldCard));
             Assert.Equal(5, this.Inventory.GetAmountOfCurrency(this.Shiny));
-            Assert.Equal(new[] { cardPlans }, this.Inventory.Schematics);
-            Assert.Same(crossbowPlans, bench.AssignedReward);
+            Assert.Equal(new[] { crossbowPlans }, this.Inventory.Schematics);
+            Assert.Same(cardPlans, bench.AssignedReward);
             Assert.False(bench.IsUsable());
             Assert.Equal(10, bench.InteractCost.Amount);
             Assert.True(this.Achievements.HasAwarded(this.InventOneAchievement));
             Assert.False(this.Hero.GetComponent<InteractableUser>().IsInteracting);
             SaveGameManager.Instance.SaveCurrentGame();
             SaveGameManager.Instance.UnloadGame(0);
-            Assert.Same(crossbowPlans, this.Save.GetWorkbenchRewardAt(1));
+            Assert.Same(cardPlans, this.Save.GetWorkbenchRewardAt(1));
             Assert.Empty(EngineLoop.Exceptions);
         }
 

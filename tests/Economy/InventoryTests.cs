@@ -103,22 +103,5 @@ namespace MelbeTiaGames.Tests.Economy
             this.Save.SaveInventory(this.Inventory);
             Assert.Empty(this.Save.Get<Inventory.InventorySaveData>("savedInventory").Patches);
         }
-
-        [Fact]
-        public void BankerMakesChangeThatPickupsPayIntoTheInventory()
-        {
-            this.Start();
-            var banker = LootBanker.Instance.Set("currenciesBigToSmall", new List<CurrencyPickupInfo> { this.ScrapPickup(10), this.ScrapPickup(5), this.ScrapPickup(1) });
-
-            List<CurrencyPickupInfo> change = banker.MakeChange(28);
-            foreach (CurrencyPickupInfo pickup in change)
-            {
-                pickup.GiveToObject(this.Hero.gameObject);
-            }
-
-            Assert.Equal(new[] { 10, 10, 5, 1, 1, 1 }, change.Select(c => c.CurrencyAmount.Amount));
-            Assert.Equal(28, this.Inventory.GetAmountOfCurrency(this.Scrap));
-            Assert.Empty(banker.MakeChange(0));
-        }
     }
 }

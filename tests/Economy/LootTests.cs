@@ -15,7 +15,6 @@ namespace MelbeTiaGames.Tests.Economy
         public void LootPickupsThatLandGoToTheHero()
         {
             this.Start();
-            LootBanker.Instance.Set("currenciesBigToSmall", new List<CurrencyPickupInfo> { this.ScrapPickup(10), this.ScrapPickup(5), this.ScrapPickup(1) });
             var cog = PickupOf<RewardPickupInfo>("CogPickup").Set("reward", this.Cog);
             var key = PickupOf<RewardPickupInfo>("KeyPickup").Set("reward", this.Key);
             var energy = PickupOf<EnergyPickupInfo>("EnergyPickup").Set("value", 1);
@@ -40,8 +39,24 @@ namespace MelbeTiaGames.Tests.Economy
             Assert.Equal(23, this.Inventory.GetAmountOfCurrency(this.Scrap));
             Assert.Equal(new[] { this.Cog }, this.Inventory.Parts);
             Assert.False(this.Inventory.HasDungeonKey(this.Key));
-            Assert.Equal(4, heroEnergy.CurrentEnergy);
+            Assert.Equal(9, heroEnergy.CurrentEnergy);
             Assert.Null(Objects.Asset<LootInfo>("NoLoot").GetRandomLootCollection());
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        [Fact]
+        public void ScrapDroppedByALootDropperReachesTheHero()
+        {
+            this.Start();
+            var dropper = new GameObject("Grunt", typeof(Node)).AddComponent<LootDropper>();
+            dropper.Loot = Objects.Asset<LootInfo>("GruntLoot").SetItems("loots", Serialized.New(typeof(LootInfo), "loots", "weight", 1, "scrapAmount", new IntBounds(23, 23), "energyAmount", new IntBounds(0, 0), "pieces", new List<LootInfo.LootCollection.PickupWithPercentChance>()));
+            dropper.transform.position = this.Hero.transform.position;
+
+            dropper.DropLoot(dropper.GetComponent<Node>());
+            EngineLoop.RunFrame();
+            Assert.Equal(5, Object.FindObjectsOfType<Pickup>().Length);
+            RunUntil(() => Object.FindObjectsOfType<Pickup>().Length == 0, 300);
+            Assert.Equal(23, this.Inventory.GetAmountOfCurrency(this.Scrap));
             Assert.Empty(EngineLoop.Exceptions);
         }
 

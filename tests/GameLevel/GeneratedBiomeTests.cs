@@ -171,8 +171,6 @@ namespace MelbeTiaGames.Tests.GameLevel
         {
             StartScenes.BuildSingletons();
             Object.FindObjectOfType<ItemLibrary>().Get<Part.EnumKeyedListPart>("parts")[PartID.RutNut] = this.rutNut;
-            Object.FindObjectOfType<SaveGameManager>().InitialSaveGame.Set("equippedItems", new SaveableGUID[2])
-                .Set("savedHealthPoints", new ClampedValue(10, 10)).Set("savedEnergyPoints", new ClampedValue(10, 10));
             Object.FindObjectOfType<BiomeInfoLibrary>().SetItems(
                 "biomes",
                 Serialized.New(typeof(BiomeInfoLibrary), "biomes", "biomeID", BiomeID.Foothills, "biomeInfo", this.biome),

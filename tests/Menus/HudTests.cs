@@ -48,7 +48,7 @@ namespace MelbeTiaGames.Tests.Menus
             Assert.Equal(12, health.TotalSubdivisions);
             Assert.Equal(10f / 12f, health.FillPercentage, 3);
             Assert.True(energy.gameObject.activeSelf);
-            Assert.Equal(5, energy.TotalSubdivisions);
+            Assert.Equal(10, energy.TotalSubdivisions);
             Assert.Equal(25, currencies[0].Value);
             Assert.Equal(3, currencies[1].Value);
             Assert.True(currencies[1].gameObject.activeSelf);
@@ -66,8 +66,8 @@ namespace MelbeTiaGames.Tests.Menus
         public void RewardAndPurchaseDialogsWaitForThePlayersChoice()
         {
             this.Cog.Set("displayName", MenuPrefabs.String("Cog")).Set("textWhenAcquired", MenuPrefabs.String("Used to invent gadgets."));
-            this.GoldCard.Set("descriptionText", MenuPrefabs.String("Shines."));
             this.Start();
+            this.GoldCard.Set("descriptionText", MenuPrefabs.String("Shines."));
             int calls = 0;
             this.Hud.ShowRewardDialog(this.Cog, () => calls++);
             Screens.Wait(0.3f);

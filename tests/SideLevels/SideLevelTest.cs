@@ -117,8 +117,6 @@ namespace MelbeTiaGames.Tests.SideLevels
         {
             StartScenes.BuildSingletons();
             Object.FindObjectOfType<ApplicationManager>().Set("furnaceRewardIDs", this.FurnaceRewards);
-            Object.FindObjectOfType<SaveGameManager>().InitialSaveGame.Set("equippedItems", new SaveableGUID[2])
-                .Set("savedHealthPoints", new ClampedValue(10, 10)).Set("savedEnergyPoints", new ClampedValue(10, 10));
         }
     }
 }

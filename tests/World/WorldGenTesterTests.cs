@@ -155,12 +155,13 @@ namespace MelbeTiaGames.Tests.World
                 System.Console.SetOut(console);
             }
 
-            // Each world has one landing zone and a digsite in each of its five biomes; the foothills
-            // hold a fifth or so of the 170 rooms, counted per exit layout.
+            // Each world has one landing zone and a digsite in each of its five biomes, each digsite a
+            // suboptimal fit (its room opens every way); the foothills hold a fifth or so of the 170 rooms,
+            // counted per exit layout.
             string[] lines = log.ToString().Split('\n').Select(l => l.Trim()).ToArray();
             Assert.Equal("World gen report: Foothills over 3 worlds", lines[0]);
             Assert.Contains(lines, l => l.StartsWith("Room LandingZone: average 1.00 (") && l.EndsWith(", max 1"));
-            Assert.Contains(lines, l => l.StartsWith("Room Digsite: average 5.00 (") && l.EndsWith(", max 5"));
+            Assert.Contains("Room Digsite: average 5.00 (5.00 suboptimal), max 5", lines);
             var layouts = lines.Where(l => l.StartsWith("Layout ")).Select(l => float.Parse(l.Split("average ")[1].Split(',')[0], System.Globalization.CultureInfo.InvariantCulture)).ToList();
             Assert.Equal(RoomWallsUtilities.Layouts.AllLayouts.Count, layouts.Count);
             Assert.InRange(layouts.Sum(), 0.15f * 170, 0.3f * 170);
