@@ -50,7 +50,6 @@ namespace MelbeTiaGames.Tests.Economy
             this.Start();
             var dropper = new GameObject("Grunt", typeof(Node)).AddComponent<LootDropper>();
             dropper.Loot = Objects.Asset<LootInfo>("GruntLoot").SetItems("loots", Serialized.New(typeof(LootInfo), "loots", "weight", 1, "scrapAmount", new IntBounds(23, 23), "energyAmount", new IntBounds(0, 0), "pieces", new List<LootInfo.LootCollection.PickupWithPercentChance>()));
-            dropper.transform.position = this.Hero.transform.position;
 
             dropper.DropLoot(dropper.GetComponent<Node>());
             EngineLoop.RunFrame();
