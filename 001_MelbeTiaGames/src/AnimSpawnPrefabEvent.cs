@@ -77,11 +77,11 @@ public class AnimSpawnPrefabEvent : AnimEvent
 						worldObject.transform.rotation);
 			}
 			
-			// Objects that are not detached are parented under the level's spawned-object
-			// container, keeping their world position.
+			// Objects that are not detached are parented under the animating object,
+			// keeping their world position.
 			if (!this.isDetached)
 			{
-				spawnedObject.transform.SetParent(LevelManager.Instance.SpawnedObjectContainer, true);
+				spawnedObject.transform.SetParent(worldObject.transform, true);
 			}
         }
     }
