@@ -113,9 +113,9 @@ public class AnimTemplate : ScriptableObject
     /// <param name="animEnum">Anim enum which holds the AnimSet type and anim specific to get.</param>
     public Anim GetAnimFromEnum(System.Enum animEnum)
     {
-        // Converting to int is necessary because Enum.GetValues can be any underlying integral type
+        // Converting to long is necessary because Enum.GetValues can be any underlying integral type
         // that may not match our incoming animEnum, which may be another type (since it's generic).
-        int value = (int)System.Convert.ChangeType(animEnum, animEnum.GetTypeCode());
+        long value = System.Convert.ToInt64(animEnum);
         int index = -1;
 
 		// Loop through the values to get the index of that enum, since we're actually storing
@@ -125,7 +125,7 @@ public class AnimTemplate : ScriptableObject
         // maps to slot 1.
         for (int i = 0; i < enumValues.Length; i++)
         {
-            if ((int)enumValues.GetValue(i) == value)
+            if (System.Convert.ToInt64(enumValues.GetValue(i)) == value)
             {
                 index = i;
                 break;
