@@ -155,6 +155,7 @@ public class AttackCollision : RBMonoBehaviour
             int layerMask = Prime31.UtilityKit.Constants.Layers.onlyIncluding((int)Constants.Layers.WorldTerrain, (int)Constants.Layers.PlatformTerrain);
             // One result slot is enough: any terrain collider between this attack and the target
             // blocks the hit, so the first one found decides.
+            Array.Clear(this.lineOfSightHits, 0, this.lineOfSightHits.Length);
             RBPhysics2D.LineCastNonAlloc(this.transform.position, hitObject.transform.position, this.lineOfSightHits, layerMask);
 
             foreach (var hit in this.lineOfSightHits)
