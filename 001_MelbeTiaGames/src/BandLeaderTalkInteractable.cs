@@ -69,16 +69,15 @@ public class BandLeaderTalkInteractable : TalkInteractable
             return this.goFindBeatsNode;
         }
 
-        // The rewarding concert only starts if it hasn't been played yet and there are pending Beat rewards
+        // The rewarding concert starts whenever there are pending Beat rewards
         var pendingBeatsRewardTiers = saveData.GetPendingBeatsRewardTiers();
 
-        // The rewarding concert is offered only if it has never been played and at least one
-        // reward tier is pending; otherwise the no-reward concert node is used.
-        bool qualifiesForConcert = this.concertCinematic.PlayCount < 1;
-        qualifiesForConcert &= pendingBeatsRewardTiers.Count > 0;
+        // The rewarding concert is offered whenever at least one reward tier is pending; otherwise
+        // the no-reward concert is used if it has never been played, else the come-back node.
+        bool qualifiesForConcert = pendingBeatsRewardTiers.Count > 0;
         if (qualifiesForConcert == false)
         {
-            return this.startConcertNoRewardNode;
+            return this.concertCinematic.PlayCount < 1 ? this.startConcertNoRewardNode : this.comeBackWhenYouGetMoreNode;
         }
 
         return this.startConcertNode;
