@@ -49,8 +49,8 @@ public class BaronAttackPoint : RBMonoBehaviour
 		// Get lightning positions and sort them by distance, farthest first.
 		var markers = this.GetComponentsInChildrenPooled<BaronLightningMarker>(true);
 		// The comparison returns 1 when a is nearer, so nearer markers sort after farther ones. It
-		// never returns 0, so two markers at equal distance still get an order.
-		markers.Sort(new System.Comparison<BaronLightningMarker>(delegate (BaronLightningMarker a, BaronLightningMarker b) { return (a.Position - this.Position).SqrMagnitude < (b.Position - this.Position).SqrMagnitude ? 1 : -1; }));
+		// returns 0 when two markers are at equal distance.
+		markers.Sort(new System.Comparison<BaronLightningMarker>(delegate (BaronLightningMarker a, BaronLightningMarker b) { return (b.Position - this.Position).SqrMagnitude.CompareTo((a.Position - this.Position).SqrMagnitude); }));
 
 		LightningRainPositions = new TopDown2DVector[markers.Count];
 		for (int i = 0; i < LightningRainPositions.Length; i++)
