@@ -98,8 +98,8 @@ public class BaronBossPlatform : RBMonoBehaviour, IMessageReceiver {
 		}
 
 		// Each Die message can land in Handle(Dying), which removes from this same list, so the
-		// index loop may skip entries; Clear afterwards empties the list whatever was skipped.
-		for (int i = 0; i < spawnedEnemies.Count; ++i) {
+		// loop walks backwards; Clear afterwards empties whatever is left.
+		for (int i = spawnedEnemies.Count - 1; i >= 0; --i) {
 			Character character = spawnedEnemies[i];
 			character.SendMsg<Character.Messages.Die>(new Character.Messages.Die());
 		}
