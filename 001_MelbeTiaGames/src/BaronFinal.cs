@@ -379,8 +379,9 @@ public partial class BaronFinal : Boss
 		BaronInstaBoltWarning warning = WorldObject.Spawn2D<BaronInstaBoltWarning>(this.instaBoltWarningPrefab, this.CurrentTarget.Root.TopDownPosition, -90);
 		warning.TrackTarget(this.CurrentTarget, warnDuration);
 
-		// Clears the handle before the end of the first frame, so the auto-attack wait loop never
-		// blocks on an insta bolt. The warning object handles its own tracking for warnDuration.
+		// Clears the handle one frame later, once the caller has stored it, so the auto-attack wait
+		// loop does not hang on an insta bolt. The warning object handles its own tracking for warnDuration.
+		yield return null;
 		this.CleanUpInstaBolt();
 		yield break;
 	}
