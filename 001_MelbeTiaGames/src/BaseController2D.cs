@@ -1140,8 +1140,8 @@ public class BaseController2D : RBMonoBehaviour
                 // A = t, B = velocityZ, C = -1, D = totalHeightMovedThisFrame * 2 * gravity
                 // NOTE: Care is taken to ensure that it works for a downward bounce as well
                 float currentSpeedZ = speedZInYUnits; // Before unity modified it
-                // Gravity is read from GravityScale, so it is zero while gravity is disabled. The
-                // divisions by gravity below then rely on a hit not happening in that state.
+                // Gravity is read from GravityScale, so it is zero while gravity is disabled. In
+                // that state the speed is constant, so the time before the hit follows the cast fraction.
                 float gravity = this.GravityScale * Consts.CurrentGravityInYUnits;
                 // This solves height = v*t + g*t^2/2 for the speed at impact. Multiplying by the
                 // sign of the starting speed keeps the root on the side of the current motion, so
@@ -1149,7 +1149,7 @@ public class BaseController2D : RBMonoBehaviour
                 float squareRoot = Mathf.Sqrt(currentSpeedZ * currentSpeedZ + 2 * gravity * totalHeightMovedThisFrame) * Mathf.Sign(currentSpeedZ);
                 // This is the part of the step spent before touching the ground. The rest of the
                 // step, fixedDeltaTime minus this, is spent after the bounce.
-                float timeBeforeHit = (squareRoot - currentSpeedZ) / gravity;
+                float timeBeforeHit = Mathf.Approximately(gravity, 0f) ? floorHit.Fraction * Time.fixedDeltaTime : (squareRoot - currentSpeedZ) / gravity;
                 // Restitution flips the impact speed and scales it. For example, an impact speed
                 // of -8 with restitution 0.5 gives a bounce speed of 4, and restitution 0 gives 0,
                 // which lands the object.
