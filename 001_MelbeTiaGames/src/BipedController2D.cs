@@ -121,6 +121,8 @@ public class BipedController2D : BaseController2D
 		// A force queued before the snap would otherwise push the character away from the new
 		// position on the next step.
 		this.queuedForceVelocity = Vector2.zero;
+		this.cachedAdditionalVelocity = Vector2.zero;
+		this.cachedSurfaceVelocity = Vector2.zero;
 	}
 
 	/// <summary>
