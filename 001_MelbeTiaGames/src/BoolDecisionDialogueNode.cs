@@ -26,9 +26,8 @@ public abstract class BoolDecisionDialogueNode : DialogueNode
 	{
 		get
 		{
-			// Returns true when either branch is set, so it reports the opposite of the base
-			// summary.
-			return this.trueNode != null || this.falseNode != null;
+			// Returns true only when neither branch is set.
+			return this.trueNode == null && this.falseNode == null;
 		}
 	}
 
