@@ -302,7 +302,7 @@ public class BouncingBlobProjectile : Projectile
         {
             // The damage target is looked up when the blob arrives, so it may be gone or have no
             // HealthUser; the blob dies either way.
-            HealthUser healthUser = RicochetTarget.GetComponentInParent<HealthUser>();
+            HealthUser healthUser = RicochetTarget != null ? RicochetTarget.GetComponentInParent<HealthUser>() : null;
             if (healthUser != null)
             {
                 TopDown2DVector hitDirection = new TopDown2DVector(this.ProjectileController2D.MoveDirection);
