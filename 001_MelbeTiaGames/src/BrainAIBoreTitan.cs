@@ -79,9 +79,9 @@ public class BrainAIBoreTitan : BrainAIFighter
         }
 
         Vector2 newMoveDirection = boreTitan.WantsTo.MoveDirection;
-        // Only upward components are flattened; a downward-angled direction is left as it is.
+        // Both upward and downward components are flattened.
         // Normalizing restores unit length, so (0.6, 0.8) becomes (1, 0).
-        if (newMoveDirection.y > 0)
+        if (newMoveDirection.y != 0f)
         {
             // Adjust the MoveDirection so that it just points straight right/left.
             newMoveDirection.y = 0f;
