@@ -13,6 +13,8 @@ public class BrainAICompanion : BrainAIFighter
     [SerializeField, Tooltip("The angle (degrees) from the Hero's forward face direction that the Companion try to stay near.")]
     private float angleFromHero;
 
+    private Vector2 lastHeroFaceDir;
+
     private Hero Hero
     {
         get
@@ -73,8 +75,22 @@ public class BrainAICompanion : BrainAIFighter
         // We target two points, one relative to each side of the Hero's forward-facing direction.
         // We pick the one that is closest to the Companion.
         Vector2 hFaceDir = this.Hero.BipedController.MoveDirection;
-        // The Hero's move direction is used as the facing. If it is zero, both offsets are zero
-        // and both targets fall on the Hero.
+        // The Hero's last non-zero move direction is used as the facing. Before the Hero has
+        // moved at all, the companion stays where it is.
+        if (hFaceDir != Vector2.zero)
+        {
+            this.lastHeroFaceDir = hFaceDir;
+        }
+        else
+        {
+            hFaceDir = this.lastHeroFaceDir;
+        }
+
+        if (hFaceDir == Vector2.zero)
+        {
+            return this.Companion.Root.GetGroundPointBelowNode();
+        }
+
         Vector2 clockwiseRotatedVec = hFaceDir.RotateClockwiseByRadians(this.angleFromHero * Mathf.Deg2Rad);
         Vector2 counterClockwiseRotatedVec = hFaceDir.RotateClockwiseByRadians(-this.angleFromHero * Mathf.Deg2Rad);
         Vector2 relativeVecCW = clockwiseRotatedVec * this.distanceFromHero;
