@@ -71,11 +71,13 @@ public class BuildMedbayCinematic : CinematicManager
 
     IEnumerator FadeAndConstructBuilding()
     {
-        this.UpdateTownAndFade();
+        this.FadeToBlack();
+        this.PlayBuildingSFX();
         // Three seconds gives the screen transition time to cover the town update before the next
         // lines begin.
         yield return new WaitForSeconds(3f);
 
+        this.UpdateTownAndFade();
         this.SpeakLastLines();
     }
 
