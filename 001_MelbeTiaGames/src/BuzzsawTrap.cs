@@ -62,9 +62,9 @@ public class BuzzsawTrap : FX
         foreach (var contact in collision.contacts)
         {
             // A contact whose normal points against the travel direction means a head-on hit,
-            // which reverses the saw; Mathf.Sign gives 1 for zero, so a flat floor or ceiling
-            // normal counts as a hit only while moving left.
-            if (Mathf.Sign(contact.normal.x) != Mathf.Sign(this.Biped.MoveDirection.x))
+            // which reverses the saw; a flat floor or ceiling normal has no x component and
+            // never counts as a hit.
+            if (contact.normal.x * this.Biped.MoveDirection.x < 0)
             {
                 turnAroundSawHit = true;
                 break;
