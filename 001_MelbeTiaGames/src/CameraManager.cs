@@ -244,7 +244,7 @@ public class CameraManager : MelbeTiaGames.Tools.Singleton<CameraManager>
                 s.bloom.intensity = d;
                 postProcess.profile.bloom.settings = s;
             }, desiredBloomIntensity,
-            duration).SetEase(Ease.InCubic);
+            duration).SetEase(Ease.InCubic).SetId(runtimePostProcessProfile);
 
         DOTween.To(() => bloomSettings.bloom.threshold, d =>
            {
@@ -252,7 +252,7 @@ public class CameraManager : MelbeTiaGames.Tools.Singleton<CameraManager>
                s.bloom.threshold = d;
                postProcess.profile.bloom.settings = s;
            }, 0,
-           duration).SetEase(Ease.InCubic);
+           duration).SetEase(Ease.InCubic).SetId(runtimePostProcessProfile);
 
         DOTween.To(() => bloomSettings.bloom.radius, d =>
            {
@@ -260,13 +260,13 @@ public class CameraManager : MelbeTiaGames.Tools.Singleton<CameraManager>
                s.bloom.radius = d;
                postProcess.profile.bloom.settings = s;
            }, 7f,
-           duration).SetEase(Ease.InCubic);
+           duration).SetEase(Ease.InCubic).SetId(runtimePostProcessProfile);
     }
 
     public void StopVaultFade()
     {
-        // The original profile is restored here, but the tweens from StartVaultFadeToWhite are not
-        // killed and keep writing to the profile that is active.
+        // The tweens from StartVaultFadeToWhite are killed, then the original profile is restored.
+        DOTween.Kill(runtimePostProcessProfile);
         postProcess.profile = originalPostProcessProfile;
         originalPostProcessProfile = null;
         runtimePostProcessProfile = null;

@@ -96,6 +96,14 @@ namespace DG.Tweening
         }
 
         /// <summary>
+        /// Kills the tweens whose target or id is <paramref name="targetOrId"/>; returns how many.
+        /// </summary>
+        public static int Kill(object targetOrId, bool complete = false)
+        {
+            return targetOrId == null ? 0 : TweenManager.KillTarget(targetOrId, complete);
+        }
+
+        /// <summary>
         /// Tweens a value with a custom interpolation (shakes and punches).
         /// </summary>
         internal static Tweener To<T>(DOGetter<T> getter, DOSetter<T> setter, T endValue, float duration, Func<T, T, float, T> interpolate)

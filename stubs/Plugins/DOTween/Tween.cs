@@ -24,6 +24,7 @@ namespace DG.Tweening
         internal LoopType loopType = LoopType.Restart;
         internal bool isIndependentUpdate;
         internal object target;
+        internal object id;
         internal Sequence sequenceParent;
         internal bool active = true;
         internal bool isPlaying = true;

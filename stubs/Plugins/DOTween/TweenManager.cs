@@ -37,14 +37,14 @@ namespace DG.Tweening
         }
 
         /// <summary>
-        /// Kills the top-level tweens whose target is <paramref name="target"/>; returns how many.
+        /// Kills the top-level tweens whose target or id is <paramref name="target"/>; returns how many.
         /// </summary>
         internal static int KillTarget(object target, bool complete)
         {
             int count = 0;
             foreach (Tween tween in Tweens.ToArray())
             {
-                if (tween.active && ReferenceEquals(tween.target, target))
+                if (tween.active && (ReferenceEquals(tween.target, target) || Equals(tween.id, target)))
                 {
                     tween.Kill(complete);
                     count++;

@@ -97,10 +97,23 @@ namespace DG.Tweening
             return t;
         }
 
-        internal static T SetTarget<T>(this T t, object target)
+        /// <summary>
+        /// Sets the object whose destruction stops the tween, and that DOKill and DOTween.Kill find it by.
+        /// </summary>
+        public static T SetTarget<T>(this T t, object target)
             where T : Tween
         {
             t.target = target;
+            return t;
+        }
+
+        /// <summary>
+        /// Sets an id that DOTween.Kill finds the tween by.
+        /// </summary>
+        public static T SetId<T>(this T t, object id)
+            where T : Tween
+        {
+            t.id = id;
             return t;
         }
     }
