@@ -495,7 +495,7 @@ public partial class Character : WorldObject, IStateMachineUser
                         // If the animation wants to stop it, then do so.
                         ChangeState<IdleWithNoSpice>(instance);
                     }
-                    else if (character.CharacterWantsTo.GenericAnimIDToPlay != character.currentGenericAnimation)
+                    else if (!character.CharacterWantsTo.GenericAnimIDToPlay.Equals(character.currentGenericAnimation))
                     {
                         // Play the new animation if the desired one changed
                         PlayGenericAnimFromWantsTo(instance);
