@@ -328,6 +328,12 @@ public abstract class CinematicManager : RBMonoBehaviour, IMessageReceiver
 
         
         CameraManager.Instance.StopCinematicCamera();
+        if (this.cameraMoveTween != null)
+        {
+            this.cameraMoveTween.Kill(false);
+            this.cameraMoveTween = null;
+        }
+
         this.DestroyCameraMarker();
         this.ReleaseActors();
         this.updateCoroutine = null;
@@ -399,7 +405,11 @@ public abstract class CinematicManager : RBMonoBehaviour, IMessageReceiver
 
         foreach (GameObject actor in this.actors)
         {
-            this.TakeControlOfActor(actor);
+            // Actor slots may be null from padding in SetActor.
+            if (actor != null)
+            {
+                this.TakeControlOfActor(actor);
+            }
         }
     }
 
