@@ -88,14 +88,20 @@ public struct CompiledHeightMarkupMap : IEquatable<CompiledHeightMarkupMap> {
         if (tile.IsDiagonal) {
             // Take the lowest height of the neighbors to the right and below, rotated with the tile.
             Quaternion tileRotation = tile.GetQuaternionForRotation();
+            bool foundNeighbor = false;
             foreach (Vector2Int neighborDirection in new Vector2Int[] { Vector2Int.right, Vector2Int.down }) {
                 Vector3 neighborCellOffset = new Vector3(neighborDirection.x, neighborDirection.y, 0);
                 Vector3 rotatedCellOffset = tileRotation * neighborCellOffset;
-                int neighborIndex = GridMath.ConvertCoordinateToIndex(cell + Vector2Int.RoundToInt(rotatedCellOffset), Size.x);
+                Vector2Int neighborCell = cell + Vector2Int.RoundToInt(rotatedCellOffset);
+                if (!IsCoordinateInBounds(neighborCell)) {
+                    continue;
+                }
+                int neighborIndex = GridMath.ConvertCoordinateToIndex(neighborCell, Size.x);
                 newLowHeight = (sbyte)Mathf.Min(contents[neighborIndex].Height, newLowHeight);
+                foundNeighbor = true;
             }
 
-            return newLowHeight;
+            return foundNeighbor ? newLowHeight : tile.LowHeight;
         } else {
             return contents[index].LowHeight;
         }
