@@ -86,12 +86,18 @@ public static class CompiledSurfaceMarkupMapUtilities
                 SurfaceMarkupTile surfaceTile = null;
                 if (!tile.IsEmpty)
                 {
+                    if (tile.IsEraserTile && surfaceTiles.EraserTile != null)
+                    {
+                        Vector2Int eraserPosition = markup.Origin + localCellPosition;
+                        tilemap.SetTile(new Vector3Int(eraserPosition.x, eraserPosition.y, surfaceTiles.EraserTile.SurfaceTilemapZ), surfaceTiles.EraserTile);
+                    }
+
                     // Each set surface gets its own tile at that surface's tilemap Z, so stacked
                     // surfaces come back as separate layers.
                     foreach (SurfaceID surface in tile.GetAllSetSurfaces())
                     {
                         // An eraser cell has no surface bits set, so this branch is never reached
-                        // for it and eraser tiles are not written back here.
+                        // for it; eraser tiles are written before this loop instead.
                         if (tile.IsEraserTile)
                         {
                             surfaceTile = surfaceTiles.EraserTile;
@@ -107,7 +113,12 @@ public static class CompiledSurfaceMarkupMapUtilities
 
                         Vector2Int tilemapPosition = markup.Origin + localCellPosition;
                         // surfaceTile comes from the configured lookup and may be null if no tile
-                        // is assigned; reading SurfaceTilemapZ from it would then throw.
+                        // is assigned; such surfaces are skipped.
+                        if (surfaceTile == null)
+                        {
+                            continue;
+                        }
+
                         tilemap.SetTile(new Vector3Int(tilemapPosition.x, tilemapPosition.y, surfaceTile.SurfaceTilemapZ), surfaceTile);
                     }
                 }
