@@ -103,8 +103,8 @@ public class Controller2DAttractor : RBMonoBehaviour
 		attraction *= baseController2d.AttractorInfluenceScale;
 
 		// Caps the pull at the full distance to the target, so one step cannot overshoot the point
-		// or line. For a negative strength a long push is capped the same way.
-		if (attraction.WorldSpaceVector.sqrMagnitude > rawAttraction.WorldSpaceVector.sqrMagnitude) {
+		// or line. For a negative strength the push is left uncapped so it keeps pointing away.
+		if (strength > 0 && attraction.WorldSpaceVector.sqrMagnitude > rawAttraction.WorldSpaceVector.sqrMagnitude) {
 			attraction = rawAttraction;
 		}
 
