@@ -40,6 +40,7 @@ public class DialogueNodeViewBase : UIWidget {
 	UnityAction<int> callbackOnConfirm;
 	Func<DialogueNode, object[]> callbackGetStringParams;
 	Coroutine outstandingConfirmTimer = null;
+	Tween outstandingConfirmTween = null;
 	GlobalSubmitHandler submitHandler;
 	float desiredPrintDelay = 0f;
 	object[] stringParams = null;
@@ -132,7 +133,10 @@ public class DialogueNodeViewBase : UIWidget {
 				+ " exists from the node. Make sure GameStringInfo is assigned to one of the nodes in the tree.", dialogueNode);
 			// Nodes without a speakable string auto-advance with key -1 after 0.1 seconds, without
 			// showing this view.
-			this.outstandingConfirmTimer = this.StartCoroutine(this.WaitThenAdvance(0.1f));
+			this.outstandingConfirmTween = DOVirtual.DelayedCall(0.1f, () => {
+				this.outstandingConfirmTween = null;
+				this.HandleResponseConfirmed(-1);
+			}, false);
 			return;
 		}
 
@@ -213,6 +217,11 @@ public class DialogueNodeViewBase : UIWidget {
 		if (this.outstandingConfirmTimer != null) {
 			this.StopCoroutine(this.outstandingConfirmTimer);
 			this.outstandingConfirmTimer = null;
+		}
+
+		if (this.outstandingConfirmTween != null) {
+			this.outstandingConfirmTween.Kill();
+			this.outstandingConfirmTween = null;
 		}
 	}
 
