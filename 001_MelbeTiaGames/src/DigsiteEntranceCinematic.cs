@@ -60,10 +60,11 @@ public class DigsiteEntranceCinematic : CinematicManager
 
     private void OpenDoor()
     {
-        // A locked door is only unlocked here.
+        // A locked door is unlocked before it is opened.
         if (this.doorToOpen.IsLocked)
         {
             this.doorToOpen.SendMsg(new Door.Messages.Unlock { });
+            this.doorToOpen.SendMsg(new Door.Messages.Open { });
         }
         else
         {
