@@ -431,10 +431,10 @@ public partial class Doodad : FX
     }
 
     /// <summary>
-    /// An auto-reviving doodad skips its spawn animation the first time only; later revives play
-    /// it.
+    /// A doodad flagged to skip its first spawn skips its spawn animation the first time only;
+    /// later revives play it.
     /// </summary>
-    protected override bool ShouldFastForwardSpawn => base.ShouldFastForwardSpawn || (!HasSpawned && autoRevive);
+    protected override bool ShouldFastForwardSpawn => base.ShouldFastForwardSpawn || (!HasSpawned && skipFirstSpawn);
 
     protected override void Initialize()
     {
