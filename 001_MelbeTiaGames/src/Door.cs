@@ -336,6 +336,7 @@ public partial class Door : WorldObject
 
                 private static new void Handle(StateMachine.Instance instance, Messages.LockForManualUnlock msg)
                 {
+                    StateMachine.StateNextHandler(instance, ref msg);
                     StateMachine.ChangeState<ClosedLocked>(instance);
                 }
             }
@@ -393,8 +394,8 @@ public partial class Door : WorldObject
 
                 private static new void Handle(StateMachine.Instance instance, Messages.LockForManualUnlock msg)
                 {
-                    // Relocking mid-unlock returns to ClosedLocked, but hasBeenUnlocked stays
-                    // true.
+                    // Relocking mid-unlock returns to ClosedLocked and clears the unlock.
+                    StateMachine.StateNextHandler(instance, ref msg);
                     StateMachine.ChangeState<ClosedLocked>(instance);
                 }
 
@@ -619,13 +620,15 @@ public partial class Door : WorldObject
         }
 
         /// <summary>
-        /// Handled here only in states that do not override it, so this only sets the manual lock
-        /// mode. The lock is applied the next time Closed is entered and reads IsLocked.
+        /// Sets the manual lock mode and clears any earlier unlock; ClosedUnlocked and Unlocking pass
+        /// the message on here before relocking. Elsewhere the lock is applied the next time Closed
+        /// is entered and reads IsLocked.
         /// </summary>
         private static new void Handle(StateMachine.Instance instance, Messages.LockForManualUnlock msg)
         {
             Door user = (Door)instance.User;
             user.startingLock = LockingMode.Manual;
+            user.hasBeenUnlocked = false;
         }
     }
 }
