@@ -553,7 +553,10 @@ public partial class DoorInteractable : Interactable
                 owner.isGearFadeInFullView = false;
 
                 // Prevent others from trying to use this door
-                owner.Door.IsInUseByHero = true;
+                if (owner.Door != null)
+                {
+                    owner.Door.IsInUseByHero = true;
+                }
 
                 // The flag set on the paired door is used once and then cleared, so later users
                 // walk in normally.
@@ -665,16 +668,19 @@ public partial class DoorInteractable : Interactable
 
                 // The door is snapped to a known state, then told to open, so the opening
                 // animation plays only when it started closed.
-                if (c2d.isDoorOpenWhenEntering)
+                if (c2d.Door != null)
                 {
-                    c2d.Door.SendMsg(new Door.Messages.OpenImmediately());
-                }
-                else
-                {
-                    c2d.Door.SendMsg(new Door.Messages.CloseImmediately());
-                }
+                    if (c2d.isDoorOpenWhenEntering)
+                    {
+                        c2d.Door.SendMsg(new Door.Messages.OpenImmediately());
+                    }
+                    else
+                    {
+                        c2d.Door.SendMsg(new Door.Messages.CloseImmediately());
+                    }
 
-                c2d.Door.SendMsg(new Door.Messages.Open());
+                    c2d.Door.SendMsg(new Door.Messages.Open());
+                }
 
                 // The camera follows the exit point while the user walks out, and later goes back
                 // to the user.
@@ -693,7 +699,11 @@ public partial class DoorInteractable : Interactable
             {
                 DoorInteractable c2d = (DoorInteractable)instance.User;
 
-                c2d.Door.IsInUseByHero = false;
+                if (c2d.Door != null)
+                {
+                    c2d.Door.IsInUseByHero = false;
+                }
+
                 c2d.SetUserCollisionEnabledForDoorUse(false);
                 // The blackout timer is stopped so that a timer left over from an interrupted use
                 // cannot mark the next use ready.
@@ -718,7 +728,7 @@ public partial class DoorInteractable : Interactable
                     c2d.HideUserSprite();
                     // If the door is already open, the Opened event would never fire, so the
                     // handler is called directly.
-                    if (c2d.Door.IsOpening)
+                    if (c2d.Door != null && c2d.Door.IsOpening)
                     {
                         c2d.Door.Opened.AddListener(c2d.HandleDoorOpened);
                     }
@@ -733,10 +743,13 @@ public partial class DoorInteractable : Interactable
                     DoorInteractable c2d = (DoorInteractable)instance.User;
                     // The listener is removed so that later openings of the door do not resend
                     // DoorOpened.
-                    c2d.Door.Opened.RemoveListener(c2d.HandleDoorOpened);
+                    if (c2d.Door != null)
+                    {
+                        c2d.Door.Opened.RemoveListener(c2d.HandleDoorOpened);
 
-                    // Allow others to use this door
-                    c2d.Door.IsInUseByHero = false;
+                        // Allow others to use this door
+                        c2d.Door.IsInUseByHero = false;
+                    }
                 }
 
                 private static void Handle(Instance instance, DoorInteractable.Messages.DoorOpened msg)
@@ -776,7 +789,7 @@ public partial class DoorInteractable : Interactable
                     DoorInteractable c2d = (DoorInteractable)instance.User;
                     // When closeDoorDuringApproach is set, the door closes as the approach starts;
                     // otherwise it closes once the approach ends.
-                    if (c2d.Door.CloseAfterUserEntersDoor && c2d.closeDoorDuringApproach)
+                    if (c2d.Door != null && c2d.Door.CloseAfterUserEntersDoor && c2d.closeDoorDuringApproach)
                     {
                         c2d.Door.SendMsg(new Door.Messages.Close());
                     }
@@ -824,7 +837,7 @@ public partial class DoorInteractable : Interactable
                         player.WantsToHero.EnqueueEmote(enterEmote);
                     }
 
-                    if (c2d.Door.CloseAfterUserEntersDoor && !c2d.closeDoorDuringApproach)
+                    if (c2d.Door != null && c2d.Door.CloseAfterUserEntersDoor && !c2d.closeDoorDuringApproach)
                     {
                         c2d.Door.SendMsg(new Door.Messages.Close());
                     }
@@ -837,7 +850,7 @@ public partial class DoorInteractable : Interactable
                     // Depending on the door type, close the door on the exit side
                     CameraManager.Instance.SetFollowTarget(c2d.CurrentUser.transform, false);
 
-                    if (c2d.Door.CloseAfterUserLeavesDoor)
+                    if (c2d.Door != null && c2d.Door.CloseAfterUserLeavesDoor)
                     {
                         c2d.Door.SendMsg(new Door.Messages.Close());
                     }
