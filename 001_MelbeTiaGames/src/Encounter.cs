@@ -443,8 +443,8 @@ public abstract partial class Encounter : RBMonoBehaviour, IStateMachineUser, IM
                         StateMachine.ChangeState<Complete>(instance);
                     }
 
-                    // Runs even after a success was set in this same update.
-                    if (encounter.CheckForFailure())
+                    // Only checked when no success was found in this same update.
+                    else if (encounter.CheckForFailure())
                     {
                         encounter.completionStatus = CompletionStatus.Failure;
                         StateMachine.ChangeState<Complete>(instance);
