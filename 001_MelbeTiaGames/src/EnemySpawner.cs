@@ -216,13 +216,13 @@ public class EnemySpawner : RBMonoBehaviour
                 oldDifficulty = this.CalculateOldDifficultyOfRoom();
                 break;
             case PickMethod.RandomDifficulty:
-                // When no old pools exist, the upper bound falls back to MaxDifficulty so that the
+                // When no old pools exist, the count falls back to MaxDifficulty + 1 so that the
                 // Min below has no effect.
-                int poolCount = (this.spawnPools != null && this.spawnPools.Count > 0) ? this.spawnPools.Count : this.MaxDifficulty;
+                int poolCount = (this.spawnPools != null && this.spawnPools.Count > 0) ? this.spawnPools.Count : this.MaxDifficulty + 1;
                 // Range's int upper bound is exclusive, so this yields 0 to MaxDifficulty
-                // inclusive, capped at the pool count. For example, with one pool the result is 0
-                // or 1.
-                oldDifficulty = Mathf.Min(UnityEngine.Random.Range(0, this.MaxDifficulty + 1), poolCount);
+                // inclusive, capped at the last pool index. For example, with one pool the result
+                // is 0.
+                oldDifficulty = Mathf.Min(UnityEngine.Random.Range(0, this.MaxDifficulty + 1), poolCount - 1);
                 break;
             case PickMethod.SpecificDifficulty:
                 oldDifficulty = (int)this.difficultyToUse;
@@ -280,8 +280,8 @@ public class EnemySpawner : RBMonoBehaviour
             bool applyVariation = RandomUtilities.RandomChance(100);
             if(applyVariation)
             {
-                // The clamp caps the result at Max - 1, so Hard is never produced after variation.
-                difficulty = Mathf.Clamp( difficulty + variation, 0, this.MaxDifficulty - 1);
+                // The clamp keeps the result between 0 and Max.
+                difficulty = Mathf.Clamp( difficulty + variation, 0, this.MaxDifficulty);
             }
         }
 
