@@ -64,6 +64,7 @@ public class EnergyUser : RBMonoBehaviour, ITickableComponent, IMessageReceiver
     public void Tick(float deltaTime)
     {
         this.timeSince.Update(deltaTime);
+        this.UpdateRechargeEnergyAmount();
         this.UpdateRechargeAnimation();
     }
 
