@@ -65,7 +65,7 @@ public class EnvironmentShadows : RBMonoBehaviour
             Object.DestroyImmediate(this.heightmapTexture);
         }
 
-        if (this.heightmapTexture != null)
+        if (this.screenHeightmapTexture != null)
         {
             Object.DestroyImmediate(this.screenHeightmapTexture);
         }
