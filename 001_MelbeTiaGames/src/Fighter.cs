@@ -1585,6 +1585,8 @@ public partial class Fighter : Character
                 if (fighter.CanReset)
                 {
                     fighter.BipedController.SnapToPosition(fighter.ResetLocation);
+                    fighter.transform.DOKill();
+                    fighter.transform.localScale = fighter.pitFallOriginalScale;
 
                     // This is a hack - set the flag back to not-invulnerable
                     Damage resetDamage = new Damage(
@@ -1614,6 +1616,7 @@ public partial class Fighter : Character
             {
                 var fighter = (Fighter)instance.User;
                 fighter.StopPitAttraction();
+                fighter.pitFallOriginalScale = fighter.transform.localScale;
 
                 fighter.SetShadowEnabled(false);
                 fighter.SetCollisionEnabled(false);
@@ -1632,7 +1635,8 @@ public partial class Fighter : Character
                     Enum animToPlay = fighter.HasAnim(AnimID.KnockbackDown) ? (Enum)AnimID.KnockbackDown : Character.AnimID.Idle;
                     fighter.PlayAnim(animToPlay);
 
-                    DOTween.To(() => fighter.transform.localScale, x => fighter.transform.localScale = x, Vector3.zero, shrinkTime);
+                    DOTween.To(() => fighter.transform.localScale, x => fighter.transform.localScale = x, Vector3.zero, shrinkTime)
+                        .SetTarget(fighter.transform);
 
                     fighter.Timers.StartTimer(TimerIDs.PitFallNoAnimComplete, shrinkTime);
                 }
@@ -2004,6 +2008,7 @@ public partial class Fighter : Character
     /// </summary>
     private bool[] isAttackWindowEnabled = new bool[Enum.GetNames(typeof(Attack.WindowAction)).Length];
     private List<Vector2> cachedRecoilForces = new List<Vector2>();
+    private Vector3 pitFallOriginalScale = Vector3.one;
 
     #region Public Methods
     /// <summary>
@@ -2960,6 +2965,8 @@ public partial class Fighter : Character
         }
 
         this.cachedRecoilForces.Clear();
+
+        this.BipedController.ApplyForce(recoilForce);
 
         this.attackRecoilCoroutine = null;
 
