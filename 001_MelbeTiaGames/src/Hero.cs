@@ -1127,7 +1127,7 @@ public partial class Hero : Fighter
 
                         if(hero.itemInUse.IsPrototype)
                         {
-                            Destroy(hero.itemInUse);
+                            Destroy(hero.itemInUse.gameObject);
                         }
 
                         hero.itemInUse = null;
@@ -4159,7 +4159,7 @@ public partial class Hero : Fighter
         UserAchievement achievement = this.threeRCBlimpHitAchievement;
         if (!Player.Primary.User.Achievements.HasAwarded(achievement))
         {
-            var victimTeamUser = msg.Victim.GetComponent<TeamUser>();
+            var victimTeamUser = msg.Victim != null ? msg.Victim.GetComponent<TeamUser>() : null;
             // Only lethal explosive gadget hits on Badguys count toward the achievement.
             if(msg.IsLethal && victimTeamUser != null && victimTeamUser.Team == Team.Badguys
                 && msg.AcceptedDamage.Info.Element == DamageInfo.DamageElement.Explosive &&
