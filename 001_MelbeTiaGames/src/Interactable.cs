@@ -376,7 +376,7 @@ public abstract partial class Interactable : RBMonoBehaviour, IStateMachineUser,
             this.InteractTrigger.gameObject.layer = 15;
         }
 
-        if (!this.HideOutline)
+        if (this.HideOutline)
         {
             this.ApplyInteractableMaterialToSprites();
         }
