@@ -727,6 +727,12 @@ public class Inventory : INotificationSender
         if (this.HasReward(patch))
         {
             this.patches.Remove(patch);
+            this.NotificationListeners.SendMessageToAll(
+                new Notify.RewardRemoved()
+                {
+                    Reward = patch,
+                    TypeOfReward = RewardType.Patch
+                });
         }
         else
         {
