@@ -39,9 +39,10 @@ public class InventoryUser : RBMonoBehaviour, IMessageReceiver
     {
         base.Initialize();
 
-        // Passing the serialized field to TrackInventory matches the cached value, so the listener
-        // is not added here by this call.
-        this.TrackInventory(this.Inventory);
+        // The cached field is cleared before tracking so the serialized inventory gets the listener.
+        Inventory inventory = this.cachedInventory;
+        this.cachedInventory = null;
+        this.TrackInventory(inventory);
     }
 
     private void TrackInventory(Inventory inventory)
