@@ -749,10 +749,13 @@ public abstract partial class Item : WorldObject
                     {
                         item.PlayAnim(AnimID.CoolDown);
                     }
+                    else if (item.isToggledUseOn)
+                    {
+                        // Without a cool-down anim the state moves on at once.
+                        ChangeState<ToggledActive>(instance);
+                    }
                     else
                     {
-                        // Without a cool-down anim the state goes straight to Idle, skipping
-                        // ToggledActive even when the toggle is on.
                         ChangeState<Idle>(instance);
                     }
                 }
@@ -787,8 +790,11 @@ public abstract partial class Item : WorldObject
                     item.Timers.StartTimer(TimerIDs.ConsumeSustainedEnergy, item.Data.EnergyCost.SustainedCostTickInterval);
                 }
 
-                // This dereferences the owner's energy user without a null check.
-                item.ownerEnergyUser.IsEnergyBeingConsumed = true;
+                // The owner's energy user is optional.
+                if (item.ownerEnergyUser != null)
+                {
+                    item.ownerEnergyUser.IsEnergyBeingConsumed = true;
+                }
             }
 
             private static void Exit(Instance instance)
@@ -797,7 +803,10 @@ public abstract partial class Item : WorldObject
                 // Stopping the timer on every exit prevents a drain tick arriving in another
                 // state.
                 item.Timers.StopTimer(TimerIDs.ConsumeSustainedEnergy);
-                item.ownerEnergyUser.IsEnergyBeingConsumed = false;
+                if (item.ownerEnergyUser != null)
+                {
+                    item.ownerEnergyUser.IsEnergyBeingConsumed = false;
+                }
             }
 
             private static void Handle(Instance instance, CommonMessages.TimerCompleted msg)
