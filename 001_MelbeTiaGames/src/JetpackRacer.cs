@@ -62,6 +62,7 @@ public class JetpackRacer : Character {
         // Since we don't want our BipedController to complain about us being under
         // control of animation, unparent ourselves.
         this.transform.SetParent(null, true);
+        this.SetFollowingIdlePath(false);
 
         // We're controlling our own position, so animate it for racing.
         var tween = this.transform.DOMove(point.WorldSpaceVector, time, false).SetEase(Ease.Linear);
