@@ -65,12 +65,15 @@ public partial class LightningGun : Gun
         {
             float chargingTime = this.TimeSinces[TimeSince.ChargingStarted];
 
-            // The result is discarded; the call has no effect on the returned value.
-            this.IsCurrentShotPerfect();
+            // A perfect shot always fires at full strength.
+            if (this.IsCurrentShotPerfect())
+            {
+                return 1.0f;
+            }
 
-            // Linear 0 to 1 over fullChargeTime; e.g. 1.5 s of a 3 s full charge gives 0.5, and
-            // anything past it is clamped to 1.
-            return Mathf.Clamp01(Mathf.InverseLerp(0.0f, this.fullChargeTime, chargingTime));
+            // Linear from MinStrength to MaxImperfectStrength over fullChargeTime; anything past it
+            // is clamped to MaxImperfectStrength.
+            return Mathf.Lerp(MinStrength, MaxImperfectStrength, Mathf.InverseLerp(0.0f, this.fullChargeTime, chargingTime));
         }
     }
 
@@ -165,8 +168,8 @@ public partial class LightningGun : Gun
             {
                 // Do our damage scaling (horrible implementation, by quickly tweaking in for the milestone)
                 var gun = (LightningGun)instance.User;
-                // Damage becomes base × charge percentage × perfect-shot scalar; e.g. 10 × 0.5 × 2
-                // = 10.
+                // Damage becomes base × charge percentage × perfect-shot scalar; e.g. a perfect shot
+                // gives 10 × 1 × 2 = 20.
                 msg.SentDamage.Info.Amount *= gun.LastFiredStrengthHACK * gun.LastFirePerfectDamageScaleHACK;
             }
 
