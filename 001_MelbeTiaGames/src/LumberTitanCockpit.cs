@@ -218,11 +218,16 @@ public partial class LumberTitanCockpit : Doodad
 
                     // Closes the weakspot again as the titan comes back online.
                     user.SetVulnerabilityMode(false);
+
+                    if (!user.HasAnim(animID))
+                    {
+                        StateMachine.ChangeState<Idle>(instance);
+                    }
                 }
 
                 /// <summary>
-                /// Leaves for Idle only on animation completion; if no start-up clip exists this
-                /// waits for some other completion.
+                /// Leaves for Idle on animation completion; if no start-up clip exists Enter goes
+                /// to Idle directly.
                 /// </summary>
                 static void Handle(StateMachine.Instance instance, CommonMessages.AnimationCompleted msg)
                 {
