@@ -310,9 +310,14 @@ public class MasterTilemaps : RBMonoBehaviour, ISerializationCallbackReceiver
                 continue;
             }
 
-            // Assumes every non-NONE surface has a tilemap, as CreateEmptySurfaceTilemaps makes
-            // sure.
-            TileBase tileOnSurface = this.surfaceTilemapLayers[surfaceID].GetFrontmostTile(coordinate);
+            // Surfaces this map never created or copied have no tilemap and are skipped.
+            Tilemap surfaceTilemap;
+            if (!this.surfaceTilemapLayers.TryGetValue(surfaceID, out surfaceTilemap))
+            {
+                continue;
+            }
+
+            TileBase tileOnSurface = surfaceTilemap.GetFrontmostTile(coordinate);
             if (tileOnSurface != null)
             {
                 return tileOnSurface;
