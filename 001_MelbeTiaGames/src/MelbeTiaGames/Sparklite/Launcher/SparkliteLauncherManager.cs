@@ -32,9 +32,8 @@ namespace MelbeTiaGames.Sparklite.Launcher
 			// The door index is cast to a room category below, so 0 selects the category's first
 			// enum value.
 			int doorIndex = PlayerPrefs.GetInt(KeyForDoorIndex, 0);
-			// Generation uses seed 0 every launch, so repeated launches build the same world
-			// layout.
-			this.GetComponent<WorldGeneratorTrigger>().GenerateAndSaveWorld(0);
+			// Seed 0 asks the generator for a random seed, so each launch builds a new world layout.
+			worldGenerator.GenerateAndSaveWorld(0);
 			// Clears map progress after generation so the new world starts with nothing explored.
 			saveGame.ResetWorldMapProgress();
 
