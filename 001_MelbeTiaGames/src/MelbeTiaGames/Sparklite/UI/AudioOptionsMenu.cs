@@ -63,6 +63,7 @@ namespace MelbeTiaGames.Sparklite.UI
             this.masterVolumeView.GetComponent<Selectable>().Select();
             // Infinite yoyo bob from y -1 to 1; SetUpdate(true) keeps it running while game time
             // is paused.
+            this.cursor.DOKill();
             this.cursor.anchoredPosition = new Vector2(0.0f, -1.0f);
             this.cursor.DOAnchorPosY(1.0f, 0.25f).
             SetEase(Ease.InOutQuad).
