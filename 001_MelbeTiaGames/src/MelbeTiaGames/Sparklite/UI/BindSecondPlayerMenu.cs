@@ -73,6 +73,7 @@ namespace MelbeTiaGames.Sparklite.UI
 			this.OnHidden(this);
 
 			var sequence = base.Hide();
+			this.cursor.RectTransform.DOKill();
 			this.titleText.Hide();
 			this.backButton.Hide();
 
