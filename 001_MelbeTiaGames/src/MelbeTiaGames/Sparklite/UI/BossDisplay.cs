@@ -38,10 +38,10 @@ namespace MelbeTiaGames.Sparklite.UI
 			this.showHideTween?.Kill();
 			float showHideDuration = Mathf.Lerp(0.0f, ShowHideDuration, Mathf.InverseLerp(HideAlpha, ShowAlpha, this.Alpha));
 			this.showHideTween = DOTween.To(() => this.Alpha, a => this.Alpha = a, HideAlpha, showHideDuration);
-			this.showHideTween.OnKill(() =>
+			this.showHideTween.OnComplete(() =>
 			{
-				// Runs when the fade ends or when a later Show kills it. The base hide and the
-				// clearing of the boss happen only then.
+				// Runs only when the fade ends; a later Show that kills it skips this. The base
+				// hide and the clearing of the boss happen only then.
 				base.Hide();
 
 				// Give a little bit before removing boss reference so that same boss can show again
