@@ -62,6 +62,7 @@ namespace MelbeTiaGames.Sparklite.UI
 
 			this.cursorAnchor.SetPositionY(this.backButton.transform.position.y);
 
+			this.cursor.DOKill();
 			this.cursor.anchoredPosition = new Vector2(0, -1);
 			this.cursor.DOAnchorPosY(1, 0.25f).SetEase(Ease.InOutSine).SetLoops(-1, LoopType.Yoyo).SetUpdate(true);
 

@@ -59,6 +59,7 @@ namespace MelbeTiaGames.Sparklite.UI
             // Gives controller navigation a starting row every time the menu opens.
             this.languageView.GetComponent<Selectable>().Select();
 
+            this.cursor.DOKill();
             this.cursor.anchoredPosition = new Vector2(0f, -1f);
             // Bobs the cursor between y -1 and 1 forever. SetUpdate(true) uses unscaled time, so
             // it still moves while the game is paused.

@@ -62,6 +62,7 @@ namespace MelbeTiaGames.Sparklite.UI
                 backButton.Show());
 
             fullscreenView.GetComponent<Selectable>().Select();
+            cursor.DOKill();
             cursor.anchoredPosition = new Vector2(0, -1);
             // The cursor bobs from -1 to 1 in a loop that never ends, and it runs on unscaled time
             // so it keeps moving while the game is paused.
