@@ -162,7 +162,7 @@ namespace MelbeTiaGames.Sparklite.UI
             {
                 List<CurrencyAmount> costs = ((Schematic)reward).InventionData.InventCurrencyCost;
                 List<CurrencyView> costViews = this.CostGroup.GetComponentsInChildrenPooled<CurrencyView>(
-                    false);
+                    true);
                 foreach (var costView in costViews)
                 {
                     // Each CurrencyView is matched by its currency category. A view with no
