@@ -122,7 +122,7 @@ namespace MelbeTiaGames.Sparklite.UI
 
 		private void GoToPrevPage()
 		{
-			if(this.IsOnFirstPage)
+			if(this.IsOnFirstPage || this.CurrentPage < 0)
 			{
 				return;
 			}
