@@ -727,6 +727,13 @@ namespace MelbeTiaGames.Sparklite.UI
 			for (int i = 0; i < this.hero.PatchBoard.Area; ++i)
 			{
 				var patchSlot = this.patchBoardGrid.Slots[i] as PatchSlot;
+				if (this.pickedUpPatch != null)
+				{
+					patchSlot.IsSelectable = this.hero.PatchBoard.IsPatchInBounds(this.pickedUpPatch.PatchSize, i);
+					patchSlot.SelectionFrameSize = this.pickedUpPatch.PatchSize;
+					continue;
+				}
+
 				// An empty slot is selectable only if a 1x1 patch fits there. That excludes cells
 				// covered by a larger patch.
 				bool isAvailableSlot = !patchSlot.IsEmptyPatch || this.hero.PatchBoard.CanFitPatch(Vector2Int.one, i);
