@@ -307,7 +307,8 @@ namespace MelbeTiaGames.Sparklite.UI
             // NoResponse disables cancel entirely, forcing the player to pick a button.
             if (this.Config.ResponseForCancel != UserActionResponse.NoResponse)
             {
-                if (this.ControllingPlayer.Input.GetButtonDown(MenuCancelActionId))
+                Rewired.Player inputPlayer = this.ControllingPlayer?.Input ?? Player.Primary?.Input ?? Rewired.ReInput.players.SystemPlayer;
+                if (inputPlayer.GetButtonDown(MenuCancelActionId))
                 {
                     this.instanceData.UserActionResponse = this.Config.ResponseForCancel;
                     this.Hide();
@@ -352,10 +353,13 @@ namespace MelbeTiaGames.Sparklite.UI
         private void DisableModalBehavior()
         {
             Rewired.Player inputPlayer = this.ControllingPlayer?.Input ?? Player.Primary?.Input ?? Rewired.ReInput.players.SystemPlayer;
-            // Re-enables all maps and then turns the UI menu category off, rather than restoring
-            // the state from before Show.
-            inputPlayer.controllers.maps.SetAllMapsEnabled(true);
-            inputPlayer.controllers.maps.SetMapsEnabled(false, UIMenusMapCategoryId);
+            // When no other message stays open, re-enables all maps and then turns the UI menu
+            // category off, rather than restoring the state from before Show.
+            if (!SystemMessageDialog.openSystemMessages.Exists(d => d != this.instanceData))
+            {
+                inputPlayer.controllers.maps.SetAllMapsEnabled(true);
+                inputPlayer.controllers.maps.SetMapsEnabled(false, UIMenusMapCategoryId);
+            }
 
             // Enable all the other selectables that we disabled
             foreach (Selectable selectable in this.instanceData.DisabledSelectables)
