@@ -302,7 +302,7 @@ namespace MelbeTiaGames.Sparklite.WorldGen
 			// For today, we just make sure the north is open
 			var landingZoneCells = RoomGridBlueprintSearcher.GetCellsMatchingCriteria(
 				roomGrid,
-				r => r.BiomeID == BiomeID.Foothills && r.Category == RoomInfo.Category.Passthrough && !r.ExitsForReal.IsSet(RoomWalls.North));
+				r => r.BiomeID == BiomeID.Foothills && r.Category == RoomInfo.Category.Passthrough && r.ExitsForReal.IsSet(RoomWalls.North));
 
 			if (landingZoneCells.Count == 0)
 			{
