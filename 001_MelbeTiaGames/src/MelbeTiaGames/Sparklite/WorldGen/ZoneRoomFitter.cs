@@ -127,7 +127,7 @@ namespace MelbeTiaGames.Sparklite.WorldGen
 
 					var caveFittingCriteria = new RoomFittingCriteria();
 					caveFittingCriteria.DesiredBiome = caveBlueprint.BiomeID;
-					caveFittingCriteria.DesiredCategory = fittedRoom.MustUseCaveEntrance ? RoomInfo.Category.CaveHoleEntrance : caveBlueprint.Category;
+					caveFittingCriteria.DesiredCategory = fittedRoom != null && fittedRoom.MustUseCaveEntrance ? RoomInfo.Category.CaveHoleEntrance : caveBlueprint.Category;
 					caveFittingCriteria.DesiredOpenings = caveBlueprint.ExitsForReal;
 
 					// This must be false or we'll just get another CaveHole room. We want the final cave to be any non-CaveHole room.
