@@ -168,33 +168,33 @@ namespace MelbeTiaGames.Tools
 			switch (declaredType)
 			{
 				case XMLComment.CommentElementType.Class:
-					searchString = "class.([a-zA-Z_]+)";
+					searchString = "class.([a-zA-Z_][a-zA-Z0-9_]*)";
 					break;
 				case XMLComment.CommentElementType.Field:
 					if (declaration.Contains("="))
 					{
 						// Takes the identifier just before '=', e.g. "private int count = 3;"
 						// gives "count".
-						searchString = "([a-zA-Z_]+)\\s*=";
+						searchString = "([a-zA-Z_][a-zA-Z0-9_]*)\\s*=";
 					}
 					else
 					{
-						searchString = "([a-zA-Z_]+);";
+						searchString = "([a-zA-Z_][a-zA-Z0-9_]*);";
 					}
 					break;
 				case XMLComment.CommentElementType.Method:
-					searchString = "([a-zA-Z_]+)\\s*\\(";
+					searchString = "([a-zA-Z_][a-zA-Z0-9_]*)\\s*\\(";
 					break;
 				case XMLComment.CommentElementType.Property:
 					if (declaration.Contains("{"))
 					{
-						searchString = "([a-zA-Z_]+)\\s*{";
+						searchString = "([a-zA-Z_][a-zA-Z0-9_]*)\\s*{";
 					}
 					else
 					{
 						// With no brace on the line, the name is the last identifier at line end,
 						// e.g. "public int Count" gives "Count".
-						searchString = ".([a-zA-Z_]+)[\\n|\\r\\n]*$";
+						searchString = ".([a-zA-Z_][a-zA-Z0-9_]*)[\\n|\\r\\n]*$";
 					}
 					break;
 			}
