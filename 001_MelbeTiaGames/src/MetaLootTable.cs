@@ -104,10 +104,10 @@ public class MetaLootTable
             }
         }
                  
-        this.beatsTable = serializedTable.SerializedBeats;
+        this.beatsTable = serializedTable?.SerializedBeats;
 
         // Version 1 or lower counts as unversioned data and goes through the one-time upgrade.
-        if (serializedTable.Version <= 1 /* unversioned */)
+        if (serializedTable != null && serializedTable.Version <= 1 /* unversioned */)
         {
             this.UpgradeFromUnversionedToVersion2(allRooms, furnaceTable, furnaceRewardIDs, fallbackReward, rewardTable);
         }
