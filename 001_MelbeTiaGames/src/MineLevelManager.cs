@@ -120,7 +120,7 @@ public class MineLevelManager : GameLevelManager
                 // A negative index skips that difficulty; with duplicate groups for one
                 // difficulty, each contributes a room. Example: indices 2,0,-1,1,3 give four
                 // rooms.
-                if (index >= 0 && (group.Difficulty == difficulty))
+                if (index >= 0 && (group.Difficulty == difficulty) && index < group.Rooms.Count)
                 {
                     rooms.Add(group.Rooms[index]);
                 }
