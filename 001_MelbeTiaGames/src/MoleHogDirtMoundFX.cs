@@ -67,15 +67,14 @@ public class MoleHogDirtMoundFX : FX
 
                 private static void Handle(StateMachine.Instance instance, MoleHogDirtMoundFX.Messages.PlayDirtMoundAnim msg)
                 {
-                    // Passing the message up first stores it as the queued anim, which the next
-                    // line plays at once.
-                    instance.StateNextHandler(ref msg);
+                    // Plays at once without queuing, so it is not replayed when it completes; a
+                    // looping anim never completes, so a queued request would never play.
                     ((MoleHogDirtMoundFX)instance.User).PlayAnim(msg.AnimID);
                 }
 
                 private static void Handle(StateMachine.Instance instance, CommonMessages.AnimationCompleted msg)
                 {
-                    // Going back to Idle lets any anim queued while this one played run next.
+                    // Going back to Idle resumes the burrow move loop while burrowed.
                     instance.ChangeState<MoleHogDirtMoundFXStateMachine.Active.Idle>();
                 }
             }
