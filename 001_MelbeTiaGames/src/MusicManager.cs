@@ -24,6 +24,8 @@ public class MusicManager : Singleton<MusicManager>
             return;
         }
 
+        this.StopMusic();
+
         // Create a MusicTrackInstance and load it with the track.
         GameObject go = new GameObject("MUS_" + musicTrack.name);
         // Playback begins in the instance's LateInitialize, which reads MusicTrack. That is why
