@@ -128,6 +128,11 @@ public class NailEncounter : Encounter
 
         foreach (var nail in this.nails)
         {
+            if (nail == null)
+            {
+                continue;
+            }
+
             // StartsOn is set as well, so the nail stays on after the TurnOn message.
             nail.StartsOn = true;
             nail.SendMsg(new OnOffSwitch.Messages.TurnOn());
