@@ -133,9 +133,9 @@ public class Node : RBMonoBehaviour
 			// Apply our parent heading
 			if (this.Parent != null)
 			{
-				// The parent's rounded heading is added, so rounding at each level compounds down
+				// The parent's unrounded heading is added, so rounding does not compound down
 				// the chain.
-				heading += this.Parent.FaceHeading;
+				heading += this.Parent.UnroundedFaceHeading;
 			}
 
 			return heading;
