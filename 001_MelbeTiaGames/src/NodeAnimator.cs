@@ -173,6 +173,11 @@ public class NodeAnimator : RBMonoBehaviour, ITickableComponent
 
 	private void InternalPlayAnim(NodeAnimation animation, float startOffsetPercent)
 	{
+		if (this.IsPlaying)
+		{
+			this.StopAnim();
+		}
+
 		// This is looked up on every play in case the node's components have changed.
 		this.worldObjectToAnimateHACK = this.nodeToAnimate.GetComponent<WorldObject>();
 
