@@ -193,7 +193,7 @@ public class PatchBoard
         // none.
         index = index != -1 ? index : this.equippedPatches.FindIndex(p => p.PatchSize.x == 0);
 
-        if (!this.IsPatchInBounds(patchSize, index))
+        if (index == -1 || !this.IsPatchInBounds(patchSize, index))
         {
             return false;
         }
