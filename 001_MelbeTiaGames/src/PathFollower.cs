@@ -194,8 +194,15 @@ public class PathFollower
             this.desiredDistance = this.distance;
         }
 
-        this.distance = this.AdjustDistance(Mathf.SmoothDamp(
-            this.distance, this.desiredDistance, ref this.velocity, smoothTime, maxSpeed, deltaTime));
+        float moved = Mathf.SmoothDamp(
+            this.distance, this.desiredDistance, ref this.velocity, smoothTime, maxSpeed, deltaTime);
+        this.distance = this.AdjustDistance(moved);
+
+        // Shifts the target by the same whole laps that distance was wrapped by.
+        if (this.path.path.isClosedLoop)
+        {
+            this.desiredDistance += this.distance - moved;
+        }
 
         // Looping never completes; it only ends through Stop or StopImmediate.
         if (!this.looping && Mathf.Abs(this.desiredDistance - this.distance) < stopDistance)
@@ -225,8 +232,14 @@ public class PathFollower
         // point at most targetDistance away from it.
         if (distanceToTarget < targetDistance)
         {
-            this.distance = this.AdjustDistance(Mathf.MoveTowards(
-                this.distance, this.desiredDistance, targetDistance - distanceToTarget));
+            float moved = Mathf.MoveTowards(
+                this.distance, this.desiredDistance, targetDistance - distanceToTarget);
+            this.distance = this.AdjustDistance(moved);
+
+            if (this.path.path.isClosedLoop)
+            {
+                this.desiredDistance += this.distance - moved;
+            }
         }
 
         if (!this.looping && Mathf.Abs(this.desiredDistance - this.distance) < completionDistance)
