@@ -23,13 +23,13 @@ public class CompleteOneQuestInQuestLine : DialogueNode
 	}
 
 	/// <summary>
-	/// Like the base summary, this returns true when a next node exists.
+	/// True when no nextNode is set, so this node ends the dialogue.
 	/// </summary>
 	public override bool IsLeafNode
 	{
 		get
 		{
-			return this.GetNextNodeForResponse(null) != null;
+			return this.GetNextNodeForResponse(null) == null;
 		}
 	}
 

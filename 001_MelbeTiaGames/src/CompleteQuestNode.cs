@@ -27,13 +27,13 @@ public class CompleteQuestNode : DialogueNode
 	}
 
 	/// <summary>
-	/// True whenever nextNode is set, the reverse of the base summary.
+	/// True when no nextNode is set, so this node ends the dialogue.
 	/// </summary>
 	public override bool IsLeafNode
 	{
 		get
 		{
-			return this.GetNextNodeForResponse(null) != null;
+			return this.GetNextNodeForResponse(null) == null;
 		}
 	}
 

@@ -24,7 +24,7 @@ public class PauseForRewardDialogueNode : DialogueNode
     {
         get
         {
-            return GetNextNodeForResponse(null) != null;
+            return GetNextNodeForResponse(null) == null;
         }
     }
 
