@@ -101,10 +101,11 @@ public partial class Pickup : FX
                     private static void Handle(StateMachine.Instance instance, Pickup.Messages.BeginAcquire msg)
                     {
                         Pickup pickup = (Pickup)instance.User;
-                        // With skipLerp the reward goes to the stored recipient, not to
-                        // msg.RecipientObject, so that field must already be set when this runs.
+                        // With skipLerp the reward goes straight to msg.RecipientObject, which is
+                        // stored as the recipient first.
                         if (pickup.skipLerp)
                         {
+                            pickup.recipient = msg.RecipientObject;
                             pickup.AwardPickupToRecipient(pickup.recipient);
                             StateMachine.ChangeState<FXStateMachine.Dying>(instance);
                         }
