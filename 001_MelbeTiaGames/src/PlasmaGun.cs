@@ -75,7 +75,7 @@ public partial class PlasmaGun : Gun
         }
 
         // Charge FX is 1-offset, consider only middle and highs to be FX here. Level 1 has no special FX.
-        int fxToSpawnIndex = this.CurrentChargeLevel - 1;
+        int fxToSpawnIndex = this.CurrentChargeLevel - 2;
         if (fxToSpawnIndex >= 0 && fxToSpawnIndex < this.chargeFXPrefabs.Length)
         {
             var stageConfig = this.CurrentUseConfig.WarmUpStageConfig.ItemConfig;
