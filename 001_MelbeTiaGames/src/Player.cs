@@ -250,9 +250,9 @@ public class Player
 
         for (int i = 0; i < 2; ++i)
         {
-            // A slot whose player has no player object is treated as free and is overwritten. The
-            // old player is not destroyed, so its controllers are not released here.
-            if (Player.activePlayers[i] == null || Player.activePlayers[i].playerObject == null)
+            // Only an empty slot is treated as free; a player without a player object keeps its
+            // slot.
+            if (Player.activePlayers[i] == null)
             {
                 var ret = new Player();
                 Player.activePlayers[i] = ret;
@@ -277,7 +277,7 @@ public class Player
             }
         }
 
-        // Null when both slots hold players that have objects.
+        // Null when both slots hold players.
         return null;
     }
 
