@@ -316,7 +316,7 @@ public class Projectile : FX, IDamageOwnerCarrier
                     // at its current height, over 0.125s.
                     TopDown2DVector dirTopDown = new TopDown2DVector(surfaceObj.transform.position, height) - p.Root.TopDownPosition;
                     dirTopDown.Normalize();
-                    TopDown2DVector lerpPosition = p.Root.TopDownPosition + new TopDown2DVector(dirTopDown.GameSpaceXY * p.ProjectileController2D.Radius, height);
+                    TopDown2DVector lerpPosition = p.Root.TopDownPosition + new TopDown2DVector(dirTopDown.GameSpaceXY * p.ProjectileController2D.Radius, 0.0f);
                     p.ProjectileController2D.LerpToPosition(lerpPosition, 0.125f, Ease.Linear);
                 }
 
