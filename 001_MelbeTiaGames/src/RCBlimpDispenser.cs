@@ -16,6 +16,12 @@ public class RCBlimpDispenser : Gadget
 
     public override ItemUpgrade[] GetUpgrades()
     {
+        if (this.blimpUpgrades == null)
+        {
+            // Until we finalize this system, the upgrade list may be null.
+            return new ItemUpgrade[0];
+        }
+
         return this.blimpUpgrades.Cast<ItemUpgrade>().ToArray();
     }
 
