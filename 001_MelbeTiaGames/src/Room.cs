@@ -477,6 +477,7 @@ public class Room : RBMonoBehaviour, IMessageReceiver, INotificationSender
 
         this.BiomeID = blueprint.BiomeID;
         this.roomZ = blueprint.RoomZ;
+        this.DoodadSetupSeed = blueprint.DoodadSetupSeed;
 
         this.CopyConfigIntoInstance(blueprint.RoomInfo);
         this.WorldCoordinate = worldCoordinate;
@@ -1335,9 +1336,9 @@ public class Room : RBMonoBehaviour, IMessageReceiver, INotificationSender
         {
             if (possibleCaveHoleSpawnPoints != null && possibleCaveHoleSpawnPoints.Length > 0)
             {
-                // The shuffle takes no seed here, unlike the seeded shuffle in
-                // DistributePointOfInterestTags.
-                possibleCaveHoleSpawnPoints.Shuffle();
+                // The shuffle is seeded with the blueprint's doodad seed, so the same room places
+                // the cave hole at the same spawn point.
+                possibleCaveHoleSpawnPoints.Shuffle(RandomUtilities.GetRandomNumberGenerator(this.DoodadSetupSeed));
 
                 DoorBinding binding = doorBindingsToAssign[RoomDoorBindings.RelativeKey.CaveHole];
                 possibleCaveHoleSpawnPoints[0].DoorBinding = binding;
