@@ -252,7 +252,7 @@ public class RoomDecorator : RBMonoBehaviour
 
                                     // get the tile _below_ the one above
                                     TileBase tileBelow =
-                                        allTiles.GetTile(testPosition + new Vector3Int(i, j, -1));
+                                        allTiles.GetTile(testPosition + new Vector3Int(0, 0, -1));
 
                                     // if we find tiles above then we can't spawn
                                     if ((tile != null || tileBelow != null) &&
