@@ -48,12 +48,14 @@ public class RoomGridBlueprint {
 
         for (int i = 0; i < this.Dimensions.y; i++) {
             // Reads the source list at y * columns + x. When the count does not fill the last row
-            // (7 rooms in 3x3), that index reaches past the end of the list, so callers must pass
-            // a count that fills the grid.
+            // (7 rooms in 3x3), cells whose index reaches past the end of the list get Null
+            // pairs.
             for (int j = 0; j < this.Dimensions.x; j++) {
                 Vector2Int localCoordinate = new Vector2Int(j, i);
                 int equivalentRoomIndex = GridMath.ConvertCoordinateToIndex(localCoordinate, this.Dimensions.x);
-                this.roomCaveBlueprintPairs[j, i] = roomCaveBlueprintPairs[equivalentRoomIndex];
+                this.roomCaveBlueprintPairs[j, i] = equivalentRoomIndex < numRooms
+                    ? roomCaveBlueprintPairs[equivalentRoomIndex]
+                    : new RoomCaveBlueprintPair { Room = RoomBlueprint.Null, CaveRoom = RoomBlueprint.Null };
             }
         }
 
