@@ -36,7 +36,7 @@ public static class RoomGridBlueprintUtilities {
             // For neighboring node (that has not yet been visited)...
             var neighboringNodeIndeces = roomGrid.GetNeighboringIndecesForCell(coordinateForCheapestCell, allowCrossingZones);
             foreach (var neighborNodeIndex in neighboringNodeIndeces) {
-                if (unvisitedSetDeDupe.Contains(neighborNodeIndex)) {
+                if (unvisitedSetDeDupe.Contains(neighborNodeIndex) && distanceScores[indexForCheapestNode] != int.MaxValue) {
                     // Our score is the distance from the current node - 1 + (distance to travel from one node to the next - 1)
                     int tentativeNodeDistanceScore = distanceScores[indexForCheapestNode] + 1;
 
