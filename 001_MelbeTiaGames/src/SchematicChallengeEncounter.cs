@@ -33,6 +33,8 @@ public class SchematicChallengeEncounter : Encounter
     protected override void OnInProgressEnter()
     {
         base.OnInProgressEnter();
+        this.playerHasTakenDamage = false;
+        this.destinationSwitch.enabled = true;
 
         // The encounter registers as a listener on player health so the state machine gets
         // DamageReceived messages. It is removed when progress exits.
