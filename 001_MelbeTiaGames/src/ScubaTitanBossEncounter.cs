@@ -75,10 +75,10 @@ public class ScubaTitanBossEncounter : BossEncounter
         }
 
         // Stop any existing tweens
-        foreach (Tween tween in acidTransitionTweens)
+        foreach (Tween tween in acidTransitionTweens.ToArray())
         {
-            // Killing fires the OnKill callback, which removes the tween from this list while it
-            // is being enumerated; the null check skips entries already gone.
+            // Killing fires the OnKill callback, which removes the tween from this list, so a
+            // copy of the list is enumerated instead.
             tween?.Kill(false);
         }
 
