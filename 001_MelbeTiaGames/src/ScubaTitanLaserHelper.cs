@@ -206,11 +206,11 @@ public class ScubaTitanLaserHelper : WorldObject {
     /// Passing in a vector to the target means the lasers will test which direction they are facing (e.g. the vector follows)
     /// </summary>
     private void RotatePinchLaserPairTogether(ScubaTitanLaserSource laserA, ScubaTitanLaserSource laserB, TopDown2DVector vectorToTarget, float endingSpreadDegrees, float duration) {
-        // Signed current gap between the two headings, in the range -180 to 180. Each laser then
-        // moves half the remaining change, for example a gap of 30 toward an ending spread of 10
-        // gives delta -10 per laser.
-        float diffCurrentSpread = Mathf.DeltaAngle(laserA.LaserFaceHeading, laserB.LaserFaceHeading);
-        float delta = (endingSpreadDegrees - diffCurrentSpread) /2f; // split it between the two lasers.
+        // Unsigned current gap between the two headings, in the range 0 to 180. Each laser then
+        // turns toward the target by half the gap to close, for example a gap of 30 toward an
+        // ending spread of 10 gives delta 10 per laser.
+        float diffCurrentSpread = Mathf.Abs(Mathf.DeltaAngle(laserA.LaserFaceHeading, laserB.LaserFaceHeading));
+        float delta = (diffCurrentSpread - endingSpreadDegrees) /2f; // split it between the two lasers.
 
         // establish the direction needed to apply
         float firstLaserDegreesDiff = MelbeTiaGames.Tools.Vector2Utilities.GetDegreesBetweenVectorsCCW(laserA.LaserFaceDirection, vectorToTarget.GameSpaceXY);
