@@ -288,6 +288,7 @@ public class SoundInstance : RBMonoBehaviour
 
         public void Play()
         {
+            this.isFinished = false;
             switch (this.audioClipSet.PlayMode)
             {
                 case AudioClipSet.PlayBackMode.Sequential:
@@ -305,6 +306,11 @@ public class SoundInstance : RBMonoBehaviour
 
             if (this.audioClipSet.VolumeCurve != null)
             {
+                if (this.soundParamUpdater != null)
+                {
+                    Destroy(this.soundParamUpdater);
+                }
+
                 this.soundParamUpdater = this.soundInstance.gameObject.AddComponent<SoundParamUpdater>();
                 this.soundParamUpdater.Initialize(
                     this.audioSources,
@@ -319,17 +325,27 @@ public class SoundInstance : RBMonoBehaviour
         }
 
         /// <summary>
-        /// Pausing is a full stop with the finished flag cleared, so UnPause restarts the set from
-        /// its first clip.
+        /// Pausing an unfinished set is a full stop with the finished flag cleared, so UnPause
+        /// restarts the set from its first clip.
         /// </summary>
         public void Pause()
         {
+            if (this.isFinished)
+            {
+                return;
+            }
+
             this.Stop();
             this.isFinished = false;
         }
 
         public void UnPause()
         {
+            if (this.isFinished)
+            {
+                return;
+            }
+
             Play();
         }
 
@@ -494,9 +510,9 @@ public class SoundInstance : RBMonoBehaviour
                 yield break;
             }
 
-            // The wait uses clip length without dividing by pitch, so pitch changes do not change
-            // the wait.
-            float durationToWaitBeforeFinish = this.audioSources[0].clip.length;
+            // The wait uses clip length divided by pitch, so the wait matches the pitched
+            // playback time.
+            float durationToWaitBeforeFinish = this.audioSources[0].clip.length / this.audioSources[0].pitch;
             if (this.soundInstance.SoundEffect.PlayInRealTime)
             {
                 yield return new WaitForSecondsRealtime(durationToWaitBeforeFinish);
@@ -525,7 +541,7 @@ public class SoundInstance : RBMonoBehaviour
 
                 hasLoopingTrack = hasLoopingTrack || this.audioSources[i].loop;
 
-                maxLength = Mathf.Max(maxLength, this.audioSources[i].clip.length);
+                maxLength = Mathf.Max(maxLength, this.audioSources[i].clip.length / this.audioSources[i].pitch);
             }
 
             if (hasLoopingTrack)
