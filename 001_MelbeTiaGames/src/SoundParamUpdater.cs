@@ -64,11 +64,11 @@ public class SoundParamUpdater : RBMonoBehaviour
         this.autoTargetValue = targetValue;
         this.autoTargetTime = time;
 
-        // Set initial values to start so we lerp to it over time
+        // Set initial values to one so the lerped value is applied as is
         this.initialValues = new float[audioSources.Length];
         for (int i = 0; i < this.initialValues.Length; i++)
         {
-            this.initialValues[i] = startValue;
+            this.initialValues[i] = 1.0f;
         }
 
         // Passing a null curve keeps initialValues from above and uses the auto ramp in
