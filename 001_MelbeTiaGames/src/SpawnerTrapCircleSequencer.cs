@@ -129,14 +129,14 @@ public class SpawnerTrapCircleSequencer : WorldObject, IDamageOwnerCarrier
         // gives infinity.
         degreesBetweenSpawns = travelNumerator / spawnNumerator;
 
-        // This pulls the end in by one gap and then respaces. For example, 360 over 4 gives 90
-        // degrees, the end drops to 270, and the gap becomes 67.5, so a full circle doesn't put
+        // This counts the end as one more gap and then pulls the end in by that gap. For example,
+        // 360 over 5 gives 72 degrees and the end drops to 288, so a full circle doesn't put
         // its last spawn on top of the first.
         if (!isLastSpawnAtEnd)
         {
             // Use the next-to-last position as the end, so subtract degreesBetweenSpawns
+            degreesBetweenSpawns = travelNumerator / (spawnNumerator + 1);
             travelNumerator -= degreesBetweenSpawns;
-            degreesBetweenSpawns = travelNumerator / spawnNumerator;
         }
 
         if (isFirstSpawnAtStart)
@@ -171,10 +171,10 @@ public class SpawnerTrapCircleSequencer : WorldObject, IDamageOwnerCarrier
         float deltaSpawnDegrees = newDegrees - previousSpawnDegrees;
         // Several spawns can fire in one step when the sweep is fast. Each spawn moves
         // previousSpawnDegrees forward by one gap.
-        while (deltaSpawnDegrees >= degreesBetweenSpawns)
+        while (deltaSpawnDegrees >= degreesBetweenSpawns || numSpawnsPerformed >= this.NumSpawns)
         {
-            // The object is only destroyed when another spawn angle is reached after the count is
-            // full. Reaching the count alone doesn't end it.
+            // The object is destroyed once the count is full, even when the sweep has no arc
+            // left to cover (a single spawn at the start).
             if (numSpawnsPerformed >= this.NumSpawns)
             {
                 isDone = true;
