@@ -42,7 +42,11 @@ public struct StatModifier
 					bool elementMatch = ((this.StatDescriptor.DamageElement & statDescriptor.DamageElement) > 0);
 					bool methodMatch = ((this.StatDescriptor.DamageMethod & statDescriptor.DamageMethod) > 0);
 					bool sourceMatch = ((this.StatDescriptor.DamageSource & statDescriptor.DamageSource) > 0);
-					isValid = elementMatch || methodMatch || sourceMatch;
+					// At least one filter must match, and each filter the modifier sets must match.
+					isValid = (elementMatch || methodMatch || sourceMatch)
+						&& (elementMatch || this.StatDescriptor.DamageElement == 0)
+						&& (methodMatch || this.StatDescriptor.DamageMethod == 0)
+						&& (sourceMatch || this.StatDescriptor.DamageSource == 0);
 					break;
 				default:
 					isValid = true;
