@@ -295,7 +295,7 @@ public class TileBasedHeightMap : HeightMap
                     cell = new EmptyCell();
                 }
 
-                cellHeights[x, y] = cell;
+                cellHeights[x, y] = cell ?? new EmptyCell();
             }
         }
 
