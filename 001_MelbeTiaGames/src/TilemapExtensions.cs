@@ -57,12 +57,11 @@ public static class TilemapExtensions
             {
                 for (int depth = 0; depth < tilemap.size.z; ++depth)
                 {
-                    // Positions start at zero and ignore the tilemap origin, so a map whose origin
-                    // is negative has cells that this loop never reads.
+                    // Positions are offset by the tilemap origin, so every cell of the map is read.
                     Vector3Int position = new Vector3Int(
-                        x,
-                        y,
-                        depth);
+                        tilemap.origin.x + x,
+                        tilemap.origin.y + y,
+                        tilemap.origin.z + depth);
 
                     TileBase tile = tilemap.GetTile(position);
                     tileArray[index] = tile;
@@ -224,11 +223,11 @@ public static class TilemapExtensions
     /// <param name="cellPosition">Cell position xy.</param>
     public static bool IsCellInBounds(this Tilemap tilemap, Vector2Int cellPosition)
     {
-        // Both ends are compared inclusively against xMax and yMax.
+        // The min ends are inclusive, while xMax and yMax are exclusive.
         return cellPosition.x >= tilemap.cellBounds.xMin
-        && cellPosition.x <= tilemap.cellBounds.xMax
+        && cellPosition.x < tilemap.cellBounds.xMax
         && cellPosition.y >= tilemap.cellBounds.yMin
-        && cellPosition.y <= tilemap.cellBounds.yMax;
+        && cellPosition.y < tilemap.cellBounds.yMax;
     }
 
     /// <summary>
