@@ -60,8 +60,8 @@ public class TwinExplorersQuest : Quest
                  && r.PointOfInterestTagsToSpawn == PointOfInterestTags.None;
             });
 
-        // Removes ignored rooms from the Event search; the fallback search below does not reapply
-        // this exclusion.
+        // Removes ignored rooms from the Event search; the fallback search below reapplies this
+        // exclusion.
         foreach (var roomToIgnore in roomsToIgnore)
         {
             if (validRooms.Contains(roomToIgnore))
@@ -94,6 +94,7 @@ public class TwinExplorersQuest : Quest
 
                     return false;
                 });
+            validRooms.RemoveAll(room => roomsToIgnore.Contains(room));
         }
 
         return validRooms;
