@@ -246,6 +246,11 @@ public class WeatherEffect : RBMonoBehaviour
             }
             else
             {
+                if (this.defaultCurve == null)
+                {
+                    this.defaultCurve = AnimationCurve.Linear(0f, (0.2f), 1f, (0.2f));
+                }
+
                 curveToUse = this.defaultCurve;
             }
 
@@ -280,6 +285,7 @@ public class WeatherEffect : RBMonoBehaviour
         {
             StopCoroutine(this.currentLightningCoroutine);
             this.currentLightningCoroutine = null;
+            this.SetColorGradingCurve(this.curveTangentRange.Min);
         }
     }
 
