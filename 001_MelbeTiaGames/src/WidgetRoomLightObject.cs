@@ -19,7 +19,10 @@ public class WidgetRoomLightObject : FX
 
         this.TimeSinces[TimeSince.Started] = 0f;
         this.containingRoom = GetContainingRoom();
-        this.initialRoomLightness = this.containingRoom.Lightness;
+        if (this.containingRoom != null)
+        {
+            this.initialRoomLightness = this.containingRoom.Lightness;
+        }
     }
     
     protected override void BaseUpdate(float deltaTime)
