@@ -394,9 +394,8 @@ public class WorldObject : RBMonoBehaviour, IStateMachineUser, INotificationSend
     protected void RegisterComponent<T>() where T : RBMonoBehaviour
     {
         var component = this.gameObject.AddComponent<T>();
-        // This tests the Type object rather than T, so the check is never true and no component is
-        // added to componentsToTick here.
-        if ((object)typeof(T) is ITickableComponent)
+        // Components that implement ITickableComponent are added to componentsToTick here.
+        if ((object)component is ITickableComponent)
         {
             componentsToTick.Add((ITickableComponent)(object)component);
         }
