@@ -105,8 +105,7 @@ public class WorldmapTilemap : RBMonoBehaviour
 				// If this tile is known but unseen, add a fog tile to this position
 				if (explorationStatus == RoomExplorationStatus.KnownButUnseen)
 				{
-					// The fog tilemap is not cleared by Clear, so fog from an earlier world can
-					// remain.
+					// The fog tilemap is cleared by Clear, so only fog for this world remains.
 					this.fogTilemap.SetTile(shiftedTilePosition, this.fogTile);
 				}
 
@@ -219,6 +218,11 @@ public class WorldmapTilemap : RBMonoBehaviour
 		this.stamps = new List<GameObject>();
 
 		this.Tilemap.ClearAllTiles();
+
+		if (this.fogTilemap != null)
+		{
+			this.fogTilemap.ClearAllTiles();
+		}
 	}
 
 	/// <summary>
