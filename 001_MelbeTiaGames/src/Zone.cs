@@ -130,10 +130,9 @@ public class Zone : RBMonoBehaviour
                     yMax = Mathf.Max(yMax, room.transform.position.y + room.Size.y);
                 }
 
-                // The second argument to Rect here is the maximum corner, not a width and height,
-                // so the size equals the maximum point; it only matches the real extent when the
-                // minimum is at the origin.
-                return new Rect(new Vector2(xMin, yMin), new Vector2(xMax, yMax));
+                // The second argument to Rect here is a width and height, the extent from the
+                // minimum corner to the maximum corner.
+                return new Rect(new Vector2(xMin, yMin), new Vector2(xMax - xMin, yMax - yMin));
             }
         }
 
@@ -864,6 +863,11 @@ public class Zone : RBMonoBehaviour
 
     private void EnterRoomSet(RoomSet roomSet)
     {
+        if (roomSet == null)
+        {
+            return;
+        }
+
         this.PlayAmbiencesForRoomSet(roomSet);
 
         if(this.cloudParticles != null)
