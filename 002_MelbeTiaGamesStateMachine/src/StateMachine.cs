@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 
 namespace MelbeTiaGames.StateMachine
@@ -838,13 +839,24 @@ namespace MelbeTiaGames.StateMachine
 
 		private void AddStatesIntoState(Type[] stateTypes, Type parentStateType)
 		{
-			foreach (Type stateType in stateTypes)
+			// Deeper subclasses are added first, so a base state is always folded into them.
+			foreach (Type stateType in stateTypes.OrderByDescending(t => GetStateInheritanceDepth(t)))
 			{
 				AddStateToTypeInfo(stateType, parentStateType);
 				AddStateIfUnique(stateType, parentStateType);
 				Type[] nestedStateTypes = FindNestedStateTypes(stateType);
 				AddStatesIntoState(nestedStateTypes, stateType);
 			}
+		}
+
+		private static int GetStateInheritanceDepth(Type stateType)
+		{
+			int depth = 0;
+			for (Type baseType = stateType.BaseType; baseType != null; baseType = baseType.BaseType)
+			{
+				depth++;
+			}
+			return depth;
 		}
 
 		/// <summary>
