@@ -65,6 +65,39 @@ namespace MelbeTiaGames.Tests.Combat
         }
 
         /// <summary>
+        /// A Baron attack point takes its lightning markers' positions, farthest first, when it wakes: a 5 x 5 grid
+        /// of 24 markers around it (many at equal distances) gives 24 positions, the farthest corner first and a
+        /// nearest neighbour last.
+        /// </summary>
+        [Fact]
+        public void BaronAttackPointOrdersItsLightningMarkersFarthestFirst()
+        {
+            GameObject prefab = Objects.Prefab("BaronAttackPoint", go =>
+            {
+                go.AddComponent<Node>();
+                for (int x = -2; x <= 2; x++)
+                {
+                    for (int y = -2; y <= 2; y++)
+                    {
+                        if (x != 0 || y != 0)
+                        {
+                            GameObject marker = Objects.Child(go, "Marker" + x + y, typeof(Node), typeof(SpriteRenderer), typeof(BaronLightningMarker));
+                            marker.transform.localPosition = new Vector3(x * 16f, y * 16f, 0f);
+                        }
+                    }
+                }
+
+                go.AddComponent<BaronAttackPoint>();
+            });
+
+            BaronAttackPoint point = Object.Instantiate(prefab, new Vector3(240f, 135f, 0f), Quaternion.identity).GetComponent<BaronAttackPoint>();
+            Assert.Empty(EngineLoop.Exceptions);
+            Assert.Equal(24, point.LightningRainPositions.Length);
+            Assert.Equal(32f, Mathf.Abs(point.LightningRainPositions[0].WorldSpaceVector.x - 240f));
+            Assert.Equal(16f, (point.LightningRainPositions[23].WorldSpaceVector - new Vector3(240f, 135f, 0f)).magnitude, 3);
+        }
+
+        /// <summary>
         /// The titan's laser helper: four laser sources around a pivot.
         /// </summary>
         private static ScubaTitanLaserHelper LaserHelper()
