@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using MelbeTiaGames.Host;
 using UnityEngine;
 using Xunit;
@@ -95,6 +96,44 @@ namespace MelbeTiaGames.Tests.Combat
             Assert.Equal(24, point.LightningRainPositions.Length);
             Assert.Equal(32f, Mathf.Abs(point.LightningRainPositions[0].WorldSpaceVector.x - 240f));
             Assert.Equal(16f, (point.LightningRainPositions[23].WorldSpaceVector - new Vector3(240f, 135f, 0f)).magnitude, 3);
+        }
+
+        /// <summary>
+        /// A Baron boss platform spawns its wave of enemies at its mini seal switches; its victory (the seal switch
+        /// stepped on) kills every enemy still standing: all four, without corpses, are gone.
+        /// </summary>
+        [Fact]
+        public void BaronBossPlatformVictoryKillsEveryEnemyItSpawned()
+        {
+            EngineLoop.FrameDeltaTime = 0.05f;
+            Grunt grunt = Arena.Grunt("Grunt", Team.Badguys, 3);
+            BaronBossPlatform platform = null;
+            Arena.Level(Arena.Hero(), furnish: room =>
+            {
+                GameObject go = Objects.Child(room.gameObject, "BaronBossPlatform", typeof(Node));
+                GameObject trigger = Objects.Child(go, "StepTrigger", typeof(BoxCollider2D), typeof(MelbeTiaGames.Tools.Trigger));
+                StepSwitch sealSwitch = Objects.Child(go, "SealSwitch", typeof(Node), typeof(SpriteRenderer)).AddComponent<StepSwitch>().Set("stepTrigger", trigger.GetComponent<MelbeTiaGames.Tools.Trigger>());
+                OnOffSwitch[] miniSwitches = new OnOffSwitch[2];
+                for (int i = 0; i < miniSwitches.Length; i++)
+                {
+                    GameObject mini = Objects.Child(go, "MiniSwitch" + i, typeof(Node));
+                    mini.transform.position = new Vector3(160f + (160f * i), 100f, 0f);
+                    miniSwitches[i] = mini.AddComponent<OnOffSwitch>();
+                }
+
+                platform = go.AddComponent<BaronBossPlatform>()
+                    .Set("vaultSealStepSwitch", sealSwitch)
+                    .Set("miniSealSwitches", miniSwitches)
+                    .Set("spawnPool", new Fighter[] { grunt });
+            });
+            List<Fighter> spawned = platform.Get<List<Fighter>>("spawnedEnemies");
+            RunUntil(() => spawned.Count >= 4, 400);
+            List<Fighter> enemies = new List<Fighter>(spawned);
+
+            platform.CleanUpForPlatformVictory();
+            EngineLoop.RunFrames(2);
+            Assert.All(enemies, enemy => Assert.True(enemy == null, "still standing: " + Arena.State(enemy)));
+            Assert.Empty(EngineLoop.Exceptions);
         }
 
         /// <summary>
