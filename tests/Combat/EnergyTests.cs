@@ -13,7 +13,7 @@ namespace MelbeTiaGames.Tests.Combat
         /// <summary>
         /// The hero's 10 energy pays two shots of 5 (consumed, then depleted); a third is refused. Energy pickups
         /// refill it: 3 points (gained), then 20 clamped to the maximum (full); one that a grunt touches is
-        /// not taken.
+        /// not taken. (Recharging waits a minute after use here, so only the pickups refill it.)
         /// </summary>
         [Fact]
         public void ShotsConsumeEnergyAndPickupsRefillIt()
@@ -21,7 +21,7 @@ namespace MelbeTiaGames.Tests.Combat
             GameObject gruntPrefab = Arena.Grunt("Grunt", Team.Badguys, 5).gameObject;
             Joystick pad = ReInput.controllers.AddJoystick("Pad");
             Hero hero = Arena.Level(Arena.Hero()).LastSpawnedHero;
-            Energy energy = hero.GetComponent<EnergyUser>().Energy;
+            Energy energy = hero.GetComponent<EnergyUser>().Set("rechargeDelayAfterUse", 60f).Energy;
             Heard heard = new Heard();
             energy.NotificationListeners.AddListener(heard);
             hero.EquipItem(Arena.PeaShooters(5), 0);
@@ -44,6 +44,25 @@ namespace MelbeTiaGames.Tests.Combat
             EnergyTests.Touch(big, hero.gameObject);
             Assert.Equal(10, energy.CurrentEnergy);
             Assert.Single(heard.Of<Energy.Notify.EnergyFull>());
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        /// <summary>
+        /// Energy spent by shots comes back by itself, a point a second.
+        /// </summary>
+        [Fact]
+        public void SpentEnergyRechargesOverTime()
+        {
+            Joystick pad = ReInput.controllers.AddJoystick("Pad");
+            Hero hero = Arena.Level(Arena.Hero()).LastSpawnedHero;
+            Energy energy = hero.GetComponent<EnergyUser>().Energy;
+            hero.EquipItem(Arena.PeaShooters(5), 0);
+
+            Arena.Fire(pad);
+            Assert.Equal(5, energy.CurrentEnergy);
+            RunUntil(() => energy.CurrentEnergy == 6, 70);
+            EngineLoop.RunFrames(125);
+            Assert.Equal(8, energy.CurrentEnergy);
             Assert.Empty(EngineLoop.Exceptions);
         }
 
