@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using MelbeTiaGames.Host;
+using MelbeTiaGames.Sparklite.UI;
 using MelbeTiaGames.Tools;
 using MelbeTiaGames.Tools.TextTyper;
 using UnityEngine;
@@ -163,6 +164,31 @@ namespace MelbeTiaGames.Tests.Narrative
             Assert.Same(this.Bubble.Get<Sprite>("endPageIndicatorSprite"), marker.sprite);
             Submit();
             RunUntil(() => elder.IsAvailable);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        /// <summary>
+        /// The architects' dialog opening on a node with nothing to say goes straight on to the line after it.
+        /// </summary>
+        [Fact]
+        public void ArchitectsDialogOpeningOnANodeWithoutTextGoesOnToTheNextLine()
+        {
+            this.Start();
+            TextTyper typer = null;
+            UIDialog prefab = Objects.Prefab("ArchitectsDialog", go =>
+            {
+                go.AddComponent<RectTransform>();
+                go.AddComponent<Canvas>();
+                GameObject view = Objects.Child(go, "DialogueView", typeof(RectTransform));
+                typer = Objects.Child(view, "ChatText", typeof(RectTransform), typeof(TMPro.TextMeshProUGUI), typeof(TextTyper)).GetComponent<TextTyper>();
+                go.AddComponent<ArchitectsDialog>().Set("dialogueView", view.AddComponent<DialogueNodeViewBase>().Set("chatTextTyper", typer).SetItems("responseWidgets"));
+            }).GetComponent<UIDialog>();
+            var dialog = (ArchitectsDialog)prefab.ShowAsOverlay(Player.FromGameObject(this.Hero.gameObject));
+            typer = dialog.GetComponentInChildren<TextTyper>(true);
+            EngineLoop.RunFrame();
+
+            dialog.ShowDialogueNode(Objects.Asset<SpeechDialogueNode>("Silent").Set("defaultNode", Line("Welcome.")));
+            RunUntil(() => !typer.IsTyping && typer.TextComponent.text == "Welcome.", 200);
             Assert.Empty(EngineLoop.Exceptions);
         }
 
