@@ -100,6 +100,28 @@ namespace MelbeTiaGames.Tests.Narrative
         }
 
         /// <summary>
+        /// A cinematic whose actor was set past an empty slot takes that actor's brain for its run and gives it back.
+        /// </summary>
+        [Fact]
+        public void CinematicWithAnEmptyActorSlotTakesAndReleasesItsActor()
+        {
+            this.Start();
+            Grunt grunt = Combat.Arena.Spawn(Combat.Arena.Grunt("Grunt", Team.Badguys, 3), 240f, 60f);
+            var upgrade = Object.Instantiate(Objects.Prefab("UpgradeCinematic", go => go.AddComponent<UpgradeTownBuildingCinematic>()))
+                .GetComponent<UpgradeTownBuildingCinematic>();
+            EngineLoop.RunFrame();
+            Brain brain = grunt.GetComponentInChildren<Brain>();
+
+            upgrade.SetActor(grunt.gameObject, 1);
+            upgrade.StartCinematic();
+            Assert.True(upgrade.IsRunning);
+            Assert.True(brain.IsInExternalControl);
+            RunUntil(() => !upgrade.IsRunning, 240);
+            Assert.False(brain.IsInExternalControl);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        /// <summary>
         /// Walking into a radio moment makes the hero talk over the radio in a radio-coloured bubble; the moment's
         /// callback runs once the player closes it, and the save remembers it so walking in again says nothing.
         /// </summary>
