@@ -88,6 +88,33 @@ namespace MelbeTiaGames.Tests.GameLevel
         }
 
         /// <summary>
+        /// A hero who goes through a doorway with no door to open comes out of the doorway it leads to, in the next
+        /// room.
+        /// </summary>
+        [Fact]
+        public void DoorwayWithoutADoorTakesTheHeroToTheNextRoom()
+        {
+            PortalToPortal there = null;
+            PortalToPortal back = null;
+            GameLevelManager level = Level(Arena.Hero(), Arena.Companion(), false, 2, manager =>
+            {
+                there = Doorway(GameObject.Find("Room0"), 400f);
+                back = Doorway(GameObject.Find("Room1"), 80f);
+                there.DestinationPortal = back;
+                back.DestinationPortal = there;
+            });
+            Hero hero = level.LastSpawnedHero;
+            InteractableUser user = hero.GetComponent<InteractableUser>();
+            RunUntil(() => !user.IsInteracting, 600);
+
+            user.StartUsingInteractableWhenAble(there.GetComponent<DoorInteractable>());
+            RunUntil(() => hero.transform.position.x > 480f && !user.IsInteracting, 900);
+            Assert.Equal(level.Zone.AllRooms[1], level.CurrentRoom);
+            Assert.Equal(back.EntrySnapPoint.transform.position, hero.transform.position);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        /// <summary>
         /// A level asked during its setup to start at checkpoint 1 spawns the hero at that checkpoint's spawn point
         /// in its spawn mode, a door left on the checkpoint ignored, enters the room there, and sets the next start
         /// back to checkpoint 0.
@@ -163,6 +190,19 @@ namespace MelbeTiaGames.Tests.GameLevel
             Assert.Equal("GameOverDialog(Clone)", dialog.name);
             Assert.Equal(-1018693681, hero.GetBodySpriteRenderer().sortingLayerID);
             Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        /// <summary>
+        /// A doorway (no door) at <paramref name="x"/>, 135 in <paramref name="room"/>, with its snap and walk points: a
+        /// portal to another portal.
+        /// </summary>
+        private static PortalToPortal Doorway(GameObject room, float x)
+        {
+            GameObject door = Objects.Child(room, "Doorway", typeof(Node), typeof(PortalToPortal));
+            door.transform.localPosition = new Vector3(x, 135f, 0f);
+            door.GetComponent<PortalToPortal>().EntrySnapPoint = Arena.Node(door, NodeID.Snap);
+            door.AddComponent<DoorInteractable>().Set("enterWalkPoint", Arena.Node(door, NodeID.Attach0)).Set("exitWalkPoint", Arena.Node(door, NodeID.Attach1));
+            return door.GetComponent<PortalToPortal>();
         }
     }
 }
