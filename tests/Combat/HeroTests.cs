@@ -86,5 +86,24 @@ namespace MelbeTiaGames.Tests.Combat
             Assert.Equal(1f, hero.WantsTo.MoveThrottle);
             Assert.Empty(EngineLoop.Exceptions);
         }
+
+        /// <summary>
+        /// A hero without a pit-fall animation shrinks away in a pit, then comes back at its reset place at its
+        /// full size.
+        /// </summary>
+        [Fact]
+        public void HeroFallenIntoAPitComesBackAtFullSize()
+        {
+            Hero hero = Arena.Level(Arena.Hero()).LastSpawnedHero;
+            hero.SendMsg(new Fighter.Messages.FellIntoPit());
+            EngineLoop.RunFrames(5);
+            Assert.Contains("PitFall", Arena.State(hero));
+            Assert.True(hero.transform.localScale.x < 1f);
+
+            RunUntil(() => !Arena.State(hero).Contains("PitFall"), 120);
+            EngineLoop.RunFrames(5);
+            Assert.Equal(Vector3.one, hero.transform.localScale);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
     }
 }
