@@ -104,6 +104,25 @@ namespace MelbeTiaGames.Tests.Menus
             Assert.Empty(EngineLoop.Exceptions);
         }
 
+        /// <summary>
+        /// The boss bar, shown again before its fade-out ends, fades back in and stays shown.
+        /// </summary>
+        [Fact]
+        public void BossBarShownAgainWhileFadingOutStaysShown()
+        {
+            this.Start();
+            BossDisplay bar = this.Hud.Get<BossDisplay>("bossDisplay");
+            bar.Show();
+            Screens.Wait(1f);
+            bar.Hide();
+            Screens.Wait(0.1f);
+            bar.Show();
+            Screens.Wait(1f);
+            Assert.True(bar.gameObject.activeInHierarchy);
+            Assert.Equal(1f, bar.Alpha);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
         /// <inheritdoc/>
         protected override GameLevelManager BuildLevel()
         {
