@@ -55,6 +55,33 @@ namespace MelbeTiaGames.Tests.Economy
             Assert.Empty(EngineLoop.Exceptions);
         }
 
+        /// <summary>
+        /// The selected schematic's cost shows again after the selection passed over an empty slot.
+        /// </summary>
+        [Fact]
+        public void SchematicCostShowsAgainAfterAnEmptySlot()
+        {
+            this.Start();
+            var crossbowPlans = Objects.Asset<Schematic>("CrossbowSchematic").Set("inventionData", this.Gun);
+            this.Gun.Set("inventCurrencyCost", new System.Collections.Generic.List<CurrencyAmount> { new CurrencyAmount(this.Shiny, 30) });
+            ItemLibrary.Instance.Set("schematics", new[] { crossbowPlans });
+            this.Inventory.AddReward(crossbowPlans);
+            var bench = Object.Instantiate(Objects.Prefab("InventionMachine", go =>
+                go.AddComponent<InventionMachineInteractable>().Set("itemSpriteRenderer", Objects.Add<SpriteRenderer>(go, "Item")))).GetComponent<InventionMachineInteractable>();
+            EngineLoop.RunFrame();
+
+            this.Hero.GetComponent<InteractableUser>().StartUsingInteractableWhenAble(bench);
+            RunUntil(() => Object.FindObjectOfType<InventionSchematicsMenu>() != null);
+            var menu = Object.FindObjectOfType<InventionSchematicsMenu>();
+            CurrencyView cost = menu.Get<CurrencyView>("currencyAmount");
+            cost.CurrencyCategory = this.Shiny;
+            Menus.Select(menu.Get<ItemGridView>("schematicsGrid"), 1);
+            Assert.False(cost.gameObject.activeSelf);
+            Menus.Select(menu.Get<ItemGridView>("schematicsGrid"), 0);
+            Assert.True(cost.gameObject.activeSelf);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
         [Fact]
         public void PartsGivenToTheWishingWellTurnIntoAGadgetFromTheSecondPart()
         {
