@@ -93,6 +93,19 @@ namespace MelbeTiaGames.Tests.World
             Assert.Empty(EngineLoop.Exceptions);
         }
 
+        /// <summary>
+        /// The landing zone is a foothills room with a way out to the north.
+        /// </summary>
+        [Fact]
+        public void LandingZoneOpensToTheNorth()
+        {
+            WorldFixture.Singletons().GenerateAndSaveWorld(4242);
+            RoomGridBlueprint grid = ApplicationManager.Instance.CurrentSaveGameData.CurrentWorldBlueprint.WorldGrid;
+            RoomBlueprint landing = grid.GetBlueprintByLocalCoordinate(grid.GetCellForCategoryInBiome(BiomeID.Foothills, RoomInfo.Category.LandingZone));
+            Assert.True(landing.ExitsForReal.IsSet(RoomWalls.North));
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
         [Fact]
         public void QuestsThatFitNoWorldFallBackToAKnownSeedWithoutQuests()
         {
