@@ -78,6 +78,27 @@ namespace MelbeTiaGames.Tests.Tools
         }
 
         /// <summary>
+        /// Asking for another track while one plays fades the one before out, as stopping does.
+        /// </summary>
+        [Fact]
+        public void NewMusicTrackFadesOutTheOneBefore()
+        {
+            ToolsTest.Singletons();
+            MusicTrack town = Objects.Asset<MusicTrack>("TownMusic");
+            town.TrackLayers[MusicTrack.LayerID.Base] = new MusicTrack.Layer { LoopClip = ToolsTest.Clip("TownLoop", 4f) };
+            MusicTrack boss = Objects.Asset<MusicTrack>("BossMusic");
+            boss.TrackLayers[MusicTrack.LayerID.Base] = new MusicTrack.Layer { LoopClip = ToolsTest.Clip("BossLoop", 4f) };
+
+            MusicManager.Instance.PlayMusic(town);
+            ToolsTest.RunSeconds(1f);
+            MusicManager.Instance.PlayMusic(boss);
+            ToolsTest.RunSeconds(1.5f);
+            Assert.False(Object.FindObjectsOfType<AudioSource>().Single(s => s.clip != null && s.clip.name == "TownLoop").isPlaying);
+            Assert.True(Object.FindObjectsOfType<AudioSource>().Single(s => s.clip != null && s.clip.name == "BossLoop").isPlaying);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        /// <summary>
         /// At start the sound manager sets the mixer from the primary player's saved volumes in decibels (0.5
         /// gives -20, 0 gives -80, and the effects volume sets the ambience and voice levels too), 0.8 for those
         /// not saved; with no player it leaves the mixer as it is.
