@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using MelbeTiaGames.Host;
 using UnityEngine;
+using UnityEngine.Tilemaps;
 using Xunit;
 
 namespace MelbeTiaGames.Tests.Combat
@@ -133,6 +134,38 @@ namespace MelbeTiaGames.Tests.Combat
             platform.CleanUpForPlatformVictory();
             EngineLoop.RunFrames(2);
             Assert.All(enemies, enemy => Assert.True(enemy == null, "still standing: " + Arena.State(enemy)));
+        }
+
+        /// <summary>
+        /// The titan turns its acid floor off while the floor is still fading in: the fade in is stopped and the
+        /// floor fades out to clear.
+        /// </summary>
+        [Fact]
+        public void AcidTurnedOffWhileFadingInFadesOut()
+        {
+            EngineLoop.FrameDeltaTime = 0.05f;
+            ScubaTitan titanPrefab = Arena.Prefab<ScubaTitan>("ScubaTitan", Team.Badguys, titan => titan
+                .Set("healthConfig", Arena.Health(6, "ScubaTitan"))
+                .Set("laserHelperPrefab", BossTests.LaserHelper()));
+            ScubaTitan boss = null;
+            ScubaTitanBossEncounter encounter = null;
+            Tilemap acid = null;
+            Arena.Level(Arena.Hero(), furnish: room =>
+            {
+                boss = Object.Instantiate(titanPrefab.gameObject, new Vector3(240f, 200f, 0f), Quaternion.identity).GetComponent<ScubaTitan>();
+                boss.transform.SetParent(room.transform, true);
+                acid = new GameObject("Acid", typeof(Tilemap)).GetComponent<Tilemap>();
+                encounter = room.gameObject.AddComponent<ScubaTitanBossEncounter>().Set("boss", boss).SetItems("acidTilemaps", acid)
+                    .Set("bossFinishCinematic", new GameObject("FinishCinematic").AddComponent<BossFinishCinematicForest>());
+                boss.Set("bossEncounter", encounter);
+            });
+            RunUntil(() => encounter.IsStarted, 10);
+
+            boss.SendMsg(new ScubaTitan.Messages.TurnAcidOn());
+            EngineLoop.RunFrames(5);
+            boss.SendMsg(new ScubaTitan.Messages.TurnAcidOff());
+            EngineLoop.RunFrames(60);
+            Assert.Equal(Color.clear, acid.color);
             Assert.Empty(EngineLoop.Exceptions);
         }
 
