@@ -66,6 +66,24 @@ namespace MelbeTiaGames.Tests.Combat
             Assert.Empty(EngineLoop.Exceptions);
         }
 
+        /// <summary>
+        /// An energy pickup that skips its glide to the hero fills the energy of the hero who touches it at once.
+        /// </summary>
+        [Fact]
+        public void PickupWithoutGlideGoesToTheHeroWhoTouchesIt()
+        {
+            Hero hero = Arena.Level(Arena.Hero()).LastSpawnedHero;
+            Energy energy = hero.GetComponent<EnergyUser>().Energy;
+            energy.ConsumeEnergy(10);
+            EnergyPickupInfo info = Objects.Asset<EnergyPickupInfo>("QuickEnergy").Set("value", 10).Set("skipLerp", true).Set("animTemplate", Arena.Anims());
+            Pickup pickup = global::Pickup.SpawnAtPosition(info, hero.Root.TopDownPosition + new TopDown2DVector(new Vector2(20f, 0f), 0f));
+
+            EnergyTests.Touch(pickup, hero.gameObject);
+            Assert.Equal(10, energy.CurrentEnergy);
+            Assert.True(pickup == null);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
         private static Pickup Pickup(int value, WorldObject near)
         {
             EnergyPickupInfo info = Objects.Asset<EnergyPickupInfo>("Energy" + value).Set("value", value).Set("animTemplate", Arena.Anims());
