@@ -80,6 +80,26 @@ namespace MelbeTiaGames.Tests.StateMachine
             }
         }
 
+        /// <summary>
+        /// A user class whose machine declares an abstract state before the state that derives from it.
+        /// </summary>
+        public class Lamp : IStateMachineUser
+        {
+            public MelbeTiaGames.StateMachine.StateMachine.Instance StateMachineInstance { get; set; }
+
+            private class LampStateMachine : MelbeTiaGames.StateMachine.StateMachine
+            {
+                private abstract class Lit : State
+                {
+                }
+
+                [State.InitialState]
+                private class Bright : Lit
+                {
+                }
+            }
+        }
+
         [Fact]
         public void InstantiateEntersTheInitialState()
         {
@@ -121,6 +141,14 @@ namespace MelbeTiaGames.Tests.StateMachine
             door.SendMsg(new Switch());
             Assert.Equal(new[] { "Exit Walk", "Enter Run" }, door.Log);
             Assert.Contains("Run", door.StateMachineInstance.CurrentStateName);
+        }
+
+        [Fact]
+        public void AbstractStateDeclaredBeforeItsSubclassIsFoldedIntoIt()
+        {
+            var lamp = new Lamp();
+            MelbeTiaGames.StateMachine.StateMachine.Instantiate(lamp);
+            Assert.Contains("Bright", lamp.StateMachineInstance.CurrentStateName);
         }
 
         [Fact]
