@@ -124,6 +124,39 @@ namespace MelbeTiaGames.Tests.Tools
         }
 
         /// <summary>
+        /// A storm given no lightning curves strikes along the flat default one (0.2 of the tangent range).
+        /// </summary>
+        [Fact]
+        public void StormWithoutLightningCurvesStrikesTheDefaultOne()
+        {
+            ToolsTest.Singletons();
+            GameObject weather = new GameObject("Storm");
+            weather.SetActive(false);
+            GameObject particles = Objects.Child(weather, "Rain");
+            RainParticles rain = particles.AddComponent<RainParticles>()
+                .Set("raindropParticleSystem", Objects.Add<ParticleSystem>(particles, "Drops"))
+                .Set("rainSplatterParticleSystem", Objects.Add<ParticleSystem>(particles, "Splatter"))
+                .Set("minMaxSpeed", new IntBounds(10, 20));
+            object mode = default(WeatherEffect.PrecipitationConfig);
+            mode.Set("dropletsEnabled", true).Set("intensity", WeatherEffect.PrecipitationConfig.RainIntensity.Hurricane);
+            PostProcessingBehaviour post = weather.AddComponent<PostProcessingBehaviour>();
+            weather.AddComponent<WeatherEffect>()
+                .Set("postProcessingBehaviour", post)
+                .Set("precipitationParticles", rain)
+                .Set("sourcePostProcessingProfile", Objects.Asset<PostProcessingProfile>("StormProfile"))
+                .Set("precipitationMode", (WeatherEffect.PrecipitationConfig)mode)
+                .Set("lightningCurves", new List<Curve>())
+                .Set("lifetimeRange", new FloatBounds(1f, 1f))
+                .Set("curveTangentRange", new FloatBounds(0.15f, 16f))
+                .Set("delayRange", new FloatBounds(3f, 3f));
+
+            weather.SetActive(true);
+            ToolsTest.RunSeconds(0.5f);
+            Assert.Equal(0.15f + 0.2f * 15.85f, post.profile.colorGrading.settings.curves.master.curve.keys[0].outTangent, 3);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        /// <summary>
         /// A white bloom flash (as cinematics play it) blooms a copy of the camera's profile up over its in
         /// time, holds it, fades it back, then gives the camera its own, unchanged profile back before telling
         /// the caller it is over.
