@@ -145,5 +145,15 @@ namespace MelbeTiaGames.Tests.World
             Assert.False(fromTiles.IsCoordinateInBounds(new Vector2(-1f, 5f)));
             Assert.True(fromCompiled.IsCoordinateInBounds(new Vector2(159f, 127f)));
         }
+
+        [Fact]
+        public void HeightmapFromMarkupTilesReadsAStrayNonHeightTileAsEmptyGround()
+        {
+            MarkupMapGroup markup = WorldFixture.PaintedMarkup();
+            markup.BaseHeightMarkupMap.SetTile(new Vector3Int(1, 1, 1), Objects.Asset<SurfaceMarkupTile>("DirtMarkup"));
+            var fromTiles = new TileBasedHeightMap(Vector3.zero, markup.BaseHeightMarkupMap);
+            Assert.Equal(0f, fromTiles.GetHeightLayerAtWorldPoint(Cell(1.5f, 1.5f)));
+            Assert.Equal(2f, fromTiles.GetHeightLayerAtWorldPoint(Cell(4.5f, 4.5f)));
+        }
     }
 }
