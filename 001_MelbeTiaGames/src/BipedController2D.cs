@@ -334,9 +334,9 @@ public class BipedController2D : BaseController2D
 		// fall
 		if (!IsFalling) {
 			// slow down / counter current horizontal traveling
-			Vector2 gravityAdde = Vector2.ClampMagnitude(-modifiedCurrentVelocity,
+			Vector2 frictionDelta = Vector2.ClampMagnitude(-modifiedCurrentVelocity,
 				ConfigBiped2d.MoveAcceleration * tileAccelScalar);
-			modifiedCurrentVelocity += gravityAdde;
+			modifiedCurrentVelocity += frictionDelta;
 		}
 		
 		// Added after friction, so a push survives at full strength for the step it arrives in.

@@ -195,13 +195,13 @@ public class BouncingBlobProjectile : Projectile
         float minAngle = float.MaxValue;
         // The cone axis points from the attacker through the blob, so targets on the far side of
         // the blob from the attacker are preferred.
-        TopDown2DVector headingToBad = (Root.TopDownPosition - attackerPosition).Normalized();
+        TopDown2DVector coneAxisHeading = (Root.TopDownPosition - attackerPosition).Normalized();
         for (int nodeIndex = 0; nodeIndex < possibleTargets.Count; nodeIndex++)
         {
             Node targetNode = possibleTargets[nodeIndex];
 
-            TopDown2DVector headingToMe = (targetNode.TopDownPosition - attackerPosition).Normalized();
-            float angleWithHeading = Vector2.Angle(headingToMe.GameSpaceXY, headingToBad.GameSpaceXY);
+            TopDown2DVector headingToTarget = (targetNode.TopDownPosition - attackerPosition).Normalized();
+            float angleWithHeading = Vector2.Angle(headingToTarget.GameSpaceXY, coneAxisHeading.GameSpaceXY);
 
             // Keeps the target closest to the cone axis, not the nearest by distance; on a tie the
             // earlier entry in the list wins.

@@ -2523,9 +2523,9 @@ public partial class Fighter : Character
             case MoveStyle.ZTarget:
 
                 // Find the closest target, and move/face in that direction
-                BrainHumanHero hobbleBrain = (this.Brain as BrainHumanHero);
+                BrainHumanHero heroBrain = this.Brain as BrainHumanHero;
 
-                var target = hobbleBrain.FindNearestTarget();
+                var target = heroBrain.FindNearestTarget();
                 if (target != null)
                 {
                     this.BipedController.DesiredBiped2d.MoveDirection = this.WantsTo.MoveDirection;

@@ -119,12 +119,12 @@ public class LootInfo : ScriptableObject
         }
 
         // Spawn the spawner for pickups.
-        PickupProjectileSpawner boogaloo = PatternSpawner<Projectile>.SpawnOn<PickupProjectileSpawner>(source.transform, DamageOwner.None);
-        boogaloo.Origiator = originator;
-        boogaloo.RotationSpeedMinMax = new FloatBounds(180f, 360f);
-        boogaloo.SpeedXYMinMax = speedXY;
-        boogaloo.SpeedZMinMax = speedZ;
-        boogaloo.ShotPattern = ApplicationManager.Instance.HeadingPatterns.RandomRadial;
+        PickupProjectileSpawner pickupSpawner = PatternSpawner<Projectile>.SpawnOn<PickupProjectileSpawner>(source.transform, DamageOwner.None);
+        pickupSpawner.Origiator = originator;
+        pickupSpawner.RotationSpeedMinMax = new FloatBounds(180f, 360f);
+        pickupSpawner.SpeedXYMinMax = speedXY;
+        pickupSpawner.SpeedZMinMax = speedZ;
+        pickupSpawner.ShotPattern = ApplicationManager.Instance.HeadingPatterns.RandomRadial;
 
         // Grab a list of pickups.
         List<PickupInfo> drops = lootInfo.GetRandomLootCollection().RandomizePickups();
@@ -144,9 +144,9 @@ public class LootInfo : ScriptableObject
             }
         }
 
-        boogaloo.PickupInfosToAttach = drops.ToArray();
-        boogaloo.AssignAmmo(projs.ToArray());
-        boogaloo.StartSpawning();
+        pickupSpawner.PickupInfosToAttach = drops.ToArray();
+        pickupSpawner.AssignAmmo(projs.ToArray());
+        pickupSpawner.StartSpawning();
 
         // projs is returned to the pool after the arrays are copied out, so the spawner never
         // holds the pooled list.

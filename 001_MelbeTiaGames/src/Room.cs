@@ -1492,8 +1492,7 @@ public class Room : RBMonoBehaviour, IMessageReceiver, INotificationSender
 
     private void HandleEnterOccupationTrigger(Collider2D toucher)
     {
-        GameObject osengaGO = toucher.GetMasterGameObject();
-        Player player = Player.FromGameObject(osengaGO);
+        Player player = Player.FromGameObject(toucher.GetMasterGameObject());
         if (player != null)
         {
             ApplicationManager.Instance.CurrentSaveGameData.SetRoomExploredStatus(this, RoomExplorationStatus.Explored);
