@@ -292,7 +292,7 @@ public sealed class DialogueNodeView : UIWidget
 
     private void RefreshTooltipGlyph()
     {
-        // This method is a dirty, quick hack to fix bug-6501 in redmine.
+        // A quick hack: shows the glyph of the current speech node's tooltip action.
         SpeechDialogueNode speechNode = this.CurrentDialogueNode as SpeechDialogueNode;
         // An action ID of 0 or -1 means no tooltip, so the glyph is hidden.
         if (speechNode == null ||

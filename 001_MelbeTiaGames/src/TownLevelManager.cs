@@ -497,7 +497,7 @@ public class TownLevelManager : GameLevelManager
         worldGenTrigger.GenerateAndSaveWorld(seed);
 
         // If we're not skipping the next world gen, reset the worldMap progress.
-        // AB#30392. This will happen if we've just died in the run.
+        // This will happen if we've just died in the run.
         if (!saveData.ShouldSkipNextWorldGen)
         {
             ApplicationManager.Instance.CurrentSaveGameData.ResetWorldMapProgress();
