@@ -63,7 +63,6 @@ public class GroundLevelHeightMap : HeightMap
     public override Texture2D GenerateTexture()
     {
         // Use the built-in plain white texture
-        var heightmapTexture = Texture2D.whiteTexture;
-        return heightmapTexture;
+        return Texture2D.whiteTexture;
     }
 }

@@ -214,10 +214,7 @@ public class LumberTitanMachine : WorldObject
             var fireballPrefab = this.currentShotConfig.ProjectilePrefab;
             var trajectoryFireballSpeed = fireballPrefab.InitialControllerConfig.Speed;
 
-            var hei2d = launchPosition;
-            var end2d = landingPosition;
-
-            var trajectory = new Trajectory(hei2d, end2d, fireballPrefab.ProjectileController2D.ConfigBase2d.GravityScale);
+            var trajectory = new Trajectory(launchPosition, landingPosition, fireballPrefab.ProjectileController2D.ConfigBase2d.GravityScale);
             trajectory.CalculateTrajectoryForSpeed(trajectoryFireballSpeed);
 
             // Use functionality on Projectile Controller to setup a launch at gameobject position in the collection's direction.

@@ -161,8 +161,7 @@ public class ScorpioTitan : Boss
 			// Always targets the first player, so other players are never chosen as laser, rocket
 			// or pit targets.
 			Player player = Player.FromIndex(0);
-			WorldObject target = player.PlayerObject.GetExpectedComponent<WorldObject>();
-			return target;
+			return player.PlayerObject.GetExpectedComponent<WorldObject>();
 		}
 	}
 	#endregion //Properties

@@ -81,8 +81,7 @@ public class SoundManager : Singleton<SoundManager>
     // Play a non-diegetic sound (no position associated with the actual audio).
     public SoundInstance PlaySound2D(SoundEffect soundEffect)
     {
-        SoundInstance instance = this.PlaySoundInternal(soundEffect);
-        return instance;
+        return this.PlaySoundInternal(soundEffect);
     }
 
     /// <summary>

@@ -437,8 +437,7 @@ namespace MelbeTiaGames.Sparklite.RoomEditor
 		private static Tilemap CreateTilemapLayer(string layerName, TilemapRendererConfig rendererConfig = null)
 		{
 			var layerObject = new GameObject(layerName);
-			var tilemap = AddTilemapToObject(layerObject, rendererConfig);
-			return tilemap;
+			return AddTilemapToObject(layerObject, rendererConfig);
 		}
 
 		private static Tilemap AddTilemapToObject(GameObject target, TilemapRendererConfig rendererConfig = null)

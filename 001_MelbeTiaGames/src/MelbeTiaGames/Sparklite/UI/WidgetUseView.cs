@@ -27,8 +27,7 @@ namespace MelbeTiaGames.Sparklite.UI
 
         public override Sequence Hide()
         {
-            var seq = base.Hide();
-            return seq;
+            return base.Hide();
         }
 
         /// <summary>

@@ -37,8 +37,7 @@ namespace MelbeTiaGames.Sparklite.WorldGen
             // Next, turn all cells that are still unset into foothills
             ReplaceAllOccurancesWithReplacement(biomeGrid, Unset, (int)BiomeID.Foothills);
 
-            var roomGridBlueprint = ConvertBiomeGridToRoomGrid(biomeGrid);
-            return roomGridBlueprint;
+            return ConvertBiomeGridToRoomGrid(biomeGrid);
         }
 
         private static void FloodFillGrid(int[,] grid, int target, int invalidValue, float percentForFoothills, float cornerShiftPercent, System.Random rng)
@@ -169,8 +168,7 @@ namespace MelbeTiaGames.Sparklite.WorldGen
                 }
             }
 
-            var blueprintGrid = new RoomGridBlueprint(roomBlueprints, biomeGrid.GetLength(0), new List<Quest>());
-            return blueprintGrid;
+            return new RoomGridBlueprint(roomBlueprints, biomeGrid.GetLength(0), new List<Quest>());
         }
     }
 }

@@ -148,8 +148,7 @@ namespace MelbeTiaGames.Sparklite.WorldGen
             }
 
             // Convert the WorldGenerationResults info to a blueprint and return it
-            var bp = new WorldBlueprint(results.Blueprint);
-            return bp;
+            return new WorldBlueprint(results.Blueprint);
         }
 
         private WorldGenerationResults TryGenerateBlueprint(
