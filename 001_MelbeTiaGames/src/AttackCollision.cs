@@ -202,7 +202,7 @@ public class AttackCollision : RBMonoBehaviour
         Vector2 sourcePosition = (Vector2)this.transform.position + this.Collider2D.offset;
         // Not normalized: it points from target to source with length equal to their distance,
         // e.g. source (3,1), target (1,1) gives (2,0).
-        Vector2 normal = (Vector2)sourcePosition - targetPosition;
+        Vector2 normal = sourcePosition - targetPosition;
 
         return normal;
     }

@@ -41,7 +41,7 @@ public class BrainHumanHero : BrainHumanFighter
         var hero = ControlledObject as Hero;
 
         var input = player.Input;
-        if (input.GetButtonDown((int)Action.Debug_MaxHeroPointsForBlimpDispenser))
+        if (input.GetButtonDown(Action.Debug_MaxHeroPointsForBlimpDispenser))
         {
             foreach (var equippableItem in hero.EquippedItems)
             {
@@ -147,7 +147,7 @@ public class BrainHumanHero : BrainHumanFighter
             hero.GetComponent<HealthUser>().Health.TakeDamage(damage);
         }
 
-        if (input.GetButtonDown((int)Action.Debug_InstaKill))
+        if (input.GetButtonDown(Action.Debug_InstaKill))
         {
             // Debug instakill
             DamageInfo damageInfo = ScriptableObject.CreateInstance<DamageInfo>();
@@ -169,7 +169,7 @@ public class BrainHumanHero : BrainHumanFighter
             hero.GetComponent<HealthUser>().Health.TakeDamage(damage);
         }
 
-        if (input.GetButtonDown((int)Action.Debug_Celebrate))
+        if (input.GetButtonDown(Action.Debug_Celebrate))
         {
             DebugCelebrate();
         }
@@ -212,20 +212,20 @@ public class BrainHumanHero : BrainHumanFighter
         var hero = controlledObject as Hero;
         var input = player.Input;
 
-        hero.WantsToHero.UseBestInteractable = input.GetButtonDown((int)Action.UseWidget);
-        hero.WantsToHero.UseWidget = input.GetButtonDown((int)Action.Widget);
-        hero.WantsToHero.MaintainWidgetUse = input.GetButton((int)Action.Widget);
+        hero.WantsToHero.UseBestInteractable = input.GetButtonDown(Action.UseWidget);
+        hero.WantsToHero.UseWidget = input.GetButtonDown(Action.Widget);
+        hero.WantsToHero.MaintainWidgetUse = input.GetButton(Action.Widget);
 
         // RocketDash and Dive are only written when the gear allows them. Without the gear they
         // keep whatever value the reset gave them.
         if (hero.Inventory.HasGearThatEnablesFunctionality(GearAttribute.GearEnabledFunctionality.RocketDash))
         {
-            hero.WantsToHero.RocketDash = input.GetButtonDown((int)Action.RocketDash);
+            hero.WantsToHero.RocketDash = input.GetButtonDown(Action.RocketDash);
         }
 
         if (hero.Inventory.HasGearThatEnablesFunctionality(GearAttribute.GearEnabledFunctionality.Swimming))
         {
-            hero.WantsToHero.Dive = input.GetButtonDown((int)Action.Dive);
+            hero.WantsToHero.Dive = input.GetButtonDown(Action.Dive);
         }
 
         if (hero.GameplayOptions.UseZTargetInsteadOfAim)
@@ -251,24 +251,24 @@ public class BrainHumanHero : BrainHumanFighter
         hero.WantsToHero.MaintainEquippedItemUse = false;
         hero.WantsToHero.EquippedItemSlot = -1;
 
-        if (input.GetButton((int)Action.EquipSlotA))
+        if (input.GetButton(Action.EquipSlotA))
         {
             hero.WantsToHero.MaintainEquippedItemUse = true;
-            hero.WantsToHero.StartEquippedItemUse = input.GetButtonDown((int)Action.EquipSlotA);
+            hero.WantsToHero.StartEquippedItemUse = input.GetButtonDown(Action.EquipSlotA);
             hero.WantsToHero.EquippedItemSlot = 0;
         }
         // Slot B is checked second, so when both slot buttons are held, slot B wins.
-        if (input.GetButton((int)Action.EquipSlotB))
+        if (input.GetButton(Action.EquipSlotB))
         {
             hero.WantsToHero.MaintainEquippedItemUse = true;
-            hero.WantsToHero.StartEquippedItemUse = input.GetButtonDown((int)Action.EquipSlotB);
+            hero.WantsToHero.StartEquippedItemUse = input.GetButtonDown(Action.EquipSlotB);
             hero.WantsToHero.EquippedItemSlot = 1;
         }
 
         SaveGameData saveData = MelbeTiaGames.Tools.Singleton<ApplicationManager>.Instance.CurrentSaveGameData;
         // The companion button toggles the companion and does not need to be held. It only works
         // once the save has unlocked the companion and while no second player is present.
-        if (saveData != null && saveData.HasUnlockedCompanion && input.GetButtonDown((int)Action.UseCompanion)
+        if (saveData != null && saveData.HasUnlockedCompanion && input.GetButtonDown(Action.UseCompanion)
             && !Player.Is2ndPlayerPresent)
         {
             hero.WantsToHero.UseCompanion = !hero.WantsToHero.UseCompanion;
@@ -290,7 +290,7 @@ public class BrainHumanHero : BrainHumanFighter
         if (hero.WantsToHero.ChargeHammer)
         {
             // Control charge and attack
-            hero.WantsTo.Attack = input.GetButton((int)Action.Attack);
+            hero.WantsTo.Attack = input.GetButton(Action.Attack);
             hero.WantsTo.AttackType = Hero.AttackType.Special1;
             hero.WantsToHero.ChargeHammer = hero.WantsTo.Attack;
         }
@@ -298,7 +298,7 @@ public class BrainHumanHero : BrainHumanFighter
         {
             // The timed press is checked first, so after 0.25 s of holding the button, the charge
             // takes priority over a normal swing.
-            if (input.GetButtonTimedPressDown((int)Action.Attack, 0.25f))
+            if (input.GetButtonTimedPressDown(Action.Attack, 0.25f))
             {
                 // Without the hammer gear a long press does nothing, and the tap check below does
                 // not run in that frame either.
@@ -309,7 +309,7 @@ public class BrainHumanHero : BrainHumanFighter
                     hero.WantsToHero.ChargeHammer = true;
                 }
             }
-            else if (input.GetButtonDown((int)Action.Attack))
+            else if (input.GetButtonDown(Action.Attack))
             {
                 hero.WantsTo.Attack = true;
                 // With conditional combo on, a tap gives Melee3 if the current attack has already

@@ -180,7 +180,7 @@ namespace MelbeTiaGames.Sparklite.UI
                 if (ControllingPlayer.Input.GetButtonDown(34) ||
                     ControllingPlayer.Input.GetButtonDown(35) ||
                     ControllingPlayer.Input.GetButtonDown(16) ||
-                    ControllingPlayer.Input.GetButtonDown((int)RewiredConsts.Action.UI_Cancel))
+                    ControllingPlayer.Input.GetButtonDown(RewiredConsts.Action.UI_Cancel))
                 {
                     this.Hide();
                 }

@@ -70,7 +70,7 @@ namespace MelbeTiaGames.Sparklite.UI
                 return;
             }
 
-            if (this.OwningPlayer.Input.GetButtonDown((int)RewiredConsts.Action.UI_Submit))
+            if (this.OwningPlayer.Input.GetButtonDown(RewiredConsts.Action.UI_Submit))
             {
                 // The first submit finishes typing; only a later one closes the dialog.
                 if (this.activeTextTyper.IsTyping)
