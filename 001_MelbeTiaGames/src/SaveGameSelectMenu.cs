@@ -150,7 +150,7 @@ public class SaveGameSelectMenu : UIWidget
 		if (this.IsShown && this.Interactable)
 		{
 			// Button 12 closes the menu, but only while it is shown and accepting input.
-			if (Player.Primary.Input.GetButtonDown(12))
+			if (Player.Primary.Input.GetButtonDown(RewiredConsts.Action.UI_Cancel))
 			{
 				this.Hide();
 			}

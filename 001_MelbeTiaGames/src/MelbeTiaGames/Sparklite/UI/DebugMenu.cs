@@ -110,14 +110,14 @@ namespace MelbeTiaGames.Sparklite.UI
 
         protected void Update()
         {
-            if (ControllingPlayer.Input.GetButtonDown(16))
+            if (ControllingPlayer.Input.GetButtonDown(RewiredConsts.Action.Misc_PauseScene))
             {
                 this.Hide();
             }
 
             // Cancel steps back one layer. From the primary layer it closes the dialog. From the
             // secondary or tertiary layer it reopens the layer above and clears the one it leaves.
-            if (ControllingPlayer.Input.GetButtonDown(12))
+            if (ControllingPlayer.Input.GetButtonDown(RewiredConsts.Action.UI_Cancel))
             {
                 if (this.currentMenuGroup == this.primaryMenuGroup)
                 {

@@ -125,7 +125,7 @@ namespace MelbeTiaGames.Sparklite.UI
 
         protected void Update()
         {
-            if (this.ControllingPlayer.Input.GetButtonDown(12))
+            if (this.ControllingPlayer.Input.GetButtonDown(RewiredConsts.Action.UI_Cancel))
             {
                 this.Hide();
                 return;

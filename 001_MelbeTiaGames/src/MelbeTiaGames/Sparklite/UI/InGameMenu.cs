@@ -144,9 +144,9 @@ namespace MelbeTiaGames.Sparklite.UI
         {
             // A cancel press goes to the page first; the menu closes only when the page does not
             // consume it.
-            if (this.ControllingPlayer.Input.GetButtonDown(16) ||
-                this.ControllingPlayer.Input.GetButtonDown(12) ||
-                this.ControllingPlayer.Input.GetButtonDown(56))
+            if (this.ControllingPlayer.Input.GetButtonDown(RewiredConsts.Action.Misc_PauseScene) ||
+                this.ControllingPlayer.Input.GetButtonDown(RewiredConsts.Action.UI_Cancel) ||
+                this.ControllingPlayer.Input.GetButtonDown(RewiredConsts.Action.Menu_InGameMenu))
             {
                 if (this.pages[(int)lastOpenedPage].HandleCancelPressed() == false)
                 {
@@ -157,7 +157,7 @@ namespace MelbeTiaGames.Sparklite.UI
 
             // Pressing the shortcut for the page already open closes the menu; otherwise it
             // switches to that page.
-            if (this.ControllingPlayer.Input.GetButtonDown(34))
+            if (this.ControllingPlayer.Input.GetButtonDown(RewiredConsts.Action.Misc_InventoryScene))
             {
                 if (this.pagination.CurrentPage == 0)
                 {
@@ -168,7 +168,7 @@ namespace MelbeTiaGames.Sparklite.UI
                     this.pagination.CurrentPage = 0;
                 }
             }
-            else if (this.ControllingPlayer.Input.GetButtonDown(35))
+            else if (this.ControllingPlayer.Input.GetButtonDown(RewiredConsts.Action.Misc_WorldMapScene))
             {
                 if (this.pagination.CurrentPage == 1)
                 {

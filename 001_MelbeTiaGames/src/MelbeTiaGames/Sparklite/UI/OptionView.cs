@@ -257,7 +257,7 @@ namespace MelbeTiaGames.Sparklite.UI
 
 			// Only a change in the rounded axis counts as a step, so holding the stick steps once;
 			// the direction must return to 0 before the same way steps again.
-			var inputDirection = Mathf.RoundToInt(ControllingPlayer.Input.GetAxis(13));
+			var inputDirection = Mathf.RoundToInt(ControllingPlayer.Input.GetAxis(RewiredConsts.Action.UI_Horizontal));
 			if (inputDirection != this.lastInputDirection)
 			{
 				this.lastInputDirection = inputDirection;

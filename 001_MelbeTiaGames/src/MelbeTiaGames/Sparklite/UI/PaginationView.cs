@@ -99,11 +99,11 @@ namespace MelbeTiaGames.Sparklite.UI
 		private void Update()
 		{
 			// Previous takes priority if both buttons are pressed in the same frame.
-			if (this.ControllingPlayer.Input.GetButtonDown(28))
+			if (this.ControllingPlayer.Input.GetButtonDown(RewiredConsts.Action.UI_PreviousPage))
 			{
 				this.GoToPrevPage();
 			}
-			else if (this.ControllingPlayer.Input.GetButtonDown(29))
+			else if (this.ControllingPlayer.Input.GetButtonDown(RewiredConsts.Action.UI_NextPage))
 			{
 				this.GoToNextPage();
 			}

@@ -118,13 +118,13 @@ namespace MelbeTiaGames.Sparklite.UI
 
 		private void Update()
 		{
-			if (this.ControllingPlayer.Input.GetButtonDown(12))
+			if (this.ControllingPlayer.Input.GetButtonDown(RewiredConsts.Action.UI_Cancel))
 			{
 				this.Cancel();
 			}
 			// Both can run in one frame, and the confirm button submits only while the grid has a
 			// selection.
-			if (this.ControllingPlayer.Input.GetButtonDown(11) && this.partsGrid.CurrentlySelectedReward != null)
+			if (this.ControllingPlayer.Input.GetButtonDown(RewiredConsts.Action.UI_Submit) && this.partsGrid.CurrentlySelectedReward != null)
 			{
 				this.Submit();
 			}

@@ -177,9 +177,9 @@ namespace MelbeTiaGames.Sparklite.UI
             // While a sub-menu is open, its own input handling owns the cancel and pause buttons.
             if (!this.isSubMenuOpen)
             {
-                if (ControllingPlayer.Input.GetButtonDown(34) ||
-                    ControllingPlayer.Input.GetButtonDown(35) ||
-                    ControllingPlayer.Input.GetButtonDown(16) ||
+                if (ControllingPlayer.Input.GetButtonDown(RewiredConsts.Action.Misc_InventoryScene) ||
+                    ControllingPlayer.Input.GetButtonDown(RewiredConsts.Action.Misc_WorldMapScene) ||
+                    ControllingPlayer.Input.GetButtonDown(RewiredConsts.Action.Misc_PauseScene) ||
                     ControllingPlayer.Input.GetButtonDown(RewiredConsts.Action.UI_Cancel))
                 {
                     this.Hide();

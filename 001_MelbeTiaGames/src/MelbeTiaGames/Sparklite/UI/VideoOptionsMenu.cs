@@ -148,7 +148,7 @@ namespace MelbeTiaGames.Sparklite.UI
                     this.HandleConfirmNo();
                 }
             }
-            else if (this.ControllingPlayer.Input.GetButtonDown(12))
+            else if (this.ControllingPlayer.Input.GetButtonDown(RewiredConsts.Action.UI_Cancel))
             {
                 this.Hide();
             }
