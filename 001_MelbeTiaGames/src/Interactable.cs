@@ -373,7 +373,7 @@ public abstract partial class Interactable : RBMonoBehaviour, IStateMachineUser,
         {
             // Moves the trigger to a fixed layer. This happens in LateInitialize because the
             // trigger may be assigned during Start.
-            this.InteractTrigger.gameObject.layer = 15;
+            this.InteractTrigger.gameObject.layer = (int)Layer.Trigger;
         }
 
         if (this.HideOutline)

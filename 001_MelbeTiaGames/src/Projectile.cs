@@ -834,13 +834,13 @@ public class Projectile : FX, IDamageOwnerCarrier
                 break;
             case HitMaskSet.EnemyProjectile:
                 hitMask = Constants.Layers.HitMasks.Projectile.SetLayer(22)
-                    .UnSetLayer(10)
-                    .UnSetLayer(21);
+                    .UnSetLayer(Constants.Layers.WorldTerrain)
+                    .UnSetLayer(Constants.Layers.Attack);
                 break;
             case HitMaskSet.PassThroughAll:
-                hitMask = Constants.Layers.HitMasks.Projectile.UnSetLayer(10)
-                    .UnSetLayer(9)
-                    .UnSetLayer(12);
+                hitMask = Constants.Layers.HitMasks.Projectile.UnSetLayer(Constants.Layers.WorldTerrain)
+                    .UnSetLayer((int)Layer.Environment)
+                    .UnSetLayer(Constants.Layers.PlatformTerrain);
                 break;
             case HitMaskSet.Nothing:
                 // An empty mask means the projectile collides with nothing.
@@ -868,7 +868,7 @@ public class Projectile : FX, IDamageOwnerCarrier
             attackDetectionObj.transform.SetParent(this.transform, false);
             // Layer 21 is what other attacks hit; EnemyProjectile masks leave it out, so enemy
             // shots do not hit these.
-            attackDetectionObj.layer = 21;
+            attackDetectionObj.layer = Constants.Layers.Attack;
             CircleCollider2D hitCircle = attackDetectionObj.AddComponent<CircleCollider2D>();
             hitCircle.radius = this.ProjectileController2D.Radius;
 

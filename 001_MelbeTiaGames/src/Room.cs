@@ -1254,7 +1254,7 @@ public class Room : RBMonoBehaviour, IMessageReceiver, INotificationSender
         triggerObject.transform.position = this.CenterInWorldInPerspective;
         // This is a hard-coded physics layer. The trigger's collisions depend on that layer's
         // settings in the physics matrix.
-        triggerObject.gameObject.layer = 15;
+        triggerObject.gameObject.layer = (int)Layer.Trigger;
 
         BoxCollider2D trigger = triggerObject.AddComponent<BoxCollider2D>();
         // At 95% of the room size, a 480x272 room gets a 456x258.4 trigger. Note that it is placed

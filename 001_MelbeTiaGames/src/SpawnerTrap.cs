@@ -178,7 +178,7 @@ public class SpawnerTrap : FX, IDamageOwnerCarrier
 
         if (this.trigger != null)
         {
-            this.trigger.gameObject.layer = 15;
+            this.trigger.gameObject.layer = (int)Layer.Trigger;
             this.trigger.EnterEvent.AddListener(this.TriggerTrap);
         }
 
