@@ -324,7 +324,7 @@ public class CameraManager : MelbeTiaGames.Tools.Singleton<CameraManager>
             bloomSettings = postProcess.profile.bloom.settings;
             // The fade-out tweens wait opaqueDuration before starting, so the screen stays fully
             // bloomed for that long.
-            var r = DOTween.To(() => bloomSettings.bloom.intensity, v =>
+            DOTween.To(() => bloomSettings.bloom.intensity, v =>
             {
                 var s = postProcess.profile.bloom.settings;
                 s.bloom.intensity = v;
