@@ -39,6 +39,11 @@ public class Brute : Fighter
                         Brute thisBrute = instance.User as Brute;
                         BipedController2D biped = thisBrute.BipedController;
 
+                        // The speed and acceleration are saved before anything can end the jump,
+                        // so Exit restores them on the early-return paths too.
+                        thisBrute.preJumpMoveSpeed = biped.ConfigBiped2d.MoveSpeed;
+                        thisBrute.preJumpMoveAccel = biped.ConfigBiped2d.MoveAcceleration;
+
                         // Ignore damage
                         thisBrute.SetCollisionEnabled(false);
 
@@ -64,11 +69,6 @@ public class Brute : Fighter
                         // Launch
                         float launchHeight = trajectory.HighArc.LaunchVelocity.y;
                         float launchSpeed = trajectory.HighArc.LaunchVelocity.x;
-                        // The speed and acceleration are saved before being overwritten, and Exit
-                        // restores them. On the early-return paths they are not saved, so Exit
-                        // restores whatever was cached by the last jump.
-                        thisBrute.preJumpMoveSpeed = biped.ConfigBiped2d.MoveSpeed;
-                        thisBrute.preJumpMoveAccel = biped.ConfigBiped2d.MoveAcceleration;
                         biped.SetVerticalSpeed(launchHeight);
                         biped.ConfigBiped2d.MoveSpeed = launchSpeed;
                         biped.ConfigBiped2d.MoveAcceleration = float.MaxValue; // Instantaneous move speed (lock into velocity immedatiely)

@@ -89,5 +89,26 @@ namespace MelbeTiaGames.Tests.Combat
             Assert.Equal(6, Object.FindObjectsOfType<Projectile>().Length);
             Assert.Empty(EngineLoop.Exceptions);
         }
+
+        /// <summary>
+        /// A brute whose dash attack finds no target to jump onto drops the jump and keeps its move speed and
+        /// acceleration.
+        /// </summary>
+        [Fact]
+        public void BruteDashWithoutATargetKeepsItsMoveSpeed()
+        {
+            Arena.Singletons();
+            Brute brute = Arena.Spawn(Arena.Prefab<Brute>("Brute", Team.Badguys, prefab =>
+            {
+                prefab.Set("healthConfig", Arena.Health(5, "Brute")).Set("aiBrain", Arena.Brain<BrainAIFighter>("BruteBrain")).Set("isAIControlled", true);
+                prefab.Get<Attack.EnumKeyedListAttack>("attacks")[Fighter.AttackType.Special1] = Objects.Asset<Attack>("Leap").Set("attackBehavior", AttackBehavior.ThreePartDash);
+            }));
+            EngineLoop.RunFrames(2);
+
+            brute.SendMsg(new Fighter.Messages.PerformAttack { AttackType = Fighter.AttackType.Special1 });
+            EngineLoop.RunFrames(2);
+            Assert.Equal((60f, 600f), (brute.BipedController.ConfigBiped2d.MoveSpeed, brute.BipedController.ConfigBiped2d.MoveAcceleration));
+            Assert.Empty(EngineLoop.Exceptions);
+        }
     }
 }
