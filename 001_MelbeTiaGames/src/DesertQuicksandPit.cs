@@ -41,6 +41,8 @@ public class DesertQuicksandPit : FX, IDamageOwnerCarrier
         trappedVictims = new List<WorldObject>();
         Trigger trigger = this.GetExpectedComponentInChildren<Trigger>(false);
         damageCollider = trigger.GetExpectedComponent<Collider2D>();
+        trigger.StayEvent.AddListener(this.OnVictimTouchingPit);
+        trigger.ExitEvent.AddListener(this.OnVictimLeftPit);
     }
 
     private void OnVictimLeftPit(Collider2D victimCollider)

@@ -1,5 +1,7 @@
 using System;
+using System.Reflection;
 using MelbeTiaGames.Host;
+using MelbeTiaGames.Tools;
 using Rewired;
 using UnityEngine;
 using Xunit;
@@ -103,6 +105,30 @@ namespace MelbeTiaGames.Tests.Combat
             RunUntil(() => !Arena.State(hero).Contains("PitFall"), 120);
             EngineLoop.RunFrames(5);
             Assert.Equal(Vector3.one, hero.transform.localScale);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
+        /// <summary>
+        /// A hero touching a quicksand pit is trapped once it reaches the centre: the pit's damage takes its
+        /// health and the hero sinks into it.
+        /// </summary>
+        [Fact]
+        public void HeroReachingTheCentreOfAQuicksandPitIsHurtAndTrapped()
+        {
+            Hero hero = Arena.Level(Arena.Hero()).LastSpawnedHero;
+            DesertQuicksandPit pitPrefab = Objects.Prefab("Quicksand", go =>
+            {
+                go.AddComponent<Node>();
+                Trigger.CreateComponent(Objects.Add<CircleCollider2D>(go, "Sand").gameObject);
+                go.AddComponent<DesertQuicksandPit>().Set("pitDamageInfo", Arena.Damage(3f)).Set("lifetimeOverride", 60f);
+            }).GetComponent<DesertQuicksandPit>();
+            DesertQuicksandPit pit = WorldObject.Spawn2D(pitPrefab, hero.Root.TopDownPosition);
+            EngineLoop.RunFrames(2);
+
+            Collider2D body = hero.transform.Find("Collision").GetComponent<Collider2D>();
+            typeof(Trigger).GetMethod("OnTriggerStay2D", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(pit.GetComponentInChildren<Trigger>(), new object[] { body });
+            Assert.Equal(7, hero.HealthUser.Health.CurrentHealth);
+            Assert.Contains("QuicksandPit", Arena.State(hero));
             Assert.Empty(EngineLoop.Exceptions);
         }
     }
