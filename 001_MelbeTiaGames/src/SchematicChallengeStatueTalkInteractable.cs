@@ -19,13 +19,13 @@ public class SchematicChallengeStatueTalkInteractable : TalkInteractable
     {
         base.HandleNodeAdvanced(previousNode, spokenNode, nextNode);
 
-        // Runs on every advance but only acts when the Talker is on the yes/no prompt.
-        this.BeginTrial();
+        // Runs on every advance but only acts when the yes/no prompt was answered with yes.
+        this.BeginTrial(previousNode, spokenNode);
     }
 
-    private void BeginTrial()
+    private void BeginTrial(DialogueNode answeredNode, DialogueNode spokenNode)
     {
-        if (this.Talker.CurrentDialogNode == this.yesNoPrompt)
+        if (answeredNode == this.yesNoPrompt && spokenNode == this.yesNoPrompt.GetNextNodeForResponse(null, (int)SpeechDialogueNode.ResponseKey.Yes))
         {
             if (this.doorToOpen != null)
             {

@@ -259,6 +259,38 @@ namespace MelbeTiaGames.Tests.Narrative
             Assert.Empty(EngineLoop.Exceptions);
         }
 
+        /// <summary>
+        /// A schematic challenge statue asks whether the hero takes its trial: a no leaves its talk as it was, a
+        /// yes begins the trial, and later talks open on the line after accepting.
+        /// </summary>
+        [Fact]
+        public void SchematicChallengeStatueBeginsItsTrialOnlyOnYes()
+        {
+            this.Start();
+            SpeechDialogueNode prompt = Line("Take the trial?").Set("possibleResponses", SpeechDialogueNode.ResponseSet.YesNo)
+                .Set("yes", Response("Yes", Line("Good luck."))).Set("no", Response("No", Line("Come back later.")));
+            var statue = Object.Instantiate(Objects.Prefab("ChallengeStatue", go =>
+            {
+                go.AddComponent<Node>();
+                go.AddComponent<SchematicChallengeStatueTalkInteractable>().Set("rootDialogueNode", prompt).Set("yesNoPrompt", prompt)
+                    .Set("supplementNodeAfterAccept", Line("The trial is on.")).Set("interactTrigger", go.AddComponent<CircleCollider2D>());
+            })).GetComponent<SchematicChallengeStatueTalkInteractable>();
+            EngineLoop.RunFrame();
+
+            foreach (int answer in new[] { 1, 0 })
+            {
+                this.Hero.GetComponent<InteractableUser>().StartUsingInteractableWhenAble(statue);
+                this.WaitForBubble("Take the trial?");
+                this.Answer(answer);
+                this.WaitForBubble(answer == 0 ? "Good luck." : "Come back later.");
+                Submit();
+                RunUntil(() => statue.IsAvailable);
+            }
+
+            this.Talk(statue, "The trial is on.");
+            Assert.Empty(EngineLoop.Exceptions);
+        }
+
         private static object NodeEvent(string field, DialogueNode node, List<string> heard, string name)
         {
             var callback = new UnityEvent();
