@@ -88,11 +88,10 @@ public class PlasmaGunProjectile : Projectile
 
         if (hitMsg.EventArgs.HitGameObject != null)
         {
-            // Unlike the other shots, this uses the collider's trigger flag, not a HealthUser
-            // check, to decide whether to pass through.
-            isHealthUser = hitMsg.EventArgs.Collider.isTrigger;
+            isHealthUser = hitMsg.EventArgs.HitGameObject.GetComponent<HealthUser>() != null;
         }
 
+        // The bolt passes through objects with a HealthUser and stops on other colliders.
         this.ProjectileController2D.FlagForPassThrough = isHealthUser;
     }
 

@@ -77,7 +77,7 @@ namespace MelbeTiaGames.Tests.Combat
 
         /// <summary>
         /// A plasma bolt released at the first charge level has a third of its strength: the equipped gun scales the
-        /// damage it sends, so a bolt of 6 takes 2 health.
+        /// damage it sends, so a bolt of 6 takes 2 health, and passes through the grunt it hit.
         /// </summary>
         [Fact]
         public void PlasmaBoltDamageScalesWithItsCharge()
@@ -100,8 +100,10 @@ namespace MelbeTiaGames.Tests.Combat
             hero.EquipItem(data, 0);
             Arena.Fire(pad);
 
-            WeaponTests.Hit(Object.FindObjectOfType<PlasmaGunProjectile>(), target);
+            PlasmaGunProjectile bolt = Object.FindObjectOfType<PlasmaGunProjectile>();
+            WeaponTests.Hit(bolt, target);
             Assert.Equal(8, target.HealthUser.Health.CurrentHealth);
+            Assert.True(bolt.ProjectileController2D.FlagForPassThrough);
             Assert.Empty(EngineLoop.Exceptions);
         }
 
