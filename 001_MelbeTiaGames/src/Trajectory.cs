@@ -148,8 +148,8 @@ public struct Trajectory
 		float highNum = speedSq + root;
 		float lowNum = speedSq - root;
 
-		// Gravity here is negative, so top is negative for any forward distance. A zero horizontal
-		// distance makes it zero and the angle division infinite.
+		// Gravity here is its positive magnitude, so top is positive for any forward distance. A zero
+		// horizontal distance makes it zero and the angle division infinite.
 		float top = gravity * horizontalDist;
 
 		float highAngle = Mathf.Atan(highNum / top);
@@ -226,8 +226,8 @@ public struct Trajectory
 		var distMag = ((Vector2)this.vectorToDestination).magnitude;
 		var distNormalized = this.vectorToDestination.z;
 
-		// Gravity is positive in this method, unlike the other two, so the signs in top and bottom
-		// differ. Since heightMag is half of distMag, bottom is g * 0.5.
+		// Gravity is negative in this method, unlike the other two, where it is its magnitude. Since
+		// heightMag is half of distMag, bottom is g * 0.5.
 		var top = 2f * (distNormalized - heightDif * distMag / heightMag);
 		var bottom = gravity * (1f - heightMag / distMag);
 
@@ -239,8 +239,8 @@ public struct Trajectory
 
 		var time = Mathf.Sqrt(top / bottom);
 
-		// Initial velocity from displacement over time plus half of g*t to offset gravity. For
-		// example, x=10, y=0, t=2, g=10 gives (5, 10).
+		// Initial velocity from displacement over time less half of g*t, which offsets the negative
+		// gravity. For example, x=10, y=0, t=2, g=-10 gives (5, 10).
 		var launchVelocity = new Vector2(distMag, distNormalized) / time - time * new Vector2(0, gravity) / 2f;
 		var angle = Mathf.Asin(launchVelocity.normalized.y) * Mathf.Rad2Deg;
 		this.speed = launchVelocity.magnitude;
